@@ -1,0 +1,5 @@
+public class ProjectileInfo 
+{
+	public LWProjectileItem projectile;
+	public int count;
+}

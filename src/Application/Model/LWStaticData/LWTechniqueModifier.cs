@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class LWTechniqueModifier : LWModifier
+{
+	public LWItemTechniquePrototype technique;
+}

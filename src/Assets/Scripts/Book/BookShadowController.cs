@@ -1,0 +1,44 @@
+using UnityEngine;
+
+public class BookShadowController : MonoBehaviour
+{
+	private float screenAspectRatio;
+
+	private float landscapeTargetSize;
+
+	private float portraitTargetSize;
+
+	private void Awake()
+	{
+		this.UpdatePosition();
+	}
+
+	private void Update()
+	{
+	}
+
+	private void UpdatePosition()
+	{
+		this.screenAspectRatio = DeviceOrientationManager.Instance.AspectRatio;
+		float num = this.LandscapeSize.y;
+		float num2 = num * this.screenAspectRatio;
+		if (num2 < this.LandscapeSize.x)
+		{
+			num = this.LandscapeSize.x / this.screenAspectRatio;
+		}
+		num *= 0.5f;
+		Vector3 localPosition = base.transform.localPosition;
+		localPosition.y = -num;
+		localPosition.x = num * this.screenAspectRatio;
+		base.transform.localPosition = localPosition;
+	}
+
+	private Vector2 LandscapeSize
+	{
+		get
+		{
+			string key = string.Format("Bookstand/LandscapeSize", new object[0]);
+			return LWApplication.GetInstance().Settings.GetVector2(key, default(Vector2));
+		}
+	}
+}

@@ -1,0 +1,9 @@
+public enum IntroType
+{
+	NORMAL,
+	AMBUSH,
+	RAGE,
+	MEDITATION_AMBUSH,
+	COMBAT,
+	FINAL_BATTLE
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DebugSavegamesInstaller : MonoBehaviour
+{
+    public TextAsset[] debugSavegames;
+
+    void Start()
+    {
+        Destroy(gameObject);
+    }
+}

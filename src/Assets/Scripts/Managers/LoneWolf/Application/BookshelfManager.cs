@@ -1,0 +1,5 @@
+using UnityEngine;
+
+using P31RestKit;
+
+public delegate bool BeltButtonEnabledConditionDelegate();

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface ISoundCueAttachPointProvider
+{
+	Transform GetHead();
+	Transform GetBody();
+	Transform GetFoot();
+}

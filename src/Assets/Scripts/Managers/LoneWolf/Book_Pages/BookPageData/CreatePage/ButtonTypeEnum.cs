@@ -1,0 +1,10 @@
+public enum ButtonTypeEnum
+{
+	BranchButton,
+	CombatButton,
+	LootButton,
+	LockpickingButton,
+	ShantiCubeButton,
+	StoryEndButton,
+	MapButton
+}

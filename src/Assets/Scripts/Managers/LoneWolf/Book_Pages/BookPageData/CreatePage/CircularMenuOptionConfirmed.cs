@@ -1,0 +1,3 @@
+using StorySchema;
+
+public delegate void CircularMenuOptionConfirmed(StorySchema.IconKey type);

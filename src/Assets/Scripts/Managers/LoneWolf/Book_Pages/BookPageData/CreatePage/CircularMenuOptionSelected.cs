@@ -1,0 +1,3 @@
+using StorySchema;
+
+public delegate void CircularMenuOptionSelected(StorySchema.IconKey type);

@@ -1,0 +1,6 @@
+public enum DigitalCounterOverwriteMode
+{
+	SUBSTITUTE,
+	SUM,
+	SPAWN_NEW
+}

@@ -1,0 +1,6 @@
+public enum LWBlendMode
+{
+	MULTIPLY,
+	ADD,
+	SET
+}

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate GameObject PageCreatorDelegate(DynamicPageDescriptor desc);

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void PageFlippedDelegate(Flip.FlipState state, Flip.FlipType type);

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public enum PageTypeEnum
+{
+	EmptyLeft, 
+	DynamicRight,
+	MainMenu,
+	LoadingMenu,
+	EmptyMenu,
+	CharacterCreation,
+	GameOverLeft
+}

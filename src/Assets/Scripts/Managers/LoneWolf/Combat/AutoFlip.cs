@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public interface AutoFlip
+{
+	
+	bool IsActive();
+	
+	FlipManager.InputData GetNextInputData();
+	
+}

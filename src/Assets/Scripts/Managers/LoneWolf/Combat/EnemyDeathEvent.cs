@@ -1,0 +1,1 @@
+public delegate void EnemyDeathEvent(LWFighter enemy, bool finishingDeath);

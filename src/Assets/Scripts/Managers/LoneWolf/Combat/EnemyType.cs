@@ -1,0 +1,12 @@
+public enum EnemyType
+{
+	LONEWOLF = -2,
+	UNDEFINED = -1,
+	GIAK,
+	DRAKKAR,
+	GOURGAZ,
+	VORDAK,
+	DOOM_WOLF = -3,
+	GUNZAR = 4,
+	DARK_LONEWOLF
+}

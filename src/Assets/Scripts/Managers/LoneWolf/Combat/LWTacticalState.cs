@@ -1,0 +1,5 @@
+public enum LWTacticalState
+{
+	COUNTDOWN,
+	COOLDOWN
+}

@@ -1,0 +1,1 @@
+public delegate bool OnAttackNotificationEvent(AttackData AttackData);

@@ -1,0 +1,5 @@
+public enum EnemyEventType
+{
+	DEATH,
+	SPAWN
+}

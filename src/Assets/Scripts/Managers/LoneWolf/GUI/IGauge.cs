@@ -1,0 +1,5 @@
+public interface IGauge
+{
+	void SetFilled(float value);
+	void SetEnabled(bool enabled);
+}

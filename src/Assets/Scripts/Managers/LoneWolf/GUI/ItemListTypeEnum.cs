@@ -1,0 +1,10 @@
+public enum ItemListTypeEnum
+{
+	IngameShopListElementTrade,
+	IngameShopListElementSeparator,
+	PremiumShopListElement,
+	IngameShopListElementUpgrade,
+	IngameShopListElementChest,
+	KeyBindingListElement,
+	KeyBindingListSeparator
+}

@@ -1,0 +1,7 @@
+public enum LWLookAtOptions
+{
+	CUSTOM_TARGET,
+	LW_HEAD,
+	MIDDLE_POINT,
+	COMBAT_TARGET
+}

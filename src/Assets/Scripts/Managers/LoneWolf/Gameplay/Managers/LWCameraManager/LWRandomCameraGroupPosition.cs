@@ -1,0 +1,7 @@
+public enum LWRandomCameraGroupPosition
+{
+	NOT_POSITIONAL,
+	LEFT,
+	CENTER,
+	RIGHT
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class StandaloneBookFullscreenEffect : MonoBehaviour {
+
+
+	// Use this for initialization
+	void Awake () {
+	}
+}

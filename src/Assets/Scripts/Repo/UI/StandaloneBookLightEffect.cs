@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class StandaloneBookLightEffect : MonoBehaviour
+{
+
+    // Use this for initialization
+    void Awake()
+    {
+
+    }
+
+}

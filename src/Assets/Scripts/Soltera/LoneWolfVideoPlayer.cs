@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class LoneWolfVideoPlayer
+{
+    public static void PlayFullscreenMovie(string assetPath, string subtitlesData, string skipText)
+    {
+    }
+}

@@ -1,0 +1,664 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class LWConsumablePowerGui : MonoBehaviour
+{
+	public bool glowOnChange = true;
+	public UISprite glowSprite;
+	public UISprite glowAddSprite;
+	public Color glowColor;
+	public Color blinkColor;
+	public AnimationCurve blinkCurve;
+	public bool adaptSize = false;
+	public float unaffectedScale;
+	public List<Transform> objectsToScale;
+	private List<float> initialScales = null;
+	public float leftSliceMargin;
+	public float rightSliceMargin;
+	public float referenceScale;
+	public float referenceValue;
+	public float saturationScale = 1f;
+	private BarState barState;
+	private float barFillTime;
+	private float currentBarFillTime;
+	private float currentChargeFillTime;
+	private float barGlowSensitivity;
+	private float glowSensitivity;
+	private float currentGlowSpeed;
+	private float blinkRampDuration;
+	private float blinkingDuration;
+	private float fadeToBlinkSpeed;
+	private float blinkingTimer;
+	private float glowSaturationTime;
+	private Color glowSpriteColor;
+	public UIFilledSprite bar;
+	public UIFilledSprite chargeBar;
+	public UIFilledSprite cursedBar;
+	public UIFilledSprite cursedBarHighlight;
+	public Transform curseIcon;
+	public Transform doomflameIcon;
+	private bool barShouldPulse;
+	private float glowTimer;
+	public UniTextBox valueLabel;
+	public DigitalCounter valueDigitalCounter;
+	public Transform valueCounterRoot;
+	public Transform valueCounterLocator;
+	public bool cursed;
+	public bool doomflame;
+	public float curseFactor = 1f;
+	private float previousPowerAmount;
+	private float previousPowerValue;
+	private float previousPowerMaxValue;
+	public LWLinearThumb thumb;
+	private LWConsumablePower consumablePower;
+	public LWConsumablePower ConsumablePower
+	{
+		get
+		{
+			return this.consumablePower;
+		}
+		set
+		{
+			this.consumablePower = value;
+			if (this.valueLabel != null)
+			{
+				int num = Mathf.RoundToInt(this.ConsumablePowerValue);
+				int num2 = Mathf.RoundToInt(this.ConsumablePowerMaxValueMod);
+				this.valueLabel.text = string.Format("{0}/{1}", num, num2);
+				this.valueLabel.FormatText(null);
+			}
+			if (this.valueDigitalCounter != null)
+			{
+				int num3 = Mathf.RoundToInt(this.ConsumablePowerValue);
+				if (num3 == 0)
+				{
+					num3 = 1;
+				}
+				this.valueDigitalCounter.SetValue(num3);
+				if (this.valueCounterRoot != null && this.valueCounterLocator != null)
+				{
+					this.valueCounterRoot.position = this.valueCounterLocator.position;
+				}
+			}
+			this.UpdateBarSize();
+			base.enabled = true;
+		}
+	}
+	public void Hide()
+	{
+		base.gameObject.SetActive(false);
+		this.valueCounterRoot.gameObject.SetActive(false);
+	}
+	public void Show()
+	{
+		base.gameObject.SetActive(true);
+		this.valueCounterRoot.gameObject.SetActive(true);
+	}
+	private float ConsumablePowerAmount
+	{
+		get
+		{
+			return this.consumablePower.Amount * this.curseFactor;
+		}
+	}
+	private float ConsumablePowerValue
+	{
+		get
+		{
+			return this.consumablePower.Value;
+		}
+	}
+	private float ConsumablePowerMaxValueMod
+	{
+		get
+		{
+			return this.consumablePower.MaxValueMod / this.curseFactor;
+		}
+	}
+	private float ConsumablePowerCapValue
+	{
+		get
+		{
+			return this.consumablePower.GetCapValue();
+		}
+	}
+	public void ActivateCurse(float factor)
+	{
+		this.cursed = true;
+		this.curseFactor = factor;
+		if (this.cursedBar != null)
+		{
+			this.cursedBar.gameObject.SetActive(true);
+			this.cursedBar.fillAmount = 1f - this.curseFactor;
+			if (this.cursedBarHighlight != null)
+			{
+				this.cursedBarHighlight.gameObject.SetActive(true);
+				this.cursedBarHighlight.fillAmount = 1f - this.curseFactor;
+			}
+			if (this.curseIcon != null)
+			{
+				this.curseIcon.parent.gameObject.SetActive(true);
+			}
+		}
+	}
+	public void DeactivateCurse()
+	{
+		if (this.cursed && base.gameObject.activeSelf && base.gameObject.activeInHierarchy)
+		{
+			base.StartCoroutine(this.PlayEndCurseAnimation());
+		}
+		else if (this.cursedBar != null)
+		{
+			this.cursedBar.gameObject.SetActive(false);
+			if (this.cursedBarHighlight != null)
+			{
+				this.cursedBarHighlight.gameObject.SetActive(false);
+			}
+			if (this.curseIcon != null)
+			{
+				this.curseIcon.parent.gameObject.SetActive(false);
+			}
+		}
+		this.cursed = false;
+		this.curseFactor = 1f;
+	}
+	private System.Collections.IEnumerator PlayEndCurseAnimation()
+	{
+		Animation a1 = null, a2 = null;
+		if (this.cursedBar != null && this.curseIcon != null)
+		{
+			a1 = this.cursedBar.animation;
+			a1.Play("CurseBarDisappearAnimation");
+			a2 = this.curseIcon.parent.animation;
+			a2.Play("CurseIconDisappearAnimation");
+			while (a1.isPlaying || a2.isPlaying)
+			{
+				curseIcon.GetComponent<UISprite>().MarkAsChanged();
+				cursedBar.GetComponent<UISprite>().MarkAsChanged();
+				yield return null;
+			}
+			this.cursedBar.gameObject.SetActive(false);
+			if (this.cursedBarHighlight != null)
+			{
+				this.cursedBarHighlight.gameObject.SetActive(false);
+			}
+			this.curseIcon.parent.gameObject.SetActive(false);
+		}
+		yield return null;
+	}
+	public void ActivateDoomFlame()
+	{
+		doomflame = true;
+		if (this.cursedBar != null && this.doomflameIcon != null)
+		{
+			this.doomflameIcon.parent.gameObject.SetActive(true);
+		}
+	}
+	public void DeactivateDoomFlame()
+	{
+		if (doomflame && base.gameObject.activeSelf && base.gameObject.activeInHierarchy)
+		{
+			base.StartCoroutine(this.PlayEndDoomFlameAnimation());
+		}
+		else if (this.cursedBar != null && this.doomflameIcon != null)
+		{
+			this.doomflameIcon.parent.gameObject.SetActive(false);
+		}
+		doomflame = false;
+	}
+	private System.Collections.IEnumerator PlayEndDoomFlameAnimation()
+	{
+		Animation a2 = null;
+		if (this.cursedBar != null && this.doomflameIcon != null)
+		{
+			a2 = this.doomflameIcon.parent.animation;
+			a2.Play("CurseIconDisappearAnimation");
+			while (a2.isPlaying)
+			{
+				doomflameIcon.GetComponent<UISprite>().MarkAsChanged();
+				yield return null;
+			}
+			this.doomflameIcon.parent.gameObject.SetActive(false);
+		}
+		yield return null;
+	}
+	public void UpdateBarSize()
+	{
+		this.previousPowerAmount = this.ConsumablePowerAmount;
+		if (this.bar != null)
+		{
+			this.bar.fillAmount = this.ConsumablePowerAmount;
+		}
+		if (this.chargeBar != null)
+		{
+			this.chargeBar.fillAmount = this.ConsumablePowerAmount;
+		}
+		if (this.adaptSize)
+		{
+			float num = this.ConsumablePowerMaxValueMod / (this.ConsumablePowerCapValue * this.saturationScale);
+			if (this.referenceValue > 0f)
+			{
+				float num2 = Mathf.Sqrt(Mathf.Max((this.ConsumablePowerMaxValueMod - this.referenceValue) / (this.ConsumablePowerCapValue - this.referenceValue), 0f));
+				float num3 = Mathf.Lerp(this.referenceScale, this.initialScales[0], num2);
+				num = num3 / this.initialScales[0];
+			}
+			float num4 = 1f;
+			if (this.objectsToScale != null && this.objectsToScale.Count > 0)
+			{
+				float num5 = Mathf.Clamp(num, this.unaffectedScale, num4);
+				float f = num5;
+				Transform transform = this.objectsToScale[0];
+				UISprite component = transform.GetComponent<UISprite>();
+				if (component != null && component.type == UISprite.Type.Sliced)
+				{
+					float num6 = this.leftSliceMargin + this.rightSliceMargin;
+					float num7 = this.initialScales[0];
+					float num8 = num7 * f;
+					num5 = Mathf.Clamp((num8 - num6) / (num7 - num6), 0f, num4);
+				}
+				for (int i = 0; i < this.objectsToScale.Count; i++)
+				{
+					Transform transform2 = this.objectsToScale[i];
+					Vector3 localScale = transform2.localScale;
+					UISprite component2 = transform2.GetComponent<UISprite>();
+					if (component2 != null && component2.type == UISprite.Type.Sliced)
+					{
+						localScale.x = this.initialScales[i] * f;
+					}
+					else
+					{
+						localScale.x = this.initialScales[i] * num5;
+					}
+					transform2.localScale = localScale;
+				}
+				if (this.curseIcon != null)
+				{
+					this.curseIcon.GetComponent<UISprite>().MakePixelPerfect();
+					Vector3 localScale2 = this.curseIcon.localScale;
+					localScale2.x /= this.curseIcon.parent.parent.localScale.x;
+					this.curseIcon.localScale = localScale2;
+				}
+				if (this.doomflameIcon != null)
+				{
+					this.doomflameIcon.GetComponent<UISprite>().MakePixelPerfect();
+					Vector3 localScale3 = this.doomflameIcon.localScale;
+					localScale3.x /= this.doomflameIcon.parent.parent.localScale.x;
+					this.doomflameIcon.localScale = localScale3;
+				}
+			}
+		}
+	}
+	private LWConsumablePowerGui.BarUpdater normalBarUpdater;
+	private LWConsumablePowerGui.BarUpdater chargeBarUpdater;
+	public void SetPulseState(bool value)
+	{
+		this.barShouldPulse = value;
+		if (this.chargeBarUpdater != null)
+		{
+			this.chargeBarUpdater.Paused = value;
+		}
+	}
+	public void UpdateGlowSprite()
+	{
+		if (this.glowSprite != null)
+		{
+			Color color = this.glowSpriteColor;
+			Color color2 = new Color(0f, 0f, 0f, 0f);
+			if (this.barShouldPulse)
+			{
+				float num = Time.realtimeSinceStartup;
+				float num2 = 10f;
+				color.a *= 0.5f * (Mathf.Sin(num2 * num) + 1f);
+				color2 = color;
+			}
+			this.glowSprite.color = color;
+			if (this.glowAddSprite != null)
+			{
+				this.glowAddSprite.color = color2;
+			}
+		}
+	}
+	public float GetMaxValueMod()
+	{
+		float result = 0f;
+		if (this.consumablePower != null)
+		{
+			result = this.ConsumablePowerMaxValueMod;
+		}
+		return result;
+	}
+	public void Blink()
+	{
+		if (this.glowSprite != null)
+		{
+			if (this.barState == BarState.Normal)
+			{
+				this.GotoBlinking();
+			}
+			else if (this.barState == BarState.Glowing)
+			{
+				this.barState = BarState.FadingToBlink;
+			}
+		}
+	}
+	public void UpdateImmediately()
+	{
+		this.UpdateBarSize();
+		this.normalBarUpdater.Adapt(1000f, 0f);
+		if (this.chargeBarUpdater != null)
+		{
+			this.chargeBarUpdater.Adapt(1000f, 0f);
+		}
+		this.normalBarUpdater.Update(this.ConsumablePowerAmount, 1f);
+		if (this.chargeBarUpdater != null)
+		{
+			this.chargeBarUpdater.Update(this.ConsumablePowerAmount, 1f);
+		}
+		this.previousPowerAmount = this.ConsumablePowerAmount;
+	}
+	private void Awake()
+	{
+		this.previousPowerValue = -1f;
+		this.previousPowerMaxValue = -1f;
+		this.cursed = false;
+		this.curseFactor = 1f;
+		this.SetPulseState(false);
+		Registry settings = LWApplication.GetInstance().Settings;
+		this.barFillTime = settings.GetFloat("Combat/GUI/PowerBar/FillTime", 0f);
+		this.barGlowSensitivity = settings.GetFloat("Combat/GUI/PowerBar/GlowSensitivity", 0f);
+		this.glowSensitivity = this.barGlowSensitivity;
+		this.glowSaturationTime = this.barFillTime * 0.4f;
+		this.fadeToBlinkSpeed = settings.GetFloat("Combat/GUI/PowerBar/FadeToBlinkSpeed", 0f);
+		this.blinkRampDuration = settings.GetFloat("Combat/GUI/PowerBar/BlinkRampDuration", 0f);
+		this.blinkingDuration = this.blinkRampDuration * 4f;
+		this.barState = BarState.Normal;
+		if (this.bar == null)
+		{
+			this.bar = base.GetComponentInChildren<UIFilledSprite>();
+		}
+		Transform transform = base.transform.FindChild("ScaleRoot/CursedForeground");
+		if (transform != null)
+		{
+			this.cursedBar = transform.GetComponent<UIFilledSprite>();
+		}
+		Transform transform2 = base.transform.FindChild("ScaleRoot/CursedForegroundHighlight");
+		if (transform2 != null)
+		{
+			this.cursedBarHighlight = transform2.GetComponent<UIFilledSprite>();
+		}
+		if (this.curseIcon == null)
+		{
+			this.curseIcon = base.transform.FindChild("CurseIconRoot/AnimationRoot/CurseIcon");
+		}
+		if (this.doomflameIcon == null)
+		{
+			this.doomflameIcon = base.transform.FindChild("DoomFlameIconRoot/AnimationRoot/CurseIcon");
+		}
+		base.enabled = false;
+		this.currentGlowSpeed = 0f;
+		this.normalBarUpdater = new LWConsumablePowerGui.BarUpdater(this.bar);
+		if (this.chargeBar != null)
+		{
+			this.chargeBarUpdater = new LWConsumablePowerGui.BarUpdater(this.chargeBar);
+		}
+		if (this.objectsToScale != null)
+		{
+			this.initialScales = new List<float>();
+			foreach (Transform current in this.objectsToScale)
+			{
+				this.initialScales.Add(current.localScale.x);
+			}
+		}
+		this.blinkCurve.ToString();
+		this.thumb = base.GetComponentInChildren<LWLinearThumb>();
+	}
+	private void Start()
+	{
+		this.cursed = false;
+		this.DeactivateCurse();
+		this.doomflame = false;
+		this.DeactivateDoomFlame();
+	}
+	private void Update()
+	{
+		float num = TimeManager.Instance.GetUnscaledDeltaTime();
+		if (num < 0.001f)
+		{
+			num = 0.001f;
+		}
+		if (this.valueLabel != null && (this.previousPowerValue != this.ConsumablePowerValue || this.previousPowerMaxValue != this.ConsumablePowerMaxValueMod))
+		{
+			int num2 = Mathf.RoundToInt(this.ConsumablePowerValue);
+			int num3 = Mathf.RoundToInt(this.ConsumablePowerMaxValueMod);
+			this.valueLabel.text = string.Format("{0}/{1}", num2, num3);
+			this.valueLabel.FormatText(null);
+			this.previousPowerValue = this.ConsumablePowerValue;
+			this.previousPowerMaxValue = this.ConsumablePowerMaxValueMod;
+		}
+		if (this.valueDigitalCounter != null && (this.previousPowerValue != this.ConsumablePowerValue || this.previousPowerMaxValue != this.ConsumablePowerMaxValueMod))
+		{
+			int num4 = Mathf.RoundToInt(this.ConsumablePowerValue);
+			this.valueDigitalCounter.SetValue(num4);
+			if (this.valueCounterRoot != null && this.valueCounterLocator != null)
+			{
+				this.valueCounterRoot.position = this.valueCounterLocator.position;
+			}
+		}
+		if (this.previousPowerAmount > this.ConsumablePowerAmount + 0.05f)
+		{
+			if (this.chargeBarUpdater != null)
+			{
+				this.normalBarUpdater.Adapt(1000f, 0f);
+				this.chargeBarUpdater.Adapt(3f, 1f);
+			}
+			else
+			{
+				this.normalBarUpdater.Adapt(3f, 0f);
+			}
+		}
+		else if (this.previousPowerAmount < this.ConsumablePowerAmount - 0.05f)
+		{
+			if (this.chargeBarUpdater != null)
+			{
+				this.normalBarUpdater.Adapt(3f, 1f);
+				this.chargeBarUpdater.Adapt(1000f, 0f);
+			}
+			else
+			{
+				this.normalBarUpdater.Adapt(3f, 0f);
+			}
+		}
+		this.previousPowerAmount = this.ConsumablePowerAmount;
+		float num5 = Mathf.Abs(this.bar.fillAmount - this.ConsumablePowerAmount);
+		if (this.chargeBar != null)
+		{
+			num5 = Mathf.Max(num5, Mathf.Abs(this.chargeBar.fillAmount - this.ConsumablePowerAmount));
+		}
+		this.normalBarUpdater.Update(this.ConsumablePowerAmount, num);
+		if (this.chargeBarUpdater != null)
+		{
+			this.chargeBarUpdater.Update(this.ConsumablePowerAmount, num);
+		}
+		float num6 = 0f;
+		switch (this.barState)
+		{
+		case BarState.Normal:
+			num6 = this.glowSpriteColor.a;
+			num6 = Mathf.SmoothDamp(num6, 0f, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, num);
+			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, num6);
+			if (this.glowOnChange && num5 > this.glowSensitivity * num && this.barState == BarState.Normal && this.glowSprite != null && this.glowTimer <= 0f)
+			{
+				this.glowSpriteColor = this.glowColor;
+				this.currentGlowSpeed = 0f;
+				this.barState = BarState.Glowing;
+				this.glowTimer = 1f;
+			}
+			else
+			{
+				this.glowTimer -= num;
+			}
+			break;
+		case BarState.Glowing:
+			num6 = this.glowSpriteColor.a;
+			if (num5 > this.glowSensitivity * num || this.glowTimer > 0f)
+			{
+				float num7 = 1f;
+				float target = Mathf.Lerp(0f, 1f, num7);
+				num6 = Mathf.SmoothDamp(num6, target, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, num);
+				this.glowTimer -= num;
+			}
+			else
+			{
+				num6 = Mathf.SmoothDamp(num6, 0f, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, num);
+				this.barState = BarState.Normal;
+				this.glowTimer = 1f;
+			}
+			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, num6);
+			break;
+		case BarState.FadingToBlink:
+			num6 = this.glowSpriteColor.a;
+			num6 = Mathf.MoveTowards(num6, 0f, this.fadeToBlinkSpeed * num);
+			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, num6);
+			if (num6 == 0f)
+			{
+				this.GotoBlinking();
+			}
+			break;
+		case BarState.Blinking:
+			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, this.blinkCurve.Evaluate(this.blinkingTimer / this.blinkRampDuration));
+			this.blinkingTimer += num;
+			if (this.blinkingTimer >= this.blinkingDuration)
+			{
+				this.glowSpriteColor = this.glowColor;
+				this.barState = BarState.Normal;
+			}
+			break;
+		}
+		this.UpdateGlowSprite();
+		if (this.cursed)
+		{
+			if (this.curseIcon != null)
+			{
+				this.curseIcon.GetComponent<UISprite>().MarkAsChanged();
+			}
+			if (this.cursedBar != null)
+			{
+				this.cursedBar.GetComponent<UISprite>().MarkAsChanged();
+			}
+			if (this.cursedBarHighlight != null)
+			{
+				this.cursedBarHighlight.GetComponent<UISprite>().MarkAsChanged();
+			}
+		}
+		if (this.doomflame && this.doomflameIcon != null)
+		{
+			Vector3 localPosition = this.bar.transform.parent.localPosition;
+			Vector3 localScale = this.bar.transform.parent.localScale;
+			Vector3 localScale2 = this.bar.transform.localScale;
+			Vector3 localPosition2 = localPosition;
+			localPosition2.x += localScale.x * localScale2.x * this.ConsumablePowerAmount;
+			this.doomflameIcon.transform.parent.parent.localPosition = localPosition2;
+			this.doomflameIcon.GetComponent<UISprite>().MarkAsChanged();
+		}
+	}
+	private Color ChangeAlpha(Color original, float alpha)
+	{
+		return new Color(original.r, original.g, original.b, alpha);
+	}
+	private void GotoBlinking()
+	{
+		this.blinkingTimer = 0f;
+		this.glowSpriteColor = this.blinkColor;
+		this.barState = BarState.Blinking;
+	}
+	private enum BarState
+	{
+		Normal,
+		Glowing,
+		FadingToBlink,
+		Blinking
+	}
+	private class BarUpdater
+	{
+		public enum State
+		{
+			IDLE,
+			TIMEOUT,
+			ADAPT
+		}
+		public BarUpdater.State state;
+		private UIFilledSprite sprite;
+		private float speed;
+		private float timer;
+		private float timeOut;
+		private bool paused;
+		public BarUpdater(UIFilledSprite sprite)
+		{
+			this.sprite = sprite;
+			this.state = BarUpdater.State.IDLE;
+			this.speed = 0f;
+			this.paused = false;
+		}
+		public void Update(float target, float deltaTime)
+		{
+			if (this.paused)
+			{
+				return;
+			}
+			BarUpdater.State state = this.state;
+			switch (state)
+			{
+			case BarUpdater.State.IDLE:
+			{
+				float num = target - this.sprite.fillAmount;
+				this.sprite.fillAmount += num;
+				break;
+			}
+			case BarUpdater.State.TIMEOUT:
+				this.timer += deltaTime;
+				if (this.timer >= this.timeOut)
+				{
+					this.state = BarUpdater.State.ADAPT;
+				}
+				break;
+			case BarUpdater.State.ADAPT:
+			{
+				float num2 = target - this.sprite.fillAmount;
+				float num3 = Mathf.Min(deltaTime * this.speed, 1f);
+				this.sprite.fillAmount += num3 * num2;
+				if (Mathf.Abs(num2) < 0.00001f)
+				{
+					this.sprite.fillAmount = target;
+				}
+				break;
+			}
+			}
+		}
+		public void Adapt(float speed, float timeOut = 0f)
+		{
+			this.speed = speed;
+			if (timeOut == 0f)
+			{
+				this.state = BarUpdater.State.ADAPT;
+			}
+			else
+			{
+				this.timeOut = timeOut;
+				this.timer = 0f;
+				this.state = BarUpdater.State.TIMEOUT;
+			}
+		}
+		public bool Paused
+		{
+			set
+			{
+				this.paused = value;
+				if (!this.paused)
+				{
+					this.Adapt(3f, 0f);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Page gizmo.
+/// </summary>
+public class PageGizmo : MonoBehaviour
+{
+}

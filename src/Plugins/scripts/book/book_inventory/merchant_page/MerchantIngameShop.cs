@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MerchantIngameShop : MonoBehaviour
+{
+    public GameObject buyButton;
+    public GameObject depositButton;
+    public GameObject sellButton;
+    public GameObject upgradeButton;
+}

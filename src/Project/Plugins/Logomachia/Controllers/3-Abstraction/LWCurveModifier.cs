@@ -1,0 +1,9 @@
+using System;
+
+using UnityEngine;
+
+[Serializable]
+public class LWCurveModifier : LWModifier
+{
+    public AnimationCurve curve;
+}

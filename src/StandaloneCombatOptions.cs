@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class StandaloneCombatOptions : MonoBehaviour
+{
+
+    public StandaloneCombatOptions()
+    {
+    }
+}

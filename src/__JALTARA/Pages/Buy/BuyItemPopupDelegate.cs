@@ -1,0 +1,67 @@
+using UnityEngine;
+using System;
+
+public class BuyItemPopupDelegate : IPopupControllerDelegate
+{
+	
+	private Action purchaseAction;
+	private Action inventoryAction;
+	private Action backAction;
+	
+	public BuyItemPopupDelegate(Action onPurchase, Action onInventory, Action onBack)
+	{
+		this.purchaseAction = onPurchase;
+		this.inventoryAction = onInventory;
+		this.backAction = onBack;
+	}
+	public void PopupControllerWillAppear(PopupController controller)
+	{
+	}
+	
+	public void PopupControllerDidAppear(PopupController controller)
+	{
+	}
+	
+	public bool PopupControllerButtonPressed(PopupController controller, PopupController.StandardButton button)
+	{
+		return true;
+	}
+	
+	public void PopupControllerWillDisappear(PopupController controller)
+	{
+	}
+	
+	public void SetPurchaseActionOnBack()
+	{
+		backAction = purchaseAction;
+	}
+	
+	public void PopupControllerDismissed(PopupController controller, PopupController.StandardButton button, object extraInfo)
+	{
+		if (button == PopupController.StandardButton.Yes)
+		{
+			if (purchaseAction != null)
+			{
+				purchaseAction();	
+			}
+		}
+		else if (button == PopupController.StandardButton.No)
+		{
+			if (inventoryAction != null)
+			{
+				inventoryAction();
+			}	
+		}
+		else if (button == PopupController.StandardButton.None)
+		{
+			if (backAction != null)
+			{
+				backAction();
+			}	
+		}
+		else
+		{
+			throw new Exception(string.Format("Unknown button type: {0}", button.ToString()));
+		}
+	}
+}

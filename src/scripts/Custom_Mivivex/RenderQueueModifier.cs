@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class RenderQueueModifier : MonoBehaviour 
+{
+	public int queueModifier;
+	
+	void Awake()
+	{
+		renderer.material.renderQueue += queueModifier;
+	}
+}
