@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public delegate void ShowBookGui();
 
-public delegate void HideBookGui();
 
 /// <summary>
 /// Manager of the GUI elements in the top and bottom control panels

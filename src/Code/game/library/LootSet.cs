@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 using UnityEngine;
-using StorySchema = P31RestKit.WWWModels.StorySchema;
 
 [Serializable]
 [DoNotSerializePublic]

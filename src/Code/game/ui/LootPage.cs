@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using StorySchema = P31RestKit.WWWModels.StorySchema;
 
 public class LootPage : ScrollPage
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using LWRegistry = P31.Kernel.Registry.Registry;
+using LWRegistry = global::Registry;
 
 public class CombatGameOverMenu : MonoBehaviour
 {

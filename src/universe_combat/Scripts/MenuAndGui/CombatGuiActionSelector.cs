@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using LWRegistry=P31.Kernel.Registry.Registry;
+using LWRegistry=global::Registry;
 
 public class CombatGuiActionSelector : MonoBehaviour
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using LWRegistry = P31.Kernel.Registry.Registry;
+using LWRegistry = global::Registry;
 
 public class CombatOptionsMenu : MonoBehaviour
 {

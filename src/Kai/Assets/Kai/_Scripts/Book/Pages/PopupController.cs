@@ -1,29 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-public interface IPopupControllerDelegate
-{
-    void PopupControllerWillAppear(PopupController controller);
-    void PopupControllerDidAppear(PopupController controller);
-
-    /// <summary>
-    /// Called when a button is signaled to be pressed.
-    /// 
-    /// When the handler returns false, the pop-up will NOT be dismissed.
-    /// 
-    /// Otherwise, when the handler returns true the popup will be dismissed with
-    /// the pressed button.
-    /// </summary>
-    /// <param name="controller"></param>
-    /// <param name="button"></param>
-    /// <returns>True if the popup should be dismissed, false otherwise.</returns>
-    bool PopupControllerButtonPressed(
-        PopupController controller, PopupController.StandardButton button);
-
-    void PopupControllerDismissed(PopupController controller, 
-        PopupController.StandardButton button, object extraInfo);
-}
-
 /// <summary>
 /// A popup view controller.
 /// </summary>

@@ -1,0 +1,128 @@
+// Plays Unity's part: loads the first scene of the build, runs frames and takes input typed on stdin.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+    const float Frame = 1f / 30f;
+
+    public static int Main()
+    {
+        Engine.RegisterBuilders(typeof(BuildSettings).Assembly);
+        Application.LoadLevel(BuildSettings.Scenes[0]);
+        Engine.Run(0.5f, Frame);
+        var lines = new List<string>();
+        if (Console.IsInputRedirected)
+            for (string line; (line = Console.ReadLine()) != null;)
+                lines.Add(line);
+        if (lines.Count == 0)
+        {
+            Engine.Run(3f, Frame);
+            Show();
+            return 0;
+        }
+        foreach (string line in lines)
+        {
+            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                continue;
+            Console.WriteLine("> " + line.Trim());
+            switch (words[0])
+            {
+                case "click":
+                    Act(words, 2, go => UICamera.Click(go));
+                    break;
+                case "drag":
+                    Act(words, 4, go => UICamera.Drag(go, new Vector2(Number(words[2]), Number(words[3]))));
+                    break;
+                case "key":
+                    Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+                    break;
+                case "wait":
+                    Engine.Run(Number(words[1]), Frame);
+                    break;
+                case "show":
+                    Show();
+                    break;
+                case "quit":
+                    return 0;
+                default:
+                    Console.WriteLine("unknown command: " + words[0]);
+                    break;
+            }
+            Engine.Run(0.1f, Frame);
+        }
+        return 0;
+    }
+
+    static float Number(string text)
+    {
+        return float.Parse(text, CultureInfo.InvariantCulture);
+    }
+
+    static void Act(string[] words, int count, Action<GameObject> action)
+    {
+        if (words.Length < count)
+        {
+            Console.WriteLine("missing arguments");
+            return;
+        }
+        GameObject target = FindTarget(words[1]);
+        if (target == null)
+            Console.WriteLine("no active object named " + words[1]);
+        else
+            action(target);
+    }
+
+    static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    }
+
+    static IEnumerable<Transform> Walk(Transform t)
+    {
+        if (!t.gameObject.activeInHierarchy)
+            yield break;
+        yield return t;
+        foreach (Transform child in t)
+            foreach (Transform d in Walk(child))
+                yield return d;
+    }
+
+    static IEnumerable<Transform> ActiveObjects()
+    {
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(Walk);
+    }
+
+    /// <summary>An object by its full path, or else the first active one whose path ends with the name given.</summary>
+    static GameObject FindTarget(string name)
+    {
+        var all = ActiveObjects().ToList();
+        Transform found = all.FirstOrDefault(t => PathOf(t) == name) ?? all.FirstOrDefault(t => ("/" + PathOf(t)).EndsWith("/" + name));
+        return found?.gameObject;
+    }
+
+    static bool IsButton(GameObject go)
+    {
+        return go.GetComponent<Collider>() != null && go.GetComponents<MonoBehaviour>().Any(b => b.enabled);
+    }
+
+    /// <summary>Prints the active labels, text boxes and buttons, in hierarchy order.</summary>
+    static void Show()
+    {
+        foreach (Transform t in ActiveObjects())
+        {
+            var label = t.GetComponent<UILabel>();
+            if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
+                Console.WriteLine("label  " + PathOf(t) + ": " + label.text);
+            var box = t.GetComponent<UniTextBox>();
+            if (box != null && box.enabled && !string.IsNullOrEmpty(box.text))
+                Console.WriteLine("text   " + PathOf(t) + ": " + box.text.Replace("\n", " / "));
+            if (IsButton(t.gameObject))
+                Console.WriteLine("button " + PathOf(t));
+        }
+    }
+}

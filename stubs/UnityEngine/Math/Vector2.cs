@@ -1,0 +1,191 @@
+// Stand-in for UnityEngine's Vector2 (Unity itself is absent): real vector maths, only the members the game calls.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Vector2 : IEquatable<Vector2>
+    {
+        public float x;
+        public float y;
+
+        public Vector2(float x, float y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x;
+                    case 1: return y;
+                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+                }
+            }
+        }
+
+        public static Vector2 zero
+        {
+            get { return new Vector2(0f, 0f); }
+        }
+
+        public static Vector2 up
+        {
+            get { return new Vector2(0f, 1f); }
+        }
+
+        public static Vector2 right
+        {
+            get { return new Vector2(1f, 0f); }
+        }
+
+        public float sqrMagnitude
+        {
+            get { return x * x + y * y; }
+        }
+
+        public float magnitude
+        {
+            get { return (float)Math.Sqrt(x * x + y * y); }
+        }
+
+        public Vector2 normalized
+        {
+            get
+            {
+                Vector2 v = this;
+                v.Normalize();
+                return v;
+            }
+        }
+
+        public void Normalize()
+        {
+            float mag = magnitude;
+            this = mag > 1E-05f ? this / mag : zero;
+        }
+
+        public void Scale(Vector2 scale)
+        {
+            x *= scale.x;
+            y *= scale.y;
+        }
+
+        public static float Dot(Vector2 lhs, Vector2 rhs)
+        {
+            return lhs.x * rhs.x + lhs.y * rhs.y;
+        }
+
+        public static float Distance(Vector2 a, Vector2 b)
+        {
+            return (a - b).magnitude;
+        }
+
+        // Unsigned angle in degrees, 0..180.
+        public static float Angle(Vector2 from, Vector2 to)
+        {
+            return Mathf.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
+        }
+
+        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
+        {
+            if (vector.sqrMagnitude > maxLength * maxLength)
+            {
+                return vector.normalized * maxLength;
+            }
+            return vector;
+        }
+
+        public static Vector2 Lerp(Vector2 from, Vector2 to, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Vector2(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t);
+        }
+
+        public static Vector2 operator +(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.x + b.x, a.y + b.y);
+        }
+
+        public static Vector2 operator -(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.x - b.x, a.y - b.y);
+        }
+
+        public static Vector2 operator -(Vector2 a)
+        {
+            return new Vector2(-a.x, -a.y);
+        }
+
+        public static Vector2 operator *(Vector2 a, float d)
+        {
+            return new Vector2(a.x * d, a.y * d);
+        }
+
+        public static Vector2 operator *(float d, Vector2 a)
+        {
+            return new Vector2(a.x * d, a.y * d);
+        }
+
+        public static Vector2 operator /(Vector2 a, float d)
+        {
+            return new Vector2(a.x / d, a.y / d);
+        }
+
+        // Unity's approximate equality: vectors closer than about 1e-5 are equal.
+        public static bool operator ==(Vector2 lhs, Vector2 rhs)
+        {
+            return (lhs - rhs).sqrMagnitude < 9.99999944E-11f;
+        }
+
+        public static bool operator !=(Vector2 lhs, Vector2 rhs)
+        {
+            return !(lhs == rhs);
+        }
+
+        public static implicit operator Vector2(Vector3 v)
+        {
+            return new Vector2(v.x, v.y);
+        }
+
+        public static implicit operator Vector3(Vector2 v)
+        {
+            return new Vector3(v.x, v.y, 0f);
+        }
+
+        public bool Equals(Vector2 other)
+        {
+            return x.Equals(other.x) && y.Equals(other.y);
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Vector2 && Equals((Vector2)other);
+        }
+
+        public override int GetHashCode()
+        {
+            return x.GetHashCode() ^ (y.GetHashCode() << 2);
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
+        }
+
+    }
+}
