@@ -56,7 +56,7 @@ public class LWTechniqueButton : LWGameButton
         DISABLED
     }
 
-    public void Setup(Action<LWGameButton> onClickMethod, LWTacticalCooldown cooldown, EnabledConditionDelegate enabledCondition, Action<LWTechniqueButton> pressOnDisabled, bool upgradableTechnique)
+    public void Setup(Action<LWGameButton> onClickMethod, LWTacticalCooldown cooldown, EnabledConditionDelegate enabledCondition, Action<LWTechniqueButton> pressOnDisabled = null, bool upgradableTechnique = false)
     {
         this.onClickMethod = onClickMethod;
         this.cooldown = cooldown;

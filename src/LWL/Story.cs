@@ -30,6 +30,8 @@ namespace StorySchema {
 
         [XmlIgnore]
         public Dictionary<string, Node> nodeMap;
+
+        public string scripts;
         
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute(DataType="normalizedString")]

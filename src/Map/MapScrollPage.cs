@@ -351,7 +351,7 @@ public class MapScrollPage : ScrollPage
 			loc.SetVisited(false, false);
 		}
 		
-		foreach (MapDestination destination in this.mapOutcome.destinations) {
+		foreach (MapDestination destination in this.mapOutcome.destination) {
 			if (!scriptEval.EvaluateConditionsStr(destination.conditions))
 				continue;
 			
@@ -492,8 +492,8 @@ public class MapScrollPage : ScrollPage
 	{
 		if (dest != null) {
 			switch (dest.icon) {
-			case MapIcon.MainQuest: return this.mainQuestIcon;
-			case MapIcon.SideQuest: return this.sideQuestIcon;
+			case StorySchema.MapIcon.MainQuest: return this.mainQuestIcon;
+			case StorySchema.MapIcon.SideQuest: return this.sideQuestIcon;
 			}
 		}
 		return null;
@@ -1271,7 +1271,7 @@ public class MapScrollPage : ScrollPage
 	{
 		bool dual = story && vendor;
 		
-		PopupController popup = BookstandFsm.Instance.LoadPopup<PopupController>(dual ? PopupType.SimpleTwoOption : PopupType.SimpleYesNo);
+		PopupController popup = BookstandFsm.Instance.LoadPopup<PopupController>(dual ? PopupType.ConfirmPopupMapTwo : PopupType.ConfirmPopupMap);
 		popup.SetTitle(location.shortDescription, location.isNameHidden);
 		popup.SetMessage(message);
 		popup.Show(new ConfirmLocationDelegate(this, story ? location : null, vendor ? location.vendor : null));
@@ -1566,7 +1566,7 @@ public class MapScrollPage : ScrollPage
 		// Wait for bumper animation to complete
 		yield return new WaitForSeconds(0.2f);
 		LWApplication.GetInstance().ConfigureAmbushCombat(
-			arenaOverride != null ? GameState.CombatSessionInitiative.PROVOKED : GameState.CombatSessionInitiative.AMBUSHED,
+			arenaOverride != null ? GameState.CombatSessionInitiative.MapAmbush : GameState.CombatSessionInitiative.MeditationAmbush,
 			locationId, arenaOverride,
 			combatSession);
 		

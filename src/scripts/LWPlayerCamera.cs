@@ -594,7 +594,7 @@ public class LWPlayerCamera : LWActorFSM
 		}
 	}
 			
-	public void SetTarget(Transform newTarget, bool smoothTransition)
+	public void SetTarget(Transform newTarget, bool smoothTransition = true)
 	{
 	    if (!smoothTransition)
 	    {

@@ -217,7 +217,7 @@ public class LWPlayerGui : MonoBehaviour
 	 * PRE: 
 	 * - No other generic selector is being shown at this time with the same transform
 	 */
-	public void ShowGenericSelector (Transform selectorTarget, EventHandler onClickAction, object param)
+	public void ShowGenericSelector (Transform selectorTarget, EventHandler onClickAction, object param = null)
 	{
 		if (genericSelectors.ContainsKey (selectorTarget))
 		{

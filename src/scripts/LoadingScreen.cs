@@ -203,12 +203,12 @@ public class LoadingScreen : MonoBehaviour
 		loadingScreenVisible = true;
 	}
 
-	public void WaitForLandscape(System.Action onReady, System.Action onButtonPressed)
+	public void WaitForLandscape(System.Action onReady, System.Action onButtonPressed = null)
 	{
 		loadingLogo.WaitForLandscape(onReady, onButtonPressed);
 	}
 	
-	public void ContinueWhenReady(System.Action onReady, System.Action onButtonPressed)
+	public void ContinueWhenReady(System.Action onReady, System.Action onButtonPressed = null)
 	{	
 		loadingLogo.ContinueWhenReady(onReady, onButtonPressed);
 	}

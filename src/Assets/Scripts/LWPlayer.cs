@@ -12,7 +12,7 @@ public partial class LWPlayer : LWFighter
     {
         DefenseData defenseData = Target.skirmishData.defenseData;
         if (IsUpgradableTechnique(currentTechnique, attackingWeapon)) {
-            if (defenseData.responseType == AttackResponseType.DAMAGE || defenseData.responseType == AttackResponseType.UNDEFINED)
+            if (defenseData.responseType == AttackResponseType.DAMAGE || defenseData.responseType == AttackResponseType.NOT_DEFINED)
             {
                 int skillIncrement = attackingWeapon.HasTag(LWInteractiveWeapon.swordOfTheSunTag) ? playerState.SwordOfTheSunSkillIncrement : playerState.SkillIncrement;
                 techniqueUpgraded = currentTechnique.UpdateSkillPoints(skillIncrement);

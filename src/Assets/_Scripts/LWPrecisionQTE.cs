@@ -67,7 +67,7 @@ public class LWPrecisionQTE : LWQTE
         }
     }
 
-    public void Setup(LWPrecisionQTEDescriptor qteDescriptor, bool healthConsumingQte)
+    public void Setup(LWPrecisionQTEDescriptor qteDescriptor, bool healthConsumingQte = false)
     {
         combat = true;
 		OnQteEndedCallback = null;

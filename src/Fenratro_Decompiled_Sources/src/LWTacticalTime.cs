@@ -241,6 +241,12 @@ public class LWTacticalTime : MonoBehaviour
 
 	private float _percentage;
 
+	public static class State
+	{
+		public const LWTacticalState COUNTDOWN = LWTacticalState.COUNTDOWN;
+		public const LWTacticalState INACTIVE = LWTacticalState.COUNTDOWN; // the others wait: the fighter's turn to act
+	}
+
 	private enum LWTacticalTimeState
 	{
 		COUNTDOWN,

@@ -14,6 +14,35 @@ public class IngameBuyTab : MonoBehaviour
 	private Transform	 transactionItemTr;
     private GameObject restShadeRoot;
 
+    public void InitMerchantData(Merchant m)
+    {
+        currentMerchant = m;
+
+        restPriceLabel.text = m.RestPrice.ToString("D");
+        restPriceLabel.FormatText();
+
+        ShopItemList listScrollContent = itemsListRoot.GetComponent<ShopItemList>();
+        listScrollContent.Init();
+
+        GameObject listElementPrefab = BookResourceManager.GetItemListElementPrefab(ItemListTypeEnum.IngameShopListElementTrade);
+        bool isFirstItem = true;
+
+        foreach (ShopItemBuy shopItem in m.OnSaleItems())
+        {
+            GameObject newListElement = Instantiate(listElementPrefab) as GameObject;
+            newListElement.name = shopItem.Id;
+
+            ShopItemListElement listElement = newListElement.GetComponent<ShopItemListElement>();
+            listElement.SetShopItem(shopItem);
+            listElement.ShowFirstElementDecoration(isFirstItem);
+            isFirstItem = false;
+
+            UIEventListener.Get(listElement.actionButton.gameObject).onClick = OnItemClicked;
+
+            listScrollContent.Add(newListElement.transform);
+        }
+    }
+
     public void ClearMerchantData()
     {
         ShopItemList listScrollContent = itemsListRoot.GetComponent<ShopItemList>();

@@ -21,6 +21,10 @@ public class ScriptEvaluator {
 		xnav = xdoc.CreateNavigator();
 		xcont = new EvaluatorContext();
 	}
+
+	public ScriptEvaluator(string scripts) : this() {
+		if (scripts != null) EvaluateScript(scripts);
+	}
 	
 	public static ScriptEvaluator GetInstance() {
 		if(instance != null)
@@ -52,6 +56,14 @@ public class ScriptEvaluator {
 		}
 	}
 	
+	public bool EvaluateConditionStr(string expr) {
+		return EvaluateCondition(expr);
+	}
+
+	public bool EvaluateConditionsStr(string exprs) {
+		return string.IsNullOrEmpty(exprs) || exprs.Split(';').All(EvaluateCondition);
+	}
+
 	public bool EvaluateDestinationCondition(string expr, out bool presentDestination) {
 		try {
 			SaveState save = LWApplication.GetInstance().CurrentSave;

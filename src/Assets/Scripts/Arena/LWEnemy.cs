@@ -2270,7 +2270,7 @@ public class LWEnemy : LWFighter {
 			
 			if(owner.CurrentTechniqueComplete())
 			{
-				if(owner.dissolveAnimator.state == DissolveAnimator.State.Idle)
+				if(owner.dissolveAnimator.state == DissolveAnimator.State.NotStarted)
 				{
 					StartDissolve();
 				}
@@ -2329,7 +2329,7 @@ public class LWEnemy : LWFighter {
 			
 			if(owner.CurrentTechniqueComplete())
 			{
-				if(owner.dissolveAnimator.state == DissolveAnimator.State.Idle)
+				if(owner.dissolveAnimator.state == DissolveAnimator.State.NotStarted)
 				{
 					StartDissolve();
 				}

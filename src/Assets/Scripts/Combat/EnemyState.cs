@@ -1011,31 +1011,31 @@ public class EnemyState {
 		}
 	}
 
-	public Dictionary<LWItemTechniqueTags, LWItemTechnique>.ValueCollection
+	public Dictionary<LWItemTechniqueTags, LWItemTechnique>
 	        DamageOverrides {
 		get {
-			return damageOverrides.Values;
+			return damageOverrides;
 		}
 	}
 
-	public Dictionary<LWItemTechniqueTags, LWItemTechnique>.ValueCollection
+	public Dictionary<LWItemTechniqueTags, LWItemTechnique>
 	        HeavyDamageOverrides {
 		get {
-			return heavyDamageOverrides.Values;
+			return heavyDamageOverrides;
 		}
 	}
 
-	public Dictionary<LWItemTechniqueTags, LWItemTechnique>.ValueCollection
+	public Dictionary<LWItemTechniqueTags, LWItemTechnique>
 	        DeathOverrides {
 		get {
-			return deathOverrides.Values;
+			return deathOverrides;
 		}
 	}
 
-	public Dictionary<LWItemTechniqueTags, LWItemTechnique>.ValueCollection
+	public Dictionary<LWItemTechniqueTags, LWItemTechnique>
 	        MissOverrides {
 		get {
-			return missOverrides.Values;
+			return missOverrides;
 		}
 	}	
 

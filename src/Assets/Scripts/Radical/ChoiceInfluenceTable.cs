@@ -49,7 +49,7 @@ public class ChoiceInfluenceTable : RegistryDefaults
         foreach (string entryKey in entryList)
         {
             EntryFields entryFields = GetEntryFields(entryKey);
-            if (entryFields.valueType != RegistryDefaults.ValueType.Int)
+            if (entryFields.valueType != RegistryDefaults.EntryType.INTEGER)
                 continue;
 
             string[] parts = entryFields.key.Split('/');

@@ -23,11 +23,11 @@ public class CheatsPage : ScrollPage
 	{
 		if (QualityManager.useQualityDebugger)
 		{
-			this.enableQD.ForceSelected(forceSelected: true);
+			this.enableQD.ForceSelected(selected: true);
 		}
 		else
 		{
-			this.disableQD.ForceSelected(forceSelected: true);
+			this.disableQD.ForceSelected(selected: true);
 		}
 	}
 

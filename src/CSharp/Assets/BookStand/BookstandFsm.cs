@@ -1272,7 +1272,7 @@ public class BookstandFsm : LWActorFSMGeneric<BookstandFsm.BookstandState>
 		popup.Show(new SimplePopupDelegate(onRepair, null, onBack));
 	}
 
-	public void ShowMiniBookshelfPopup(BookshelfProduct.SKU sku, Action onPurchase, Action onCancel)
+	public void ShowMiniBookshelfPopup(BookshelfProduct.SKU sku, Action onPurchase = null, Action onCancel = null)
 	{
 		MiniBookshelfPopupController popup = LoadPopup<MiniBookshelfPopupController>(PopupType.MiniBookshelfPopup);
 		popup.requiredSKU = sku;

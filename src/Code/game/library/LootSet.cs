@@ -140,7 +140,7 @@ public class LootSet : IDeserializationCallback
                 if (prototype == null) continue;
 
                 // Choose the number of drops this enemy can possibly give
-                int dropCount = prototype.ChooseDropCount(forConfiguration: false);
+                int dropCount = prototype.ChooseDropCount(simplifiedCombat: false);
                 for (int i = 0; i < dropCount; ++i)
                 {
                     DroppedItem desc = new DroppedItem();

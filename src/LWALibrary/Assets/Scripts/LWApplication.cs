@@ -8,7 +8,9 @@ using UnityEngine;
  * with the game), the user preferences (options that follow the user) and the local preferences of this device.
  * Preferences are kept in persistentDataPath and written by SerializeGlobalSettings.
  */
-public class LWApplication
+[Serializable]
+[DoNotSerializePublic]
+public partial class LWApplication
 {
 	public enum Act
 	{
@@ -23,16 +25,24 @@ public class LWApplication
 	}
 
 	public const string SettingsPath = "Settings/Settings";
-	const string UserPrefsFile = "UserPrefs.json";
-	const string LocalUserPrefsFile = "LocalUserPrefs.json";
+	const string GlobalSettingsFile = "lwapplication.json";
 	const string LanguageKey = "Options/Language";
 
 	static LWApplication instance;
+	static bool wasCorrupted;
 
 	Registry settings;
+	[SerializeThis]
 	Registry userPrefs;
+	[SerializeThis]
 	Registry localUserPrefs;
-	Act currentAct = Act.NONE;
+	[SerializeThis]
+	int serializationVersion;
+
+	LWApplication()
+	{
+		Init_();
+	}
 
 	public static LWApplication GetInstance()
 	{
@@ -43,6 +53,15 @@ public class LWApplication
 			instance.LoadGlobalSettings();
 		}
 		return instance;
+	}
+
+	/// <summary>
+	/// True when the application data could not be read at start-up (and were reset).
+	/// </summary>
+	public static bool WasCorrupted
+	{
+		get { return wasCorrupted; }
+		set { wasCorrupted = value; }
 	}
 
 	public Registry Settings
@@ -58,6 +77,12 @@ public class LWApplication
 	public Registry LocalUserPrefs
 	{
 		get { return localUserPrefs; }
+		set { localUserPrefs = value; }
+	}
+
+	public int SerializationVersion
+	{
+		get { return serializationVersion; }
 	}
 
 	public SystemLanguage SystemLanguage
@@ -82,7 +107,9 @@ public class LWApplication
 
 	public Act GetCurrentAct()
 	{
-		return currentAct;
+		Act act = Act.NONE;
+		GetCurrentStoryAct(ref act);
+		return act;
 	}
 
 	public static void AskUserToQuit()
@@ -99,35 +126,71 @@ public class LWApplication
 		settings.SetDefaults(defaults, Registry.DefaultsMode.NoDuplicates);
 	}
 
-	static Registry ReadRegistry(string fileName)
+	public static string GetFullPathName()
 	{
-		string path = Path.Combine(Application.persistentDataPath, fileName);
-		if (!File.Exists(path))
-			return new Registry(false);
-		using (FileStream stream = File.OpenRead(path))
-			return Serialization.UnitySerializer.JSONDeserialize<Registry>(stream);
+		return Path.Combine(Application.persistentDataPath, GlobalSettingsFile);
 	}
 
-	static void WriteRegistry(string fileName, Registry registry)
+	public static T DeserializeFromJSONFile<T>(string path, bool throwOnError)
 	{
-		string path = Path.Combine(Application.persistentDataPath, fileName);
-		File.WriteAllText(path, Serialization.UnitySerializer.JSONSerialize(registry), Encoding.UTF8);
+		try
+		{
+			using (FileStream stream = File.OpenRead(path))
+				return Serialization.UnitySerializer.JSONDeserialize<T>(stream);
+		}
+		catch (Exception e)
+		{
+			if (throwOnError)
+				throw;
+			Log.LogWarning("Could not read {0}: {1}", path, e.Message);
+			return default(T);
+		}
+	}
+
+	static void SerializeToJSONFile(string path, object data)
+	{
+		File.WriteAllText(path, Serialization.UnitySerializer.JSONSerialize(data), Encoding.UTF8);
 	}
 
 	void LoadGlobalSettings()
 	{
-		userPrefs = ReadRegistry(UserPrefsFile);
-		localUserPrefs = ReadRegistry(LocalUserPrefsFile);
+		LWApplication stored = null;
+		string path = GetFullPathName();
+		if (File.Exists(path))
+		{
+			stored = DeserializeFromJSONFile<LWApplication>(path, false);
+			if (stored == null)
+				WasCorrupted = true;
+		}
+		if (stored == null)
+			stored = new LWApplication();
+
+		userPrefs = stored.userPrefs;
+		localUserPrefs = stored.localUserPrefs;
+		serializationVersion = stored.serializationVersion;
+		CopyGameSettings(stored);
 	}
 
 	public void SerializeGlobalSettings()
 	{
-		WriteRegistry(UserPrefsFile, userPrefs);
-		WriteRegistry(LocalUserPrefsFile, localUserPrefs);
+		serializationVersion = settings.GetInt("Common/LWApplication/SerializationVersion", 0);
+		SerializeToJSONFile(GetFullPathName(), this);
 	}
 
 	public static void ReloadGlobalSettings()
 	{
 		GetInstance().LoadGlobalSettings();
 	}
+
+	void Init_()
+	{
+		userPrefs = new Registry(false);
+		localUserPrefs = new Registry(false);
+		serializationVersion = 0;
+		InitGameSettings_();
+	}
+
+	partial void InitGameSettings_();
+	partial void CopyGameSettings(LWApplication stored);
+	partial void GetCurrentStoryAct(ref Act act);
 }

@@ -8,7 +8,7 @@ public class BuyBackItemPopupDelegate : IPopupControllerDelegate
 	private Action inventoryAction;
 	private Action backAction;
 	
-	public BuyBackItemPopupDelegate(Action<int> onPurchase, Action onInventory, Action onBack)
+	public BuyBackItemPopupDelegate(Action<int> onPurchase, Action onInventory, Action onBack = null)
 	{
 		this.purchaseAction = onPurchase;
 		this.inventoryAction = onInventory;

@@ -8,7 +8,7 @@ public class BuyItemPopupDelegate : IPopupControllerDelegate
 	private Action inventoryAction;
 	private Action backAction;
 	
-	public BuyItemPopupDelegate(Action onPurchase, Action onInventory, Action onBack)
+	public BuyItemPopupDelegate(Action onPurchase, Action onInventory, Action onBack = null)
 	{
 		this.purchaseAction = onPurchase;
 		this.inventoryAction = onInventory;

@@ -461,6 +461,172 @@ public static class CloudUtility
 		yield return null;
 	}
 
+	public static IEnumerator GetFileAllVersions(string path, CloudOperation operation)
+	{
+		if (Application.platform == RuntimePlatform.Android)
+		{
+			bool loadFinished = false;
+			bool loadSuccess = false;
+			int errorCode = 0;
+			GooglePlayServicesWrapper.GameSnapshot loadedSnapshot = null;
+			Action<GooglePlayServicesWrapper.GameSnapshot> onSuccess = delegate(GooglePlayServicesWrapper.GameSnapshot s)
+			{
+				loadFinished = true;
+				loadSuccess = true;
+				loadedSnapshot = s;
+			};
+			Action<int> onFail = delegate(int c)
+			{
+				loadFinished = true;
+				loadSuccess = false;
+				errorCode = c;
+			};
+			GooglePlayServicesWrapper.Instance.onSnapshotLoadSucceeded += onSuccess;
+			GooglePlayServicesWrapper.Instance.onSnapshotLoadFailed += onFail;
+			try
+			{
+				GooglePlayServicesWrapper.Instance.LoadSnapshot(path, false);
+			}
+			catch (Exception e)
+			{
+				loadFinished = true;
+				loadSuccess = false;
+				Log.LogException(e);
+				errorCode = -252645136;
+			}
+			while (!loadFinished)
+			{
+				yield return null;
+			}
+			GooglePlayServicesWrapper.Instance.onSnapshotLoadSucceeded -= onSuccess;
+			GooglePlayServicesWrapper.Instance.onSnapshotLoadFailed -= onFail;
+			if (loadSuccess)
+			{
+				DateTime modificationDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(loadedSnapshot.LastModifiedTimestamp);
+				operation.success = true;
+				operation.errorMsg = string.Empty;
+				operation.result = new FileVersionData[] { new FileVersionData(loadedSnapshot.UniqueName, modificationDate, true) };
+			}
+			else if (IsFileNotFoundError(errorCode))
+			{
+				operation.success = true;
+				operation.errorMsg = string.Empty;
+				operation.result = new FileVersionData[0];
+			}
+			else
+			{
+				operation.success = false;
+				operation.errorMsg = GetUserFriendlyErrorMessage(errorCode);
+				operation.result = null;
+			}
+		}
+		else
+		{
+			FileInfo localInfo = new FileInfo(Path.Combine(Application.persistentDataPath, path));
+			FileInfo slotInfo = new FileInfo(Path.Combine(Path.Combine(Application.persistentDataPath, "Slot"), path));
+			List<FileVersionData> versions = new List<FileVersionData>();
+			if (localInfo.Exists)
+			{
+				versions.Add(new FileVersionData(path, localInfo.LastWriteTimeUtc, true));
+			}
+			if (slotInfo.Exists && (!localInfo.Exists || !System.Linq.Enumerable.SequenceEqual(File.ReadAllBytes(slotInfo.FullName), File.ReadAllBytes(localInfo.FullName))))
+			{
+				versions.Add(new FileVersionData(Path.Combine("Slot", path), slotInfo.LastWriteTimeUtc, !localInfo.Exists));
+			}
+			operation.success = true;
+			operation.errorMsg = string.Empty;
+			operation.result = versions.ToArray();
+		}
+	}
+
+	public static IEnumerator FileResolveConflict(string path, string versionIdentifier, CloudOperation operation)
+	{
+		if (Application.internetReachability == NetworkReachability.NotReachable)
+		{
+			operation.result = null;
+			operation.success = false;
+			operation.errorMsg = GUILocalization.Instance.Localize("POPUP_CLOUD_NETWORK_ERROR", "Network Error");
+		}
+		else if (Application.platform == RuntimePlatform.Android)
+		{
+			bool loadFinished = false;
+			bool loadSuccess = false;
+			int errorCode = 0;
+			Action<GooglePlayServicesWrapper.GameSnapshot> onSuccess = delegate(GooglePlayServicesWrapper.GameSnapshot s)
+			{
+				loadFinished = true;
+				loadSuccess = true;
+			};
+			Action<int> onFail = delegate(int c)
+			{
+				loadFinished = true;
+				loadSuccess = false;
+				errorCode = c;
+			};
+			GooglePlayServicesWrapper.Instance.onSnapshotLoadSucceeded += onSuccess;
+			GooglePlayServicesWrapper.Instance.onSnapshotLoadFailed += onFail;
+			Log.LogInfo("Resolving conflict of '{0}' with version '{1}'", path, versionIdentifier);
+			try
+			{
+				GooglePlayServicesWrapper.Instance.LoadSnapshot(path, false);
+			}
+			catch (Exception e)
+			{
+				loadFinished = true;
+				loadSuccess = false;
+				Log.LogException(e);
+				errorCode = -252645136;
+			}
+			while (!loadFinished)
+			{
+				yield return null;
+			}
+			GooglePlayServicesWrapper.Instance.onSnapshotLoadSucceeded -= onSuccess;
+			GooglePlayServicesWrapper.Instance.onSnapshotLoadFailed -= onFail;
+			if (loadSuccess)
+			{
+				operation.result = null;
+				operation.success = true;
+				operation.errorMsg = string.Empty;
+			}
+			else
+			{
+				operation.result = null;
+				operation.success = false;
+				operation.errorMsg = GetUserFriendlyErrorMessage(errorCode);
+			}
+		}
+		else
+		{
+			FileInfo localInfo = new FileInfo(Path.Combine(Application.persistentDataPath, path));
+			FileInfo slotInfo = new FileInfo(Path.Combine(Path.Combine(Application.persistentDataPath, "Slot"), path));
+			FileInfo chosenInfo = new FileInfo(Path.Combine(Application.persistentDataPath, versionIdentifier));
+			if (chosenInfo.Exists)
+			{
+				byte[] bytes = File.ReadAllBytes(chosenInfo.FullName);
+				Log.LogInfo("Resolving conflict of '{0}' with version '{1}'", path, chosenInfo.FullName);
+				if (localInfo.FullName != chosenInfo.FullName)
+				{
+					File.WriteAllBytes(localInfo.FullName, bytes);
+				}
+				if (slotInfo.Exists && slotInfo.FullName != chosenInfo.FullName)
+				{
+					File.WriteAllBytes(slotInfo.FullName, bytes);
+				}
+				operation.result = null;
+				operation.success = true;
+				operation.errorMsg = string.Empty;
+			}
+			else
+			{
+				operation.result = null;
+				operation.success = false;
+				operation.errorMsg = "AppStateNotFound";
+			}
+		}
+		yield return null;
+	}
+
 	private static IEnumerator FileExistsInSlot(string path, CloudOperation operation)
 	{
 		if (Application.platform == RuntimePlatform.Android)

@@ -8,6 +8,8 @@ public class MapLocation : MonoBehaviour {
 	const string kPlaceholderIconName = "iconroot";
 
 	public string accessLocation;
+	public ObdeliaMap.PassConditionType passConditionType;
+	public string passCondition;
 	WeakReference<MapLocation> _providesAccessTo;
 
 	public float meditationIconRot;
@@ -173,13 +175,18 @@ public class MapLocation : MonoBehaviour {
 			destinationIcon = (Instantiate(iconPrefab) as GameObject).GetComponent<MapIcon>();
 			destinationIcon.transform.parent = transform;
 			destinationIcon.transform.localPosition = iconRoot.transform.localPosition;
-			destinationIcon.Appear(vendorIcon != null ? MapIcon.Side.Right : MapIcon.Side.Center, (MapIcon.Size)(shrinked ? 1 : 0));
+			destinationIcon.Appear(vendorIcon != null ? MapIcon.Side.Right : MapIcon.Side.CenterRight, (MapIcon.Size)(shrinked ? 1 : 0));
 			UIEventListener.Get(destinationIcon.gameObject).onClick += OnClick;
 			if (animated) {
 				// wait a bit so player sees it before storybook opens
 				yield return new WaitForSeconds(2f);
 			}
 		}
+	}
+
+	public void Activate(StorySchema.MapDestination destination, GameObject iconPrefab, GameObject locationIconPrefab) {
+		iconRoot.SetActive(true);
+		if (destination != null) { StartCoroutine(ShowDestinationIcon(destination, iconPrefab, false, MapScrollPage.Instance.iconFlashColor)); }
 	}
 
 	public IEnumerator HideDestinationIcon(bool animated, bool sfx) {

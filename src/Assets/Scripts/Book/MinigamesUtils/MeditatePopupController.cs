@@ -114,7 +114,7 @@ public class MeditatePopupController : PopupController {
 			message = GUILocalization.Instance.Localize("MEDITATION_ALREADY_MEDITATED",
 				"You can't meditate too often. You need to move further before you can meditate again.");
 			yesButton.SetEnabled(false);
-		} else if (meditation == MapSchema.Meditation.None) {
+		} else if (meditation == MapSchema.Meditation.Disallowed) {
 			message = GUILocalization.Instance.Localize("MEDITATION_DISALLOWED_HERE",
 				"This is not a proper place to meditate. You need to find a better location.");
 			yesButton.SetEnabled(false);

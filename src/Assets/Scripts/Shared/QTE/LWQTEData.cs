@@ -175,4 +175,6 @@ public class LWQTEData : ScriptableObject
     {
         successIconName = spriteName;
     }
+
+    public virtual GameObject GetQtePrefab() { return null; }
 }

@@ -22,7 +22,7 @@ public class LWEnemyHandlers : MonoBehaviour
     /// <summary>
     /// Awake this instance.
     /// </summary>
-    protected void Awake()
+    protected virtual void Awake()
     {
         enemy = GetComponent<LWEnemy>();
     }

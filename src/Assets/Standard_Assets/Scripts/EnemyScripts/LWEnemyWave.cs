@@ -52,7 +52,7 @@ public class LWEnemyWave
                 foreach (EnemyStatePrototype enemy in enemies)
                     if (enemy != null)
                     {
-                        enemy.tacticalTimeStartState = enemy.ForceCountdown ? LWTacticalState.COUNTDOWN : LWTacticalState.ORANGE_BLUE;
+                        enemy.tacticalTimeStartState = enemy.ForceCountdown ? LWTacticalState.COUNTDOWN : LWTacticalState.COOLDOWN;
                         enemy.ambushIntro = initiative == GameState.CombatSessionInitiative.LoneWolfAmbush;
                     }
                 break;            

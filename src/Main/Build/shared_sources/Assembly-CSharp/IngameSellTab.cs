@@ -12,6 +12,30 @@ public class IngameSellTab : MonoBehaviour {
 	private Transform transactionItemTr; //Transform do transaction item precisa ser guardado para podermos eliminar esse item da lista
 	private Transform listSeparator;
 	
+	public void InitMerchantData(Merchant m) {
+		currentMerchant = m;
+		shopItemsList = itemsListRoot.GetComponent<ShopItemList>();
+		shopItemsList.Init();
+		
+		//Items do inventario à venda, antes do separador
+		GameObject listElementPrefab = BookResourceManager.GetItemListElementPrefab(ItemListTypeEnum.IngameShopListElementTrade);
+		bool isFirstItem = true;
+		foreach (ShopItemSell i in GetSaleableItems()) {
+			AddNewItemToList(i, listElementPrefab, ref isFirstItem);
+		}
+		
+		GameObject separator = Instantiate(BookResourceManager.GetItemListElementPrefab(ItemListTypeEnum.IngameShopListElementSeparator)) as GameObject;
+		separator.name = "Separator";
+		listSeparator = separator.transform;
+		shopItemsList.Add(listSeparator);
+		
+		//Items para recompra, depois do separador
+		isFirstItem = true;
+		foreach (ShopItemBuyBack i in m.OnBuyBackItems()) {
+			AddNewItemToList(i, listElementPrefab, ref isFirstItem);
+		}
+	}
+	
 	public void ClearMerchantData() {
 		//Limpa toda a informacao relativa ao merchant actualmente activo, para podermos carregar os items de outro merchant, por exemplo.
 		

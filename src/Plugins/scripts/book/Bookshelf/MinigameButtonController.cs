@@ -64,7 +64,7 @@ public class MinigameButtonController : GenericButtonController
         LWApplication app = LWApplication.GetInstance();
         app.ConfigureMinigameFromButton(minigameOutcome);
 
-        if (minigameType == StorySchema.MinigameType.LOCKPICK &&
+        if (minigameType == StorySchema.MinigameType.Lockpicking &&
             app.CurrentPlayerState.Equipment.GetItemCount(ItemTag.Picklock) < 1)
         {
             string title = GUILocalization.Instance.Localize("NO_PICKLOCKS_POPUP_TITLE", "Lockpicking failed");

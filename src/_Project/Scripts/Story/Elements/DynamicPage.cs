@@ -24,7 +24,8 @@ public class DynamicPage : Page {
 		None,
 		Title,
 		Text,
-		Illustration
+		Illustration,
+		Transition
 	}
 
 	public enum TextBoxType {
@@ -872,7 +873,7 @@ public class DynamicPage : Page {
         return selectedFillerType;
 	}
 
-	public FillerImageTypeEnum AddBreak(FillerImageTypeEnum fillerTypeMask) {
+	public FillerImageTypeEnum AddBreak(FillerImageTypeEnum fillerTypeMask = FillerImageTypeEnum.BigFiller | FillerImageTypeEnum.SmallFiller | FillerImageTypeEnum.VerySmallFiller) {
 		FillerImageTypeEnum selectedFillerType = FillerImageTypeEnum.None;
 
 		if (!hasBreak) {

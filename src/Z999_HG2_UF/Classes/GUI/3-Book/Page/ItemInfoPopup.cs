@@ -1308,7 +1308,7 @@ public class ItemInfoPopup : LWActorFSMGeneric<ItemInfoPopup.ItemInfoPopupState>
       {
          this.owner.OnExitAction = (Action) (() =>
          {
-            Scroll.Instance.ShowContent(ScrollPageType.Inventory, (string) null, (string) null);
+            Scroll.Instance.ShowContent(ScrollPageType.Inventory, (string) null, null);
             BookstandFsm.Instance.OnEvent(s => s.OnFocusChange(BookstandFsm.FocusType.Scroll));
          });
          this.owner.TransitionBetweenMainStates((ItemInfoPopup.ItemInfoPopupState) this, this.owner.EXIT);

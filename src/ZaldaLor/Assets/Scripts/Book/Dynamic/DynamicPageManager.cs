@@ -326,7 +326,7 @@ public class DynamicPageManager : PageManager {
 		}
 	}
 
-	public void Jump(string destinationNode, bool advanceStory) {
+	public void Jump(string destinationNode, bool advanceStory = true) {
 		this.storyReadingState.Jump(destinationNode);
 		this.paragraphRemainder.text.Append(this.storyReadingState.CurrentPara.text);
 		this.paragraphRemainder.imagePrefab = GetFullPageImagePrefab(this.storyReadingState.CurrentPara.image);
@@ -502,7 +502,7 @@ public class DynamicPageManager : PageManager {
 		if (page.HasSpaceLeft(0) || page.GetFormatType() == DynamicPage.FormatType.Transition) {
 			page.SetReadingState(storyReadingState);
 
-			if (storyReadingState.State == StoryReadingState.StateEnum.Start) {
+			if (storyReadingState.State == StoryReadingState.StateEnum.StoryStart) {
 				page.tag = "TitlePage";
 				page.AddTitle(app.CurrentStory.titlepage);
 				page.AddBreak(FillerImageTypeEnum.None);
@@ -676,7 +676,7 @@ public class DynamicPageManager : PageManager {
 					case StoryReadingState.StateEnum.StoryEnd:
 						StorySchema.OutcomeEnd end = storyReadingState.GetCurrentNodeOutcome<StorySchema.OutcomeEnd>();
 						StorySchema.Effect.EvalImmediateEffects(end.effects);
-						if (end.scope == StorySchema.OutcomeEnd.Scope.Local) {
+						if (end.scope == StorySchema.EndScope.Story) {
 							FillerImageTypeEnum added = page.AddBreak();
 							if (added == FillerImageTypeEnum.BigFiller) {
 								this.bigFillerImageLastLine = this.textLinesCounter;

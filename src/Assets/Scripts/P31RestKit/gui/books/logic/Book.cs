@@ -343,7 +343,7 @@ public class Book : MonoBehaviour
 	}
 	
 	
-	public void FullFlip(Flip.FlipType flipType, Action onEnded)
+	public void FullFlip(Flip.FlipType flipType, Action onEnded = null)
 	{
 		bool forward = Flip.IsForward(flipType);
 		if ((forward && GetCurrentPageManager().NextPage != null)
@@ -826,7 +826,7 @@ public class Book : MonoBehaviour
 		
 		backHandler.Pop();
 		backHandler = AndroidBackManager.PushHandler(delegate {
-			if (BookstandFsm.Instance != null && BookstandFsm.Instance.CurrentFocus != BookstandFsm.FocusType.Idle
+			if (BookstandFsm.Instance != null && BookstandFsm.Instance.CurrentFocus != BookstandFsm.FocusType.Unknown
 					&& BookstandFsm.Instance.CurrentFocus != BookstandFsm.FocusType.ScrollExclusive) {
 				LWApplication.AskUserToQuit();
 			}
@@ -936,7 +936,7 @@ public class Book : MonoBehaviour
 		// Back button handling
 		backHandler.Pop();
 		backHandler = AndroidBackManager.PushHandler(delegate {
-			if (BookstandFsm.Instance != null && BookstandFsm.Instance.CurrentFocus != BookstandFsm.FocusType.Idle
+			if (BookstandFsm.Instance != null && BookstandFsm.Instance.CurrentFocus != BookstandFsm.FocusType.Unknown
 					&& BookstandFsm.Instance.CurrentFocus != BookstandFsm.FocusType.ScrollExclusive
 					&& !BookGuiManager.Instance.IsScrolling()) {
 				GUILocalization localization = GUILocalization.Instance;
@@ -1423,7 +1423,7 @@ public class Book : MonoBehaviour
 					t.longDesc, ss.PlayerState.Equipment.MainWeapon);
 			LWItemTechniquePrototype p = Resources.Load(weaponBuffId,
 					typeof(LWItemTechniquePrototype)) as LWItemTechniquePrototype;
-			string spriteSheetName = p.IconAtlasBook;
+			UIAtlas spriteSheetName = p.IconAtlasBook;
 			string spriteName = p.iconName;
 
 			BookstandFsm.Instance.ShowWeaponBuffInfoPopup(shortDesc, longDesc, spriteSheetName,

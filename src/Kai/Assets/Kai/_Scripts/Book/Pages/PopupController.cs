@@ -10,7 +10,8 @@ public class PopupController : MonoBehaviour
     {
         Back,
         Yes,
-        No
+        No,
+        None
     }
 
     public GameObject objBackground;
@@ -204,7 +205,7 @@ public class PopupController : MonoBehaviour
     /// <summary>
     /// Raises the button clicked event.
     /// </summary>
-    protected void ButtonClicked(StandardButton button, string sound)
+    protected void ButtonClicked(StandardButton button, string sound = null)
     {
         // If an animation is currently in progress, ignore the tap.
         if (animPlayer != null)

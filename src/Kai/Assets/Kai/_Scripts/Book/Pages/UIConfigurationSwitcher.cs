@@ -76,11 +76,11 @@ public class UIConfigurationSwitcher
     /// <param name="toShow">Method that takes block to call when done showing the configuration.</param>
     /// <param name="toHide">Method that takes a block to call when done hiding the configuration.</param>
     /// <returns>The index of the configuration.</returns>
-    public int AddConfiguration(System.Action<System.Action> toShow, 
-                            System.Action<System.Action> toHide)
+    public int AddConfiguration(System.Action<System.Action> enter, 
+                            System.Action<System.Action> exit)
     {
         int result = configurations.Count;
-        configurations.Add(new Configuration(toShow, toHide));
+        configurations.Add(new Configuration(enter, exit));
 
         return result;
     }

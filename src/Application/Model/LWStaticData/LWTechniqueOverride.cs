@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class LWTechniqueOverride
+{
+	public LWItemTechniqueTags tag;
+	public LWItemTechniquePrototype technique;
+}

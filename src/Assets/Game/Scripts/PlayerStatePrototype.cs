@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The starting data of the player: stats, powers, equipment, Kai techniques,
+/// combat techniques, QTE descriptors and modifier sets. PlayerState is built from it.
+/// </summary>
+public class PlayerStatePrototype : ScriptableObject
+{
+	[Serializable]
+	public class KaiTechniqueDesc
+	{
+		public StorySchema.Icon icon;
+		public LWItemTechniquePrototype technique;
+	}
+
+	[Serializable]
+	public class BeltCooldownDesc
+	{
+		public ItemTag tag;
+		public float cooldownTime;
+	}
+
+	// stats
+	public float strength;
+	public float dexterity;
+	public float intelligence;
+	public float mainStatBonus;
+	public float cooldownTime;
+	public float dodgeProbability;
+	public float woundedThreshold;
+
+	// powers
+	public LWConsumablePowerDesc health;
+	public LWConsumablePowerDesc endurance;
+	public LWConsumablePowerDesc kai;
+	public float kaiRefillOnEnemyDeath;
+	public float kaiRefillOnEnemyFinishing;
+	public float enduranceBoostFactor;
+	public float survivalRefillMultiplier;
+
+	// equipment, by character creation choice for the main weapon
+	public LWEquipmentDesc equipment;
+	public LWWeaponPrototype sword;
+	public LWWeaponPrototype axe;
+	public LWWeaponPrototype mace;
+
+	// Kai techniques, by character creation choice
+	public List<KaiTechniqueDesc> kaiTechniques;
+	// used when no character was created (main stat, main weapon, 4 Kai disciplines)
+	public List<StorySchema.Icon> defaultChoices;
+
+	// weapon mastery
+	public int skillIncrement;
+	public int swordOfTheSunSkillIncrement;
+	public float swordOfTheSunDamageMultiplier;
+
+	// combat techniques
+	public LWItemTechniquePrototype introTechnique;
+	public LWItemTechniquePrototype wakeUpTechnique;
+	public LWItemTechniquePrototype wakeUpWoundedTechnique;
+	public LWItemTechniquePrototype missTechnique;
+	public LWItemTechniquePrototype deathTechnique;
+	public LWItemTechniquePrototype heavyDeathTechnique;
+	public LWItemTechniquePrototype heavyDamageTechnique;
+	public LWItemTechniquePrototype idleToClashTechnique;
+	public LWItemTechniquePrototype attackToClashTechnique;
+	public LWItemTechniquePrototype getPushedTechnique;
+	public LWItemTechniquePrototype backInPositionTechnique;
+	public List<LWItemTechniquePrototype> damageTechniques;
+	public List<LWItemTechniquePrototype> winTechniques;
+	public List<LWTechniqueOverride> damageOverrides;
+
+	// QTE descriptors, by LWDodgeDifficulty where an array
+	public LWPrecisionSwipeQTEDescriptor[] dodgeQTEDescriptors;
+	public LWPrecisionQTEDescriptor[] parryQTEDescriptors;
+	public LWSwipeQTEDescriptor[] defenseQTEDescriptors;
+	public LWChargeQTEDescriptor[] clashQTEDescriptors;
+	public LWPrecisionQTEDescriptor counterAttackQTEDescriptor;
+	public LWChargeQTEDescriptor finishingQTEDescriptor;
+
+	// modifier sets of the special moves
+	public LWModifierSet weaponDefenseModifierSet;
+	public LWModifierSet cryDefenseModifierSet;
+	public LWModifierSet mindBlastDefenseModifierSet;
+	public LWModifierSet drainDefenseModifierSet;
+	public LWModifierSet drainAttackModifierSet;
+	public LWModifierSet strangleHoldModifierSet;
+	public LWModifierSet impaleModifierSet;
+	public LWModifierSet weaponSkillModifierSet;
+
+	// buffs the player can get, belt cooldowns, fx
+	public List<LWBuff> buffs;
+	public List<BeltCooldownDesc> beltCooldowns;
+	public List<GfxDescriptor> gfxDescs;
+
+	// appearance
+	public GameObject prefab;
+	public string wolfPrefabPath;
+	public AnimationClip idleAnimation;
+	public List<AnimationClip> idleAnimations;
+}

@@ -1,0 +1,13 @@
+namespace com.pix.loneWolf.rest
+{
+	internal static class NamespacePlaceholder
+	{
+	}
+}
+
+namespace Gui.Popups
+{
+	internal static class NamespacePlaceholder
+	{
+	}
+}

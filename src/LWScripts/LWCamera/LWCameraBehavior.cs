@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class LWCameraBehavior : MonoBehaviour
+{
+    public abstract void Init();
+}

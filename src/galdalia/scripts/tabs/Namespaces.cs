@@ -1,0 +1,6 @@
+namespace Assets.Scripts.Content
+{
+	internal static class NamespacePlaceholder
+	{
+	}
+}

@@ -1,0 +1,13 @@
+namespace LWGUI
+{
+	internal static class NamespacePlaceholder
+	{
+	}
+}
+
+namespace GameSpecific
+{
+	internal static class NamespacePlaceholder
+	{
+	}
+}
