@@ -54,6 +54,8 @@ public static class Program
                     break;
             }
             Engine.Run(0.1f, Frame);
+            if (Application.isQuitting)
+                return 0;
         }
         return 0;
     }

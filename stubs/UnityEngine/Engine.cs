@@ -167,6 +167,7 @@ namespace UnityEngine
                     if (needed != null && go.GetComponent(needed) == null)
                         Attach(go, needed);
             var component = (Component)Activator.CreateInstance(type, true);
+            FillSerialized(component, 0);
             component.owner = go;
             go.components.Add(component);
             if (!go.isAsset && deferDepth == 0 && go.activeInHierarchy)
@@ -713,6 +714,35 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!(t.Assembly == typeof(Engine).Assembly && t.Namespace == "UnityEngine" && engineFields.Contains(f.Name)))
                         yield return f;
+        }
+
+        /// <summary>As Unity's serialiser does, gives serialised fields that are null an empty value: "" for a
+        /// string, an empty array or list, a new instance of a serialisable class (to a depth of 7).</summary>
+        internal static void FillSerialized(object target, int depth)
+        {
+            if (depth > 7 || IsStandIn(target.GetType()))
+                return;
+            foreach (FieldInfo f in Fields(target.GetType()))
+            {
+                if (!Serialized(f) || f.GetValue(target) != null)
+                    continue;
+                Type type = f.FieldType;
+                object value = null;
+                if (type == typeof(string))
+                    value = "";
+                else if (type.IsArray && type.GetArrayRank() == 1)
+                    value = Array.CreateInstance(type.GetElementType(), 0);
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    value = Activator.CreateInstance(type);
+                else if (type.IsClass && !type.IsAbstract && !type.IsGenericType && type.IsSerializable && !typeof(Object).IsAssignableFrom(type)
+                    && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null)
+                {
+                    value = Activator.CreateInstance(type, true);
+                    FillSerialized(value, depth + 1);
+                }
+                if (value != null)
+                    f.SetValue(target, value);
+            }
         }
 
         static bool Serialized(FieldInfo f)

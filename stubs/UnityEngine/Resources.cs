@@ -34,6 +34,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            Engine.FillSerialized(instance, 0);
             Engine.Call(instance, "OnEnable", null, out _);
             return instance;
         }

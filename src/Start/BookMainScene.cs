@@ -1,0 +1,111 @@
+using System;
+using UnityEngine;
+using static Builder;
+
+/*
+ * The book scene ("BookMain"): the bookstand with its cameras and pages, the scroll, the book GUI,
+ * the bookmark, the loading screen and the application-wide managers.
+ */
+public static class BookMainScene
+{
+	[SceneBuilder("BookMain")]
+	static void Build()
+	{
+		Managers();
+		LoadingScreenRoot();
+
+		GameObject book = new GameObject("Book");
+		BookstandFsm fsm = book.AddComponent<BookstandFsm>();
+		fsm.bookPageTarget = Node(book, "Targets/BookPage").transform;
+		fsm.scrollPageTarget = Node(book, "Targets/ScrollPage").transform;
+		fsm.bothPagesTarget = Node(book, "Targets/BothPages").transform;
+		UiCamera(book.transform, "CamerasRoot/GuiCamera");
+		UiCamera(book.transform, "CamerasRoot/Page1Camera");
+		UiCamera(book.transform, "CamerasRoot/Page2Camera");
+		Node(book, "PagesRoot/Page1MaskRoot/PageMask/Pivot");
+		Node(book, "PagesRoot/Page1MaskRoot/PageMask/Gradient");
+		Node(book, "PagesRoot/Page1FrontRoot");
+		Node(book, "PagesRoot/Page1BackRoot");
+		Node(book, "PagesRoot/Page2FrontRoot");
+		Node(book, "PagesRoot/BarsRoot");
+		Book bookComponent = book.AddComponent<Book>();
+		bookComponent.flips = new Flip[0];
+		book.AddComponent<BookCameraController>();
+
+		new GameObject("EmptyLeftPageRoot");
+		new GameObject("EmptyLeftPageFillerRoot");
+
+		ScrollRoot();
+		Bookmark();
+		GuiRoot();
+	}
+
+	static void Managers()
+	{
+		GameObject managers = new GameObject("Managers");
+		DeviceOrientationManager orientation = managers.AddComponent<DeviceOrientationManager>();
+		orientation.allowAutoRotation = true;
+		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
+		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
+		managers.AddComponent<AudioManager>();
+		managers.AddComponent<AndroidPlayServicesManager>();
+	}
+
+	static void LoadingScreenRoot()
+	{
+		GameObject root = new GameObject("LoadingScreen");
+		LoadingScreen loading = root.AddComponent<LoadingScreen>();
+		loading.panel = Node(root, "Panel").transform;
+		loading.topPanel = Node(root, "Panel/Top").transform;
+		loading.bottomPanel = Node(root, "Panel/Bottom").transform;
+		loading.SoftLoadingRoot = Node(root, "Panel/SoftLoading");
+		loading.quickLoadingRoot = Node(root, "Panel/QuickLoading");
+		loading.InnerGearAnimation = Clips(Node(root, "Panel/Gear"), 1f, "Rotate");
+		loading.inputMask = Add<BoxCollider>(root, "Panel/InputMask");
+		Add<LoadingLogo>(root, "Panel/Logo");
+		Render(Node(root, "Panel/Logo/Ring")).gameObject.AddComponent<RingFilled>();
+	}
+
+	static void ScrollRoot()
+	{
+		GameObject root = new GameObject("Scroll");
+		Node(root, "Pages");
+		root.AddComponent<Scroll>();
+		Add<ScrollBookmarkController>(root, "Bookmark");
+		Add<PageInputBypass>(root, "InputBypass");
+	}
+
+	static void Bookmark()
+	{
+		GameObject root = new GameObject("BookmarkRoot");
+		Button(root.transform, "BookmarkRotation/ButtonRoot", null).AddComponent<BookGuiButtonWarning>();
+		root.AddComponent<BookmarkController>();
+	}
+
+	static void GuiRoot()
+	{
+		GameObject root = new GameObject("BookGui");
+		root.SetActive(false);
+		BookGuiManager gui = root.AddComponent<BookGuiManager>();
+		gui.guiCamera = UiCamera(root.transform, "Camera").gameObject;
+		gui.panelsRoot = Node(root, "Panels").transform;
+		Node(root, "Panels/TopVisibleLocator");
+		Node(root, "Panels/BottomVisibleLocator");
+		gui.topPanel = Node(root, "Panels/Top").transform;
+		gui.bottomPanel = Node(root, "Panels/Bottom").transform;
+		gui.screenMask = Button(root.transform, "ScreenMask", null).transform;
+		Add<UISprite>(root, "ScreenMask");
+		gui.shade = Node(root, "Shade");
+		gui.shade.AddComponent<UISprite>();
+		gui.shade.AddComponent<GUIAnimationSpriteFade>();
+		foreach (string button in new[] { "CharacterRoot/Rotation/Button", "MapRoot/Rotation/Button", "JournalRoot/Rotation/Button", "OptionsRoot/Rotation/Button" })
+			Button(gui.topPanel, button, null).AddComponent<BookGuiButtonWarning>();
+		foreach (string button in new[] { "InventoryRoot/Rotation/Button", "EquipmentRoot/Button" })
+			Button(gui.bottomPanel, button, null).AddComponent<BookGuiButtonWarning>();
+		foreach (string bar in new[] { "BarsRoot/EnduranceBar", "BarsRoot/HealthBar", "BarsRoot/KaiBar" })
+			Add<LWConsumablePowerGui>(gui.topPanel, bar);
+		Add<UISprite>(root, "BusyIconRoot/Icon");
+		Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
+		root.SetActive(true);
+	}
+}

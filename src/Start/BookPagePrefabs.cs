@@ -1,0 +1,76 @@
+using System;
+using UnityEngine;
+using static Builder;
+
+/*
+ * The book's page prefabs (Resources "Book/Prefabs/Pages/..."): the menu pages and the scroll pages.
+ */
+public static class BookPagePrefabs
+{
+	[PrefabBuilder("Book/Prefabs/Pages/EmptyLeftPage")]
+	static GameObject EmptyLeft()
+	{
+		GameObject page = new GameObject("EmptyLeftPage");
+		Render(Node(page, "PageMesh"));
+		return page;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Pages/EmptyScrollPage")]
+	static GameObject EmptyScroll()
+	{
+		GameObject page = new GameObject("EmptyScrollPage");
+		page.AddComponent<EmptyScrollPage>();
+		return page;
+	}
+
+	// A text box showing a string of the GUI strings.
+	static UniTextBox Text(GameObject parent, string path, string key, string defaultText)
+	{
+		UniTextBox box = Add<UniTextBox>(parent, path);
+		box.text = GUILocalization.Instance.Localize(key, defaultText);
+		return box;
+	}
+
+	static OptionButton MenuButton(GameObject page, string name, string key, string defaultText)
+	{
+		GameObject button = Button(page.transform, "ContentRoot/" + name, null);
+		Text(button, "Text", key, defaultText);
+		OptionButton option = button.AddComponent<OptionButton>();
+		option.groupParent = Node(page, "ContentRoot");
+		return option;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Pages/MainMenuPage")]
+	static GameObject MainMenu()
+	{
+		GameObject page = new GameObject("MainMenuPage");
+		page.SetActive(false);
+		Render(Node(page, "PageMesh"));
+		Text(page, "ContentRoot/Title", "MAIN_MENU_TITLE", "Lone Wolf");
+		MainMenuPage menu = page.AddComponent<MainMenuPage>();
+		menu.writeYourStoryButton = MenuButton(page, "WriteYourStoryButton", "MAIN_MENU_WRITE_YOUR_STORY", "Write your story");
+		menu.extrasButton = MenuButton(page, "ExtrasButton", "MAIN_MENU_EXTRAS", "Extras");
+		menu.optionsButton = MenuButton(page, "OptionsButton", "MAIN_MENU_OPTIONS", "Options");
+		menu.shopButton = MenuButton(page, "ShopButton", "MAIN_MENU_SHOP", "Bookshelf");
+		menu.exitButton = MenuButton(page, "ExitButton", "MAIN_MENU_EXIT", "Exit");
+
+		GameObject bar = Node(page, "ContentRoot/SocialBarRoot");
+		SocialBar social = bar.AddComponent<SocialBar>();
+		social.movingRoot = Node(bar, "SocialBar").transform;
+		social.barButton = Button(social.movingRoot, "BarButton", null);
+		Node(social.barButton, "IconRoot");
+		social.inputBypass = Button(bar.transform, "InputBypass", null);
+		social.buttonBlinker = Add<Blinker>(social.movingRoot, "BarButton/Blinker");
+		menu.socialBar = social;
+		Transform buttons = Node(social.movingRoot, "SocialButtonsRoot").transform;
+		menu.achievementsButton = Button(buttons, "AchievementsButton", null);
+		social.achievementButtonSprite = menu.achievementsButton.AddComponent<UISprite>();
+		menu.twitterButton = Button(buttons, "TwitterButton", null);
+		menu.facebookButton = Button(buttons, "FacebookButton", null);
+		menu.moreGamesButton = Button(buttons, "MoreGamesButton", null);
+		menu.websiteButton = Button(buttons, "WebsiteButton", null);
+		menu.cheatsButton = Inactive(Button(page.transform, "ContentRoot/CheatsButton", null));
+		menu.resetAchievementsButton = Inactive(Button(page.transform, "ContentRoot/ResetAchievementsButton", null));
+		return page;
+	}
+}
