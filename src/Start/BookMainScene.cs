@@ -47,7 +47,7 @@ public static class BookMainScene
 		orientation.allowAutoRotation = true;
 		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
 		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
-		managers.AddComponent<AudioManager>();
+		managers.AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
 		managers.AddComponent<AndroidPlayServicesManager>();
 	}
 
