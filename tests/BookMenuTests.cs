@@ -36,6 +36,21 @@ public class BookMenuTests
     }
 
     [Fact]
+    public void ALanguageWithoutStringsFallsBackToEnglish()
+    {
+        LWApplication.GetInstance().SystemLanguage = SystemLanguage.Italian;
+        try
+        {
+            Boot();
+            Assert.Equal("Joe Dever's Lone Wolf", Find("Title").GetComponent<UniTextBox>().text);
+        }
+        finally
+        {
+            LWApplication.GetInstance().SystemLanguage = SystemLanguage.English;
+        }
+    }
+
+    [Fact]
     public void TheSocialBarOpensAndItsButtonsReachTheirHandlers()
     {
         Boot();
