@@ -73,4 +73,44 @@ public static class BookPagePrefabs
 		menu.resetAchievementsButton = Inactive(Button(page.transform, "ContentRoot/ResetAchievementsButton", null));
 		return page;
 	}
+
+	[PrefabBuilder("Book/Prefabs/Pages/DataSelectionPage")]
+	static GameObject DataSelection()
+	{
+		GameObject page = new GameObject("DataSelectionPage");
+		page.SetActive(false);
+		GameObject content = Node(page, "ContentRoot");
+		int count = LWApplication.GetInstance().GetMaxSlots();
+		GameObject[] slots = new GameObject[count];
+		for (int i = 0; i < count; ++i)
+		{
+			GameObject slot = Button(content.transform, string.Format("Slot{0}", i + 1), null);
+			slot.AddComponent<OptionButton>().groupParent = content;
+			DataSelectionSlot data = slot.AddComponent<DataSelectionSlot>();
+			data.slotIndex = i;
+			data.emptyLabel = Add<UniTextBox>(slot, "EmptyLabel");
+			data.nameLabel = Add<UniTextBox>(slot, "NameLabel");
+			data.playtimeLabel = Add<UniTextBox>(slot, "PlaytimeLabel");
+			data.goldLabel = Add<UniTextBox>(slot, "GoldLabel");
+			data.horizontalSeparator = Add<UISprite>(slot, "HorizontalSeparator");
+			data.verticalSeparator = Add<UISprite>(slot, "VerticalSeparator");
+			data.playtimeSprite = Add<UISprite>(slot, "PlaytimeIcon");
+			data.goldSprite = Add<UISprite>(slot, "GoldIcon");
+			data.continueButton = SlotButton(slot, "ContinueButton");
+			data.deleteButtonPatch = Node(slot, "DeletePatch");
+			data.deleteButton = SlotButton(data.deleteButtonPatch, "DeleteButton");
+			slots[i] = slot;
+		}
+		page.AddComponent<DataSelectionPage>().slots = slots;
+		return page;
+	}
+
+	static BookGuiButton SlotButton(GameObject parent, string name)
+	{
+		GameObject go = Button(parent.transform, name, null);
+		BookGuiButton button = go.AddComponent<BookGuiButton>();
+		button.foregroundImage = Add<UISprite>(go, "Foreground");
+		button.foregroundImage.gameObject.AddComponent<TweenAlpha>().enabled = false;
+		return button;
+	}
 }
