@@ -7,25 +7,10 @@ using Xunit;
 
 public class BookMenuTests
 {
-    // Starts the game as the host does: the first scene of the build, then a few frames.
-    static void Boot()
-    {
-        Engine.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
-        Engine.RegisterBuilders(typeof(BuildSettings).Assembly);
-        Application.LoadLevel(BuildSettings.Scenes[0]);
-        Engine.Run(2f);
-    }
-
-    static GameObject Find(string name)
-    {
-        return Object.FindObjectsOfType<Transform>().First(t => t.name == name).gameObject;
-    }
-
     [Fact]
     public void TheBookOpensOnTheMainMenuWithItsButtonsAndStrings()
     {
-        Boot();
+        Play.Boot();
         MainMenuPage menu = Object.FindObjectOfType<MainMenuPage>();
 
         Assert.NotNull(menu);
@@ -41,8 +26,8 @@ public class BookMenuTests
         LWApplication.GetInstance().SystemLanguage = SystemLanguage.Italian;
         try
         {
-            Boot();
-            Assert.Equal("Joe Dever's Lone Wolf", Find("Title").GetComponent<UniTextBox>().text);
+            Play.Boot();
+            Assert.Equal("Joe Dever's Lone Wolf", Play.Find("Title").GetComponent<UniTextBox>().text);
         }
         finally
         {
@@ -53,11 +38,11 @@ public class BookMenuTests
     [Fact]
     public void TheSocialBarOpensAndItsButtonsReachTheirHandlers()
     {
-        Boot();
-        GameObject twitter = Find("TwitterButton");
+        Play.Boot();
+        GameObject twitter = Play.Find("TwitterButton");
         Assert.False(UICamera.Click(twitter));
 
-        UICamera.Click(Find("BarButton"));
+        UICamera.Click(Play.Find("BarButton"));
         Engine.Run(1f);
         Application.OpenedUrls.Clear();
         Assert.True(UICamera.Click(twitter));

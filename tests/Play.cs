@@ -1,0 +1,34 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+// Plays the game as the host does: starts it from the first scene of the build and gives it a player's input.
+public static class Play
+{
+    // Starts the game afresh, with its saves and preferences in a new folder unless one is given.
+    public static void Boot(string dataPath = null)
+    {
+        Engine.Reset();
+        Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
+        LWApplication.ReloadGlobalSettings();
+        Engine.RegisterBuilders(typeof(BuildSettings).Assembly);
+        Application.LoadLevel(BuildSettings.Scenes[0]);
+        Engine.Run(2f);
+    }
+
+    // The first active object of that name.
+    public static GameObject Find(string name)
+    {
+        Transform found = Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
+        return found != null ? found.gameObject : null;
+    }
+
+    // Clicks the active object of that name, then lets the game run.
+    public static void Click(string name, float seconds = 1f)
+    {
+        GameObject target = Find(name);
+        Xunit.Assert.True(target != null, "no active object named " + name);
+        Xunit.Assert.True(UICamera.Click(target), "no camera takes the click on " + name);
+        Engine.Run(seconds);
+    }
+}
