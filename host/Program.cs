@@ -11,6 +11,7 @@ public static class Program
 
     public static int Main()
     {
+        Debug.isDebugBuild = Environment.GetEnvironmentVariable("LONEWOLF_DEVELOPMENT_BUILD") == "1";
         Engine.RegisterBuilders(typeof(BuildSettings).Assembly);
         Application.LoadLevel(BuildSettings.Scenes[0]);
         Engine.Run(0.5f, Frame);
@@ -37,6 +38,14 @@ public static class Program
                     break;
                 case "drag":
                     Act(words, 4, go => UICamera.Drag(go, new Vector2(Number(words[2]), Number(words[3]))));
+                    break;
+                case "hold":
+                    Act(words, 3, go =>
+                    {
+                        if (UICamera.Press(go, true))
+                            Engine.Run(Number(words[2]), Frame);
+                        UICamera.Press(go, false);
+                    });
                     break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));

@@ -108,11 +108,15 @@ public class MainMenuPage : MenuPage
         {
             shopButton.OnClickDelegate = ShopButtonClicked;
         }
+
+        exitButton.OnClickDelegate = ExitButtonClicked;
         
         if(Debug.isDebugBuild && LWApplication.GetInstance().Settings.GetBool("Book/Debug/DebugGuiEnabled", false))
         {
             resetAchievementsButton.SetActive(true);
             UIEventListener.Get(resetAchievementsButton).onClick = OnResetAchievementsButtonClicked;    
+            cheatsButton.SetActive(true);
+            UIEventListener.Get(cheatsButton).onClick = CheatsButtonClicked;
         }
         
         // Add listeners and events to social buttons.

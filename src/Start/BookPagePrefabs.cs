@@ -113,4 +113,39 @@ public static class BookPagePrefabs
 		button.foregroundImage.gameObject.AddComponent<TweenAlpha>().enabled = false;
 		return button;
 	}
+
+	// A vertical list that scrolls, its elements under ItemsRoot.
+	public static ShopItemList ItemList(GameObject parent, string path)
+	{
+		ShopItemList list = Add<ShopItemList>(parent, path);
+		list.gameObject.AddComponent<BoxCollider>();
+		list.itemsRoot = Node(list.gameObject, "ItemsRoot").transform;
+		return list;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Pages/CheatsPage")]
+	static GameObject Cheats()
+	{
+		GameObject page = new GameObject("CheatsPage");
+		page.SetActive(false);
+		GameObject content = Node(page, "ContentRoot");
+		CheatsPage cheats = page.AddComponent<CheatsPage>();
+		GameObject qualityDebugger = Node(content, "QualityDebugger");
+		cheats.enableQD = Button(qualityDebugger.transform, "EnableButton", "Quality debugger on").AddComponent<OptionButton>();
+		cheats.enableQD.groupParent = qualityDebugger;
+		cheats.disableQD = Button(qualityDebugger.transform, "DisableButton", "Quality debugger off").AddComponent<OptionButton>();
+		cheats.disableQD.groupParent = qualityDebugger;
+		cheats.itemListRoot = ItemList(content, "List");
+		GameObject launch = new GameObject("LaunchButton");
+		launch.SetActive(false);
+		launch.AddComponent<BoxCollider>();
+		launch.AddComponent<OptionButton>();
+		Add<UniTextBox>(launch, "Text");
+		cheats.launchCombatButtonPrefab = launch;
+		cheats.elementSeparatorPrefab = Inactive(new GameObject("Separator"));
+		cheats.sessions = new string[0];
+		cheats.lockpickingSessions = new string[0];
+		cheats.shantiCubeSessions = new string[0];
+		return page;
+	}
 }

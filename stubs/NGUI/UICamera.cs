@@ -86,6 +86,21 @@ public class UICamera : MonoBehaviour
         return true;
     }
 
+    /// <summary>Stand-in only: presses the object (down), or releases it with a click (up), as a touch held over frames would. False if no enabled UICamera takes it.</summary>
+    public static bool Press(GameObject target, bool down)
+    {
+        UICamera camera = FindReceiver(target);
+        if (camera == null)
+            return false;
+        currentCamera = camera.GetComponent<Camera>() ?? Camera.main;
+        currentTouchID = LeftMouseButton;
+        activeTouches = down ? 1 : 0;
+        Notify(target, "OnPress", down);
+        if (!down)
+            Notify(target, "OnClick", null);
+        return true;
+    }
+
     /// <summary>The enabled UICamera that would send events to the object: the deepest one whose camera sees its layer and whose mask takes it.</summary>
     static UICamera FindReceiver(GameObject target)
     {

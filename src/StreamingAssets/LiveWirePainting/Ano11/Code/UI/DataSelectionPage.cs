@@ -52,6 +52,11 @@ public class DataSelectionPage : ScrollPage
 
             dataSelectionSlot.deleteButton.OnButtonClicked = OnDeleteClicked;
             dataSelectionSlot.deleteButton.collider.enabled = false;
+
+            if (Debug.isDebugBuild && LWApplication.GetInstance().Settings.GetBool("Book/Debug/DebugGuiEnabled", false))
+            {
+                UIEventListener.Get(slot).onPress = OnDebugSlotPress;
+            }
         }
         debugSlotIndexPressed = -1;
     }
