@@ -24,7 +24,7 @@ public static class BookPagePrefabs
 	}
 
 	// A text box showing a string of the GUI strings.
-	static UniTextBox Text(GameObject parent, string path, string key, string defaultText)
+	public static UniTextBox Text(GameObject parent, string path, string key, string defaultText)
 	{
 		UniTextBox box = Add<UniTextBox>(parent, path);
 		box.text = GUILocalization.Instance.Localize(key, defaultText);
@@ -33,10 +33,16 @@ public static class BookPagePrefabs
 
 	static OptionButton MenuButton(GameObject page, string name, string key, string defaultText)
 	{
-		GameObject button = Button(page.transform, "ContentRoot/" + name, null);
+		return GroupButton(Node(page, "ContentRoot"), name, key, defaultText);
+	}
+
+	// An option button of the group, with its text.
+	public static OptionButton GroupButton(GameObject group, string name, string key, string defaultText)
+	{
+		GameObject button = Button(group.transform, name, null);
 		Text(button, "Text", key, defaultText);
 		OptionButton option = button.AddComponent<OptionButton>();
-		option.groupParent = Node(page, "ContentRoot");
+		option.groupParent = group;
 		return option;
 	}
 
@@ -105,7 +111,7 @@ public static class BookPagePrefabs
 		return page;
 	}
 
-	static BookGuiButton SlotButton(GameObject parent, string name)
+	public static BookGuiButton SlotButton(GameObject parent, string name)
 	{
 		GameObject go = Button(parent.transform, name, null);
 		BookGuiButton button = go.AddComponent<BookGuiButton>();
@@ -117,7 +123,12 @@ public static class BookPagePrefabs
 	// A vertical list that scrolls, its elements under ItemsRoot.
 	public static ShopItemList ItemList(GameObject parent, string path)
 	{
-		ShopItemList list = Add<ShopItemList>(parent, path);
+		return ItemList<ShopItemList>(parent, path);
+	}
+
+	public static T ItemList<T>(GameObject parent, string path) where T : ShopItemList
+	{
+		T list = Add<T>(parent, path);
 		list.gameObject.AddComponent<BoxCollider>();
 		list.itemsRoot = Node(list.gameObject, "ItemsRoot").transform;
 		return list;
