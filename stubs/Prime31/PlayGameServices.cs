@@ -1,5 +1,5 @@
 // Stand-in for Prime31's Google Play game services plug-in (PlayGameServices, GPGManager): never signed in;
-// achievement unlocks are recorded; cloud data is kept in files under Application.persistentDataPath/GooglePlayCloud.
+// achievement unlocks are recorded and the achievements screen lists them; cloud data is kept in files under Application.persistentDataPath/GooglePlayCloud.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,9 +27,10 @@ public static class PlayGameServices
             UnlockedAchievements.Add(achievementId);
     }
 
-    /// <summary>Would show the achievements screen; nothing to show while signed out.</summary>
+    /// <summary>The achievements screen: lists the achievements unlocked so far.</summary>
     public static void showAchievements()
     {
+        Debug.Log("Google Play achievements: " + (UnlockedAchievements.Count > 0 ? string.Join(", ", UnlockedAchievements) : "none unlocked"));
     }
 
     public static void setStateData(string data, int key)
