@@ -118,7 +118,8 @@ public static class Program
 
     static bool IsButton(GameObject go)
     {
-        return go.GetComponent<Collider>() != null && go.GetComponents<MonoBehaviour>().Any(b => b.enabled);
+        Collider collider = go.GetComponent<Collider>();
+        return collider != null && collider.enabled && go.GetComponents<MonoBehaviour>().Any(b => b.enabled);
     }
 
     /// <summary>Prints the active labels, text boxes and buttons, in hierarchy order.</summary>
