@@ -71,6 +71,7 @@ public static class BookPagePrefabs
 		menu.websiteButton = Button(buttons, "WebsiteButton", null);
 		menu.cheatsButton = Inactive(Button(page.transform, "ContentRoot/CheatsButton", null));
 		menu.resetAchievementsButton = Inactive(Button(page.transform, "ContentRoot/ResetAchievementsButton", null));
+		StorePrefabs.Crystals(page);
 		return page;
 	}
 

@@ -712,7 +712,7 @@ namespace UnityEngine
         {
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!(t.Assembly == typeof(Engine).Assembly && t.Namespace == "UnityEngine" && engineFields.Contains(f.Name)))
+                    if (!(t.Assembly == typeof(Engine).Assembly && t.Namespace == "UnityEngine" && typeof(Object).IsAssignableFrom(t) && engineFields.Contains(f.Name)))
                         yield return f;
         }
 
