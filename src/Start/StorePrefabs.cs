@@ -69,7 +69,7 @@ public static class StorePrefabs
 	static GameObject Loading(GameObject parent)
 	{
 		GameObject loading = Animated(Node(parent, "Loading"), "Rotate");
-		Animated(Node(loading, "Icon"), "Intro", "Exit").AddComponent<UISprite>();
+		Animated(Node(loading, "Icon"), "Intro", "Exit");
 		return loading;
 	}
 
