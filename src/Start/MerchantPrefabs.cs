@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using static Builder;
+using static BookPagePrefabs;
 
 /*
  * The merchant page ("Book/Prefabs/Pages/MerchantPage"): the merchant's appearance, the fixed content (the in-game
- * shop's tab buttons, or the premium shop's) and the tab contents that MerchantTabContent switches between.
+ * shop's tab buttons, or the premium shop's) and the tab contents that MerchantTabContent switches between: buy
+ * (with the inn's rest), deposit into the chest, sell and buy back, upgrade and repair. Also the list elements of
+ * the tabs ("Book/Prefabs/PageElements/IngameShopListElement...") and the shop popups ("Book/Prefabs/Popups/...").
  */
 public static class MerchantPrefabs
 {
@@ -20,36 +23,240 @@ public static class MerchantPrefabs
 		merchant.illustrationSprite = Add<UISprite>(content, "Illustration");
 		merchant.merchantsAppearanceData = new List<MerchantPage.MerchantAppearanceData>
 		{
-			new MerchantPage.MerchantAppearanceData { name = "PremiumShop" }
+			new MerchantPage.MerchantAppearanceData { name = "PremiumShop" },
+			new MerchantPage.MerchantAppearanceData { name = "DefaultIngameShop" }
 		};
+		merchant.dragTarget = ItemPrefabs.DragTarget(page, "DragTarget");
+		merchant.horizontalDragLimit = Node(page, "HorizontalDragLimit").transform;
+		merchant.horizontalDragLimit.localPosition = new Vector3(-4f, 0f, 0f);
 
 		MerchantFixedContent fixedContent = Add<MerchantFixedContent>(content, "FixedContent");
 		GameObject ingameShop = Inactive(Node(fixedContent.gameObject, "IngameShop"));
 		MerchantIngameShop shop = ingameShop.AddComponent<MerchantIngameShop>();
-		shop.buyButton = TabButton(ingameShop, "BuyButton");
-		shop.depositButton = TabButton(ingameShop, "DepositButton");
-		shop.sellButton = TabButton(ingameShop, "SellButton");
-		shop.upgradeButton = TabButton(ingameShop, "UpgradeButton");
+		shop.buyButton = GroupButton(ingameShop, "BuyButton", "SHOP_TAB_BUY", "Buy").gameObject;
+		shop.depositButton = GroupButton(ingameShop, "DepositButton", "SHOP_TAB_DEPOSIT", "Chest").gameObject;
+		shop.sellButton = GroupButton(ingameShop, "SellButton", "SHOP_TAB_SELL", "Sell").gameObject;
+		shop.upgradeButton = GroupButton(ingameShop, "UpgradeButton", "SHOP_TAB_UPGRADE", "Forge").gameObject;
 		fixedContent.ingameShopRoot = ingameShop;
 		fixedContent.premiumShopRoot = Inactive(Node(fixedContent.gameObject, "PremiumShop"));
 		Add<UniTextBox>(fixedContent.premiumShopRoot, "Title").text = GUILocalization.Instance.Localize("PREMIUM_SHOP_NAME", "Bookshelf");
 
 		MerchantTabContent tabs = Add<MerchantTabContent>(content, "TabContent");
-		tabs.ingameBuy = Inactive(Node(tabs.gameObject, "IngameBuy"));
-		tabs.ingameDeposit = Inactive(Node(tabs.gameObject, "IngameDeposit"));
+		tabs.ingameBuy = BuyTab(Inactive(Node(tabs.gameObject, "IngameBuy")));
+		tabs.ingameDeposit = DepositTab(Inactive(Node(tabs.gameObject, "IngameDeposit")), merchant);
 		tabs.ingameSell = Inactive(Node(tabs.gameObject, "IngameSell"));
+		tabs.ingameSell.AddComponent<IngameSellTab>().itemsListRoot = TabList(tabs.ingameSell);
 		tabs.ingameUpgrade = Inactive(Node(tabs.gameObject, "IngameUpgrade"));
+		tabs.ingameUpgrade.AddComponent<IngameUpgradeTab>().itemsListRoot = TabList(tabs.ingameUpgrade);
 		tabs.premiumShop = Inactive(StorePrefabs.PremiumShopTab(Node(tabs.gameObject, "PremiumShop")));
 		merchant.fixedContentRoot = fixedContent;
 		merchant.tabContentRoot = tabs;
 		return page;
 	}
 
-	// A button of the in-game shop that shows one tab.
-	static GameObject TabButton(GameObject shop, string name)
+	// The list of a tab, one element under the other.
+	static GameObject TabList(GameObject tab)
 	{
-		GameObject button = Button(shop.transform, name, null);
-		button.AddComponent<OptionButton>().groupParent = shop;
-		return button;
+		ShopItemList list = ItemList(tab, "Items");
+		list.elementSpacing = 1f;
+		return list.gameObject;
+	}
+
+	// The merchant's goods, and the inn: its rest button and price, and the shade that falls while the player sleeps.
+	static GameObject BuyTab(GameObject root)
+	{
+		IngameBuyTab tab = root.AddComponent<IngameBuyTab>();
+		tab.itemsListRoot = TabList(root);
+		tab.restButton = Button(root.transform, "RestButton", GUILocalization.Instance.Localize("TEXT_REST", "Rest"));
+		tab.restPriceLabel = Add<UniTextBox>(tab.restButton, "Price");
+		GameObject shade = Inactive(new GameObject("RestShade"));
+		Clips(shade, 1f, "FadeIn", "FadeOut");
+		shade.AddComponent<ContentAnimation>();
+		tab.restShadePrefab = shade;
+		return root;
+	}
+
+	// The player's bags beside the chest: items are dragged from the bags (on the scroll's layer) to the chest and back.
+	static GameObject DepositTab(GameObject root, MerchantPage page)
+	{
+		IngameDepositTab tab = root.AddComponent<IngameDepositTab>();
+		tab.merchantPage = page;
+		string[] bags = { "Backpack", "Bag1", "Bag2" };
+		for (int i = 0; i < bags.Length; ++i)
+		{
+			ItemContainerSlot bag = ItemPrefabs.Slot<ItemContainerSlot>(root, "InventoryRoot/BagRoot/" + bags[i], page);
+			bag.containerType = (ItemContainerSlot.ContainerType)i;
+			Flat(bag.gameObject, new Vector3(i - 2f, 2f, 0f), 0.9f);
+		}
+		for (int row = 0; row < 4; ++row)
+			for (int col = 0; col < 5; ++col)
+				Flat(ItemPrefabs.BagContent(root, string.Format("InventoryRoot/BagContentRoot/Slot{0}{1}", row, col), page, row, col).gameObject, new Vector3(col - 2f, -row, 0f), 0.9f);
+		Flat(ItemPrefabs.Slot<ShopChestSlot>(root, "ChestRoot/Chest", page).gameObject, new Vector3(6f, 2f, 0f), 1.8f);
+		GameObject list = TabList(root);
+		list.transform.localPosition = new Vector3(4f, 0f, 0f);
+		BoxCollider area = list.GetComponent<BoxCollider>();
+		area.center = new Vector3(2f, -1.5f, 0f);
+		area.size = new Vector3(5f, 4f, 0f);
+		tab.itemsListRoot = list;
+		int layer = LayerMask.NameToLayer("Scroll");
+		foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
+			t.gameObject.layer = layer;
+		return root;
+	}
+
+	// Places the object and makes its collider a flat square of that side, as NGUI's are.
+	static void Flat(GameObject go, Vector3 position, float side)
+	{
+		go.transform.localPosition = position;
+		go.GetComponent<BoxCollider>().size = new Vector3(side, side, 0f);
+	}
+
+	// A list element: its action button (the item's icon), name, first-element decoration and durability.
+	static T Element<T>(string name) where T : ItemListElement
+	{
+		GameObject go = Inactive(new GameObject(name));
+		T element = go.AddComponent<T>();
+		element.actionButton = PopupPrefabs.PageButton(go.transform, "ActionButton", null);
+		element.nameLabel = Add<UniTextBox>(go, "Name");
+		element.firstElementDecoration = Node(go, "FirstElementDecoration");
+		element.durabilityRoot = Node(go, "Durability");
+		element.durabilitySprite = Add<UISprite>(go, "Durability/Sprite");
+		element.durabilityDamagedSpriteName = "durability_damaged";
+		element.durabilityBrokenSpriteName = "durability_broken";
+		return element;
+	}
+
+	[PrefabBuilder("Book/Prefabs/PageElements/IngameShopListElementTrade")]
+	static GameObject TradeElement()
+	{
+		ShopItemListElement element = Element<ShopItemListElement>("IngameShopListElementTrade");
+		element.priceLabel = Add<UniTextBox>(element.gameObject, "Price");
+		element.quantityRoot = Node(element.gameObject, "Quantity");
+		element.quantityLabel = Add<UniTextBox>(element.quantityRoot, "Label");
+		return element.gameObject;
+	}
+
+	[PrefabBuilder("Book/Prefabs/PageElements/IngameShopListElementUpgrade")]
+	static GameObject UpgradeElement()
+	{
+		return Element<ItemListElement>("IngameShopListElementUpgrade").gameObject;
+	}
+
+	[PrefabBuilder("Book/Prefabs/PageElements/IngameShopListElementSeparator")]
+	static GameObject SeparatorElement()
+	{
+		return Inactive(new GameObject("IngameShopListElementSeparator"));
+	}
+
+	// A row of five slots of the chest.
+	[PrefabBuilder("Book/Prefabs/PageElements/IngameShopListElementChest")]
+	static GameObject ChestElement()
+	{
+		GameObject go = Inactive(new GameObject("IngameShopListElementChest"));
+		ShopChestContentSlot[] slots = new ShopChestContentSlot[5];
+		for (int i = 0; i < slots.Length; ++i)
+		{
+			slots[i] = ItemPrefabs.Slot<ShopChestContentSlot>(go, "Slot" + i, null);
+			Flat(slots[i].gameObject, new Vector3(i, 0f, 0f), 0.9f);
+		}
+		go.AddComponent<ShopChestContentMultiSlot>().slots = slots;
+		return go;
+	}
+
+	// The parts of a shop popup: the item's icon and details, its price, the quantity chosen and the action button.
+	static GameObject ShopPopup(PopupController popup, string action, string key, string text)
+	{
+		GameObject contents = popup.objContentsRoot;
+		Add<UISprite>(contents, "ItemIcon");
+		Add<UniTextBox>(contents, "PriceRoot/Price");
+		Node(contents, "ItemDetailsRoot");
+		Node(contents, "FrameWithLogo/BottomBarFull");
+		Add<UniTextBox>(contents, "QuantityRoot/Quantity");
+		Button(contents.transform, "QuantityRoot/IncreaseButton", "+");
+		Button(contents.transform, "QuantityRoot/DecreaseButton", "-");
+		return PopupPrefabs.PageButton(contents.transform, action, GUILocalization.Instance.Localize(key, text)).gameObject;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Popups/BuyItemPopup")]
+	static GameObject BuyItem()
+	{
+		BuyItemPopupController popup = PopupPrefabs.Popup<BuyItemPopupController>("BuyItemPopup", false, true);
+		Add<UILabel>(popup.objNoButton, "Label").text = GUILocalization.Instance.Localize("SHOP_INVENTORY", "Inventory");
+		GameObject contents = popup.objContentsRoot;
+		popup.purchaseButton = ShopPopup(popup, "PurchaseButton", "SHOP_BUY", "Buy");
+		popup.itemIconSprite = Add<UISprite>(contents, "ItemIcon");
+		popup.itemTypeLabel = Add<UniTextBox>(contents, "ItemType");
+		popup.priceRoot = Node(contents, "PriceRoot");
+		popup.itemPriceLabel = Add<UniTextBox>(contents, "PriceRoot/Price");
+		popup.quantitySelectionRoot = Node(contents, "QuantityRoot");
+		popup.quantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Quantity");
+		popup.increaseQuantityButton = Node(contents, "QuantityRoot/IncreaseButton");
+		popup.decreaseQuantityButton = Node(contents, "QuantityRoot/DecreaseButton");
+		popup.ownedQuantityLabel = Add<UniTextBox>(contents, "Owned");
+		return popup.gameObject;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Popups/SellItemPopup")]
+	static GameObject SellItem()
+	{
+		SellItemPopupController popup = PopupPrefabs.Popup<SellItemPopupController>("SellItemPopup", false, false);
+		GameObject contents = popup.objContentsRoot;
+		popup.sellButton = ShopPopup(popup, "SellButton", "SHOP_SELL", "Sell");
+		popup.itemIconSprite = Add<UISprite>(contents, "ItemIcon");
+		popup.itemStackRoot = Node(contents, "ItemIcon/Stack");
+		popup.itemStackLabel = Add<UniTextBox>(contents, "ItemIcon/Stack/Label");
+		popup.priceRoot = Node(contents, "PriceRoot");
+		popup.itemPriceLabel = Add<UniTextBox>(contents, "PriceRoot/Price");
+		popup.quantitySelectionRoot = Node(contents, "QuantityRoot");
+		popup.quantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Quantity");
+		popup.maxQuantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Max");
+		popup.increaseQuantityButton = Node(contents, "QuantityRoot/IncreaseButton");
+		popup.decreaseQuantityButton = Node(contents, "QuantityRoot/DecreaseButton");
+		return popup.gameObject;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Popups/BuyBackItemPopup")]
+	static GameObject BuyBackItem()
+	{
+		BuyBackItemPopupController popup = PopupPrefabs.Popup<BuyBackItemPopupController>("BuyBackItemPopup", false, true);
+		Add<UILabel>(popup.objNoButton, "Label").text = GUILocalization.Instance.Localize("SHOP_INVENTORY", "Inventory");
+		GameObject contents = popup.objContentsRoot;
+		popup.purchaseButton = ShopPopup(popup, "PurchaseButton", "SHOP_BUY_BACK", "Buy back");
+		popup.itemIconSprite = Add<UISprite>(contents, "ItemIcon");
+		popup.itemStackRoot = Node(contents, "ItemIcon/Stack");
+		popup.itemStackLabel = Add<UniTextBox>(contents, "ItemIcon/Stack/Label");
+		popup.priceRoot = Node(contents, "PriceRoot");
+		popup.itemPriceLabel = Add<UniTextBox>(contents, "PriceRoot/Price");
+		popup.quantitySelectionRoot = Node(contents, "QuantityRoot");
+		popup.quantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Quantity");
+		popup.maxQuantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Max");
+		popup.increaseQuantityButton = Node(contents, "QuantityRoot/IncreaseButton");
+		popup.decreaseQuantityButton = Node(contents, "QuantityRoot/DecreaseButton");
+		popup.ownedQuantityLabel = Add<UniTextBox>(contents, "Owned");
+		return popup.gameObject;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Popups/UpgradeRepairItemPopup")]
+	static GameObject UpgradeRepairItem()
+	{
+		UpgradeRepairItemPopupController popup = PopupPrefabs.Popup<UpgradeRepairItemPopupController>("UpgradeRepairItemPopup", false, false);
+		popup.itemIconSprite = Add<UISprite>(popup.objContentsRoot, "ItemIcon");
+		popup.upgradeRepairButton = PopupPrefabs.PageButton(popup.objContentsRoot.transform, "UpgradeRepairButton", null).gameObject;
+		popup.upgradeSpriteName = "upgrade_icon";
+		popup.repairSpriteName = "repair_icon";
+		return popup.gameObject;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Popups/RestPopup")]
+	static GameObject Rest()
+	{
+		RestPopupController popup = PopupPrefabs.Popup<RestPopupController>("RestPopup", false, false);
+		GUILocalization strings = GUILocalization.Instance;
+		popup.objTitleLabel.text = strings.Localize("TEXT_REST", "Rest");
+		popup.objMessageLabel.text = strings.Localize("REST_POPUP_MSG", "Do you want to rest at the inn? Your health, Kai and endurance will be restored.");
+		popup.purchaseButton = PopupPrefabs.PageButton(popup.objContentsRoot.transform, "PurchaseButton", strings.Localize("TEXT_REST", "Rest")).gameObject;
+		popup.priceRoot = Node(popup.objContentsRoot, "PriceRoot");
+		popup.priceLabel = Add<UniTextBox>(popup.priceRoot, "Price");
+		return popup.gameObject;
 	}
 }

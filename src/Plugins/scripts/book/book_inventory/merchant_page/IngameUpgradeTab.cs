@@ -15,6 +15,7 @@ public class IngameUpgradeTab : MonoBehaviour {
 
 	public void InitMerchantData(Merchant m) {
 		currentMerchant = m;
+		shopItemsList = itemsListRoot.GetComponent<ShopItemList>();
 		shopItemsList.Init();
 		FillList();
 	}
@@ -22,10 +23,6 @@ public class IngameUpgradeTab : MonoBehaviour {
 	public void ClearMerchantData() {
 		ClearList();
 		currentMerchant = null;
-	}
-
-	private void Awake() {
-		shopItemsList = itemsListRoot.GetComponent<ShopItemList>();
 	}
 
 	private void OnEnable() {
