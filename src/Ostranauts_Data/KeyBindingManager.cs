@@ -317,7 +317,7 @@ public class KeyBindingManager : MonoBehaviour
 
     private void Configure()
     {
-        bindingGroups = null;
+        bindingGroups = Resources.Load<KeyBindingManagerConf>("Settings/KeyBindingManagerConf").keyBindingGroups.ToDictionary(g => g.name, g => new KeyBindingGroup(g));
     }
 
     private bool GetVirtualKeyStatus(string groupName, string virtualKeyName, KeyStatusType type)

@@ -47,7 +47,7 @@ public static class BookMainScene
 		orientation.allowAutoRotation = true;
 		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
 		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
-		managers.AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
+		new GameObject("AudioManager").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
 		managers.AddComponent<AndroidPlayServicesManager>();
 	}
 
@@ -62,8 +62,21 @@ public static class BookMainScene
 		loading.quickLoadingRoot = Node(root, "Panel/QuickLoading");
 		loading.InnerGearAnimation = Clips(Node(root, "Panel/Gear"), 1f, "Rotate");
 		loading.inputMask = Add<BoxCollider>(root, "Panel/InputMask");
-		Add<LoadingLogo>(root, "Panel/Logo");
+		LoadingLogo logo = Add<LoadingLogo>(root, "Panel/Logo");
+		logo.arrowAnimation = LoadingArrow(root, "Panel/Logo/Arrow1");
+		logo.arrowAnimation2 = LoadingArrow(root, "Panel/Logo/Arrow2");
+		logo.buttonBackground = Add<UISprite>(root, "Panel/Logo/ButtonBackground");
+		Add<UISprite>(root, "Panel/Logo/Button");
+		logo.buttonTween = Add<TweenAlpha>(root, "Panel/Logo/Button");
+		Add<UISprite>(root, "Panel/Logo/Hint/Sprite");
+		logo.hintRoot = Add<LoadingHint>(root, "Panel/Logo/Hint");
 		Render(Node(root, "Panel/Logo/Ring")).gameObject.AddComponent<RingFilled>();
+	}
+
+	static Animation LoadingArrow(GameObject root, string path)
+	{
+		Add<UIPanel>(root, path);
+		return Clips(Node(root, path), 0.5f, "loading_arrow_reset", "loading_arrow_down", "loading_arrow_up");
 	}
 
 	static void ScrollRoot()

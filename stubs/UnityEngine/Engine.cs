@@ -609,7 +609,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Replaces the scene at once: destroys what is not kept on load and runs the scene's builder.</summary>
+        /// <summary>Replaces the scene at once: destroys what is not kept on load and runs the scene's builder; what its Awake destroys is gone before the first frame.</summary>
         public static void LoadScene(string name)
         {
             FlushDestroyed(true);
@@ -622,6 +622,7 @@ namespace UnityEngine
                 Deferred(build);
             else
                 Debug.LogWarning("Scene '" + name + "' has no builder; it is empty");
+            FlushDestroyed(false);
             foreach (GameObject go in kept.Where(g => !g.destroyed && g.activeInHierarchy))
                 SendMessage(go, "OnLevelWasLoaded", 0, SendMessageOptions.DontRequireReceiver);
         }

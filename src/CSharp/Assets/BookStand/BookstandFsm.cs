@@ -1213,6 +1213,12 @@ public class BookstandFsm : LWActorFSMGeneric<BookstandFsm.BookstandState>
 		popup.Show(new SimplePopupDelegate(onYes, onNo, onBack));
 	}
 
+	public void ShowOptionsControlsPopup(Action onBack = null)
+	{
+		OptionsControlsPopupController popup = LoadPopup<OptionsControlsPopupController>(PopupType.OptionsControlsPopup);
+		popup.Show(new SimplePopupDelegate(null, null, onBack));
+	}
+
 	public void ShowChangeFontPopup(bool fromMainMenu, Action onYes = null, Action onNo = null, Action onBack = null)
 	{
 		ChangeFontPopupController popup = LoadPopup<ChangeFontPopupController>(PopupType.ChangeFontPopup);

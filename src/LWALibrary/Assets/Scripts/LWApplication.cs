@@ -25,6 +25,7 @@ public partial class LWApplication
 	}
 
 	public const string SettingsPath = "Settings/Settings";
+	const string UserPrefsPath = "Settings/UserPrefs";
 	const string GlobalSettingsFile = "lwapplication.json";
 	const string LanguageKey = "Options/Language";
 
@@ -166,6 +167,7 @@ public partial class LWApplication
 			stored = new LWApplication();
 
 		userPrefs = stored.userPrefs;
+		userPrefs.SetDefaults((RegistryDefaults)Resources.Load(UserPrefsPath, typeof(RegistryDefaults)), Registry.DefaultsMode.IgnoreDuplicates);
 		localUserPrefs = stored.localUserPrefs;
 		serializationVersion = stored.serializationVersion;
 		CopyGameSettings(stored);

@@ -78,6 +78,7 @@ public class OptionsPage : ScrollPage
     public OptionButton languageButton;
     public OptionButton fontButton;
     public OptionButton difficultyButton;
+    public OptionButton controlsButton;
 
     private List<string> allowedFonts;
 
@@ -174,6 +175,7 @@ public class OptionsPage : ScrollPage
         languageButton.OnClickDelegate = OnChangeLanguageButtonClicked;
         fontButton.OnClickDelegate = OnChangeFontButtonClicked;
         difficultyButton.OnClickDelegate = OnDifficultyButtonClicked;
+        controlsButton.OnClickDelegate = OnControlsButtonClicked;
     }
 
     protected void Update()
@@ -454,6 +456,11 @@ public class OptionsPage : ScrollPage
             OnResetStoryOptions);
     }
     
+    private void OnControlsButtonClicked(GameObject sender)
+    {
+        BookstandFsm.Instance.ShowOptionsControlsPopup(OnResetCommonOptions);
+    }
+
     private void OnInputBypassPressed(GameObject sender, bool pressed)
     {
         if (pressed)
@@ -504,6 +511,7 @@ public class OptionsPage : ScrollPage
     {
         fontButton.ForceSelected(false);
         languageButton.ForceSelected(false);
+        controlsButton.ForceSelected(false);
     }
     
     private void OnResetStoryOptions()

@@ -32,4 +32,5 @@ public enum PopupType
 	CloudPopup,
 	CountdownPopup,
 	StatsInfoPopup,
+	OptionsControlsPopup,
 }
