@@ -616,6 +616,8 @@ namespace UnityEngine
             foreach (GameObject go in scene.Where(g => g.transform.parent == null && !g.keepOnLoad).ToList())
                 DestroyNow(go);
             var kept = scene.ToList();
+            // prefabs are built again for the new scene, with the strings of the language now chosen
+            prefabs.Clear();
             LoadedLevel = name;
             Time.LevelLoaded();
             if (sceneBuilders.TryGetValue(name, out Action build))
