@@ -66,13 +66,14 @@ public static class BookMainScene
 		logo.arrowAnimation = LoadingArrow(root, "Panel/Logo/Arrow1");
 		logo.arrowAnimation2 = LoadingArrow(root, "Panel/Logo/Arrow2");
 		logo.buttonBackground = Add<UISprite>(root, "Panel/Logo/ButtonBackground");
-		Add<UISprite>(root, "Panel/Logo/Button");
 		logo.buttonTween = Add<TweenAlpha>(root, "Panel/Logo/Button");
-		Add<UISprite>(root, "Panel/Logo/Hint/Sprite");
-		logo.hintRoot = Add<LoadingHint>(root, "Panel/Logo/Hint");
+		Add<UISprite>(root, "Panel/Logo/Button");
+		logo.hintRoot = Add<LoadingHint>(root, "Panel/Hint");
+		Add<UISprite>(root, "Panel/Hint/Sprite");
 		Render(Node(root, "Panel/Logo/Ring")).gameObject.AddComponent<RingFilled>();
 	}
 
+	// An arrow of the loading logo: a panel with the arrow's animations.
 	static Animation LoadingArrow(GameObject root, string path)
 	{
 		Add<UIPanel>(root, path);
