@@ -11,6 +11,7 @@ public static class Play
         Engine.Reset();
         Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
         LWApplication.ReloadGlobalSettings();
+        LWApplication.GetInstance().ClearCurrentGame();
         Engine.RegisterBuilders(typeof(BuildSettings).Assembly);
         Application.LoadLevel(BuildSettings.Scenes[0]);
         Engine.Run(2f);
