@@ -21,6 +21,14 @@ public static class OptionsPrefabs
 		return GUILocalization.Instance.Localize(key, defaultText);
 	}
 
+	// A popup with its standard parts, back button only, and its title.
+	static T Titled<T>(string name, string key, string defaultTitle) where T : PopupController
+	{
+		T popup = Popup<T>(name, false, false);
+		popup.objTitleLabel.text = Text(key, defaultTitle);
+		return popup;
+	}
+
 	static UniTextBox FontBox(GameObject parent, string path)
 	{
 		UniTextBox box = Add<UniTextBox>(parent, path);
@@ -74,9 +82,8 @@ public static class OptionsPrefabs
 	[PrefabBuilder("Book/Prefabs/Popups/ChangeFontPopup")]
 	static GameObject ChangeFont()
 	{
-		ChangeFontPopupController popup = Popup<ChangeFontPopupController>("ChangeFontPopup", false, false);
+		ChangeFontPopupController popup = Titled<ChangeFontPopupController>("ChangeFontPopup", "POPUP_FONT_TITLE", "Book font");
 		GameObject contents = popup.objContentsRoot;
-		popup.objTitleLabel.text = Text("POPUP_FONT_TITLE", "Book font");
 		popup.testFontBox = FontBox(contents, "FontName");
 		popup.previousFontButton = Button(contents.transform, "PreviousFontButton", "<");
 		popup.nextFontButton = Button(contents.transform, "NextFontButton", ">");
@@ -89,8 +96,7 @@ public static class OptionsPrefabs
 	[PrefabBuilder("Book/Prefabs/Popups/ChangeLanguagePopup")]
 	static GameObject ChangeLanguage()
 	{
-		ChangeLanguagePopupController popup = Popup<ChangeLanguagePopupController>("ChangeLanguagePopup", false, false);
-		popup.objTitleLabel.text = Text("POPUP_LANGUAGE_TITLE", "Language");
+		ChangeLanguagePopupController popup = Titled<ChangeLanguagePopupController>("ChangeLanguagePopup", "POPUP_LANGUAGE_TITLE", "Language");
 		GameObject buttons = Node(popup.objContentsRoot, "Buttons");
 		popup.buttonsRoot = buttons.AddComponent<BlotAnimationContent>();
 		popup.englishButton = Option(buttons, "EnglishButton", "English");
@@ -105,9 +111,8 @@ public static class OptionsPrefabs
 	[PrefabBuilder("Book/Prefabs/Popups/OptionsControlsPopup")]
 	static GameObject OptionsControls()
 	{
-		OptionsControlsPopupController popup = Popup<OptionsControlsPopupController>("OptionsControlsPopup", false, false);
+		OptionsControlsPopupController popup = Titled<OptionsControlsPopupController>("OptionsControlsPopup", "STEAM_OPTIONS_CONTROLS_TITLE", "Controls");
 		GameObject contents = popup.objContentsRoot;
-		popup.objTitleLabel.text = Text("STEAM_OPTIONS_CONTROLS_TITLE", "Controls");
 		popup.keyElementsRoot = Node(contents, "KeyElements");
 		popup.resetButton = Option(Node(contents, "Reset"), "ResetButton", Text("STEAM_OPTIONS_CONTROLS_RESET", "Default keys"));
 		popup.pressKeyFrame = Frame(contents, "PressKeyFrame", Text("STEAM_OPTIONS_CONTROLS_PRESS_KEY", "Press a key"));
@@ -140,9 +145,8 @@ public static class OptionsPrefabs
 	[PrefabBuilder("Book/Prefabs/Popups/HintsPopup")]
 	static GameObject Hints()
 	{
-		HintsPopupController popup = Popup<HintsPopupController>("HintsPopup", false, false);
+		HintsPopupController popup = Titled<HintsPopupController>("HintsPopup", "POPUP_HINTS_TITLE", "Hints");
 		GameObject contents = popup.objContentsRoot;
-		popup.objTitleLabel.text = Text("POPUP_HINTS_TITLE", "Hints");
 		foreach (string hint in bookHints)
 		{
 			string[] parts = hint.Split(' ');
