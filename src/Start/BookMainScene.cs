@@ -113,13 +113,21 @@ public static class BookMainScene
 		gui.shade.AddComponent<UISprite>();
 		gui.shade.AddComponent<GUIAnimationSpriteFade>();
 		foreach (string button in new[] { "CharacterRoot/Rotation/Button", "MapRoot/Rotation/Button", "JournalRoot/Rotation/Button", "OptionsRoot/Rotation/Button" })
-			Button(gui.topPanel, button, null).AddComponent<BookGuiButtonWarning>();
+			WarningButton(gui.topPanel, button);
 		foreach (string button in new[] { "InventoryRoot/Rotation/Button", "EquipmentRoot/Button" })
-			Button(gui.bottomPanel, button, null).AddComponent<BookGuiButtonWarning>();
+			WarningButton(gui.bottomPanel, button);
 		foreach (string bar in new[] { "BarsRoot/EnduranceBar", "BarsRoot/HealthBar", "BarsRoot/KaiBar" })
 			Add<LWConsumablePowerGui>(gui.topPanel, bar);
 		Add<UISprite>(root, "BusyIconRoot/Icon");
 		Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
 		root.SetActive(true);
+	}
+
+	// A button of the book GUI with its icon and the warning image it may show.
+	static void WarningButton(Transform panel, string path)
+	{
+		BookGuiButtonWarning button = Button(panel, path, null).AddComponent<BookGuiButtonWarning>();
+		button.foregroundImage = Add<UISprite>(button.gameObject, "Foreground");
+		button.warningImage = Inactive(Node(button.gameObject, "Warning"));
 	}
 }

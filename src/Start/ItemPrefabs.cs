@@ -23,6 +23,7 @@ public static class ItemPrefabs
 		GameObject details = Inactive(new GameObject("ItemDetails"));
 		foreach (string text in new[] { "Type", "Description", "DescriptionLower", "DescriptionQuestItem", "MainStat", "Stat0", "Stat1", "Stat2", "Durability" })
 			Add<UniTextBox>(details, text);
+		details.transform.Find("MainStat").GetComponent<UniTextBox>().style = Resources.Load<UniTextStyle>("Common/Fonts/ItemStat");
 		for (int i = 0; i < 3; ++i)
 			Node(details, string.Format("UpgradeRoot/u{0}/diamond", i));
 		return details;

@@ -28,15 +28,15 @@ public static class MerchantPrefabs
 		};
 		merchant.dragTarget = ItemPrefabs.DragTarget(page, "DragTarget");
 		merchant.horizontalDragLimit = Node(page, "HorizontalDragLimit").transform;
-		merchant.horizontalDragLimit.localPosition = new Vector3(-4f, 0f, 0f);
+		merchant.horizontalDragLimit.localPosition = new Vector3(-400f, 0f, 0f);
 
 		MerchantFixedContent fixedContent = Add<MerchantFixedContent>(content, "FixedContent");
 		GameObject ingameShop = Inactive(Node(fixedContent.gameObject, "IngameShop"));
 		MerchantIngameShop shop = ingameShop.AddComponent<MerchantIngameShop>();
-		shop.buyButton = GroupButton(ingameShop, "BuyButton", "SHOP_TAB_BUY", "Buy").gameObject;
-		shop.depositButton = GroupButton(ingameShop, "DepositButton", "SHOP_TAB_DEPOSIT", "Chest").gameObject;
-		shop.sellButton = GroupButton(ingameShop, "SellButton", "SHOP_TAB_SELL", "Sell").gameObject;
-		shop.upgradeButton = GroupButton(ingameShop, "UpgradeButton", "SHOP_TAB_UPGRADE", "Forge").gameObject;
+		shop.buyButton = GroupButton(ingameShop, "BuyTab", "SHOP_TAB_BUY", "Buy").gameObject;
+		shop.depositButton = GroupButton(ingameShop, "DepositTab", "SHOP_TAB_DEPOSIT", "Chest").gameObject;
+		shop.sellButton = GroupButton(ingameShop, "SellTab", "SHOP_TAB_SELL", "Sell").gameObject;
+		shop.upgradeButton = GroupButton(ingameShop, "UpgradeTab", "SHOP_TAB_UPGRADE", "Forge").gameObject;
 		fixedContent.ingameShopRoot = ingameShop;
 		fixedContent.premiumShopRoot = Inactive(Node(fixedContent.gameObject, "PremiumShop"));
 		Add<UniTextBox>(fixedContent.premiumShopRoot, "Title").text = GUILocalization.Instance.Localize("PREMIUM_SHOP_NAME", "Bookshelf");
@@ -58,7 +58,7 @@ public static class MerchantPrefabs
 	static GameObject TabList(GameObject tab)
 	{
 		ShopItemList list = ItemList(tab, "Items");
-		list.elementSpacing = 1f;
+		list.elementSpacing = 100f;
 		return list.gameObject;
 	}
 
@@ -86,17 +86,17 @@ public static class MerchantPrefabs
 		{
 			ItemContainerSlot bag = ItemPrefabs.Slot<ItemContainerSlot>(root, "InventoryRoot/BagRoot/" + bags[i], page);
 			bag.containerType = (ItemContainerSlot.ContainerType)i;
-			Flat(bag.gameObject, new Vector3(i - 2f, 2f, 0f), 0.9f);
+			Flat(bag.gameObject, new Vector3(100f * i - 200f, 200f, 0f), 90f);
 		}
 		for (int row = 0; row < 4; ++row)
 			for (int col = 0; col < 5; ++col)
-				Flat(ItemPrefabs.BagContent(root, string.Format("InventoryRoot/BagContentRoot/Slot{0}{1}", row, col), page, row, col).gameObject, new Vector3(col - 2f, -row, 0f), 0.9f);
-		Flat(ItemPrefabs.Slot<ShopChestSlot>(root, "ChestRoot/Chest", page).gameObject, new Vector3(6f, 2f, 0f), 1.8f);
+				Flat(ItemPrefabs.BagContent(root, string.Format("InventoryRoot/BagContentRoot/Slot{0}{1}", row, col), page, row, col).gameObject, new Vector3(100f * col - 200f, -100f * row, 0f), 90f);
+		Flat(ItemPrefabs.Slot<ShopChestSlot>(root, "ChestRoot/Chest", page).gameObject, new Vector3(600f, 200f, 0f), 180f);
 		GameObject list = TabList(root);
-		list.transform.localPosition = new Vector3(4f, 0f, 0f);
+		list.transform.localPosition = new Vector3(400f, 0f, 0f);
 		BoxCollider area = list.GetComponent<BoxCollider>();
-		area.center = new Vector3(2f, -1.5f, 0f);
-		area.size = new Vector3(5f, 4f, 0f);
+		area.center = new Vector3(200f, -150f, 0f);
+		area.size = new Vector3(500f, 400f, 0f);
 		tab.itemsListRoot = list;
 		int layer = LayerMask.NameToLayer("Scroll");
 		foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
@@ -157,7 +157,7 @@ public static class MerchantPrefabs
 		for (int i = 0; i < slots.Length; ++i)
 		{
 			slots[i] = ItemPrefabs.Slot<ShopChestContentSlot>(go, "Slot" + i, null);
-			Flat(slots[i].gameObject, new Vector3(i, 0f, 0f), 0.9f);
+			Flat(slots[i].gameObject, new Vector3(100f * i, 0f, 0f), 90f);
 		}
 		go.AddComponent<ShopChestContentMultiSlot>().slots = slots;
 		return go;
