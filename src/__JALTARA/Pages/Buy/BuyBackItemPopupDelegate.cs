@@ -56,7 +56,7 @@ public class BuyBackItemPopupDelegate : IPopupControllerDelegate
 				inventoryAction();	
 			}
 		}
-		else if (button == PopupController.StandardButton.None)
+		else if (button == PopupController.StandardButton.Back)
 		{
 			if (backAction != null)
 			{

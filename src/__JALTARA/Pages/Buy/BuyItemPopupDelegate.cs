@@ -52,7 +52,7 @@ public class BuyItemPopupDelegate : IPopupControllerDelegate
 				inventoryAction();
 			}	
 		}
-		else if (button == PopupController.StandardButton.None)
+		else if (button == PopupController.StandardButton.Back)
 		{
 			if (backAction != null)
 			{
