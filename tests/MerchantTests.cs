@@ -1,0 +1,233 @@
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+public class MerchantTests
+{
+    const string Merchant = "Act1Merchant";
+
+    static LWEquipment Equipment
+    {
+        get { return LWApplication.GetInstance().CurrentPlayerState.Equipment; }
+    }
+
+    // Starts a game and opens the merchant as a vendor of the map does.
+    static void OpenMerchant()
+    {
+        Play.Boot();
+        LWApplication.GetInstance().CreateNewGame(-1);
+        LWApplication.GetInstance().CurrentStoryState = (CurrentStoryState)RuntimeHelpers.GetUninitializedObject(typeof(CurrentStoryState));
+        typeof(Book).GetField("storyReadingState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Book.Instance, RuntimeHelpers.GetUninitializedObject(typeof(StoryReadingState)));
+        BookstandFsm.Instance.OnEvent(s => s.OnFocusChange(BookstandFsm.FocusType.Scroll));
+        Scroll.Instance.ShowContent(ScrollPageType.Merchant, new MerchantPage.InputData { merchantName = Merchant }, null);
+        Engine.Run(2f);
+    }
+
+    // The shown list element of the tab for the item of that prototype, of the given kind of shop item.
+    static GameObject Element<T>(string prototype) where T : ShopItem
+    {
+        ShopItemListElement element = Object.FindObjectsOfType<ShopItemListElement>()
+            .Single(e => e.gameObject.activeInHierarchy && e.GetShopItem() is T && e.GetShopItem().Item.Prototype.id == prototype);
+        return element.actionButton.gameObject;
+    }
+
+    static void ClickElement<T>(string prototype) where T : ShopItem
+    {
+        Assert.True(UICamera.Click(Element<T>(prototype)));
+        Engine.Run(1f);
+    }
+
+    static string Message(string popup)
+    {
+        return Play.Find(popup).GetComponent<PopupController>().objMessageLabel.text;
+    }
+
+    static int Count(string prototype)
+    {
+        return Equipment.BrowseInventoryItems(true, false).Where(i => i.Prototype.id == prototype).Sum(i => i.StackCounter);
+    }
+
+    static int ChestCount(string prototype)
+    {
+        return Equipment.MerchantInfiniteChest.Contents.Where(i => i.Prototype.id == prototype).Sum(i => i.StackCounter);
+    }
+
+    [Fact]
+    public void BuyingTakesTheGoldOfTheQuantityChosenAndAddsTheItems()
+    {
+        OpenMerchant();
+        Assert.Equal(20, Equipment.Gold);
+
+        ClickElement<ShopItemBuy>("Items/Potions/Laumspur");
+        Play.Click("IncreaseButton");
+        Assert.Equal("8", Play.Find("PriceRoot").GetComponentInChildren<UniTextBox>().text);
+        Play.Click("PurchaseButton", 2f);
+
+        Assert.Equal(12, Equipment.Gold);
+        Assert.Equal(2, Count("Items/Potions/Laumspur"));
+        Assert.Null(Play.Find("BuyItemPopup(Clone)"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void BuyingFailsWithoutGoldAndWithoutRoomTheGoodsGoToTheChest()
+    {
+        OpenMerchant();
+        ClickElement<ShopItemBuy>("Items/Weapons/Axe");
+        Play.Click("PurchaseButton", 2f);
+        Assert.Equal("You don't have enough money to purchase this item.", Message("BuyItemPopup(Clone)"));
+        Assert.Equal(20, Equipment.Gold);
+        Assert.Equal(0, Count("Items/Weapons/Axe"));
+        Play.Click("BackButton", 2f);
+        Assert.Null(Play.Find("BuyItemPopup(Clone)"));
+
+        LWItemPrototype sword = Equipment.MainWeapon.Prototype;
+        while (Equipment.AddItem(sword.Instantiate()))
+        {
+        }
+        ClickElement<ShopItemBuy>("Items/Crafting/Iron");
+        Play.Click("PurchaseButton", 2f);
+        Assert.Equal("You don't have enough room left in your inventory.", Message("BuyItemPopup(Clone)"));
+        Assert.Equal(18, Equipment.Gold);
+        Assert.Equal(0, Count("Items/Crafting/Iron"));
+        Assert.Equal(1, ChestCount("Items/Crafting/Iron"));
+        Play.Click("BackButton", 2f);
+        Assert.Null(Play.Find("BuyItemPopup(Clone)"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AUniqueItemLeavesTheStockAndSellingAndBuyingItBackRoundTripTheItemAndGold()
+    {
+        OpenMerchant();
+        Equipment.Gold = 100;
+        ClickElement<ShopItemBuy>("Items/Weapons/Axe");
+        Play.Click("PurchaseButton", 2f);
+        Assert.Equal(70, Equipment.Gold);
+        Merchant merchant = LWApplication.GetInstance().CurrentSave.GetMerchant(Merchant);
+        Assert.DoesNotContain(merchant.OnSaleItems(), i => i.Item.Prototype.id == "Items/Weapons/Axe");
+
+        Play.Click("SellTab", 2f);
+        ClickElement<ShopItemSell>("Items/Weapons/Axe");
+        Play.Click("SellButton", 2f);
+        Assert.Equal(85, Equipment.Gold);
+        Assert.Equal(0, Count("Items/Weapons/Axe"));
+        Assert.Single(merchant.OnBuyBackItems());
+
+        ClickElement<ShopItemBuyBack>("Items/Weapons/Axe");
+        Play.Click("PurchaseButton", 2f);
+        Assert.Equal(70, Equipment.Gold);
+        Assert.Equal(1, Count("Items/Weapons/Axe"));
+        Assert.Empty(merchant.OnBuyBackItems());
+        Element<ShopItemSell>("Items/Weapons/Axe");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ADepositMovesAnItemFromTheBagToTheChest()
+    {
+        OpenMerchant();
+        ClickElement<ShopItemBuy>("Items/Potions/Laumspur");
+        Play.Click("PurchaseButton", 2f);
+
+        Play.Click("DepositTab", 2f);
+        GameObject slot = Play.Find("Slot00");
+        Assert.Equal("Items/Potions/Laumspur", slot.GetComponent<BagContentSlot>().GetContent().Prototype.id);
+        Assert.True(UICamera.Drag(slot, new Vector2(400f, 100f)));
+        Engine.Run(1f);
+
+        Assert.Equal(0, Count("Items/Potions/Laumspur"));
+        Assert.Equal(1, ChestCount("Items/Potions/Laumspur"));
+        Assert.Null(slot.GetComponent<BagContentSlot>().GetContent());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ARepairRestoresTheDurabilityForItsPriceAndFailsWithoutGold()
+    {
+        OpenMerchant();
+        LWWeapon sword = Equipment.MainWeapon;
+        sword.Durability = 40f;
+        Play.Click("UpgradeTab", 2f);
+        Assert.True(UICamera.Click(Play.Find(sword.Name).transform.Find("ActionButton").gameObject));
+        Engine.Run(1f);
+        Assert.Equal("Durability: 40/100.\nDo you really want to repair this item for 15 Gold Crowns?", Message("UpgradeRepairItemPopup(Clone)"));
+        Play.Click("UpgradeRepairButton", 2f);
+        Assert.Equal(5, Equipment.Gold);
+        Assert.Equal(100f, sword.Durability);
+
+        sword.Durability = 0f;
+        Play.Click("BuyTab", 2f);
+        Play.Click("UpgradeTab", 2f);
+        Assert.True(UICamera.Click(Play.Find(sword.Name).transform.Find("ActionButton").gameObject));
+        Engine.Run(1f);
+        Play.Click("UpgradeRepairButton", 2f);
+        Assert.Equal("You don't have enough Gold Crowns to repair this item.", Message("UpgradeRepairItemPopup(Clone)"));
+        Assert.Equal(5, Equipment.Gold);
+        Assert.Equal(0f, sword.Durability);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AnUpgradeTakesGoldAndCraftingItemsAndFailsWithoutThem()
+    {
+        OpenMerchant();
+        LWWeapon sword = Equipment.MainWeapon;
+        Equipment.Gold = 40;
+        Play.Click("UpgradeTab", 2f);
+        Assert.True(UICamera.Click(Play.Find(sword.Name).transform.Find("ActionButton").gameObject));
+        Engine.Run(1f);
+        Play.Click("UpgradeRepairButton", 2f);
+        Assert.Equal("You don't have enough crafting materials or Gold Crowns to upgrade this item.", Message("UpgradeRepairItemPopup(Clone)"));
+        Assert.Equal(0, sword.Level);
+        Play.Click("BackButton", 2f);
+
+        LWItem iron = Resources.Load<LWItemPrototype>("Items/Crafting/Iron").Instantiate();
+        iron.StackCounter = 3;
+        Equipment.AddItem(iron);
+        Assert.True(UICamera.Click(Play.Find(sword.Name).transform.Find("ActionButton").gameObject));
+        Engine.Run(1f);
+        Play.Click("UpgradeRepairButton", 3f);
+        Assert.Equal(1, sword.Level);
+        Assert.Equal(10, Equipment.Gold);
+        Assert.Equal(1, Count("Items/Crafting/Iron"));
+        Assert.Equal(12f, sword.DamageMod);
+        Assert.Null(Play.Find(sword.Name));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void RestingRefillsTheStatsForItsPriceAndIsRefusedWhenRestedOrWithoutGold()
+    {
+        OpenMerchant();
+        PlayerState player = LWApplication.GetInstance().CurrentPlayerState;
+        player.Health.Refresh(true);
+        player.Endurance.Refresh(true);
+        player.KaiPower.Refresh(true);
+        Play.Click("RestButton");
+        Assert.Equal("You feel totally rested already.", Message("InfoPopup(Clone)"));
+        Play.Click("BackButton");
+
+        player.Health.Value = player.Health.MaxValue / 2f;
+        player.Endurance.Value = 0f;
+        Play.Click("RestButton");
+        Play.Click("PurchaseButton", 4f);
+        Assert.Equal(10, Equipment.Gold);
+        Assert.Equal(1f, player.Health.Amount);
+        Assert.Equal(1f, player.Endurance.Amount);
+        Assert.Equal("You open your eyes, feeling reinvigorated and ready to get back to your quest. Time is of the essence and you can't waste any!", Message("RestPopup(Clone)"));
+        Play.Click("BackButton", 2f);
+        Assert.Null(Play.Find("RestShade(Clone)"));
+
+        player.Health.Value = 1f;
+        Equipment.Gold = 5;
+        Play.Click("RestButton");
+        Play.Click("PurchaseButton", 2f);
+        Assert.Equal("You don't have enough money to sleep here...", Message("RestPopup(Clone)"));
+        Assert.Equal(5, Equipment.Gold);
+        Assert.Equal(1f, player.Health.Value);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
