@@ -39,6 +39,13 @@ public class MerchantTests
         Engine.Run(1f);
     }
 
+    // Clicks the item's element in the forge tab, which opens its repair or upgrade popup.
+    static void ClickForgeElement(LWItem item)
+    {
+        Assert.True(UICamera.Click(Play.Find(item.Name).transform.Find("ActionButton").gameObject));
+        Engine.Run(1f);
+    }
+
     static string Message(string popup)
     {
         return Play.Find(popup).GetComponent<PopupController>().objMessageLabel.text;
@@ -151,8 +158,7 @@ public class MerchantTests
         LWWeapon sword = Equipment.MainWeapon;
         sword.Durability = 40f;
         Play.Click("UpgradeTab", 2f);
-        Assert.True(UICamera.Click(Play.Find(sword.Name).transform.Find("ActionButton").gameObject));
-        Engine.Run(1f);
+        ClickForgeElement(sword);
         Assert.Equal("Durability: 40/100.\nDo you really want to repair this item for 15 Gold Crowns?", Message("UpgradeRepairItemPopup(Clone)"));
         Play.Click("UpgradeRepairButton", 2f);
         Assert.Equal(5, Equipment.Gold);
@@ -161,8 +167,7 @@ public class MerchantTests
         sword.Durability = 0f;
         Play.Click("BuyTab", 2f);
         Play.Click("UpgradeTab", 2f);
-        Assert.True(UICamera.Click(Play.Find(sword.Name).transform.Find("ActionButton").gameObject));
-        Engine.Run(1f);
+        ClickForgeElement(sword);
         Play.Click("UpgradeRepairButton", 2f);
         Assert.Equal("You don't have enough Gold Crowns to repair this item.", Message("UpgradeRepairItemPopup(Clone)"));
         Assert.Equal(5, Equipment.Gold);
@@ -177,8 +182,7 @@ public class MerchantTests
         LWWeapon sword = Equipment.MainWeapon;
         Equipment.Gold = 40;
         Play.Click("UpgradeTab", 2f);
-        Assert.True(UICamera.Click(Play.Find(sword.Name).transform.Find("ActionButton").gameObject));
-        Engine.Run(1f);
+        ClickForgeElement(sword);
         Play.Click("UpgradeRepairButton", 2f);
         Assert.Equal("You don't have enough crafting materials or Gold Crowns to upgrade this item.", Message("UpgradeRepairItemPopup(Clone)"));
         Assert.Equal(0, sword.Level);
@@ -187,8 +191,7 @@ public class MerchantTests
         LWItem iron = Resources.Load<LWItemPrototype>("Items/Crafting/Iron").Instantiate();
         iron.StackCounter = 3;
         Equipment.AddItem(iron);
-        Assert.True(UICamera.Click(Play.Find(sword.Name).transform.Find("ActionButton").gameObject));
-        Engine.Run(1f);
+        ClickForgeElement(sword);
         Play.Click("UpgradeRepairButton", 3f);
         Assert.Equal(1, sword.Level);
         Assert.Equal(10, Equipment.Gold);

@@ -164,35 +164,44 @@ public static class MerchantPrefabs
 	}
 
 	// The parts of a shop popup: the item's icon and details, its price, the quantity chosen and the action button.
-	static GameObject ShopPopup(PopupController popup, string action, string key, string text)
+	static GameObject ShopPopup(dynamic popup, string action, string key, string text)
 	{
 		GameObject contents = popup.objContentsRoot;
-		Add<UISprite>(contents, "ItemIcon");
-		Add<UniTextBox>(contents, "PriceRoot/Price");
+		popup.itemIconSprite = Add<UISprite>(contents, "ItemIcon");
+		popup.priceRoot = Node(contents, "PriceRoot");
+		popup.itemPriceLabel = Add<UniTextBox>(contents, "PriceRoot/Price");
 		Node(contents, "ItemDetailsRoot");
 		Node(contents, "FrameWithLogo/BottomBarFull");
-		Add<UniTextBox>(contents, "QuantityRoot/Quantity");
-		Button(contents.transform, "QuantityRoot/IncreaseButton", "+");
-		Button(contents.transform, "QuantityRoot/DecreaseButton", "-");
+		popup.quantitySelectionRoot = Node(contents, "QuantityRoot");
+		popup.quantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Quantity");
+		popup.increaseQuantityButton = Button(contents.transform, "QuantityRoot/IncreaseButton", "+");
+		popup.decreaseQuantityButton = Button(contents.transform, "QuantityRoot/DecreaseButton", "-");
 		return PopupPrefabs.PageButton(contents.transform, action, GUILocalization.Instance.Localize(key, text)).gameObject;
+	}
+
+	// The stack of an item of the player's: its size on the icon and the most that may be chosen.
+	static void Stack(dynamic popup)
+	{
+		GameObject contents = popup.objContentsRoot;
+		popup.itemStackRoot = Node(contents, "ItemIcon/Stack");
+		popup.itemStackLabel = Add<UniTextBox>(contents, "ItemIcon/Stack/Label");
+		popup.maxQuantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Max");
+	}
+
+	// The button that opens the inventory, and the count of the item held there.
+	static UniTextBox Owned(PopupController popup)
+	{
+		Add<UILabel>(popup.objNoButton, "Label").text = GUILocalization.Instance.Localize("SHOP_INVENTORY", "Inventory");
+		return Add<UniTextBox>(popup.objContentsRoot, "Owned");
 	}
 
 	[PrefabBuilder("Book/Prefabs/Popups/BuyItemPopup")]
 	static GameObject BuyItem()
 	{
 		BuyItemPopupController popup = PopupPrefabs.Popup<BuyItemPopupController>("BuyItemPopup", false, true);
-		Add<UILabel>(popup.objNoButton, "Label").text = GUILocalization.Instance.Localize("SHOP_INVENTORY", "Inventory");
-		GameObject contents = popup.objContentsRoot;
 		popup.purchaseButton = ShopPopup(popup, "PurchaseButton", "SHOP_BUY", "Buy");
-		popup.itemIconSprite = Add<UISprite>(contents, "ItemIcon");
-		popup.itemTypeLabel = Add<UniTextBox>(contents, "ItemType");
-		popup.priceRoot = Node(contents, "PriceRoot");
-		popup.itemPriceLabel = Add<UniTextBox>(contents, "PriceRoot/Price");
-		popup.quantitySelectionRoot = Node(contents, "QuantityRoot");
-		popup.quantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Quantity");
-		popup.increaseQuantityButton = Node(contents, "QuantityRoot/IncreaseButton");
-		popup.decreaseQuantityButton = Node(contents, "QuantityRoot/DecreaseButton");
-		popup.ownedQuantityLabel = Add<UniTextBox>(contents, "Owned");
+		popup.itemTypeLabel = Add<UniTextBox>(popup.objContentsRoot, "ItemType");
+		popup.ownedQuantityLabel = Owned(popup);
 		return popup.gameObject;
 	}
 
@@ -200,18 +209,8 @@ public static class MerchantPrefabs
 	static GameObject SellItem()
 	{
 		SellItemPopupController popup = PopupPrefabs.Popup<SellItemPopupController>("SellItemPopup", false, false);
-		GameObject contents = popup.objContentsRoot;
 		popup.sellButton = ShopPopup(popup, "SellButton", "SHOP_SELL", "Sell");
-		popup.itemIconSprite = Add<UISprite>(contents, "ItemIcon");
-		popup.itemStackRoot = Node(contents, "ItemIcon/Stack");
-		popup.itemStackLabel = Add<UniTextBox>(contents, "ItemIcon/Stack/Label");
-		popup.priceRoot = Node(contents, "PriceRoot");
-		popup.itemPriceLabel = Add<UniTextBox>(contents, "PriceRoot/Price");
-		popup.quantitySelectionRoot = Node(contents, "QuantityRoot");
-		popup.quantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Quantity");
-		popup.maxQuantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Max");
-		popup.increaseQuantityButton = Node(contents, "QuantityRoot/IncreaseButton");
-		popup.decreaseQuantityButton = Node(contents, "QuantityRoot/DecreaseButton");
+		Stack(popup);
 		return popup.gameObject;
 	}
 
@@ -219,20 +218,9 @@ public static class MerchantPrefabs
 	static GameObject BuyBackItem()
 	{
 		BuyBackItemPopupController popup = PopupPrefabs.Popup<BuyBackItemPopupController>("BuyBackItemPopup", false, true);
-		Add<UILabel>(popup.objNoButton, "Label").text = GUILocalization.Instance.Localize("SHOP_INVENTORY", "Inventory");
-		GameObject contents = popup.objContentsRoot;
 		popup.purchaseButton = ShopPopup(popup, "PurchaseButton", "SHOP_BUY_BACK", "Buy back");
-		popup.itemIconSprite = Add<UISprite>(contents, "ItemIcon");
-		popup.itemStackRoot = Node(contents, "ItemIcon/Stack");
-		popup.itemStackLabel = Add<UniTextBox>(contents, "ItemIcon/Stack/Label");
-		popup.priceRoot = Node(contents, "PriceRoot");
-		popup.itemPriceLabel = Add<UniTextBox>(contents, "PriceRoot/Price");
-		popup.quantitySelectionRoot = Node(contents, "QuantityRoot");
-		popup.quantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Quantity");
-		popup.maxQuantityLabel = Add<UniTextBox>(contents, "QuantityRoot/Max");
-		popup.increaseQuantityButton = Node(contents, "QuantityRoot/IncreaseButton");
-		popup.decreaseQuantityButton = Node(contents, "QuantityRoot/DecreaseButton");
-		popup.ownedQuantityLabel = Add<UniTextBox>(contents, "Owned");
+		Stack(popup);
+		popup.ownedQuantityLabel = Owned(popup);
 		return popup.gameObject;
 	}
 
