@@ -198,6 +198,19 @@ public class MerchantTests
         Assert.Equal(1, Count("Items/Crafting/Iron"));
         Assert.Equal(12f, sword.DamageMod);
         Assert.Null(Play.Find(sword.Name));
+
+        iron = Resources.Load<LWItemPrototype>("Items/Crafting/Iron").Instantiate();
+        iron.StackCounter = 2;
+        Equipment.AddItem(iron, true);
+        Equipment.Gold = 40;
+        ClickForgeElement(Equipment.Outfit);
+        Play.Click("UpgradeRepairButton", 3f);
+        Assert.Equal("Items/Outfits/KaiCloakLined", Equipment.Outfit.Prototype.id);
+        Assert.Equal(0, Equipment.Gold);
+        Assert.Equal(1, Count("Items/Crafting/Iron"));
+        string achievements = LWApplication.GetInstance().UserPrefs.GetString("Achievements/Unlocked", string.Empty);
+        Assert.Contains("com.melvifen.lonewolf.achievement.013", achievements);
+        Assert.Contains("com.melvifen.lonewolf.achievement.015", achievements);
         Assert.Empty(Engine.Exceptions);
     }
 
