@@ -1,8 +1,10 @@
-// Stand-in for Prime31's Google Play game services plug-in (PlayGameServices, GPGManager): never signed in;
-// achievement unlocks are recorded and the achievements screen lists them; cloud data is kept in files under Application.persistentDataPath/GooglePlayCloud.
+// Stand-in for Prime31's Google Play game services plug-in (PlayGameServices, GPGManager): signing in signs in the local
+// player of the device's Google Play account (stubs/GooglePlayServices); achievement unlocks are recorded and the
+// achievements screen lists them; cloud data is kept in files under Application.persistentDataPath/GooglePlayCloud.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using GooglePlayServices;
 using UnityEngine;
 
 public static class PlayGameServices
@@ -12,13 +14,14 @@ public static class PlayGameServices
 
     public static bool isSignedIn()
     {
-        return false;
+        return GooglePlayAccount.Player != null;
     }
 
-    /// <summary>Sign-in fails: authenticationFailedEvent follows.</summary>
+    /// <summary>Signs in the local player: authenticationSucceededEvent with the player's id follows.</summary>
     public static void authenticate()
     {
-        Prime31Callbacks.Later(() => GPGManager.AuthenticationFailed("Not connected: no Google Play game services"));
+        string player = GooglePlayAccount.SignIn();
+        Prime31Callbacks.Later(() => GPGManager.AuthenticationSucceeded(player));
     }
 
     public static void unlockAchievement(string achievementId, bool showsCompletionNotification = true)
@@ -60,9 +63,7 @@ public static class PlayGameServices
 
     static string CloudFile(int key)
     {
-        string folder = Path.Combine(Application.persistentDataPath, "GooglePlayCloud");
-        Directory.CreateDirectory(folder);
-        return Path.Combine(folder, "state" + key + ".txt");
+        return Path.Combine(GooglePlayAccount.CloudFolder, "state" + key + ".txt");
     }
 }
 
@@ -73,9 +74,9 @@ public static class GPGManager
     public static event Action<int, string> loadCloudDataForKeySucceededEvent;
     public static event Action<string> loadCloudDataForKeyFailedEvent;
 
-    internal static void AuthenticationFailed(string error)
+    internal static void AuthenticationSucceeded(string player)
     {
-        authenticationFailedEvent?.Invoke(error);
+        authenticationSucceededEvent?.Invoke(player);
     }
 
     internal static void LoadCloudDataForKeySucceeded(int key, string data)

@@ -167,8 +167,10 @@ namespace UnityEngine
     {
         static string dataPath;
 
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
+        /// <summary>The game was built for Android: the stand-in runs it as an Android player.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+        /// <summary>On a local network: the online stand-ins keep their data locally. A test may set it not reachable.</summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static bool isPlaying { get; } = true;
         public static bool isEditor { get; } = false;
