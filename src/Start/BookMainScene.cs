@@ -47,8 +47,9 @@ public static class BookMainScene
 		orientation.allowAutoRotation = true;
 		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
 		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
-		managers.AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
-		managers.AddComponent<AndroidPlayServicesManager>();
+		// The scene's sounds, and the Google Play manager that keeps itself: apart from the managers kept once.
+		new GameObject("AudioManager").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
+		new GameObject("AndroidPlayServicesManager").AddComponent<AndroidPlayServicesManager>();
 	}
 
 	static void LoadingScreenRoot()

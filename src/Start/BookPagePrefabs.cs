@@ -78,6 +78,7 @@ public static class BookPagePrefabs
 		menu.cheatsButton = Inactive(Button(page.transform, "ContentRoot/CheatsButton", null));
 		menu.resetAchievementsButton = Inactive(Button(page.transform, "ContentRoot/ResetAchievementsButton", null));
 		StorePrefabs.Crystals(page);
+		CloudPrefabs.Buttons(page);
 		return page;
 	}
 

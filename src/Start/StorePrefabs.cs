@@ -9,7 +9,7 @@ using static Builder;
 public static class StorePrefabs
 {
 	// A content that shows and hides itself with the given content animations.
-	static GameObject Animated(GameObject go, params string[] names)
+	public static GameObject Animated(GameObject go, params string[] names)
 	{
 		Clips(go, 0.25f, names);
 		go.AddComponent<ContentAnimation>();

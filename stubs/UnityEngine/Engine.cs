@@ -104,8 +104,8 @@ namespace UnityEngine
                     Call(behaviour, "LateUpdate", null, out _);
             ResumeRoutines(true);
             Input.EndFrame();
-            FlushDestroyed(false);
             RunLevelLoad();
+            FlushDestroyed(false);
         }
 
         /// <summary>Runs frames of the given length until the time has passed.</summary>
