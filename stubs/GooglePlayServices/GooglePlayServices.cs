@@ -49,47 +49,25 @@ namespace GooglePlayServices
     [JavaClass("com.google.android.gms.common.api.Api")]
     internal sealed class Api
     {
-        readonly string name;
-
-        public Api(string name)
-        {
-            this.name = name;
-        }
-
-        public override string ToString()
-        {
-            return name;
-        }
     }
 
     [JavaClass("com.google.android.gms.common.api.Scope")]
     internal sealed class Scope
     {
-        readonly string uri;
-
-        public Scope(string uri)
-        {
-            this.uri = uri;
-        }
-
-        public override string ToString()
-        {
-            return uri;
-        }
     }
 
     [JavaClass("com.google.android.gms.plus.Plus")]
     internal static class Plus
     {
-        public static readonly Api API = new Api("Plus.API");
-        public static readonly Scope SCOPE_PLUS_LOGIN = new Scope("https://www.googleapis.com/auth/plus.login");
+        public static readonly Api API = new Api();
+        public static readonly Scope SCOPE_PLUS_LOGIN = new Scope();
     }
 
     [JavaClass("com.google.android.gms.drive.Drive")]
     internal static class Drive
     {
-        public static readonly Api API = new Api("Drive.API");
-        public static readonly Scope SCOPE_APPFOLDER = new Scope("https://www.googleapis.com/auth/drive.appdata");
+        public static readonly Api API = new Api();
+        public static readonly Scope SCOPE_APPFOLDER = new Scope();
     }
 
     [JavaClass("com.google.android.gms.common.ConnectionResult")]
@@ -199,8 +177,8 @@ namespace GooglePlayServices
     [JavaClass("com.google.android.gms.games.Games")]
     internal static class Games
     {
-        public static readonly Api API = new Api("Games.API");
-        public static readonly Scope SCOPE_GAMES = new Scope("https://www.googleapis.com/auth/games");
+        public static readonly Api API = new Api();
+        public static readonly Scope SCOPE_GAMES = new Scope();
         public static readonly Snapshots Snapshots = new Snapshots();
 
         public static PendingResult signOut(GoogleApiClient client)
