@@ -3,8 +3,8 @@ using UnityEngine;
 using static Builder;
 
 /*
- * The cloud backup: the main menu's send and get buttons, the cloud popup ("Book/Prefabs/Popups/CloudPopup")
- * with its loading, notice and confirmation pages, and the scene that reloads the book after a restore ("BookToBook").
+ * The cloud backup: the main menu's send and get buttons and the cloud popup ("Book/Prefabs/Popups/CloudPopup")
+ * with its loading, notice and confirmation pages.
  */
 public static class CloudPrefabs
 {
@@ -52,11 +52,5 @@ public static class CloudPrefabs
 	static GameObject PageButton(GameObject page, string name, string key, string defaultText)
 	{
 		return Button(page.transform, name, GUILocalization.Instance.Localize(key, defaultText));
-	}
-
-	[SceneBuilder("BookToBook")]
-	static void BookToBook()
-	{
-		new GameObject("BookToBookLoader").AddComponent<BookToBookLoader>();
 	}
 }

@@ -104,8 +104,8 @@ namespace UnityEngine
                     Call(behaviour, "LateUpdate", null, out _);
             ResumeRoutines(true);
             Input.EndFrame();
-            RunLevelLoad();
             FlushDestroyed(false);
+            RunLevelLoad();
         }
 
         /// <summary>Runs frames of the given length until the time has passed.</summary>
@@ -609,19 +609,22 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Replaces the scene at once: destroys what is not kept on load and runs the scene's builder.</summary>
+        /// <summary>Replaces the scene at once: destroys what is not kept on load and runs the scene's builder; what its Awake destroys is gone before the first frame.</summary>
         public static void LoadScene(string name)
         {
             FlushDestroyed(true);
             foreach (GameObject go in scene.Where(g => g.transform.parent == null && !g.keepOnLoad).ToList())
                 DestroyNow(go);
             var kept = scene.ToList();
+            // prefabs are built again for the new scene, with the strings of the language now chosen
+            prefabs.Clear();
             LoadedLevel = name;
             Time.LevelLoaded();
             if (sceneBuilders.TryGetValue(name, out Action build))
                 Deferred(build);
             else
                 Debug.LogWarning("Scene '" + name + "' has no builder; it is empty");
+            FlushDestroyed(false);
             foreach (GameObject go in kept.Where(g => !g.destroyed && g.activeInHierarchy))
                 SendMessage(go, "OnLevelWasLoaded", 0, SendMessageOptions.DontRequireReceiver);
         }
