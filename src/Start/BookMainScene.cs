@@ -29,7 +29,7 @@ public static class BookMainScene
 		Node(book, "PagesRoot/Page2FrontRoot");
 		Node(book, "PagesRoot/BarsRoot");
 		Book bookComponent = book.AddComponent<Book>();
-		bookComponent.flips = new Flip[0];
+		bookComponent.flips = BookFlips.Build(book);
 		book.AddComponent<BookCameraController>();
 
 		new GameObject("EmptyLeftPageRoot");

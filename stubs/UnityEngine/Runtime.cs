@@ -68,7 +68,8 @@ namespace UnityEngine
         static readonly List<Touch> touchList = new List<Touch>();
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector3 acceleration { get; set; }
+        /// <summary>Gravity in the device's frame; by default the device is held as deviceOrientation says, in landscape left.</summary>
+        public static Vector3 acceleration { get; set; } = new Vector3(-1f, 0f, 0f);
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
         public static bool multiTouchEnabled { get; set; } = true;
 

@@ -70,55 +70,19 @@ public class PlayerState : IDeserializationCallback
 		prototypePath = path;
 		prototype = Resources.Load(path, typeof(PlayerStatePrototype)) as PlayerStatePrototype;
 
-		List<StorySchema.Icon> choices = characterCreationChoices ?? prototype.defaultChoices;
+		DebugCharacterCreationChoices debug = prototype.debugChoices;
+		List<StorySchema.Icon> choices = characterCreationChoices ?? new List<StorySchema.Icon> { debug.mainStat, debug.mainWeapon,
+			debug.kaiAbility1, debug.kaiAbility2, debug.kaiAbility3, debug.kaiAbility4 };
+		CharacterCreationDescriptor descriptor = prototype.characterCreation;
 
-		strength = prototype.strength;
-		dexterity = prototype.dexterity;
-		intelligence = prototype.intelligence;
+		CharacterCreationDescriptor.StatProfile profile = descriptor.GetStatProfile(choices);
+		strength = profile.strength;
+		dexterity = profile.dexterity;
+		intelligence = profile.intelligence;
 
-		LWWeaponPrototype mainWeapon = prototype.sword;
-		kaiDisciplines = new List<StorySchema.Icon>();
-		foreach (StorySchema.Icon choice in choices)
-		{
-			switch (choice)
-			{
-			case StorySchema.Icon.ActReckless:
-				strength += prototype.mainStatBonus;
-				break;
-			case StorySchema.Icon.ActSkillful:
-				dexterity += prototype.mainStatBonus;
-				break;
-			case StorySchema.Icon.ActCalculating:
-				intelligence += prototype.mainStatBonus;
-				break;
-			case StorySchema.Icon.Sword:
-			case StorySchema.Icon.SwordChoice:
-				mainWeapon = prototype.sword;
-				break;
-			case StorySchema.Icon.Axe:
-			case StorySchema.Icon.AxeChoice:
-				mainWeapon = prototype.axe;
-				break;
-			case StorySchema.Icon.Mace:
-			case StorySchema.Icon.MaceChoice:
-				mainWeapon = prototype.mace;
-				break;
-			default:
-				kaiDisciplines.Add(choice);
-				break;
-			}
-		}
-
-		List<LWItemTechnique> kai = new List<LWItemTechnique>();
-		foreach (StorySchema.Icon discipline in kaiDisciplines)
-		{
-			foreach (PlayerStatePrototype.KaiTechniqueDesc desc in prototype.kaiTechniques)
-			{
-				if (desc.icon == discipline)
-					kai.Add(desc.technique.Instantiate());
-			}
-		}
-		kaiTechniques = kai.ToArray();
+		LWWeaponPrototype mainWeapon = descriptor.GetMainWeapon(choices);
+		kaiDisciplines = choices.FindAll(choice => descriptor.GetKaiTechnique(choice) != null);
+		kaiTechniques = descriptor.GetKaiTechniques(choices).ConvertAll(technique => technique.Instantiate()).ToArray();
 
 		equipment = new LWEquipment(prototype.equipment, mainWeapon);
 		weaponClasses = new Dictionary<string, LWWeaponClass>();

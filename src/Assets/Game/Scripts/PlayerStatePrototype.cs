@@ -9,13 +9,6 @@ using UnityEngine;
 public class PlayerStatePrototype : ScriptableObject
 {
 	[Serializable]
-	public class KaiTechniqueDesc
-	{
-		public StorySchema.Icon icon;
-		public LWItemTechniquePrototype technique;
-	}
-
-	[Serializable]
 	public class BeltCooldownDesc
 	{
 		public ItemTag tag;
@@ -23,10 +16,6 @@ public class PlayerStatePrototype : ScriptableObject
 	}
 
 	// stats
-	public float strength;
-	public float dexterity;
-	public float intelligence;
-	public float mainStatBonus;
 	public float cooldownTime;
 	public float dodgeProbability;
 	public float woundedThreshold;
@@ -40,16 +29,11 @@ public class PlayerStatePrototype : ScriptableObject
 	public float enduranceBoostFactor;
 	public float survivalRefillMultiplier;
 
-	// equipment, by character creation choice for the main weapon
+	// equipment; the character creation choices give the stats, the main weapon and the Kai techniques
 	public LWEquipmentDesc equipment;
-	public LWWeaponPrototype sword;
-	public LWWeaponPrototype axe;
-	public LWWeaponPrototype mace;
-
-	// Kai techniques, by character creation choice
-	public List<KaiTechniqueDesc> kaiTechniques;
-	// used when no character was created (main stat, main weapon, 4 Kai disciplines)
-	public List<StorySchema.Icon> defaultChoices;
+	public CharacterCreationDescriptor characterCreation;
+	// used when no character was created
+	public DebugCharacterCreationChoices debugChoices;
 
 	// weapon mastery
 	public int skillIncrement;
