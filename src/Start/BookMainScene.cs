@@ -29,7 +29,7 @@ public static class BookMainScene
 		Node(book, "PagesRoot/Page2FrontRoot");
 		Node(book, "PagesRoot/BarsRoot");
 		Book bookComponent = book.AddComponent<Book>();
-		bookComponent.flips = new Flip[0];
+		bookComponent.flips = BookFlips.Build(book);
 		book.AddComponent<BookCameraController>();
 
 		new GameObject("EmptyLeftPageRoot");
@@ -47,8 +47,9 @@ public static class BookMainScene
 		orientation.allowAutoRotation = true;
 		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
 		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
+		// The scene's sounds, and the Google Play manager that keeps itself: apart from the managers kept once.
 		new GameObject("AudioManager").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
-		managers.AddComponent<AndroidPlayServicesManager>();
+		new GameObject("AndroidPlayServicesManager").AddComponent<AndroidPlayServicesManager>();
 	}
 
 	static void LoadingScreenRoot()

@@ -68,7 +68,8 @@ namespace UnityEngine
         static readonly List<Touch> touchList = new List<Touch>();
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector3 acceleration { get; set; }
+        /// <summary>Gravity in the device's frame; by default the device is held as deviceOrientation says, in landscape left.</summary>
+        public static Vector3 acceleration { get; set; } = new Vector3(-1f, 0f, 0f);
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
         public static bool multiTouchEnabled { get; set; } = true;
 
@@ -167,8 +168,10 @@ namespace UnityEngine
     {
         static string dataPath;
 
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
+        /// <summary>The game was built for Android: the stand-in runs it as an Android player.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+        /// <summary>On a local network: the online stand-ins keep their data locally. A test may set it not reachable.</summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static bool isPlaying { get; } = true;
         public static bool isEditor { get; } = false;
