@@ -34,7 +34,7 @@ public static class Program
             switch (words[0])
             {
                 case "click":
-                    Act(words, 2, go => UICamera.Click(go));
+                    Act(new[] { words[0], string.Join(" ", words.Skip(1)) }, 2, go => UICamera.Click(go));
                     break;
                 case "drag":
                     Act(words, 4, go => UICamera.Drag(go, new Vector2(Number(words[2]), Number(words[3]))));
@@ -46,6 +46,9 @@ public static class Program
                             Engine.Run(Number(words[2]), Frame);
                         UICamera.Press(go, false);
                     });
+                    break;
+                case "swipe":
+                    Act(words, 5, go => Input.Swipe(ScreenPoint(go), new Vector2(Number(words[2]), Number(words[3])), Number(words[4]), Frame));
                     break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
@@ -88,6 +91,15 @@ public static class Program
             action(target);
     }
 
+    /// <summary>Where the object (its collider, if it has one) is on screen, seen by the main camera, or else by the deepest camera that shows its layer.</summary>
+    static Vector2 ScreenPoint(GameObject go)
+    {
+        Camera camera = UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled && (c.cullingMask & (1 << go.layer)) != 0)
+            .OrderBy(c => c == Camera.main).ThenBy(c => c.depth).Last();
+        Collider collider = go.GetComponent<Collider>();
+        return camera.WorldToScreenPoint(collider != null ? collider.bounds.center : go.transform.position);
+    }
+
     static string PathOf(Transform t)
     {
         return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
@@ -108,12 +120,18 @@ public static class Program
         return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(Walk);
     }
 
-    /// <summary>An object by its full path, or else the first active one whose path ends with the name given.</summary>
+    /// <summary>An object by its full path, or else the first active one whose path ends with the name given, or else the first button showing that text.</summary>
     static GameObject FindTarget(string name)
     {
         var all = ActiveObjects().ToList();
-        Transform found = all.FirstOrDefault(t => PathOf(t) == name) ?? all.FirstOrDefault(t => ("/" + PathOf(t)).EndsWith("/" + name));
+        Transform found = all.FirstOrDefault(t => PathOf(t) == name) ?? all.FirstOrDefault(t => ("/" + PathOf(t)).EndsWith("/" + name))
+            ?? all.Where(t => t.GetComponent<UniTextBox>() != null && t.GetComponent<UniTextBox>().text == name).Select(ButtonOf).FirstOrDefault(t => t != null);
         return found?.gameObject;
+    }
+
+    static Transform ButtonOf(Transform t)
+    {
+        return t == null || IsButton(t.gameObject) ? t : ButtonOf(t.parent);
     }
 
     static bool IsButton(GameObject go)

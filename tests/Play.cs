@@ -11,6 +11,7 @@ public static class Play
         Engine.Reset();
         Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
         LWApplication.ReloadGlobalSettings();
+        LWApplication.GetInstance().ClearCurrentGame();
         Engine.RegisterBuilders(typeof(BuildSettings).Assembly);
         Application.LoadLevel(BuildSettings.Scenes[0]);
         Engine.Run(2f);
@@ -21,6 +22,14 @@ public static class Play
     {
         Transform found = Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
         return found != null ? found.gameObject : null;
+    }
+
+    // Draws a finger from the active object of that name (as the main camera shows it) by delta pixels over the time given.
+    public static void Swipe(string name, float dx, float dy, float seconds)
+    {
+        GameObject target = Find(name);
+        Xunit.Assert.True(target != null, "no active object named " + name);
+        Input.Swipe(Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center), new Vector2(dx, dy), seconds);
     }
 
     // Clicks the active object of that name, then lets the game run.

@@ -42,13 +42,13 @@ public static class BookMainScene
 
 	static void Managers()
 	{
-		GameObject managers = new GameObject("Managers");
-		DeviceOrientationManager orientation = managers.AddComponent<DeviceOrientationManager>();
+		// The managers kept from scene to scene each stand on their own object, which a second copy destroys or keeps.
+		DeviceOrientationManager orientation = new GameObject("DeviceOrientationManager").AddComponent<DeviceOrientationManager>();
 		orientation.allowAutoRotation = true;
 		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
 		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
-		managers.AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
-		managers.AddComponent<AndroidPlayServicesManager>();
+		new GameObject("Managers").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
+		new GameObject("AndroidPlayServicesManager").AddComponent<AndroidPlayServicesManager>();
 	}
 
 	static void LoadingScreenRoot()
@@ -62,8 +62,23 @@ public static class BookMainScene
 		loading.quickLoadingRoot = Node(root, "Panel/QuickLoading");
 		loading.InnerGearAnimation = Clips(Node(root, "Panel/Gear"), 1f, "Rotate");
 		loading.inputMask = Add<BoxCollider>(root, "Panel/InputMask");
-		Add<LoadingLogo>(root, "Panel/Logo");
+		LoadingLogo logo = Add<LoadingLogo>(root, "Panel/Logo");
+		logo.arrowAnimation = Arrow(root, "Panel/Logo/Arrow1");
+		logo.arrowAnimation2 = Arrow(root, "Panel/Logo/Arrow2");
+		logo.rotatingTransforms = new[] { logo.transform };
+		logo.buttonBackground = Add<UISprite>(root, "Panel/Logo/ButtonBackground");
+		logo.buttonTween = Add<TweenAlpha>(root, "Panel/Logo/Button");
+		logo.buttonTween.gameObject.AddComponent<UISprite>();
+		logo.hintRoot = Add<LoadingHint>(root, "Panel/Logo/Hint");
+		Add<UISprite>(root, "Panel/Logo/Hint/Sprite");
 		Render(Node(root, "Panel/Logo/Ring")).gameObject.AddComponent<RingFilled>();
+	}
+
+	// An arrow of the loading logo: its panel and the animations that open and close it.
+	static Animation Arrow(GameObject root, string path)
+	{
+		Add<UIPanel>(root, path);
+		return Clips(Node(root, path), 0.5f, "loading_arrow_reset", "loading_arrow_down", "loading_arrow_up");
 	}
 
 	static void ScrollRoot()

@@ -144,7 +144,7 @@ public static class BookPagePrefabs
 		cheats.launchCombatButtonPrefab = launch;
 		cheats.elementSeparatorPrefab = Inactive(new GameObject("Separator"));
 		cheats.sessions = new string[0];
-		cheats.lockpickingSessions = new string[0];
+		cheats.lockpickingSessions = new[] { "Lockpicking_A1 LockpickingInterior" };
 		cheats.shantiCubeSessions = new string[0];
 		return page;
 	}

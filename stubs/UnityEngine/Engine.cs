@@ -352,6 +352,9 @@ namespace UnityEngine
         internal static object Call(object target, string name, object argument, out bool found)
         {
             MethodInfo method = FindMethod(target.GetType(), name, argument != null);
+            // As Unity does, an argument that the method cannot take goes to its overload without parameters.
+            if (method != null && argument != null && method.GetParameters().Length == 1 && !method.GetParameters()[0].ParameterType.IsInstanceOfType(argument))
+                method = FindMethod(target.GetType(), name, false);
             found = method != null;
             if (method == null)
                 return null;
@@ -622,6 +625,8 @@ namespace UnityEngine
                 Deferred(build);
             else
                 Debug.LogWarning("Scene '" + name + "' has no builder; it is empty");
+            // What the scene's objects destroyed on waking is gone before its first frame, as in Unity.
+            FlushDestroyed(false);
             foreach (GameObject go in kept.Where(g => !g.destroyed && g.activeInHierarchy))
                 SendMessage(go, "OnLevelWasLoaded", 0, SendMessageOptions.DontRequireReceiver);
         }

@@ -89,6 +89,21 @@ namespace UnityEngine
             touchList.Add(touch);
         }
 
+        /// <summary>Stand-in only: a finger put down at a screen point, drawn by delta (pixels) evenly over the given time, frame by frame, then lifted.</summary>
+        public static void Swipe(Vector2 from, Vector2 delta, float seconds, float deltaTime = 1f / 30f)
+        {
+            int frames = Math.Max(1, (int)Math.Round(seconds / deltaTime));
+            Vector2 last = from;
+            for (int i = 0; i <= frames + 1; i++)
+            {
+                Vector2 position = from + delta * (Math.Min(i, frames) / (float)frames);
+                TouchPhase phase = i == 0 ? TouchPhase.Began : i > frames ? TouchPhase.Ended : TouchPhase.Moved;
+                AddTouch(new Touch { fingerId = 0, position = position, deltaPosition = position - last, deltaTime = deltaTime, phase = phase, tapCount = 1 });
+                last = position;
+                Engine.Step(deltaTime);
+            }
+        }
+
         internal static void EndFrame()
         {
             released.Clear();

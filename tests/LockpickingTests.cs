@@ -1,0 +1,142 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class LockpickingTests
+{
+    const float Radius = 200f;          // pixels from the keyhole to the middle of the picklock's handle
+    static readonly Vector2 Center = new Vector2(512f, 384f);
+
+    // Opens the cheats page of a development build and launches the lockpicking trial, with the picklocks given.
+    static StorySchema.MinigameSession Launch(int picklocks)
+    {
+        Debug.isDebugBuild = true;
+        Play.Boot();
+        Play.Click("CheatsButton");
+        UniTextBox launch = Object.FindObjectsOfType<UniTextBox>().First(t => t.text == "A1 (Interior)");
+        Assert.True(UICamera.Click(launch.transform.parent.gameObject));
+        GameState game = LWApplication.GetInstance().CurrentGame;
+        if (picklocks > 0)
+        {
+            LWItem item = Resources.Load<LWItemPrototype>("Items/Gadgets/Picklock").Instantiate();
+            item.StackCounter = picklocks;
+            game.CurrentSave.PlayerState.Equipment.Backpack.AddItem(item);
+        }
+        for (int i = 0; i < 80 && State() != "RUNNING"; i++)
+            Engine.Run(0.5f);
+        Assert.Equal("RUNNING", State());
+        return game.CurrentMinigameSession;
+    }
+
+    static LockpickingController Controller
+    {
+        get { return Object.FindObjectOfType<LockpickingController>(); }
+    }
+
+    static object Private(string field)
+    {
+        return typeof(LockpickingController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Controller);
+    }
+
+    static string State()
+    {
+        return Controller != null ? Private("state").ToString() : null;
+    }
+
+    // Turns the picklock by its handle from one angle to another (degrees, 0 pointing down, counterclockwise), in steps.
+    static void TurnPicklock(float from, float to)
+    {
+        for (float a = from; a != to; a = Mathf.MoveTowards(a, to, 20f))
+        {
+            float b = Mathf.MoveTowards(a, to, 20f);
+            Vector2 delta = Direction(b) - Direction(a);
+            Play.Swipe("Lockpick", delta.x, delta.y, 0.2f);
+        }
+        Engine.Run(0.5f);
+    }
+
+    static Vector2 Direction(float angle)
+    {
+        return new Vector2(Mathf.Sin(angle * Mathf.Deg2Rad), -Mathf.Cos(angle * Mathf.Deg2Rad)) * Radius;
+    }
+
+    // Turns the knife's handle, right of the keyhole, a hundred degrees clockwise over the time given.
+    static void TurnKnife(float seconds)
+    {
+        Play.Swipe("Knife", -78f, -66f, seconds);
+    }
+
+    static void ReturnToBook()
+    {
+        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
+            Engine.Run(0.5f);
+        Engine.Run(2f);
+        Assert.Equal("BookMain", Application.loadedLevelName);
+        Assert.NotNull(Play.Find("MainMenuPage"));
+    }
+
+    [Fact]
+    public void TurningTheKnifeWithThePicklockInTheGreenZoneOpensTheLockAndStoresAWin()
+    {
+        StorySchema.MinigameSession session = Launch(0);
+
+        // The player moves the picklock round the keyhole and tries the knife at each place, until the lock gives.
+        for (float angle = 90f; angle < 315f && !session.isWon; angle += 20f)
+        {
+            TurnPicklock(angle, angle + 20f);
+            TurnKnife(0.2f);
+            Engine.Run(0.5f);
+        }
+
+        Assert.True(session.isWon);
+        ReturnToBook();
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ForcingTheKnifeInTheRedZoneBreaksThePicklockAndWithoutAnotherTheLockStaysShut()
+    {
+        StorySchema.MinigameSession session = Launch(1);
+        LWEquipment equipment = LWApplication.GetInstance().CurrentPlayerState.Equipment;
+        // The picklock starts at one end of its range; the far end lies in the red zone when the lock's solution is near.
+        if ((float)Private("solutionValue") < 0.5f)
+            TurnPicklock(90f, 315f);
+
+        // Held past the keyhole's stop, the knife wears the picklock at the red zone's rate.
+        TurnKnife(0.5f);
+        Engine.Run(1f);
+        Assert.Equal(1, equipment.GetItemCount(ItemTag.Picklock));
+        Assert.InRange((float)Private("lockpickCurrentDurability"), 50f, Controller.lockpickDurability - 10f);
+
+        TurnKnife(4f);
+        Engine.Run(3f);
+        Assert.Equal(0, equipment.GetItemCount(ItemTag.Picklock));
+        ReturnToBook();
+        Assert.False(session.isWon);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void PauseResumesAndGivingUpAsksFirstThenLeavesTheLockShut()
+    {
+        StorySchema.MinigameSession session = Launch(0);
+
+        Play.Click("PauseButton");
+        Assert.Equal(0f, Time.timeScale);
+        Play.Click("ResumeButton");
+        Assert.Equal("RUNNING", State());
+        Assert.Equal(1f, Time.timeScale);
+
+        Play.Click("GiveUpButton");
+        Assert.Equal(0f, Time.timeScale);
+        Play.Click("NoButton");
+        Assert.Equal("RUNNING", State());
+
+        Play.Click("GiveUpButton");
+        Play.Click("YesButton");
+        ReturnToBook();
+        Assert.False(session.isWon);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
