@@ -63,19 +63,18 @@ public static class BookMainScene
 		loading.InnerGearAnimation = Clips(Node(root, "Panel/Gear"), 1f, "Rotate");
 		loading.inputMask = Add<BoxCollider>(root, "Panel/InputMask");
 		LoadingLogo logo = Add<LoadingLogo>(root, "Panel/Logo");
-		logo.arrowAnimation = Arrow(root, "Panel/Logo/Arrow1");
-		logo.arrowAnimation2 = Arrow(root, "Panel/Logo/Arrow2");
-		logo.rotatingTransforms = new[] { logo.transform };
+		logo.arrowAnimation = LoadingArrow(root, "Panel/Logo/Arrow1");
+		logo.arrowAnimation2 = LoadingArrow(root, "Panel/Logo/Arrow2");
 		logo.buttonBackground = Add<UISprite>(root, "Panel/Logo/ButtonBackground");
 		logo.buttonTween = Add<TweenAlpha>(root, "Panel/Logo/Button");
-		logo.buttonTween.gameObject.AddComponent<UISprite>();
-		logo.hintRoot = Add<LoadingHint>(root, "Panel/Logo/Hint");
-		Add<UISprite>(root, "Panel/Logo/Hint/Sprite");
+		Add<UISprite>(root, "Panel/Logo/Button");
+		logo.hintRoot = Add<LoadingHint>(root, "Panel/Hint");
+		Add<UISprite>(root, "Panel/Hint/Sprite");
 		Render(Node(root, "Panel/Logo/Ring")).gameObject.AddComponent<RingFilled>();
 	}
 
-	// An arrow of the loading logo: its panel and the animations that open and close it.
-	static Animation Arrow(GameObject root, string path)
+	// An arrow of the loading logo: a panel with the arrow's animations.
+	static Animation LoadingArrow(GameObject root, string path)
 	{
 		Add<UIPanel>(root, path);
 		return Clips(Node(root, path), 0.5f, "loading_arrow_reset", "loading_arrow_down", "loading_arrow_up");
