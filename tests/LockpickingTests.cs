@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public class LockpickingTests
+public class LockpickingTests : System.IDisposable
 {
     const float Radius = 200f;          // pixels from the keyhole to the middle of the picklock's handle
     static readonly Vector2 Center = new Vector2(512f, 384f);
@@ -27,6 +27,11 @@ public class LockpickingTests
             Engine.Run(0.5f);
         Assert.Equal("RUNNING", State());
         return game.CurrentMinigameSession;
+    }
+
+    public void Dispose()
+    {
+        Debug.isDebugBuild = false;
     }
 
     static LockpickingController Controller
