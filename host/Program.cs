@@ -50,6 +50,9 @@ public static class Program
                 case "swipe":
                     Act(words, 5, go => Input.Swipe(ScreenPoint(go), new Vector2(Number(words[2]), Number(words[3])), Number(words[4]), Frame));
                     break;
+                case "twist":
+                    Act(words, 4, go => go.GetComponent<RotationGestureRecognizer>().Twist(ScreenPoint(go), Number(words[2]), Number(words[3]), Frame));
+                    break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
                     break;

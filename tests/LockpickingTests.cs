@@ -14,8 +14,7 @@ public class LockpickingTests : System.IDisposable
         Debug.isDebugBuild = true;
         Play.Boot();
         Play.Click("CheatsButton");
-        UniTextBox launch = Object.FindObjectsOfType<UniTextBox>().First(t => t.text == "A1 (Interior)");
-        Assert.True(UICamera.Click(launch.transform.parent.gameObject));
+        Play.ClickText("A1 (Interior)", 0f);
         GameState game = LWApplication.GetInstance().CurrentGame;
         if (picklocks > 0)
         {

@@ -24,6 +24,15 @@ public static class Play
         return found != null ? found.gameObject : null;
     }
 
+    // Clicks the active button that shows that text, then lets the game run.
+    public static void ClickText(string text, float seconds = 1f)
+    {
+        UniTextBox box = Object.FindObjectsOfType<UniTextBox>().FirstOrDefault(t => t.text == text && t.gameObject.activeInHierarchy);
+        Xunit.Assert.True(box != null, "no active text " + text);
+        Xunit.Assert.True(UICamera.Click(box.transform.parent.gameObject), "no camera takes the click on " + text);
+        Engine.Run(seconds);
+    }
+
     // Draws a finger from the active object of that name (as the main camera shows it) by delta pixels over the time given.
     public static void Swipe(string name, float dx, float dy, float seconds)
     {

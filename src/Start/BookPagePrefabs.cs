@@ -157,7 +157,7 @@ public static class BookPagePrefabs
 		cheats.elementSeparatorPrefab = Inactive(new GameObject("Separator"));
 		cheats.sessions = new string[0];
 		cheats.lockpickingSessions = new[] { "Lockpicking_A1 LockpickingInterior" };
-		cheats.shantiCubeSessions = new string[0];
+		cheats.shantiCubeSessions = new[] { "ShantiCube_A1 ShantiCubeTemple" };
 		return page;
 	}
 }

@@ -122,8 +122,14 @@ public static class LockpickingScene
 	[PrefabBuilder("Minigame/Prefabs/LockpickingGiveupPopup")]
 	static GameObject GiveUp()
 	{
-		GameObject popup = Inactive(new GameObject("LockpickingGiveupPopup"));
-		Add<UILabel>(popup, "Message").text = GUILocalization.Instance.Localize("LOCKPICKING_GIVE_UP_MSG", "Give up the lock?");
+		return GiveUpPopup("LockpickingGiveupPopup", GUILocalization.Instance.Localize("LOCKPICKING_GIVE_UP_MSG", "Give up the lock?"));
+	}
+
+	// A popup asking whether to give up a minigame, with its yes and no buttons.
+	public static GameObject GiveUpPopup(string name, string message)
+	{
+		GameObject popup = Inactive(new GameObject(name));
+		Add<UILabel>(popup, "Message").text = message;
 		LockpickingGiveupPopup giveUp = popup.AddComponent<LockpickingGiveupPopup>();
 		giveUp.yesButton = Button(popup.transform, "YesButton", GUILocalization.Instance.Localize("POPUP_YES", "Yes"));
 		giveUp.noButton = Button(popup.transform, "NoButton", GUILocalization.Instance.Localize("POPUP_NO", "No"));

@@ -145,4 +145,39 @@ public class RotationGestureRecognizer : GestureRecognizer
         RotationDelta = delta;
         OnRotationEnd?.Invoke(this);
     }
+
+    /// <summary>Stand-in only: two fingers put down, one after the other, on either side of a screen point, turned round it
+    /// by the degrees given (counterclockwise) evenly over the time given, frame by frame, then lifted; the recognizer follows them.</summary>
+    public void Twist(Vector2 center, float degrees, float seconds, float deltaTime = 1f / 30f)
+    {
+        int frames = Math.Max(1, (int)Math.Round(seconds / deltaTime));
+        Vector2[] fingers = { center + new Vector2(-100f, 0f), center + new Vector2(100f, 0f) };
+        Touch(0, fingers[0], TouchPhase.Began);
+        Engine.Step(deltaTime);
+        Touch(0, fingers[0], TouchPhase.Stationary);
+        Touch(1, fingers[1], TouchPhase.Began);
+        BeginRotation(fingers[0], fingers[1], 0f);
+        Engine.Step(deltaTime);
+        for (int i = 1; i <= frames; i++)
+        {
+            float angle = degrees * i / frames * Mathf.Deg2Rad;
+            Vector2 arm = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * 100f;
+            fingers = new[] { center - arm, center + arm };
+            Touch(0, fingers[0], TouchPhase.Moved);
+            Touch(1, fingers[1], TouchPhase.Moved);
+            MoveRotation(degrees / frames);
+            Engine.Step(deltaTime);
+        }
+        Touch(0, fingers[0], TouchPhase.Stationary);
+        Touch(1, fingers[1], TouchPhase.Ended);
+        EndRotation(0f);
+        Engine.Step(deltaTime);
+        Touch(0, fingers[0], TouchPhase.Ended);
+        Engine.Step(deltaTime);
+    }
+
+    static void Touch(int finger, Vector2 position, TouchPhase phase)
+    {
+        Input.AddTouch(new Touch { fingerId = finger, position = position, phase = phase, tapCount = 1 });
+    }
 }

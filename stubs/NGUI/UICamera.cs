@@ -1,4 +1,7 @@
-// Stand-in for NGUI's UICamera (NGUI is absent): no ray casts; the host or a test delivers clicks and drags to an object with Click and Drag (stand-in only), which send NGUI's OnPress, OnClick and OnDrag messages as a touch would.
+// Stand-in for NGUI's UICamera (NGUI is absent): the host or a test delivers clicks and drags to an object with Click and Drag (stand-in only),
+// which send NGUI's OnPress, OnClick and OnDrag messages as a touch would; the touches of Input go, as in NGUI, to the object
+// that the ray through the touch hits first among those the UICameras take events for.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -56,6 +59,77 @@ public class UICamera : MonoBehaviour
     public static int touchCount
     {
         get { return activeTouches; }
+    }
+
+    /// <summary>A touch of Input held down: the object it pressed, the camera that took it and whether it became a drag.</summary>
+    sealed class HeldTouch
+    {
+        public GameObject pressed;
+        public UICamera camera;
+        public Vector2 start;
+        public bool dragged;
+        public MouseOrTouch state;
+    }
+
+    static readonly Dictionary<int, HeldTouch> held = new Dictionary<int, HeldTouch>();
+    static int processedFrame = -1;
+
+    // The touches of the frame, once for all the cameras: press, drag once past the threshold, release with a click if not dragged.
+    void Update()
+    {
+        if (processedFrame == Time.frameCount || Input.touchCount == 0)
+            return;
+        processedFrame = Time.frameCount;
+        activeTouches = Input.touchCount;
+        foreach (Touch t in Input.touches)
+        {
+            held.TryGetValue(t.fingerId, out HeldTouch h);
+            if (t.phase == TouchPhase.Began)
+            {
+                h = held[t.fingerId] = new HeldTouch { start = t.position, state = new MouseOrTouch() };
+                h.pressed = Raycast(t.position, out h.camera);
+            }
+            if (h == null || h.pressed == null)
+                continue;
+            currentTouchID = t.fingerId;
+            currentTouch = h.state;
+            currentTouch.pos = lastTouchPosition = t.position;
+            currentTouch.delta = t.deltaPosition;
+            currentCamera = h.camera.GetComponent<Camera>();
+            if (t.phase == TouchPhase.Began)
+                Notify(h.pressed, "OnPress", true);
+            else if (t.phase == TouchPhase.Moved || t.phase == TouchPhase.Stationary)
+            {
+                h.dragged |= (t.position - h.start).magnitude > h.camera.touchDragThreshold;
+                if (h.dragged && t.deltaPosition != Vector2.zero)
+                    Notify(h.pressed, "OnDrag", t.deltaPosition);
+            }
+            else
+            {
+                held.Remove(t.fingerId);
+                Notify(h.pressed, "OnPress", false);
+                if (!h.dragged)
+                    Notify(h.pressed, "OnClick", null);
+            }
+        }
+        activeTouches = 0;
+    }
+
+    // The first object hit through the deepest camera that takes events for it.
+    static GameObject Raycast(Vector2 position, out UICamera taker)
+    {
+        foreach (UICamera camera in FindObjectsOfType<UICamera>().Where(c => c.isActiveAndEnabled && c.GetComponent<Camera>() != null && c.GetComponent<Camera>().enabled)
+            .OrderByDescending(c => c.GetComponent<Camera>().depth))
+        {
+            Camera cam = camera.GetComponent<Camera>();
+            if (Physics.Raycast(cam.ScreenPointToRay(position), out RaycastHit hit, Mathf.Infinity, cam.cullingMask & camera.eventReceiverMask))
+            {
+                taker = camera;
+                return hit.collider.gameObject;
+            }
+        }
+        taker = null;
+        return null;
     }
 
     /// <summary>The project's addition to NGUI: acts as if the object had been clicked (used for the Back key).</summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// A button on the Shianti cube that works a block of its lock.
-/// It receives OnPress and OnClick from the Scene3DInputManager; a click turns it on or off.
+/// It receives OnPress and OnClick from the Scene3DInputManager; a click turns it on or off, and tells the cube.
 /// </summary>
 public class BlockButton : MonoBehaviour
 {
@@ -33,6 +33,21 @@ public class BlockButton : MonoBehaviour
 	/// Position of the button when off.
 	/// </summary>
 	private Vector3 restPosition;
+
+	public bool IsOn()
+	{
+		return (state == StateEnum.Pressed ? previousState : state) == StateEnum.On;
+	}
+
+	/// <summary>
+	/// Turns the button off, as it is at the start of the puzzle.
+	/// </summary>
+	public void SetOff()
+	{
+		state = StateEnum.Off;
+		previousState = StateEnum.Off;
+		UpdateAppearance();
+	}
 
 	private void Awake()
 	{
@@ -70,6 +85,7 @@ public class BlockButton : MonoBehaviour
 		previousState = state;
 
 		UpdateAppearance();
+		SendMessageUpwards("OnBlockTurned", SendMessageOptions.DontRequireReceiver);
 	}
 
 	private void UpdateAppearance()

@@ -5,6 +5,7 @@ using UnityEngine;
 /// The Shianti cube: the puzzle object of the Shanti cube minigame.
 /// The player turns it by dragging on it and twists it with two fingers (or the scroll wheel).
 /// Input arrives from the Scene3DInputManager as OnPress, OnDrag and OnTwist messages.
+/// Its blocks, turned on and off, work the wards of its locks; when every lock's wards match, the cube opens.
 /// </summary>
 public class ShantiCube : MonoBehaviour
 {
@@ -19,6 +20,11 @@ public class ShantiCube : MonoBehaviour
 	/// Is the user holding the cube?
 	/// </summary>
 	private bool isPressed;
+
+	/// <summary>
+	/// How the cube stands at the start of the puzzle.
+	/// </summary>
+	private Quaternion startRotation;
 
 	public static ShantiCube Instance
 	{
@@ -36,6 +42,7 @@ public class ShantiCube : MonoBehaviour
 
 		instance = this;
 		isPressed = false;
+		startRotation = transform.localRotation;
 	}
 
 	private void OnDestroy()
@@ -66,6 +73,7 @@ public class ShantiCube : MonoBehaviour
 		Transform view = Camera.main.transform;
 		transform.Rotate(view.up, -delta.x * dragRotationFactor, Space.World);
 		transform.Rotate(view.right, delta.y * dragRotationFactor, Space.World);
+		ShantiCubeGUI.Instance.resetButton.SetOn(true);
 	}
 
 	/// <summary>
@@ -77,5 +85,32 @@ public class ShantiCube : MonoBehaviour
 	private void OnTwist(float degrees)
 	{
 		transform.Rotate(Camera.main.transform.forward, degrees, Space.World);
+		ShantiCubeGUI.Instance.resetButton.SetOn(true);
+	}
+
+	/// <summary>
+	/// A block was turned: the cube opens if the wards of all its locks match.
+	/// </summary>
+	private void OnBlockTurned()
+	{
+		ShantiCubeGUI.Instance.resetButton.SetOn(true);
+		foreach (LockWardMatrix wardMatrix in GetComponentsInChildren<LockWardMatrix>())
+		{
+			if (!wardMatrix.Matches())
+				return;
+		}
+		ShantiCubeGUI.Instance.EndGame(true);
+	}
+
+	/// <summary>
+	/// Restarts the puzzle: every block off, the cube as it stood at the start.
+	/// </summary>
+	private void OnResetPressed()
+	{
+		AudioManager.instance.PlaySound("sfx_paper_select");
+		foreach (BlockButton block in GetComponentsInChildren<BlockButton>())
+			block.SetOff();
+		transform.localRotation = startRotation;
+		ShantiCubeGUI.Instance.resetButton.SetOn(false);
 	}
 }
