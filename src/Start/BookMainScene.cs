@@ -29,7 +29,7 @@ public static class BookMainScene
 		Node(book, "PagesRoot/Page2FrontRoot");
 		Node(book, "PagesRoot/BarsRoot");
 		Book bookComponent = book.AddComponent<Book>();
-		bookComponent.flips = new Flip[0];
+		bookComponent.flips = BookFlips.Build(book);
 		book.AddComponent<BookCameraController>();
 
 		new GameObject("EmptyLeftPageRoot");
@@ -42,12 +42,13 @@ public static class BookMainScene
 
 	static void Managers()
 	{
-		// The managers kept from scene to scene each stand on their own object, which a second copy destroys or keeps.
-		DeviceOrientationManager orientation = new GameObject("DeviceOrientationManager").AddComponent<DeviceOrientationManager>();
+		GameObject managers = new GameObject("Managers");
+		DeviceOrientationManager orientation = managers.AddComponent<DeviceOrientationManager>();
 		orientation.allowAutoRotation = true;
 		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
 		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
-		new GameObject("Managers").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
+		// The scene's sounds, and the Google Play manager that keeps itself: apart from the managers kept once.
+		new GameObject("AudioManager").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
 		new GameObject("AndroidPlayServicesManager").AddComponent<AndroidPlayServicesManager>();
 	}
 

@@ -612,20 +612,21 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Replaces the scene at once: destroys what is not kept on load and runs the scene's builder.</summary>
+        /// <summary>Replaces the scene at once: destroys what is not kept on load and runs the scene's builder; what its Awake destroys is gone before the first frame.</summary>
         public static void LoadScene(string name)
         {
             FlushDestroyed(true);
             foreach (GameObject go in scene.Where(g => g.transform.parent == null && !g.keepOnLoad).ToList())
                 DestroyNow(go);
             var kept = scene.ToList();
+            // prefabs are built again for the new scene, with the strings of the language now chosen
+            prefabs.Clear();
             LoadedLevel = name;
             Time.LevelLoaded();
             if (sceneBuilders.TryGetValue(name, out Action build))
                 Deferred(build);
             else
                 Debug.LogWarning("Scene '" + name + "' has no builder; it is empty");
-            // What the scene's objects destroyed on waking is gone before its first frame, as in Unity.
             FlushDestroyed(false);
             foreach (GameObject go in kept.Where(g => !g.destroyed && g.activeInHierarchy))
                 SendMessage(go, "OnLevelWasLoaded", 0, SendMessageOptions.DontRequireReceiver);
