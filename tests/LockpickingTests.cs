@@ -143,4 +143,25 @@ public class LockpickingTests : System.IDisposable
         Assert.False(session.isWon);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void WithoutAPicklockTheStorysLockpickingButtonSaysSoAndTheTrialFails()
+    {
+        Play.Boot();
+        LWApplication app = LWApplication.GetInstance();
+        app.CreateNewGame(-1, false);
+        var outcome = new StorySchema.OutcomeMinigame { session = new StorySchema.MinigameSession { type = StorySchema.MinigameType.Lockpicking, descriptor = "Lockpicking_A1", isWon = true } };
+        app.CurrentStory = new StorySchema.Story { storyId = "Test", node = new[] { new StorySchema.Node { id = "Door", Item = outcome } } };
+        GameObject button = (GameObject)Object.Instantiate(Resources.Load("Book/Prefabs/PageElements/LockpickingButton"));
+        button.GetComponent<MinigameButtonController>().minigameOutcome = outcome;
+
+        Play.Click("PlayButton");
+
+        Assert.Same(outcome.session, app.CurrentGame.CurrentMinigameSession);
+        Assert.Equal("Door", outcome.session.nodeId);
+        Assert.False(outcome.session.isWon);
+        Assert.Equal("You don't have any picklocks to use", Play.Find("InfoPopup(Clone)").GetComponent<PopupController>().objMessageLabel.text);
+        Assert.Equal("BookMain", Application.loadedLevelName);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
