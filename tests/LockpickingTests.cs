@@ -164,4 +164,24 @@ public class LockpickingTests : System.IDisposable
         Assert.Equal("BookMain", Application.loadedLevelName);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void TheFirstTrialOfAGameOpensOnTheTutorialAndGoesOnWhenItCloses()
+    {
+        Play.Boot();
+        LWApplication app = LWApplication.GetInstance();
+        app.CreateNewGame(-1, false);
+        app.CurrentGame.CurrentMinigameSession = new StorySchema.MinigameSession { type = StorySchema.MinigameType.Lockpicking, descriptor = "Lockpicking_A1" };
+        LoadingScreen.Instance().ShowLoadingForLandscape(() => Application.LoadLevelAsync(app.Settings.GetString("Book/BookToMinigameScene")));
+        for (int i = 0; i < 80 && State() != "PAUSE"; i++)
+            Engine.Run(0.5f);
+
+        Assert.Equal("PAUSE", State());
+        Assert.StartsWith("Drag the picklock", Play.Find("Page1").GetComponentInChildren<UniTextBox>().text);
+        Assert.False(app.CurrentGame.CanShowTutorialLockpicking("Lockpicking"));
+        Play.Click("BackButton");
+        Assert.Equal("RUNNING", State());
+        Assert.Null(Play.Find("LockpickingHintsPopup(Clone)"));
+        Assert.Empty(Engine.Exceptions);
+    }
 }
