@@ -171,6 +171,7 @@ public class LockpickingTests : System.IDisposable
         Play.Boot();
         LWApplication app = LWApplication.GetInstance();
         app.CreateNewGame(-1, false);
+        app.FromCheatsPage = false;
         app.CurrentGame.CurrentMinigameSession = new StorySchema.MinigameSession { type = StorySchema.MinigameType.Lockpicking, descriptor = "Lockpicking_A1" };
         LoadingScreen.Instance().ShowLoadingForLandscape(() => Application.LoadLevelAsync(app.Settings.GetString("Book/BookToMinigameScene")));
         for (int i = 0; i < 80 && State() != "PAUSE"; i++)
