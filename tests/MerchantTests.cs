@@ -142,7 +142,8 @@ public class MerchantTests
         Play.Click("DepositTab", 2f);
         GameObject slot = Play.Find("Slot00");
         Assert.Equal("Items/Potions/Laumspur", slot.GetComponent<BagContentSlot>().GetContent().Prototype.id);
-        Assert.True(UICamera.Drag(slot, new Vector2(400f, 100f)));
+        Vector3 toChest = Play.Find("Chest").transform.position - slot.transform.position;
+        Assert.True(UICamera.Drag(slot, toChest * Screen.height / (2f * BookCameraController.Instance.Size)));
         Engine.Run(1f);
 
         Assert.Equal(0, Count("Items/Potions/Laumspur"));

@@ -97,6 +97,15 @@ public static class BookMainScene
 		root.AddComponent<BookmarkController>();
 	}
 
+	// A book GUI button with its icon and the warning image it may show.
+	static void WarningButton(Transform parent, string path)
+	{
+		GameObject go = Button(parent, path, null);
+		BookGuiButtonWarning button = go.AddComponent<BookGuiButtonWarning>();
+		button.foregroundImage = Add<UISprite>(go, "Icon");
+		button.warningImage = Inactive(Node(go, "Warning"));
+	}
+
 	static void GuiRoot()
 	{
 		GameObject root = new GameObject("BookGui");
@@ -122,13 +131,5 @@ public static class BookMainScene
 		Add<UISprite>(root, "BusyIconRoot/Icon");
 		Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
 		root.SetActive(true);
-	}
-
-	// A button of the book GUI with its icon and the warning image it may show.
-	static void WarningButton(Transform panel, string path)
-	{
-		BookGuiButtonWarning button = Button(panel, path, null).AddComponent<BookGuiButtonWarning>();
-		button.foregroundImage = Add<UISprite>(button.gameObject, "Foreground");
-		button.warningImage = Inactive(Node(button.gameObject, "Warning"));
 	}
 }
