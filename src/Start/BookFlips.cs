@@ -17,10 +17,13 @@ public static class BookFlips
 	{
 		Transform pages = book.transform.Find("PagesRoot");
 		Node(pages, "Page1MaskRoot/PageMask/Gradient").AddComponent<MeshRenderer>().bounds = new Bounds(Vector3.zero, new Vector3(50f, PageHeight, 0f));
-		Camera camera = book.transform.Find("CamerasRoot/Page1Camera").GetComponent<Camera>();
-		camera.transform.localPosition = new Vector3(0f, 0f, -100f);
-		camera.orthographic = true;
-		camera.orthographicSize = PageHeight / 2f;
+		// the book's cameras see the pages from the front, all alike (BookCameraController sizes them together)
+		foreach (Camera camera in book.transform.Find("CamerasRoot").GetComponentsInChildren<Camera>())
+		{
+			camera.transform.localPosition = new Vector3(0f, 0f, -100f);
+			camera.orthographic = true;
+			camera.orthographicSize = PageHeight / 2f;
+		}
 		Flip[] flips = new Flip[6];
 		foreach (Flip.FlipType type in Enum.GetValues(typeof(Flip.FlipType)))
 			flips[(int)type] = Create(book, pages, type);
@@ -32,7 +35,7 @@ public static class BookFlips
 		float side = Flip.IsForward(type) ? 1f : -1f;
 		float edge = type.ToString().EndsWith("TOP") ? 1f : type.ToString().EndsWith("BOTTOM") ? -1f : 0f;
 		float y = edge * PageHeight / 2f;
-		string name = type.ToString();
+		string name = string.Concat(Array.ConvertAll(type.ToString().Split('_'), w => w[0] + w.Substring(1).ToLower()));
 		Flip flip = new Flip();
 		flip.type = type;
 		flip.start = Point(book, "Flips/" + name + "/Start", side * PageWidth, y);
@@ -44,16 +47,11 @@ public static class BookFlips
 		// the areas share the outer strip of the page: the bottom and top corners, and the middle between them
 		float height = edge == 0f ? PageHeight - 2f * AreaWidth : AreaWidth;
 		float areaY = edge * (PageHeight - AreaWidth) / 2f;
-		flip.activationArea = Point(book, "Flips/" + name + "/ActivationArea", side * (PageWidth - AreaWidth / 2f), areaY);
+		// a touch there flips the page: a double tap, or a drag across the page
+		flip.activationArea = Point(book, "Flips/Flip" + name, side * (PageWidth - AreaWidth / 2f), areaY);
 		flip.activationArea.gameObject.layer = LayerMask.NameToLayer("FlipActivationArea");
 		flip.activationArea.gameObject.AddComponent<BoxCollider>().size = new Vector3(AreaWidth, height, 10f);
+		flip.activationArea.gameObject.AddComponent<PageFlipButton>();
 		return flip;
-	}
-
-	static Transform Point(GameObject parent, string path, float x, float y)
-	{
-		Transform point = Node(parent, path).transform;
-		point.localPosition = new Vector3(x, y, 0f);
-		return point;
 	}
 }

@@ -92,8 +92,19 @@ public static class BookMainScene
 	static void Bookmark()
 	{
 		GameObject root = new GameObject("BookmarkRoot");
-		Button(root.transform, "BookmarkRotation/ButtonRoot", null).AddComponent<BookGuiButtonWarning>();
-		root.AddComponent<BookmarkController>();
+		WarningButton(root.transform, "BookmarkRotation/ButtonRoot");
+		BookmarkController bookmark = root.AddComponent<BookmarkController>();
+		bookmark.facebookButton = Clips(Node(root, "FacebookButton"), 0.5f, "FacebookEnter", "FacebookExit").gameObject.AddComponent<FacebookButton>();
+		WarningButton(bookmark.facebookButton.transform, "Button");
+	}
+
+	// A book GUI button with its icon and the warning image it may show.
+	static void WarningButton(Transform parent, string path)
+	{
+		GameObject go = Button(parent, path, null);
+		BookGuiButtonWarning button = go.AddComponent<BookGuiButtonWarning>();
+		button.foregroundImage = Add<UISprite>(go, "Icon");
+		button.warningImage = Inactive(Node(go, "Warning"));
 	}
 
 	static void GuiRoot()
@@ -113,13 +124,17 @@ public static class BookMainScene
 		gui.shade.AddComponent<UISprite>();
 		gui.shade.AddComponent<GUIAnimationSpriteFade>();
 		foreach (string button in new[] { "CharacterRoot/Rotation/Button", "MapRoot/Rotation/Button", "JournalRoot/Rotation/Button", "OptionsRoot/Rotation/Button" })
-			Button(gui.topPanel, button, null).AddComponent<BookGuiButtonWarning>();
+			WarningButton(gui.topPanel, button);
 		foreach (string button in new[] { "InventoryRoot/Rotation/Button", "EquipmentRoot/Button" })
-			Button(gui.bottomPanel, button, null).AddComponent<BookGuiButtonWarning>();
+			WarningButton(gui.bottomPanel, button);
 		foreach (string bar in new[] { "BarsRoot/EnduranceBar", "BarsRoot/HealthBar", "BarsRoot/KaiBar" })
 			Add<LWConsumablePowerGui>(gui.topPanel, bar);
 		Add<UISprite>(root, "BusyIconRoot/Icon");
-		Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
+		LWCombatAchievementNotifier notifier = Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
+		notifier.notifierRoot = Node(notifier.gameObject, "Root");
+		Add<UISprite>(notifier.notifierRoot, "Icon");
+		notifier.sign = Clips(Node(notifier.notifierRoot, "Sign"), 2f, "AchievementNotifier").gameObject;
+		notifier.label = Add<UniTextBox>(notifier.sign, "Label");
 		root.SetActive(true);
 	}
 }

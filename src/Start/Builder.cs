@@ -48,6 +48,21 @@ public static class Builder
 		return go;
 	}
 
+	// An empty object at the given local position, marking a place the scripts read.
+	public static Transform Point(GameObject parent, string path, float x, float y)
+	{
+		Transform point = Node(parent, path).transform;
+		point.localPosition = new Vector3(x, y, 0f);
+		return point;
+	}
+
+	// A content that plays the named animations, each lasting the given time.
+	public static T Animated<T>(GameObject go, float length, params string[] clips) where T : ContentAnimation
+	{
+		Clips(go, length, clips);
+		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+
 	// A camera that receives NGUI's clicks.
 	public static Camera UiCamera(Transform parent, string path)
 	{

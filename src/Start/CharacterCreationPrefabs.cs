@@ -20,20 +20,6 @@ public static class CharacterCreationPrefabs
 		return page;
 	}
 
-	// A content that plays the named animations, each lasting the given time.
-	public static T Animated<T>(GameObject go, float length, params string[] clips) where T : ContentAnimation
-	{
-		Clips(go, length, clips);
-		return go.GetComponent<T>() ?? go.AddComponent<T>();
-	}
-
-	static Transform Point(GameObject parent, string path, float x, float y)
-	{
-		Transform point = Node(parent, path).transform;
-		point.localPosition = new Vector3(x, y, 0f);
-		return point;
-	}
-
 	[PrefabBuilder("Book/Prefabs/Pages/CharacterCreationPage")]
 	static GameObject CharacterCreation()
 	{
@@ -79,7 +65,9 @@ public static class CharacterCreationPrefabs
 	public static GameObject CircularMenu()
 	{
 		GameObject menu = Inactive(new GameObject("CircularMenu"));
-		Node(menu, "ButtonsRoot");
+		foreach (string part in new[] { "ButtonsRoot", "ConfirmBackgroundRoot", "ConfirmInnerRing", "ConfirmOuterRing", "SmallBurnRoot", "LargeBurnRoot" })
+			Node(menu, part);
+		Add<UIFreeSprite>(Inactive(Node(menu, "QteRoot")), "QteIcon");
 		CircularMenuRoot root = menu.AddComponent<CircularMenuRoot>();
 		root.configuration = ScriptableObject.CreateInstance<CircularMenuConfiguration>();
 
@@ -103,17 +91,31 @@ public static class CharacterCreationPrefabs
 		return menu;
 	}
 
+	// The parts of a page of choices: the text of the selected choice and its continuation, the circular menu and its place.
+	// The page's content fades in and out, so that the page is left after its exit delegate has run.
+	public static GameObject ChoicePage(string name, out UniTextBox text, out UniTextBox segue, out GameObject menu, out Transform position)
+	{
+		GameObject page = Inactive(new GameObject(name));
+		Animated<ContentAnimation>(Node(page, "ContentRoot"), 0.3f, "Intro", "Exit");
+		text = Add<UniTextBox>(page, "ContentRoot/ChoiceText");
+		segue = Add<UniTextBox>(page, "ContentRoot/ChoiceTextSegue");
+		menu = CircularMenu();
+		position = Node(page, "ContentRoot/MenuPosition").transform;
+		return page;
+	}
+
 	[PrefabBuilder("Book/Prefabs/Pages/CharacterSelectionPage")]
 	static GameObject CharacterSelection()
 	{
-		GameObject page = Inactive(new GameObject("CharacterSelectionPage"));
+		UniTextBox text, segue;
+		GameObject menu;
+		Transform position;
+		GameObject page = ChoicePage("CharacterSelectionPage", out text, out segue, out menu, out position);
 		CharacterSelectionPage selection = page.AddComponent<CharacterSelectionPage>();
-		// the page's content fades in and out, so that the page is left after its exit delegate has run
-		Animated<ContentAnimation>(Node(page, "ContentRoot"), 0.3f, "Intro", "Exit");
-		selection.currentChoiceText = Add<UniTextBox>(page, "ContentRoot/ChoiceText");
-		selection.currentChoiceTextSegue = Add<UniTextBox>(page, "ContentRoot/ChoiceTextSegue");
-		selection.menuPosition = Node(page, "ContentRoot/MenuPosition").transform;
-		selection.menuPrefab = CircularMenu();
+		selection.currentChoiceText = text;
+		selection.currentChoiceTextSegue = segue;
+		selection.menuPrefab = menu;
+		selection.menuPosition = position;
 		return page;
 	}
 

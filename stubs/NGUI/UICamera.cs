@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UICamera (NGUI is absent): no ray casts; the host or a test delivers clicks and drags to an object with Click and Drag (stand-in only), which send NGUI's OnPress, OnClick and OnDrag messages as a touch would.
+// Stand-in for NGUI's UICamera (NGUI is absent): no ray casts; the host or a test delivers clicks and drags to an object with Click and Drag (stand-in only), which send NGUI's OnPress, OnClick and OnDrag messages as a touch on that object would.
 using System.Linq;
 using UnityEngine;
 
@@ -94,6 +94,8 @@ public class UICamera : MonoBehaviour
             return false;
         currentCamera = camera.GetComponent<Camera>() ?? Camera.main;
         currentTouchID = LeftMouseButton;
+        currentTouch = new MouseOrTouch { pos = TouchPoint(target, currentCamera) };
+        lastTouchPosition = currentTouch.pos;
         activeTouches = down ? 1 : 0;
         Notify(target, "OnPress", down);
         if (!down)
@@ -134,9 +136,9 @@ public class UICamera : MonoBehaviour
     /// <summary>Press, then drag if a delta is given, then release (with a click if there was no drag), as NGUI sends them.</summary>
     static void Deliver(GameObject target, UICamera camera, Vector2? drag)
     {
-        Vector2 start = Input.mousePosition;
         Camera cam = camera.GetComponent<Camera>();
         currentCamera = cam != null ? cam : Camera.main;
+        Vector2 start = TouchPoint(target, currentCamera);
         currentTouchID = LeftMouseButton;
         currentTouch = new MouseOrTouch { pos = start };
         lastTouchPosition = start;
@@ -159,6 +161,15 @@ public class UICamera : MonoBehaviour
         {
             activeTouches = 0;
         }
+    }
+
+    /// <summary>Where a finger touching the object touches the screen: over its collider's centre (its position without one), as the camera sees it.</summary>
+    static Vector2 TouchPoint(GameObject target, Camera cam)
+    {
+        if (cam == null)
+            return Input.mousePosition;
+        Collider collider = target.GetComponent<Collider>();
+        return cam.WorldToScreenPoint(collider != null ? collider.bounds.center : target.transform.position);
     }
 
     static void Notify(GameObject go, string message, object argument)
