@@ -17,13 +17,12 @@ public static class BookFlips
 	{
 		Transform pages = book.transform.Find("PagesRoot");
 		Node(pages, "Page1MaskRoot/PageMask/Gradient").AddComponent<MeshRenderer>().bounds = new Bounds(Vector3.zero, new Vector3(50f, PageHeight, 0f));
-		// the book's cameras see the pages from the front, all alike (BookCameraController sizes them together)
-		foreach (Camera camera in book.transform.Find("CamerasRoot").GetComponentsInChildren<Camera>())
-		{
-			camera.transform.localPosition = new Vector3(0f, 0f, -100f);
-			camera.orthographic = true;
-			camera.orthographicSize = PageHeight / 2f;
-		}
+		// the page camera sees the pages from the front and takes the touches on the flip areas
+		Camera camera = book.transform.Find("CamerasRoot/Page1Camera").GetComponent<Camera>();
+		camera.transform.localPosition = new Vector3(0f, 0f, -100f);
+		camera.orthographic = true;
+		camera.orthographicSize = PageHeight / 2f;
+		book.transform.Find("CamerasRoot/GuiCamera").GetComponent<UICamera>().eventReceiverMask = ~(1 << LayerMask.NameToLayer("FlipActivationArea"));
 		Flip[] flips = new Flip[6];
 		foreach (Flip.FlipType type in Enum.GetValues(typeof(Flip.FlipType)))
 			flips[(int)type] = Create(book, pages, type);

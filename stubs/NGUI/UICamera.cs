@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UICamera (NGUI is absent): no ray casts; the host or a test delivers clicks and drags to an object with Click and Drag (stand-in only), which send NGUI's OnPress, OnClick and OnDrag messages as a touch on that object would.
+// Stand-in for NGUI's UICamera (NGUI is absent): no ray casts; the host or a test delivers clicks and drags to an object with Click and Drag (stand-in only), which send NGUI's OnPress, OnClick and OnDrag messages as a touch would; a press held over frames touches the object where it is.
 using System.Linq;
 using UnityEngine;
 
@@ -86,7 +86,7 @@ public class UICamera : MonoBehaviour
         return true;
     }
 
-    /// <summary>Stand-in only: presses the object (down), or releases it with a click (up), as a touch held over frames would. False if no enabled UICamera takes it.</summary>
+    /// <summary>Stand-in only: presses the object (down), or releases it with a click (up), as a touch held over frames on that object would. False if no enabled UICamera takes it.</summary>
     public static bool Press(GameObject target, bool down)
     {
         UICamera camera = FindReceiver(target);
@@ -136,9 +136,9 @@ public class UICamera : MonoBehaviour
     /// <summary>Press, then drag if a delta is given, then release (with a click if there was no drag), as NGUI sends them.</summary>
     static void Deliver(GameObject target, UICamera camera, Vector2? drag)
     {
+        Vector2 start = Input.mousePosition;
         Camera cam = camera.GetComponent<Camera>();
         currentCamera = cam != null ? cam : Camera.main;
-        Vector2 start = TouchPoint(target, currentCamera);
         currentTouchID = LeftMouseButton;
         currentTouch = new MouseOrTouch { pos = start };
         lastTouchPosition = start;
