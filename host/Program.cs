@@ -108,12 +108,18 @@ public static class Program
         return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(Walk);
     }
 
-    /// <summary>An object by its full path, or else the first active one whose path ends with the name given.</summary>
+    /// <summary>An object by its full path, or else the first active one whose path ends with the name given;
+    /// "name#n" takes the n-th of the objects so named, in the order show lists them.</summary>
     static GameObject FindTarget(string name)
     {
+        int mark = name.LastIndexOf('#'), n = 1;
+        if (mark > 0 && int.TryParse(name.Substring(mark + 1), out n))
+            name = name.Substring(0, mark);
         var all = ActiveObjects().ToList();
-        Transform found = all.FirstOrDefault(t => PathOf(t) == name) ?? all.FirstOrDefault(t => ("/" + PathOf(t)).EndsWith("/" + name));
-        return found?.gameObject;
+        var named = all.Where(t => PathOf(t) == name).ToList();
+        if (named.Count == 0)
+            named = all.Where(t => ("/" + PathOf(t)).EndsWith("/" + name)).ToList();
+        return n >= 1 && n <= named.Count ? named[n - 1].gameObject : null;
     }
 
     static bool IsButton(GameObject go)

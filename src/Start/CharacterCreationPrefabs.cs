@@ -9,11 +9,12 @@ using static Builder;
  */
 public static class CharacterCreationPrefabs
 {
-	// A menu page: its page mesh and its content root.
+	// A menu page: its page mesh, its content root, and a collider that takes the taps on the page.
 	public static GameObject MenuPage<T>(string name) where T : MenuPage
 	{
 		GameObject page = new GameObject(name);
 		page.SetActive(false);
+		page.AddComponent<BoxCollider>().size = new Vector3(BookFlips.PageWidth, BookFlips.PageHeight, 1f);
 		Render(Node(page, "PageMesh"));
 		Node(page, "ContentRoot");
 		page.AddComponent<T>();

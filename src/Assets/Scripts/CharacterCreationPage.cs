@@ -464,7 +464,7 @@ public class CharacterCreationPage : MenuPage
 
 			// Send user back to character creation
 			Book.Instance.PushMenuPage(PageTypeEnum.CharacterCreation);
-			Book.Instance.FullFlip(Flip.FlipType.BACKWARD_CENTER, delegate
+			Book.Instance.FullFlip(Flip.FlipType.FORWARD_CENTER, delegate
 			{
 				PageInputBypass.Instance.Disable();
 			});
