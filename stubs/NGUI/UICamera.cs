@@ -160,7 +160,7 @@ public class UICamera : MonoBehaviour
         return true;
     }
 
-    /// <summary>Stand-in only: presses the object (down), or releases it with a click (up), as a touch held over frames would. False if no enabled UICamera takes it.</summary>
+    /// <summary>Stand-in only: presses the object (down), or releases it with a click (up), as a touch held over frames on that object would. False if no enabled UICamera takes it.</summary>
     public static bool Press(GameObject target, bool down)
     {
         UICamera camera = FindReceiver(target);
@@ -168,6 +168,8 @@ public class UICamera : MonoBehaviour
             return false;
         currentCamera = camera.GetComponent<Camera>() ?? Camera.main;
         currentTouchID = LeftMouseButton;
+        currentTouch = new MouseOrTouch { pos = TouchPoint(target, currentCamera) };
+        lastTouchPosition = currentTouch.pos;
         activeTouches = down ? 1 : 0;
         Notify(target, "OnPress", down);
         if (!down)
@@ -233,6 +235,15 @@ public class UICamera : MonoBehaviour
         {
             activeTouches = 0;
         }
+    }
+
+    /// <summary>Where a finger touching the object touches the screen: over its collider's centre (its position without one), as the camera sees it.</summary>
+    static Vector2 TouchPoint(GameObject target, Camera cam)
+    {
+        if (cam == null)
+            return Input.mousePosition;
+        Collider collider = target.GetComponent<Collider>();
+        return cam.WorldToScreenPoint(collider != null ? collider.bounds.center : target.transform.position);
     }
 
     static void Notify(GameObject go, string message, object argument)
