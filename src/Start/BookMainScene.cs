@@ -108,15 +108,6 @@ public static class BookMainScene
 		button.warningImage = Inactive(Node(go, "Warning"));
 	}
 
-	// A book GUI button with its icon and the warning image it may show.
-	static void WarningButton(Transform parent, string path)
-	{
-		GameObject go = Button(parent, path, null);
-		BookGuiButtonWarning button = go.AddComponent<BookGuiButtonWarning>();
-		button.foregroundImage = Add<UISprite>(go, "Icon");
-		button.warningImage = Inactive(Node(go, "Warning"));
-	}
-
 	static void GuiRoot()
 	{
 		GameObject root = new GameObject("BookGui");
