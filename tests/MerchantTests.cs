@@ -1,6 +1,5 @@
+using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -13,13 +12,12 @@ public class MerchantTests
         get { return LWApplication.GetInstance().CurrentPlayerState.Equipment; }
     }
 
-    // Starts a game and opens the merchant as a vendor of the map does.
-    static void OpenMerchant()
+    // Starts a new game and reads its story, then opens the merchant as a vendor of the map does.
+    static void OpenMerchant(string dataPath = null)
     {
-        Play.Boot();
-        LWApplication.GetInstance().CreateNewGame(-1);
-        LWApplication.GetInstance().CurrentStoryState = (CurrentStoryState)RuntimeHelpers.GetUninitializedObject(typeof(CurrentStoryState));
-        typeof(Book).GetField("storyReadingState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Book.Instance, RuntimeHelpers.GetUninitializedObject(typeof(StoryReadingState)));
+        CharacterCreationTests.NewGame(dataPath);
+        CharacterCreationTests.ChooseEverything();
+        Play.Click("YesButton", 30f);
         BookstandFsm.Instance.OnEvent(s => s.OnFocusChange(BookstandFsm.FocusType.Scroll));
         Scroll.Instance.ShowContent(ScrollPageType.Merchant, new MerchantPage.InputData { merchantName = Merchant }, null);
         Engine.Run(2f);
@@ -44,6 +42,13 @@ public class MerchantTests
     {
         Assert.True(UICamera.Click(Play.Find(item.Name).transform.Find("ActionButton").gameObject));
         Engine.Run(1f);
+    }
+
+    // Closes the popup by its back button.
+    static void Back(string popup)
+    {
+        Assert.True(UICamera.Click(Play.Find(popup).GetComponent<PopupController>().objBackButton));
+        Engine.Run(2f);
     }
 
     static string Message(string popup)
@@ -87,11 +92,11 @@ public class MerchantTests
         Assert.Equal("You don't have enough money to purchase this item.", Message("BuyItemPopup(Clone)"));
         Assert.Equal(20, Equipment.Gold);
         Assert.Equal(0, Count("Items/Weapons/Axe"));
-        Play.Click("BackButton", 2f);
+        Back("BuyItemPopup(Clone)");
         Assert.Null(Play.Find("BuyItemPopup(Clone)"));
 
-        LWItemPrototype sword = Equipment.MainWeapon.Prototype;
-        while (Equipment.AddItem(sword.Instantiate()))
+        LWItemPrototype weapon = Equipment.MainWeapon.Prototype;
+        while (Equipment.AddItem(weapon.Instantiate()))
         {
         }
         ClickElement<ShopItemBuy>("Items/Crafting/Iron");
@@ -100,7 +105,7 @@ public class MerchantTests
         Assert.Equal(18, Equipment.Gold);
         Assert.Equal(0, Count("Items/Crafting/Iron"));
         Assert.Equal(1, ChestCount("Items/Crafting/Iron"));
-        Play.Click("BackButton", 2f);
+        Back("BuyItemPopup(Clone)");
         Assert.Null(Play.Find("BuyItemPopup(Clone)"));
         Assert.Empty(Engine.Exceptions);
     }
@@ -156,23 +161,23 @@ public class MerchantTests
     public void ARepairRestoresTheDurabilityForItsPriceAndFailsWithoutGold()
     {
         OpenMerchant();
-        LWWeapon sword = Equipment.MainWeapon;
-        sword.Durability = 40f;
+        LWWeapon weapon = Equipment.MainWeapon;
+        weapon.Durability = 40f;
         Play.Click("UpgradeTab", 2f);
-        ClickForgeElement(sword);
+        ClickForgeElement(weapon);
         Assert.Equal("Durability: 40/100.\nDo you really want to repair this item for 15 Gold Crowns?", Message("UpgradeRepairItemPopup(Clone)"));
         Play.Click("UpgradeRepairButton", 2f);
         Assert.Equal(5, Equipment.Gold);
-        Assert.Equal(100f, sword.Durability);
+        Assert.Equal(100f, weapon.Durability);
 
-        sword.Durability = 0f;
+        weapon.Durability = 0f;
         Play.Click("BuyTab", 2f);
         Play.Click("UpgradeTab", 2f);
-        ClickForgeElement(sword);
+        ClickForgeElement(weapon);
         Play.Click("UpgradeRepairButton", 2f);
         Assert.Equal("You don't have enough Gold Crowns to repair this item.", Message("UpgradeRepairItemPopup(Clone)"));
         Assert.Equal(5, Equipment.Gold);
-        Assert.Equal(0f, sword.Durability);
+        Assert.Equal(0f, weapon.Durability);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -180,25 +185,25 @@ public class MerchantTests
     public void AnUpgradeTakesGoldAndCraftingItemsAndFailsWithoutThem()
     {
         OpenMerchant();
-        LWWeapon sword = Equipment.MainWeapon;
+        LWWeapon weapon = Equipment.MainWeapon;
         Equipment.Gold = 40;
         Play.Click("UpgradeTab", 2f);
-        ClickForgeElement(sword);
+        ClickForgeElement(weapon);
         Play.Click("UpgradeRepairButton", 2f);
         Assert.Equal("You don't have enough crafting materials or Gold Crowns to upgrade this item.", Message("UpgradeRepairItemPopup(Clone)"));
-        Assert.Equal(0, sword.Level);
-        Play.Click("BackButton", 2f);
+        Assert.Equal(0, weapon.Level);
+        Back("UpgradeRepairItemPopup(Clone)");
 
         LWItem iron = Resources.Load<LWItemPrototype>("Items/Crafting/Iron").Instantiate();
         iron.StackCounter = 3;
         Equipment.AddItem(iron);
-        ClickForgeElement(sword);
+        ClickForgeElement(weapon);
         Play.Click("UpgradeRepairButton", 3f);
-        Assert.Equal(1, sword.Level);
+        Assert.Equal(1, weapon.Level);
         Assert.Equal(10, Equipment.Gold);
         Assert.Equal(1, Count("Items/Crafting/Iron"));
-        Assert.Equal(12f, sword.DamageMod);
-        Assert.Null(Play.Find(sword.Name));
+        Assert.Equal(12f, weapon.DamageMod);
+        Assert.Null(Play.Find(weapon.Name));
 
         iron = Resources.Load<LWItemPrototype>("Items/Crafting/Iron").Instantiate();
         iron.StackCounter = 2;
@@ -225,7 +230,7 @@ public class MerchantTests
         player.KaiPower.Refresh(true);
         Play.Click("RestButton");
         Assert.Equal("You feel totally rested already.", Message("InfoPopup(Clone)"));
-        Play.Click("BackButton");
+        Back("InfoPopup(Clone)");
 
         player.Health.Value = player.Health.MaxValue / 2f;
         player.Endurance.Value = 0f;
@@ -235,7 +240,7 @@ public class MerchantTests
         Assert.Equal(1f, player.Health.Amount);
         Assert.Equal(1f, player.Endurance.Amount);
         Assert.Equal("You open your eyes, feeling reinvigorated and ready to get back to your quest. Time is of the essence and you can't waste any!", Message("RestPopup(Clone)"));
-        Play.Click("BackButton", 2f);
+        Back("RestPopup(Clone)");
         Assert.Null(Play.Find("RestShade(Clone)"));
 
         player.Health.Value = 1f;
@@ -245,6 +250,38 @@ public class MerchantTests
         Assert.Equal("You don't have enough money to sleep here...", Message("RestPopup(Clone)"));
         Assert.Equal(5, Equipment.Gold);
         Assert.Equal(1f, player.Health.Value);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheStockAndTheBuyBackListAreKeptInTheSaveWhenThePlayerLeaves()
+    {
+        string data = Directory.CreateTempSubdirectory().FullName;
+        OpenMerchant(data);
+        Equipment.Gold = 100;
+        ClickElement<ShopItemBuy>("Items/Weapons/Axe");
+        Play.Click("PurchaseButton", 2f);
+        ClickElement<ShopItemBuy>("Items/Potions/Laumspur");
+        Play.Click("IncreaseButton");
+        Play.Click("PurchaseButton", 2f);
+        Play.Click("SellTab", 2f);
+        ClickElement<ShopItemSell>("Items/Potions/Laumspur");
+        Play.Click("SellButton", 2f);
+
+        Page page = Object.FindObjectsOfType<Page>().First(p => p.gameObject.activeInHierarchy && p.GetComponent<Collider>() != null);
+        Assert.True(UICamera.Click(page.gameObject));
+        Engine.Run(3f);
+        Assert.Null(Play.Find("MerchantPage"));
+
+        Play.Boot(data);
+        SaveState save = LWApplication.DeserializeFromJSONFile<GameState>(LWApplication.GetInstance().GetSlotInfo(0).FullPathName, true).CurrentSave;
+        Merchant merchant = save.GetMerchant(Merchant);
+        Assert.Equal(new[] { "Items/Potions/Laumspur", "Items/Crafting/Iron" }, merchant.OnSaleItems().Select(i => i.Item.Prototype.id));
+        ShopItemBuyBack potions = merchant.OnBuyBackItems().Single();
+        Assert.Equal("Items/Potions/Laumspur", potions.Item.Prototype.id);
+        Assert.Equal(1, potions.BuyBackQuantity);
+        Assert.Same(potions, merchant.GetStackableBuyBackItem("Items/Potions/Laumspur"));
+        Assert.Equal(1, save.PlayerState.Equipment.BrowseInventoryItems(false, false).Count(i => i.Prototype.id == "Items/Weapons/Axe"));
         Assert.Empty(Engine.Exceptions);
     }
 }

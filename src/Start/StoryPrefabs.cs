@@ -34,7 +34,12 @@ public static class StoryPrefabs
 	[PrefabBuilder("Book/Prefabs/Pages/DynamicRightPage")]
 	static GameObject DynamicRight()
 	{
-		return StoryPage("DynamicRightPage");
+		GameObject page = StoryPage("DynamicRightPage");
+		// the taps on the page, which give the focus back to the book
+		BoxCollider taps = page.AddComponent<BoxCollider>();
+		taps.center = new Vector3(BookFlips.PageWidth / 2f, 0f, 0f);
+		taps.size = new Vector3(BookFlips.PageWidth, BookFlips.PageHeight, 1f);
+		return page;
 	}
 
 	[PrefabBuilder("Book/Prefabs/Pages/GameOverLeftPage")]
