@@ -155,7 +155,7 @@ public class LockpickingTests : System.IDisposable
         GameObject button = (GameObject)Object.Instantiate(Resources.Load("Book/Prefabs/PageElements/LockpickingButton"));
         button.GetComponent<MinigameButtonController>().minigameOutcome = outcome;
 
-        Play.Click("PlayButton");
+        Play.Click("PickLock");
 
         Assert.Same(outcome.session, app.CurrentGame.CurrentMinigameSession);
         Assert.Equal("Door", outcome.session.nodeId);
