@@ -44,7 +44,7 @@ public class CharacterCreationTests
         Engine.Run(2f);
     }
 
-    static void ChooseEverything()
+    internal static void ChooseEverything()
     {
         Step(Icon.ActCalculating);
         Step(Icon.Mace);

@@ -1,0 +1,85 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class SaveSlotTests
+{
+    // Starts a game in the first slot at the given difficulty, through the data selection page and the character creation.
+    static string NewGame(string difficultyButton)
+    {
+        string data = Directory.CreateTempSubdirectory().FullName;
+        Play.Boot(data);
+        Play.Click("WriteYourStoryButton", 2f);
+        Play.Click("Slot1", 0.1f);
+        Play.Click("Slot1", 1f);
+        Play.Click(difficultyButton, 0.1f);
+        Play.Click("SaveButton", 3f);
+        CharacterCreationTests.ChooseEverything();
+        Play.Click("YesButton", 30f);
+        return data;
+    }
+
+    static DataSelectionSlot OpenSlots()
+    {
+        Play.Click("WriteYourStoryButton", 2f);
+        return Play.Find("Slot1").GetComponent<DataSelectionSlot>();
+    }
+
+    [Fact]
+    public void ANewGameIsFoundAgainInItsSlotWithItsDifficultyAfterARestart()
+    {
+        string data = NewGame("HardButton");
+
+        Play.Boot(data);
+        DataSelectionSlot slot = OpenSlots();
+
+        Assert.StartsWith("Act 1 - Chapter ", slot.nameLabel.text);
+        Assert.Matches(@"^\d\d:\d\d:\d\d$", slot.playtimeLabel.text);
+        Assert.Equal(LWApplication.GetInstance().GetSlotInfo(0).Gold.ToString(), slot.goldLabel.text);
+        Assert.Equal("", slot.emptyLabel.text);
+
+        Play.Click("Slot1", 0.1f);
+        Play.Click("Slot1", 30f);
+
+        Assert.Equal(GameState.DifficultyLevel.Hard, LWApplication.GetInstance().CurrentGame.CurrentDifficultyLevel);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ADeleteConfirmedEmptiesTheSlot()
+    {
+        string data = NewGame("NormalButton");
+        Play.Boot(data);
+        DataSelectionSlot slot = OpenSlots();
+
+        Play.Click("Slot1", 0.5f);
+        Play.Click("DeleteButton", 1f);
+        UICamera.Click(Play.Find("ConfirmPopup(Clone)").transform.Find("Contents/BackButton").gameObject);
+        Engine.Run(1f);
+        Assert.False(LWApplication.GetInstance().GetSlotInfo(0).IsEmpty);
+
+        Play.Click("DeleteButton", 1f);
+        Play.Click("YesButton", 1f);
+
+        Assert.True(LWApplication.GetInstance().GetSlotInfo(0).IsEmpty);
+        Assert.Equal("New Game", slot.emptyLabel.text);
+        Play.Boot(data);
+        Assert.True(LWApplication.GetInstance().GetSlotInfo(0).IsEmpty);
+    }
+
+    [Fact]
+    public void ADamagedSaveFileIsReportedAndItsSlotMarkedCorrupted()
+    {
+        string data = NewGame("NormalButton");
+        File.WriteAllText(LWApplication.GetInstance().GetSlotInfo(0).FullPathName, "{ damaged");
+        Play.Boot(data);
+        OpenSlots();
+
+        Play.Click("Slot1", 0.1f);
+        Play.Click("Slot1", 30f);
+
+        Assert.Equal("Loading error: corrupted data", Play.Find("InfoPopup(Clone)").GetComponent<PopupController>().objMessageLabel.text);
+        Play.Click("BackButton", 2f);
+        Assert.Equal("Corrupted", OpenSlots().nameLabel.text);
+    }
+}
