@@ -114,7 +114,7 @@ public static class BookMainScene
 		root.SetActive(false);
 		BookGuiManager gui = root.AddComponent<BookGuiManager>();
 		gui.guiCamera = UiCamera(root.transform, "Camera").gameObject;
-		gui.panelsRoot = Node(root, "Panels").transform;
+		gui.panelsRoot = Clips(Node(root, "Panels"), 0.5f, "BookGuiTop_Intro", "BookGuiBottom_Intro", "BookGuiTop_Exit", "BookGuiBottom_Exit").transform;
 		Node(root, "Panels/TopVisibleLocator");
 		Node(root, "Panels/BottomVisibleLocator");
 		gui.topPanel = Node(root, "Panels/Top").transform;
@@ -129,7 +129,7 @@ public static class BookMainScene
 		foreach (string button in new[] { "InventoryRoot/Rotation/Button", "EquipmentRoot/Button" })
 			WarningButton(gui.bottomPanel, button);
 		foreach (string bar in new[] { "BarsRoot/EnduranceBar", "BarsRoot/HealthBar", "BarsRoot/KaiBar" })
-			Add<LWConsumablePowerGui>(gui.topPanel, bar);
+			Add<UIFilledSprite>(Add<LWConsumablePowerGui>(gui.topPanel, bar).gameObject, "Bar");
 		Add<UISprite>(root, "BusyIconRoot/Icon");
 		LWCombatAchievementNotifier notifier = Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
 		notifier.notifierRoot = Node(notifier.gameObject, "Root");

@@ -42,7 +42,24 @@ public static class ItemPrefabs
 		return slot;
 	}
 
-	// A slot of a bag's content, with its background, disabler and stack counter.
+	// Places the object and makes its collider a flat square of that side, as NGUI's are.
+	public static void Flat(GameObject go, Vector3 position, float side)
+	{
+		go.transform.localPosition = position;
+		go.GetComponent<BoxCollider>().size = new Vector3(side, side, 0f);
+	}
+
+	// The stack size shown on a slot.
+	public static InventoryStackCounter StackCounter(GameObject slot)
+	{
+		InventoryStackCounter counter = Add<InventoryStackCounter>(slot, "StackCounter");
+		counter.highlight = Add<UISprite>(counter.gameObject, "Highlight");
+		counter.background = Add<UISprite>(counter.gameObject, "Background");
+		counter.label = Add<UILabel>(counter.gameObject, "Label");
+		return counter;
+	}
+
+	// A slot of a bag's content, with its background, disabler, stack counter and durability warning.
 	public static BagContentSlot BagContent(GameObject parent, string path, BaseInventoryPage page, int row, int col)
 	{
 		BagContentSlot slot = Slot<BagContentSlot>(parent, path, page);
@@ -50,12 +67,30 @@ public static class ItemPrefabs
 		slot.col = col;
 		slot.highlightBkg = Add<UISprite>(slot.gameObject, "HighlightBkg");
 		slot.disabler = Add<UISprite>(slot.gameObject, "Disabler");
-		InventoryStackCounter counter = Add<InventoryStackCounter>(slot.gameObject, "StackCounter");
-		counter.highlight = Add<UISprite>(counter.gameObject, "Highlight");
-		counter.background = Add<UISprite>(counter.gameObject, "Background");
-		counter.label = Add<UILabel>(counter.gameObject, "Label");
-		slot.stackCounter = counter;
+		slot.stackCounter = StackCounter(slot.gameObject);
+		InventoryDurabilityRoot durability = Add<InventoryDurabilityRoot>(slot.gameObject, "Durability");
+		durability.highlight = Add<UISprite>(durability.gameObject, "Highlight");
+		durability.background = Add<UISprite>(durability.gameObject, "Background");
+		durability.icon = Add<UISprite>(durability.gameObject, "Icon");
+		durability.damagedSpriteName = "durability_damaged";
+		durability.brokenSpriteName = "durability_broken";
+		slot.durabilityRoot = durability;
 		return slot;
+	}
+
+	// The player's backpack and two bags, over the five columns of the content of the bag shown.
+	public static void Bags(GameObject root, BaseInventoryPage page, float top)
+	{
+		string[] bags = { "Backpack", "Bag1", "Bag2" };
+		for (int i = 0; i < bags.Length; ++i)
+		{
+			ItemContainerSlot bag = Slot<ItemContainerSlot>(root, "InventoryRoot/BagRoot/" + bags[i], page);
+			bag.containerType = (ItemContainerSlot.ContainerType)i;
+			Flat(bag.gameObject, new Vector3(100f * i - 200f, top, 0f), 90f);
+		}
+		for (int row = 0; row < 4; ++row)
+			for (int col = 0; col < 5; ++col)
+				Flat(BagContent(root, string.Format("InventoryRoot/BagContentRoot/Slot{0}{1}", row, col), page, row, col).gameObject, new Vector3(100f * col - 200f, top - 200f - 100f * row, 0f), 90f);
 	}
 
 	// The icon that follows a dragged item.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using static Builder;
 using static BookPagePrefabs;
+using static ItemPrefabs;
 
 /*
  * The merchant page ("Book/Prefabs/Pages/MerchantPage"): the merchant's appearance, the fixed content (the in-game
@@ -81,16 +82,7 @@ public static class MerchantPrefabs
 	{
 		IngameDepositTab tab = root.AddComponent<IngameDepositTab>();
 		tab.merchantPage = page;
-		string[] bags = { "Backpack", "Bag1", "Bag2" };
-		for (int i = 0; i < bags.Length; ++i)
-		{
-			ItemContainerSlot bag = ItemPrefabs.Slot<ItemContainerSlot>(root, "InventoryRoot/BagRoot/" + bags[i], page);
-			bag.containerType = (ItemContainerSlot.ContainerType)i;
-			Flat(bag.gameObject, new Vector3(100f * i - 200f, 200f, 0f), 90f);
-		}
-		for (int row = 0; row < 4; ++row)
-			for (int col = 0; col < 5; ++col)
-				Flat(ItemPrefabs.BagContent(root, string.Format("InventoryRoot/BagContentRoot/Slot{0}{1}", row, col), page, row, col).gameObject, new Vector3(100f * col - 200f, -100f * row, 0f), 90f);
+		ItemPrefabs.Bags(root, page, 200f);
 		Flat(ItemPrefabs.Slot<ShopChestSlot>(root, "ChestRoot/Chest", page).gameObject, new Vector3(600f, 200f, 0f), 180f);
 		GameObject list = TabList(root);
 		list.transform.localPosition = new Vector3(400f, 0f, 0f);
@@ -98,17 +90,8 @@ public static class MerchantPrefabs
 		area.center = new Vector3(200f, -150f, 0f);
 		area.size = new Vector3(500f, 400f, 0f);
 		tab.itemsListRoot = list;
-		int layer = LayerMask.NameToLayer("Scroll");
-		foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
-			t.gameObject.layer = layer;
+		root.SetLayerRecursively(LayerMask.NameToLayer("Scroll"));
 		return root;
-	}
-
-	// Places the object and makes its collider a flat square of that side, as NGUI's are.
-	static void Flat(GameObject go, Vector3 position, float side)
-	{
-		go.transform.localPosition = position;
-		go.GetComponent<BoxCollider>().size = new Vector3(side, side, 0f);
 	}
 
 	// A list element: its action button (the item's icon), name, first-element decoration and durability.
