@@ -50,6 +50,7 @@ public static class ExtrasPrefabs
 		GroupButton(categories, "CategoryMonstersAndCreatures", "CODEX_MONSTERS_AND_CREATURES", "Monsters and creatures");
 		GroupButton(categories, "CategoryGeography", "CODEX_GEOGRAPHY", "Geography");
 		GroupButton(categories, "CategoryHistoryAndCulture", "CODEX_HISTORY_AND_CULTURE", "History and culture");
+		CodexBack(root);
 		return root;
 	}
 
@@ -59,6 +60,7 @@ public static class ExtrasPrefabs
 		GameObject root = Inactive(new GameObject("CodexCategoryRoot"));
 		Add<UniTextBox>(root, "ObjectiveRoot/CategoryTitle");
 		ItemList(root, "List").elementSpacing = 60f;
+		CodexBack(root);
 		return root;
 	}
 
@@ -69,7 +71,14 @@ public static class ExtrasPrefabs
 		Add<UniTextBox>(root, "TitleRoot/EntryTitle");
 		Add<UISprite>(root, "ImageRoot/ImageScale/CodexMainImage").atlas = new GameObject("CodexAtlas").AddComponent<UIAtlas>();
 		ItemList<CodexDescriptionItemList>(root, "List");
+		CodexBack(root);
 		return root;
+	}
+
+	// The button of a codex page that goes back to the one before (the journal's).
+	static void CodexBack(GameObject root)
+	{
+		Button(root.transform, "BackButton", GUILocalization.Instance.Localize("POPUP_BACK", "Back"));
 	}
 
 	[PrefabBuilder("Book/Prefabs/PageElements/CodexEntryDescription")]

@@ -88,11 +88,10 @@ public class SingleItemSlot : InventorySlot
 		return IsAllowedContent(item);
 	}
 
-	// Only the jewels and the off-hand weapon may be taken off; the armour and the other weapons are always worn.
+	// Only the jewels may be taken off; the armour and the weapons are always worn (the 3D model and the character sheet show them).
 	public override bool CanBeEmpty()
 	{
 		switch (itemType) {
-		case ItemType.OffHandWeapon:
 		case ItemType.Necklace:
 		case ItemType.Ring1:
 		case ItemType.Ring2:

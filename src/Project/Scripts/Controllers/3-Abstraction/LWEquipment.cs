@@ -130,10 +130,17 @@ public class LWEquipment : IDeserializationCallback
 	public LWItemContainer Belt { get { return belt; } }
 	public LWItemContainer MerchantInfiniteChest { get { return merchantInfiniteChest; } }
 
+	/// <summary>
+	/// The necklace; its modifiers go to the player while it is worn.
+	/// </summary>
 	public LWJewel Necklace
 	{
 		get { return necklace; }
-		set { necklace = value; }
+		set
+		{
+			Wear(necklace, value);
+			necklace = value;
+		}
 	}
 
 	public int RingCount { get { return rings.Length; } }
@@ -145,7 +152,17 @@ public class LWEquipment : IDeserializationCallback
 
 	public void SetRing(int index, LWJewel ring)
 	{
+		Wear(rings[index], ring);
 		rings[index] = ring;
+	}
+
+	private static void Wear(LWJewel removed, LWJewel worn)
+	{
+		LWModifierManager modifiers = LWApplication.GetInstance().CurrentPlayerState.ModifierManager;
+		if (removed != null)
+			modifiers.RemoveModifierSet(removed.Name);
+		if (worn != null)
+			modifiers.AddModifierSet(worn.Name, worn.ModifierSet);
 	}
 
 	public int BagCount { get { return bags.Length; } }
@@ -717,7 +734,8 @@ public class LWEquipment : IDeserializationCallback
 	public LWItemContainer StoryItemBag { get { return storyItemBag; } }
 
 	/// <summary>
-	/// Rebuilds the story item bag from the story items of the player (prototype path -> count).
+	/// Rebuilds the story item bag from the story items of the player (name -> count) that are items,
+	/// "Items/StoryItems/<name>"; the others are marks the story keeps.
 	/// </summary>
 	public void UpdateStoryItemBag()
 	{
@@ -725,9 +743,9 @@ public class LWEquipment : IDeserializationCallback
 		List<LWItem> items = new List<LWItem>();
 		foreach (KeyValuePair<string, int> pair in storyItems)
 		{
-			if (pair.Value <= 0)
+			LWItemPrototype proto = Resources.Load(StoryItemsPath + pair.Key, typeof(LWItemPrototype)) as LWItemPrototype;
+			if (pair.Value <= 0 || proto == null)
 				continue;
-			LWItemPrototype proto = Resources.Load(pair.Key, typeof(LWItemPrototype)) as LWItemPrototype;
 			LWItem item = proto.Instantiate();
 			item.StackCounter = pair.Value;
 			items.Add(item);
@@ -764,6 +782,7 @@ public class LWEquipment : IDeserializationCallback
 	}
 
 	private const string SommersackPath = "Items/Bags/Sommersack";
+	private const string StoryItemsPath = "Items/StoryItems/";
 
 	#endregion
 
