@@ -22,7 +22,10 @@ public class CharacterCreationTests
     {
         GameObject hints = Play.Find("HintsPopup(Clone)");
         if (hints != null)
-            Play.Click(hints.transform.Find("Contents/BackButton").name, 1f);
+        {
+            Assert.True(UICamera.Click(hints.transform.Find("Contents/BackButton").gameObject));
+            Engine.Run(1f);
+        }
     }
 
     // Selects the option of that icon on the circular menu shown, then confirms it.

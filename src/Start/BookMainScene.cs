@@ -87,6 +87,8 @@ public static class BookMainScene
 		Node(root, "Pages");
 		root.AddComponent<Scroll>();
 		Add<ScrollBookmarkController>(root, "Bookmark");
+		ScrollBackButton back = Add<ScrollBackButton>(root, "BackButton");
+		back.scrollBackButton = Button(back.transform, "BackButtonRotation/ButtonRoot", null).AddComponent<BookGuiButton>();
 		Add<PageInputBypass>(root, "InputBypass");
 	}
 

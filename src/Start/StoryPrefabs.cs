@@ -215,4 +215,104 @@ public static class StoryPrefabs
 		map.unpressableObject = Inactive(State(root, "Decided", null));
 		return root;
 	}
+
+	// A text box that flashes when its value grows.
+	static UniTextBox Value(GameObject parent, string path)
+	{
+		UniTextBox box = Add<UniTextBox>(parent, path);
+		Animated<EnhanceEffectTextContent>(box.gameObject, 0.5f, "Enhance");
+		return box;
+	}
+
+	static EndChapterCrystalStat Crystals(GameObject parent, string name, EndChapterCrystalStat.StatType type)
+	{
+		EndChapterCrystalStat stat = Add<EndChapterCrystalStat>(parent, name);
+		stat.statType = type;
+		stat.valueTextBox = Value(stat.gameObject, "Value");
+		stat.slots = new GameObject[3];
+		for (int i = 0; i < stat.slots.Length; ++i)
+		{
+			stat.slots[i] = Inactive(Node(stat.gameObject, string.Format("Crystal{0}", i + 1)));
+			Animated<ContentAnimation>(Node(stat.slots[i], "Gem"), 0.5f, "AddCrystal");
+		}
+		return stat;
+	}
+
+	static EndChapterSliderStat Slider(GameObject parent, string name, EndChapterSliderStat.StatType type)
+	{
+		EndChapterSliderStat stat = Add<EndChapterSliderStat>(parent, name);
+		stat.statType = type;
+		stat.barTrack = Node(stat.gameObject, "Track").transform;
+		stat.barTrack.localScale = new Vector3(300f, 20f, 1f);
+		stat.frameSprite = Add<UISprite>(stat.gameObject, "Frame");
+		stat.filledSprite = Add<UISprite>(stat.gameObject, "Fill");
+		stat.glow = Add<UISprite>(stat.gameObject, "Glow");
+		stat.valueTextBox = Value(stat.gameObject, "Value");
+		stat.minFrameWidth = 20f;
+		stat.saturationScale = 1f;
+		return stat;
+	}
+
+	[PrefabBuilder("Book/Prefabs/Pages/EndChapterPage")]
+	static GameObject EndChapter()
+	{
+		GameObject page = Inactive(new GameObject("EndChapterPage"));
+		GameObject content = Node(page, "ContentRoot");
+		EndChapterPage end = page.AddComponent<EndChapterPage>();
+		GameObject confirm = Button(content.transform, "ContinueButton", null);
+		end.confirmButton = confirm.AddComponent<BookGuiButton>();
+		end.confirmButton.foregroundImage = Add<UISprite>(confirm, "Foreground");
+		end.confirmButton.foregroundImage.gameObject.AddComponent<TweenAlpha>().enabled = false;
+		end.choiceButton = Add<EndChapterChoiceButton>(content, "Choice");
+		end.choiceButton.choiceIconSprite = Add<UISprite>(content, "Choice/Icon");
+		end.choiceButton.glowSprite = Add<UISprite>(content, "Choice/Glow");
+		end.choiceButton.endSprite = Add<UISprite>(content, "Choice/End");
+		end.choiceButton.choiceConfiguration = ScriptableObject.CreateInstance<CircularMenuConfiguration>();
+		end.strengthStat = Crystals(content, "Strength", EndChapterCrystalStat.StatType.Strength);
+		end.dexterityStat = Crystals(content, "Dexterity", EndChapterCrystalStat.StatType.Dexterity);
+		end.intelligenceStat = Crystals(content, "Intelligence", EndChapterCrystalStat.StatType.Intelligence);
+		end.vitalityStat = Slider(content, "Vitality", EndChapterSliderStat.StatType.Vitality);
+		end.enduranceStat = Slider(content, "Endurance", EndChapterSliderStat.StatType.Endurance);
+		end.kaiPowerStat = Slider(content, "KaiPower", EndChapterSliderStat.StatType.KaiPower);
+		end.swordStat = Add<EndChapterSwordStat>(content, "SwordOfTheSun");
+		end.swordStat.filledSprite = Add<UISprite>(content, "SwordOfTheSun/Fill");
+		end.swordStat.filledSprite.transform.localScale = new Vector3(300f, 20f, 1f);
+		end.swordStat.glow = Add<UISprite>(content, "SwordOfTheSun/Glow");
+		end.swordStat.techniqueNotches = new EndChapterSwordTechniqueStat[3];
+		for (int i = 0; i < end.swordStat.techniqueNotches.Length; ++i)
+		{
+			EndChapterSwordTechniqueStat notch = Add<EndChapterSwordTechniqueStat>(content, string.Format("SwordOfTheSun/Technique{0}", i + 1));
+			notch.transform.localPosition = new Vector3(100f * i, 0f, 0f);
+			notch.techniqueId = i;
+			notch.background = Add<UISprite>(notch.gameObject, "Background");
+			notch.icon = Add<UISprite>(notch.gameObject, "IconRoot/Icon");
+			notch.start = Point(notch.gameObject, "Start", -20f, 0f);
+			notch.end = Point(notch.gameObject, "End", 20f, 0f);
+			notch.unlockedIconScaleFactor = 1f;
+			end.swordStat.techniqueNotches[i] = notch;
+		}
+		return page;
+	}
+
+	[PrefabBuilder("Book/Prefabs/PageElements/EndChapterDecorations")]
+	static GameObject EndChapterDecorations()
+	{
+		return Inactive(new GameObject("EndChapterDecorations"));
+	}
+
+	[PrefabBuilder("Book/Prefabs/Pages/GameOverRightPage")]
+	static GameObject GameOverRight()
+	{
+		GameObject page = Inactive(new GameObject("GameOverRightPage"));
+		GameObject content = Node(page, "ContentRoot");
+		BookGameOverPage gameOver = page.AddComponent<BookGameOverPage>();
+		GUILocalization strings = GUILocalization.Instance;
+		gameOver.buttonRestart = PopupPrefabs.Option(content, "RestartButton", strings.Localize("GAMEOVER_RESTART_CHAPTER", "Restart chapter"));
+		gameOver.buttonCheckpoint = PopupPrefabs.Option(content, "CheckpointButton", strings.Localize("GAMEOVER_LAST_CHECKPOINT", "Last checkpoint"));
+		gameOver.buttonExit = PopupPrefabs.Option(content, "ExitButton", strings.Localize("GAMEOVER_EXIT", "Exit"));
+		gameOver.confirmRestart = PopupPrefabs.Option(content, "ConfirmRestart", strings.Localize("GAMEOVER_CONFIRM", "Confirm"));
+		gameOver.confirmCheckpoint = PopupPrefabs.Option(content, "ConfirmCheckpoint", strings.Localize("GAMEOVER_CONFIRM", "Confirm"));
+		gameOver.confirmExit = PopupPrefabs.Option(content, "ConfirmExit", strings.Localize("GAMEOVER_CONFIRM", "Confirm"));
+		return page;
+	}
 }
