@@ -352,6 +352,9 @@ namespace UnityEngine
         internal static object Call(object target, string name, object argument, out bool found)
         {
             MethodInfo method = FindMethod(target.GetType(), name, argument != null);
+            // As Unity does, an argument that the method cannot take goes to its overload without parameters.
+            if (method != null && argument != null && method.GetParameters().Length == 1 && !method.GetParameters()[0].ParameterType.IsInstanceOfType(argument))
+                method = FindMethod(target.GetType(), name, false);
             found = method != null;
             if (method == null)
                 return null;
