@@ -22,6 +22,7 @@ public class StoryTests
         finally
         {
             Debug.isDebugBuild = false;
+            LWApplication.GetInstance().Settings.SetBool("Book/Debug/Slot1/SkipCharacterCreation", false);
         }
         CharacterCreationTests.DismissHints();
     }
@@ -41,7 +42,6 @@ public class StoryTests
     static void TurnPage()
     {
         GameObject corner = Play.Find("FlipForwardCenter");
-        System.Console.WriteLine("turn: state " + BookstandFsm.Instance.GetCurrentState() + " flips " + BookstandFsm.Instance.FlipsEnabled + " hints " + (Play.Find("HintsPopup(Clone)") != null) + " page " + CurrentPage.name + " next " + Book.Instance.DynamicPageManager.NextPage);
         for (int tap = 0; tap < 2; ++tap)
         {
             Assert.True(UICamera.Press(corner, true));

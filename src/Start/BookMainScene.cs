@@ -87,7 +87,7 @@ public static class BookMainScene
 		Node(root, "Pages");
 		root.AddComponent<Scroll>();
 		Add<ScrollBookmarkController>(root, "Bookmark");
-		ScrollBackButton back = Add<ScrollBackButton>(root, "BackButton");
+		ScrollBackButton back = Add<ScrollBackButton>(root, "ScrollBack");
 		back.scrollBackButton = Button(back.transform, "BackButtonRotation/ButtonRoot", null).AddComponent<BookGuiButton>();
 		Add<PageInputBypass>(root, "InputBypass");
 	}

@@ -37,6 +37,7 @@ public static class MinigameScenes
 	static GameObject MinigameButton(string name, StorySchema.MinigameType type, string text)
 	{
 		GameObject root = Inactive(new GameObject(name));
+		root.tag = "MinigameButton";
 		root.AddComponent<UIPanel>();
 		MinigameButtonController button = root.AddComponent<MinigameButtonController>();
 		button.minigameType = type;
@@ -49,6 +50,10 @@ public static class MinigameScenes
 		UILabel failed = Add<UILabel>(root, "PlayedFailed");
 		failed.text = GUILocalization.Instance.Localize("MINIGAME_FAILED", "Failed");
 		button.playedFailedObject = Inactive(failed.gameObject);
+		// each state appears with the page; the played one gives the button's height on the page
+		foreach (GameObject state in new[] { button.pressableObject, button.playedWonObject, button.playedFailedObject })
+			Animated<ContentAnimation>(state, 0.3f, "Intro");
+		Add<UIFreeSprite>(button.playedWonObject, "ButtonBackground").transform.localScale = new Vector3(400f, 80f, 1f);
 		return root;
 	}
 }

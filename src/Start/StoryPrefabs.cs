@@ -171,31 +171,6 @@ public static class StoryPrefabs
 		return root;
 	}
 
-	static GameObject Minigame(string name, StorySchema.MinigameType type, string button)
-	{
-		GameObject root = Outcome(name, "MinigameButton");
-		root.AddComponent<UIPanel>();
-		MinigameButtonController minigame = root.AddComponent<MinigameButtonController>();
-		minigame.minigameType = type;
-		minigame.pressableObject = State(root, "Unplayed", button);
-		minigame.playedWonObject = Inactive(State(root, "PlayedWon", null));
-		minigame.playedFailedObject = Inactive(State(root, "PlayedFailed", null));
-		minigame.unpressableObject = minigame.playedWonObject;
-		return root;
-	}
-
-	[PrefabBuilder("Book/Prefabs/PageElements/LockpickingButton")]
-	static GameObject Lockpicking()
-	{
-		return Minigame("LockpickingButton", StorySchema.MinigameType.Lockpicking, "PickLock");
-	}
-
-	[PrefabBuilder("Book/Prefabs/PageElements/ShantiCubeButton")]
-	static GameObject ShantiCube()
-	{
-		return Minigame("ShantiCubeButton", StorySchema.MinigameType.ShiantiCube, "SolveCube");
-	}
-
 	[PrefabBuilder("Book/Prefabs/PageElements/StoryEndButton")]
 	static GameObject StoryEnd()
 	{
