@@ -69,6 +69,7 @@ public class StoryTests
     static void Branch(Icon choice)
     {
         Press("Choose");
+        for (int i = 0; i < 6; i++) { System.Console.WriteLine("anim " + BookCameraController.Instance.IsAnimating + " state " + BookstandFsm.Instance.GetCurrentState() + " paused " + TimeManager.Instance.GetUnpausedDeltaTime()); Engine.Run(0.5f); }
         CharacterCreationTests.Choose(choice);
         Engine.Run(2f);
     }
@@ -88,12 +89,15 @@ public class StoryTests
     {
         StartStory();
         Branch(Icon.GoLeft);
+        Press("Choose");
+        Engine.Run(1f);
+        CircularMenuOption option = Object.FindObjectsOfType<CircularMenuOption>().First(o => o.OptionType.type == Icon.ActSkillful && o.gameObject.activeInHierarchy);
+        UICamera.Click(option.gameObject); Engine.Run(0.5f);
+        Play.Click("CircularConfirmButton", 1f);
+        System.Console.WriteLine("qte root " + (Play.Find("QteRoot") != null) + " icon " + Play.Find("QteIcon")?.GetComponent<UIFreeSprite>().spriteName);
+        Object.FindObjectOfType<ScrollChoicePage>().SendMessage("OnBookQTEResult", 0.8f);
+        Engine.Run(3f);
         System.Console.WriteLine("node " + CurrentNode + " text " + PageText());
-        Branch(Icon.GoForward);
-        System.Console.WriteLine("node " + CurrentNode + " text " + PageText());
-        Press("EndStory");
-        Engine.Run(5f);
         foreach (var e in Engine.Exceptions) System.Console.WriteLine(e);
-        System.Console.WriteLine("endchapter " + (Play.Find("EndChapterPage") != null));
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -30,7 +31,7 @@ public class ScrollChoicePage : ScrollPage
 	Dictionary<IconKey, Choice> choiceMap;
 	Action<object>          onExit;
 	Vector3                 originalChoiceTextPosition;
-	ChoiceOutput            choiceOutput;
+	float                   qteResult;
 
 	// Shows the current branch's choices again, after the player's state changed (e.g. a belt item was used).
 	public static void RefreshChoices()
@@ -53,7 +54,6 @@ public class ScrollChoicePage : ScrollPage
 	{
 		onExit = outputDelegate;
 		branch = inputData as OutcomeBranch;
-		choiceOutput = null;
 
 		SetChoiceText(GUILocalization.Instance.Localize("BRANCH_CHOICE_PROMPT", "Make your choice!"));
 		SetChoices(branch);
@@ -72,13 +72,6 @@ public class ScrollChoicePage : ScrollPage
 
 		DeselectCheckboxes();
 		menu.DisableCurrentConfirm();
-
-		// Hand the confirmed choice on; leaving the page without confirming one decides nothing.
-		if (choiceOutput != null && onExit != null) {
-			ChoiceOutput output = choiceOutput;
-			choiceOutput = null;
-			onExit(output);
-		}
 	}
 
 	public override bool CanBeRestored()
@@ -185,6 +178,16 @@ public class ScrollChoicePage : ScrollPage
 	{
 		Choice choice = choiceMap[type];
 
+		// A choice that holds a QTE is decided by the QTE.
+		if (choice.effects != null) {
+			foreach (Effect effect in choice.effects) {
+				if (effect is EffectQTE && effect.IsConditionMet()) {
+					StartCoroutine(PlayQTE(choice, effect as EffectQTE));
+					return;
+				}
+			}
+		}
+
 		// The choice succeeds when its first goto is the one taken.
 		string firstGotoDestination = null;
 		if (choice.effects != null) {
@@ -197,16 +200,63 @@ public class ScrollChoicePage : ScrollPage
 		}
 
 		string destination = Effect.EvalImmediateEffects(choice.effects);
+		Exit(choice, destination, firstGotoDestination == null || firstGotoDestination == destination);
+	}
 
+	// The QTEs of the effect's configuration, one after the other on the circular menu; the choice succeeds if all of them do.
+	private IEnumerator PlayQTE(Choice choice, EffectQTE qte)
+	{
+		LWQTEConfiguration configuration = BookResourceManager.GetQTEConfiguration(qte.type);
+		menu.DisableObjectsForQte();
+		menu.EnableObjectsForQte();
+		bool success = true;
+		foreach (LWQTEData data in configuration.qteList) {
+			menu.SetQTEIcon(data.QteIconAtlas, data.QteIconName, data.FlipQteIcon);
+			qteResult = -1f;
+			GameObject prefab = data.GetQtePrefab();
+			GameObject widget = prefab != null ? Instantiate(prefab) as GameObject : null;
+			if (widget != null) {
+				CircularMenuRoot.AttachToParent(widget, menu.transform.FindChild("QteRoot").gameObject);
+				LWQTE widgetQte = widget.GetComponent<LWQTE>();
+				widgetQte.resultTarget = gameObject;
+				widgetQte.OutputHandler = "OnBookQTEResult";
+			}
+			while (qteResult < 0f) {
+				yield return null;
+			}
+			if (widget != null) {
+				Destroy(widget);
+			}
+			if (qteResult < data.SuccessThreshold) {
+				success = false;
+				break;
+			}
+		}
+
+		// the menu shown for the QTE gives way to a new one for the next choices
+		Destroy(menu.gameObject);
+		CreateChoiceMenu();
+		Effect.EvalImmediateEffects(choice.effects);
+		Exit(choice, success ? qte.onSuccess : qte.onFailure, success);
+	}
+
+	// The result of the QTE being played (0..1), sent by its widget.
+	private void OnBookQTEResult(float successPercentage)
+	{
+		qteResult = successPercentage;
+	}
+
+	private void Exit(Choice choice, string destination, bool successStatus)
+	{
 		ChoiceOutput output = new ChoiceOutput();
 		output.choice = choice;
 		output.destination = destination;
-		output.successStatus = firstGotoDestination == null || firstGotoDestination == destination;
+		output.successStatus = successStatus;
 
-		choiceOutput = output;
-		BookstandFsm.Instance.OnEvent((BookstandFsm.BookstandState state) => {
-			state.OnFocusChange(BookstandFsm.FocusType.Book);
-		});
+		// The exit delegate takes the focus back to the book; leaving the page without confirming a choice decides nothing.
+		if (onExit != null) {
+			onExit(output);
+		}
 	}
 
 	#endregion
