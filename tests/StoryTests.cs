@@ -53,15 +53,21 @@ public class StoryTests
         CharacterCreationTests.DismissHints();
     }
 
+    // Turns the pages until the current one shows that object.
+    static GameObject Reach(string name)
+    {
+        for (int pages = 0; OnPage(name) == null; ++pages)
+        {
+            Assert.True(pages < 10, "no page shows " + name);
+            TurnPage();
+        }
+        return OnPage(name);
+    }
+
     // Turns the pages until the current one shows that button, then presses it.
     static void Press(string button)
     {
-        for (int pages = 0; OnPage(button) == null; ++pages)
-        {
-            Assert.True(pages < 10, "no page shows " + button);
-            TurnPage();
-        }
-        Assert.True(UICamera.Click(OnPage(button)));
+        Assert.True(UICamera.Click(Reach(button)));
         Engine.Run(2f);
         CharacterCreationTests.DismissHints();
     }
@@ -84,20 +90,126 @@ public class StoryTests
         get { return Book.Instance.StoryReadingState.CurrentNodeId; }
     }
 
+    static LWApplication App
+    {
+        get { return LWApplication.GetInstance(); }
+    }
+
     [Fact]
-    public void Walk()
+    public void TheStoryReadsFromItsTitleThroughABranchToTheChosenDestinationAndRemembersTheChoice()
+    {
+        StartStory();
+        Assert.Equal("TitlePage", CurrentPage.tag);
+        Assert.Contains("Chapter 1: The Burning Sky", PageText());
+
+        Branch(Icon.GoLeft);
+
+        DecidedStoryBranch decided = App.CurrentGame.GetBranchChoiceData("Act1Chapter1", "crossroads");
+        Assert.Equal(Icon.GoLeft, decided.action);
+        Assert.Equal("forest", decided.destination);
+        Assert.Contains("Among the roots of an old oak", PageText());
+        Assert.Equal(new[] { "KaiLetter", "OldKey" }, App.CurrentPlayerState.StoryItems.Keys.OrderBy(k => k));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AConditionOnAStoryItemPicksOneOfTwoPaths()
+    {
+        StartStory();
+        Branch(Icon.GoRight);
+        Assert.Equal("gate_locked", CurrentNode);
+        Assert.NotNull(Reach("PickLock"));
+
+        StartStory();
+        Branch(Icon.GoLeft);
+        Assert.Equal("courtyard", CurrentNode);
+        Reach("Choose");
+        Assert.Contains("The rusted key turns in the lock", PageText());
+    }
+
+    [Fact]
+    public void ACombatAndALootShowTheirButtons()
+    {
+        StartStory();
+        Branch(Icon.GoLeft);
+        Branch(Icon.ActReckless);
+        Assert.NotNull(Reach("Fight"));
+
+        StartStory();
+        Branch(Icon.GoLeft);
+        Branch(Icon.GoLeft);
+        Assert.NotNull(Reach("TakeLoot"));
+    }
+
+    [Fact]
+    public void AQTEChoiceFailedLeadsToItsFailureNode()
     {
         StartStory();
         Branch(Icon.GoLeft);
         Press("Choose");
         Engine.Run(1f);
-        CircularMenuOption option = Object.FindObjectsOfType<CircularMenuOption>().First(o => o.OptionType.type == Icon.ActSkillful && o.gameObject.activeInHierarchy);
-        UICamera.Click(option.gameObject); Engine.Run(0.5f);
-        Play.Click("CircularConfirmButton", 1f);
-        System.Console.WriteLine("qte root " + (Play.Find("QteRoot") != null) + " icon " + Play.Find("QteIcon")?.GetComponent<UIFreeSprite>().spriteName);
-        Object.FindObjectOfType<ScrollChoicePage>().SendMessage("OnBookQTEResult", 0.8f);
+        CharacterCreationTests.Choose(Icon.ActSkillful);
+        Assert.NotNull(Play.Find("QteRoot"));
+        Assert.Equal("qte_climb", Play.Find("QteIcon").GetComponent<UIFreeSprite>().spriteName);
+
+        Object.FindObjectOfType<ScrollChoicePage>().SendMessage("OnBookQTEResult", 0.2f);
         Engine.Run(3f);
-        System.Console.WriteLine("node " + CurrentNode + " text " + PageText());
-        foreach (var e in Engine.Exceptions) System.Console.WriteLine(e);
+
+        Assert.Equal("fall", CurrentNode);
+        Assert.False(App.CurrentGame.GetBranchChoiceData("Act1Chapter1", "courtyard").successStatus);
+        Assert.NotNull(Reach("EndStory"));
+    }
+
+    [Fact]
+    public void TheEndOfTheChapterOpensTheEndChapterPage()
+    {
+        StartStory();
+        Branch(Icon.GoLeft);
+        Branch(Icon.GoForward);
+        Assert.Equal("chapter_end", CurrentNode);
+
+        Press("EndStory");
+
+        Assert.NotNull(Play.Find("EndChapterPage"));
+    }
+
+    [Fact]
+    public void ADeathOpensTheGameOverPagesAndTheLastCheckpointReopensTheSavedNode()
+    {
+        StartStory();
+        Branch(Icon.GoLeft);
+        Branch(Icon.GoBack);
+        Press("EndStory");
+        Engine.Run(2f);
+        Assert.Equal("BookGameOverPage", CurrentPage.tag);
+
+        Press("GameOverButton");
+        Play.Click("CheckpointButton");
+        Play.Click("ConfirmCheckpoint", 5f);
+
+        Assert.Equal("start", CurrentNode);
+        Assert.Equal("TitlePage", CurrentPage.tag);
+        Assert.False(App.CurrentGame.IsBranchDecided("Act1Chapter1", "crossroads"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AStartedStoryIsSavedInItsSlotAndReopensAtItsPage()
+    {
+        string data = System.IO.Directory.CreateTempSubdirectory().FullName;
+        StartStory(data);
+        Branch(Icon.GoLeft);
+
+        Play.Boot(data);
+        Play.Click("WriteYourStoryButton", 2f);
+        Assert.Equal("Act 1 - Chapter Chapter 1: The Burning Sky", Play.Find("NameLabel").GetComponent<UniTextBox>().text);
+        Assert.Equal("20", Play.Find("GoldLabel").GetComponent<UniTextBox>().text);
+        Play.Click("Slot1", 0.1f);
+        Play.Click("Slot1", 10f);
+        CharacterCreationTests.DismissHints();
+
+        Assert.Equal("courtyard", CurrentNode);
+        Assert.NotNull(Reach("Choose"));
+        Assert.True(App.CurrentGame.IsBranchDecided("Act1Chapter1", "crossroads"));
     }
 }
