@@ -77,7 +77,7 @@ public class CharacterCreationTests
 
         Play.Click("YesButton", 30f);
 
-        Assert.NotNull(Play.Find("BookTitle-Chapter_1:"));
+        Assert.Contains(Object.FindObjectsOfType<UniTextBox>(), b => b.text == "Chapter 1: The Burning Sky");
         Play.Boot(data);
         LWApplication app = LWApplication.GetInstance();
         PlayerState player = LWApplication.DeserializeFromJSONFile<GameState>(app.GetSlotInfo(0).FullPathName, true).CurrentSave.PlayerState;
