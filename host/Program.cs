@@ -128,8 +128,11 @@ public static class Program
     static GameObject FindTarget(string name)
     {
         int mark = name.LastIndexOf('#'), n = 1;
-        if (mark > 0 && int.TryParse(name.Substring(mark + 1), out n))
+        if (mark > 0 && int.TryParse(name.Substring(mark + 1), out int nth))
+        {
             name = name.Substring(0, mark);
+            n = nth;
+        }
         var all = ActiveObjects().ToList();
         var named = all.Where(t => PathOf(t) == name).ToList();
         if (named.Count == 0)
