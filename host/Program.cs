@@ -153,7 +153,7 @@ public static class Program
         return collider != null && collider.enabled && go.GetComponents<MonoBehaviour>().Any(b => b.enabled);
     }
 
-    /// <summary>Prints the active labels, text boxes and buttons, in hierarchy order.</summary>
+    /// <summary>Prints the active labels, text boxes, sprites that show something (an item's icon...) and buttons, in hierarchy order.</summary>
     static void Show()
     {
         foreach (Transform t in ActiveObjects())
@@ -164,6 +164,9 @@ public static class Program
             var box = t.GetComponent<UniTextBox>();
             if (box != null && box.enabled && !string.IsNullOrEmpty(box.text))
                 Console.WriteLine("text   " + PathOf(t) + ": " + box.text.Replace("\n", " / "));
+            var sprite = t.GetComponent<UISprite>();
+            if (sprite != null && sprite.enabled && sprite.alpha > 0f && !string.IsNullOrEmpty(sprite.spriteName))
+                Console.WriteLine("sprite " + PathOf(t) + ": " + sprite.spriteName);
             if (IsButton(t.gameObject))
                 Console.WriteLine("button " + PathOf(t));
         }

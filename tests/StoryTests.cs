@@ -6,7 +6,7 @@ using Xunit;
 public class StoryTests
 {
     // A new game whose slot skips the character creation, as the debug slots do in a development build.
-    static void StartStory(string dataPath = null)
+    internal static void StartStory(string dataPath = null)
     {
         Debug.isDebugBuild = true;
         try
@@ -39,7 +39,7 @@ public class StoryTests
     }
 
     // Turns the page as the reader does, with a double tap on its corner.
-    static void TurnPage()
+    internal static void TurnPage()
     {
         GameObject corner = Play.Find("FlipForwardCenter");
         for (int tap = 0; tap < 2; ++tap)

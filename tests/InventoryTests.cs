@@ -1,0 +1,201 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class InventoryTests
+{
+    static PlayerState Player
+    {
+        get { return LWApplication.GetInstance().CurrentPlayerState; }
+    }
+
+    static LWEquipment Equipment
+    {
+        get { return Player.Equipment; }
+    }
+
+    // Starts the story, turns to its first page after the title, gives the player the items (as a loot would), then opens the book GUI's button.
+    static void Open(string button, params string[] items)
+    {
+        StoryTests.StartStory();
+        StoryTests.TurnPage();
+        foreach (string item in items)
+        {
+            string[] parts = item.Split('*');
+            LWItem given = Resources.Load<LWItemPrototype>(parts[0]).Instantiate();
+            given.StackCounter = parts.Length > 1 ? int.Parse(parts[1]) : 1;
+            Assert.True(Equipment.AddItem(given));
+        }
+        Engine.Run(3f);
+        Click("BookmarkRoot/BookmarkRotation/ButtonRoot", 2f);
+        Click("BookGui/" + button, 3f);
+        CharacterCreationTests.DismissHints();
+        CharacterCreationTests.DismissHints();
+    }
+
+    // Clicks the object at that path, then lets the game run.
+    static void Click(string path, float seconds)
+    {
+        Assert.True(UICamera.Click(GameObject.Find(path)), "no camera takes the click on " + path);
+        Engine.Run(seconds);
+    }
+
+    static void Drag(string from, string to)
+    {
+        Vector3 delta = Play.Find(to).transform.position - Play.Find(from).transform.position;
+        Assert.True(UICamera.Drag(Play.Find(from), delta * Screen.height / (2f * BookCameraController.Instance.Size)));
+        Engine.Run(1f);
+    }
+
+    // Opens the item of that slot in the item info popup: the first click selects the slot, a click on the selected slot opens it.
+    static void Inspect(string slot)
+    {
+        Play.Click(slot, 1f);
+        if (Play.Find("ItemInfoPopup(Clone)") == null)
+            Play.Click(slot, 2f);
+        Assert.NotNull(Play.Find("ItemInfoPopup(Clone)"));
+    }
+
+    static void Popup(string button, float seconds = 2f)
+    {
+        Assert.True(UICamera.Click(Play.Find("ItemInfoPopup(Clone)").transform.Find("Root/" + button).gameObject));
+        Engine.Run(seconds);
+    }
+
+    const string InventoryButton = "Panels/Bottom/InventoryRoot/Rotation/Button";
+
+    static string Item(string slot)
+    {
+        InventorySlot shown = Play.Find(slot).GetComponent<InventorySlot>();
+        return shown.GetContent() != null ? shown.GetContent().Prototype.id : null;
+    }
+
+    static string Icon(string slot)
+    {
+        return Play.Find(slot).transform.Find("Icon").GetComponent<UISprite>().spriteName;
+    }
+
+    static string Text(string name)
+    {
+        return Play.Find(name).GetComponent<UniTextBox>().text;
+    }
+
+    [Fact]
+    public void EquippingByDragOrFromThePopupSwapsWithTheBagAndAWornJewelChangesTheStats()
+    {
+        Open(InventoryButton, "Items/Weapons/Axe", "Items/Jewels/Amulet");
+        string weapon = Equipment.MainWeapon.Prototype.id;
+        float strength = Player.StrengthMod, health = Player.MaxHealthMod;
+
+        Drag("Slot00", "MainWeapon");
+        Assert.Equal("Items/Weapons/Axe", Equipment.MainWeapon.Prototype.id);
+        Assert.Equal("Axe", Icon("MainWeapon"));
+        Assert.Equal(weapon, Item("Slot00"));
+
+        Inspect("Slot00");
+        Popup("UseButton");
+        Assert.Equal(weapon, Equipment.MainWeapon.Prototype.id);
+        Assert.Equal("Items/Weapons/Axe", Item("Slot00"));
+
+        Drag("Slot01", "Necklace");
+        Assert.Equal("Items/Jewels/Amulet", Equipment.Necklace.Prototype.id);
+        Assert.Equal(strength + 2f, Player.StrengthMod);
+        Assert.Equal(health + 400f, Player.MaxHealthMod);
+        Drag("Necklace", "Slot12");
+        Assert.Null(Equipment.Necklace);
+        Assert.Equal("Items/Jewels/Amulet", Item("Slot12"));
+        Assert.Equal(strength, Player.StrengthMod);
+
+        // an item goes only where it fits: the axe is no outfit, the amulet no belt's item
+        Drag("Slot00", "Armor");
+        Drag("Slot12", "Belt0");
+        Assert.Equal("Items/Weapons/Axe", Item("Slot00"));
+        Assert.Equal("Items/Jewels/Amulet", Item("Slot12"));
+        Assert.Null(Equipment.Belt.GetSlotContent(0));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void APotionHealsOnlyAWoundedPlayerAndItsStackGoesDownOrOnTheBelt()
+    {
+        Open(InventoryButton, "Items/Potions/Laumspur*3");
+
+        Inspect("Slot00");
+        Popup("UseButton");
+        Assert.Equal("You can’t use this item now!", Text("CannotUseBeltActionText"));
+        Assert.Equal(3, Equipment.Backpack.GetSlotContent(0).StackCounter);
+
+        // back on the item's info, wounded as by a fight
+        Popup("BackButton");
+        Player.Health.Value = 100f;
+        Popup("UseButton", 5f);
+        Assert.Null(Play.Find("ItemInfoPopup(Clone)"));
+        Assert.Equal(500f, Player.Health.Value);
+        Assert.Equal("2", Play.Find("Slot00").transform.Find("StackCounter/Label").GetComponent<UILabel>().text);
+
+        Drag("Slot00", "Belt1");
+        Assert.Null(Item("Slot00"));
+        Assert.Equal(2, Equipment.Belt.GetSlotContent(1).StackCounter);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void DiscardingTakesOneOrTheCountChosenAndWhatIsAlwaysWornCannotBeDiscarded()
+    {
+        Open(InventoryButton, "Items/Potions/Laumspur*3", "Items/Weapons/Axe");
+
+        Inspect("Slot00");
+        Popup("DiscardButton");
+        Assert.Equal("3 / 3", Text("StackNumberText"));
+        Popup("MultipleSelector/LeftArrowButton", 0.5f);
+        Assert.Equal("2 / 3", Text("StackNumberText"));
+        Popup("ConfirmButton");
+        Assert.Equal(1, Equipment.Backpack.GetSlotContent(0).StackCounter);
+
+        Inspect("Slot01");
+        Popup("DiscardButton");
+        Assert.NotNull(Play.Find("ConfirmDiscardSingleText"));
+        Popup("ConfirmButton");
+        Assert.Null(Item("Slot01"));
+        Assert.Equal(0, Equipment.GetItemCount(Resources.Load<LWItemPrototype>("Items/Weapons/Axe")));
+
+        Inspect("MainWeapon");
+        Assert.Null(Play.Find("DiscardButton"));
+        Assert.Null(Play.Find("UseButton"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheJournalShowsTheObjectiveTheStoryItemsAndTheCodexEntriesUnlocked()
+    {
+        StoryTests.StartStory();
+        StoryTests.TurnPage();
+        StoryTests.TurnPage();
+        Engine.Run(3f);
+        Click("BookmarkRoot/BookmarkRotation/ButtonRoot", 2f);
+        Click("BookGui/Panels/Top/JournalRoot/Rotation/Button", 3f);
+        CharacterCreationTests.DismissHints();
+
+        Assert.Equal("Return to the Kai monastery before the Giaks reach it.", Text("ObjectiveDescription"));
+        Assert.Equal("KaiLetter", Play.Find("StoryItem00").transform.Find("ScaledRoot/Icon").GetComponent<UISprite>().spriteName);
+        Assert.False(Play.Find("StoryItem01").collider.enabled);
+        Play.Click("StoryItem00", 2f);
+        Assert.Equal("Letter of the Kai", Text("ItemName"));
+        Assert.Null(Play.Find("DiscardButton"));
+        Popup("BackButton");
+
+        Play.Click("CodexButton", 2f);
+        CharacterCreationTests.DismissHints();
+        Play.Click("CategoryNotablePeople", 2f);
+        Assert.Equal("Kai", Object.FindObjectOfType<CodexEntryButton>().Entry.title);
+        Play.Click("CodexEntryButton(Clone)", 2f);
+        Assert.Equal("Kai", Text("EntryTitle"));
+        Click("Scroll/Pages/JournalPage/ContentRoot/GearsRoot/SideButtonsParent/RotationRoot/BackButton", 2f);
+        Click("Scroll/Pages/JournalPage/ContentRoot/GearsRoot/SideButtonsParent/RotationRoot/BackButton", 2f);
+        Play.Click("CategoryMonstersAndCreatures", 2f);
+        CodexEntryButton giaks = Object.FindObjectOfType<CodexEntryButton>();
+        Assert.Null(giaks.Entry);
+        Assert.True(giaks.lockedLabel.enabled);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
