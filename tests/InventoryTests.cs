@@ -14,22 +14,30 @@ public class InventoryTests
         get { return Player.Equipment; }
     }
 
-    // Starts the story, turns to its first page after the title, gives the player the items (as a loot would), then opens the book GUI's button.
-    static void Open(string button, params string[] items)
+    const string InventoryButton = "Panels/Bottom/InventoryRoot/Rotation/Button";
+
+    // Starts the story and turns to its first page after the title, where the bookmark is enabled.
+    static void StartReading()
     {
         StoryTests.StartStory();
         StoryTests.TurnPage();
-        foreach (string item in items)
-        {
-            string[] parts = item.Split('*');
-            LWItem given = Resources.Load<LWItemPrototype>(parts[0]).Instantiate();
-            given.StackCounter = parts.Length > 1 ? int.Parse(parts[1]) : 1;
-            Assert.True(Equipment.AddItem(given));
-        }
         Engine.Run(3f);
+    }
+
+    // Puts items of that prototype in the bags, as a loot does.
+    static LWItem Give(string prototype, int count = 1)
+    {
+        LWItem given = Resources.Load<LWItemPrototype>(prototype).Instantiate();
+        given.StackCounter = count;
+        Assert.True(Equipment.AddItem(given));
+        return given;
+    }
+
+    // Opens the book GUI with the bookmark, then the page of its button at that path.
+    static void OpenGui(string button)
+    {
         Click("BookmarkRoot/BookmarkRotation/ButtonRoot", 2f);
         Click("BookGui/" + button, 3f);
-        CharacterCreationTests.DismissHints();
         CharacterCreationTests.DismissHints();
     }
 
@@ -62,8 +70,6 @@ public class InventoryTests
         Engine.Run(seconds);
     }
 
-    const string InventoryButton = "Panels/Bottom/InventoryRoot/Rotation/Button";
-
     static string Item(string slot)
     {
         InventorySlot shown = Play.Find(slot).GetComponent<InventorySlot>();
@@ -83,7 +89,11 @@ public class InventoryTests
     [Fact]
     public void EquippingByDragOrFromThePopupSwapsWithTheBagAndAWornJewelChangesTheStats()
     {
-        Open(InventoryButton, "Items/Weapons/Axe", "Items/Jewels/Amulet");
+        StartReading();
+        ((LWWeapon)Give("Items/Weapons/Axe")).Durability = 40f;
+        Give("Items/Jewels/Amulet");
+        OpenGui(InventoryButton);
+        Assert.Equal("durability_damaged", Play.Find("Slot00").transform.Find("Durability/Icon").GetComponent<UISprite>().spriteName);
         string weapon = Equipment.MainWeapon.Prototype.id;
         float strength = Player.StrengthMod, health = Player.MaxHealthMod;
 
@@ -92,6 +102,9 @@ public class InventoryTests
         Assert.Equal("Axe", Icon("MainWeapon"));
         Assert.Equal(weapon, Item("Slot00"));
 
+        Inspect("MainWeapon");
+        Assert.StartsWith("Damage 6-", Text("MainStat"));
+        Popup("BackButton");
         Inspect("Slot00");
         Popup("UseButton");
         Assert.Equal(weapon, Equipment.MainWeapon.Prototype.id);
@@ -118,7 +131,9 @@ public class InventoryTests
     [Fact]
     public void APotionHealsOnlyAWoundedPlayerAndItsStackGoesDownOrOnTheBelt()
     {
-        Open(InventoryButton, "Items/Potions/Laumspur*3");
+        StartReading();
+        Give("Items/Potions/Laumspur", 3);
+        OpenGui(InventoryButton);
 
         Inspect("Slot00");
         Popup("UseButton");
@@ -142,7 +157,10 @@ public class InventoryTests
     [Fact]
     public void DiscardingTakesOneOrTheCountChosenAndWhatIsAlwaysWornCannotBeDiscarded()
     {
-        Open(InventoryButton, "Items/Potions/Laumspur*3", "Items/Weapons/Axe");
+        StartReading();
+        Give("Items/Potions/Laumspur", 3);
+        Give("Items/Weapons/Axe");
+        OpenGui(InventoryButton);
 
         Inspect("Slot00");
         Popup("DiscardButton");
@@ -168,13 +186,10 @@ public class InventoryTests
     [Fact]
     public void TheJournalShowsTheObjectiveTheStoryItemsAndTheCodexEntriesUnlocked()
     {
-        StoryTests.StartStory();
-        StoryTests.TurnPage();
+        StartReading();
         StoryTests.TurnPage();
         Engine.Run(3f);
-        Click("BookmarkRoot/BookmarkRotation/ButtonRoot", 2f);
-        Click("BookGui/Panels/Top/JournalRoot/Rotation/Button", 3f);
-        CharacterCreationTests.DismissHints();
+        OpenGui("Panels/Top/JournalRoot/Rotation/Button");
 
         Assert.Equal("Return to the Kai monastery before the Giaks reach it.", Text("ObjectiveDescription"));
         Assert.Equal("KaiLetter", Play.Find("StoryItem00").transform.Find("ScaledRoot/Icon").GetComponent<UISprite>().spriteName);
