@@ -79,14 +79,41 @@ public static class InventoryPrefabs
 		return go;
 	}
 
-	// A weapon as the 3D model of Lone Wolf wears it (Resources "Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/<prefab path>").
-	[PrefabBuilder("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/Sword")]
-	[PrefabBuilder("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/Axe")]
-	[PrefabBuilder("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/Mace")]
-	static GameObject Equipment()
+	// The weapons as the 3D model of Lone Wolf wears them ("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/<prefab path>").
+	static GameObject Worn(string name)
 	{
-		GameObject model = Inactive(new GameObject("Equipment"));
+		GameObject model = Inactive(new GameObject(name));
 		Render(model);
 		return model;
+	}
+
+	[PrefabBuilder("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/Sword")]
+	static GameObject Sword()
+	{
+		return Worn("Sword");
+	}
+
+	[PrefabBuilder("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/Axe")]
+	static GameObject Axe()
+	{
+		return Worn("Axe");
+	}
+
+	[PrefabBuilder("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/Mace")]
+	static GameObject Mace()
+	{
+		return Worn("Mace");
+	}
+
+	[PrefabBuilder("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/Dagger")]
+	static GameObject Dagger()
+	{
+		return Worn("Dagger");
+	}
+
+	[PrefabBuilder("Platform/Steam/Book/Prefabs/Models/LoneWolfModelEquipment/SwordOfTheSun")]
+	static GameObject SwordOfTheSun()
+	{
+		return Worn("SwordOfTheSun");
 	}
 }
