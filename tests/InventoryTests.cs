@@ -37,6 +37,7 @@ public class InventoryTests
     static void OpenGui(string button)
     {
         Click("BookmarkRoot/BookmarkRotation/ButtonRoot", 2f);
+        CharacterCreationTests.DismissHints();
         Click("BookGui/" + button, 3f);
         CharacterCreationTests.DismissHints();
     }
