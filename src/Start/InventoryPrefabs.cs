@@ -19,12 +19,13 @@ public static class InventoryPrefabs
 		GameObject content = Node(page, "ContentRoot");
 		GameObject root = Node(content, "InventoryRoot");
 		inventory.inventoryContent = root;
-		for (int i = 0; i < 7; ++i)
+		// armour, main, off-hand and ranged weapons, (ammo), necklace and rings
+		Vector3[] singles = { new Vector3(-300f, 350f), new Vector3(-200f, 350f), new Vector3(-100f, 350f), new Vector3(0f, 350f), new Vector3(200f, 350f), new Vector3(300f, 350f), new Vector3(300f, 230f) };
+		for (int i = 0; i < singles.Length; ++i)
 		{
-			SingleItemSlot.ItemType type = (SingleItemSlot.ItemType)i;
-			SingleItemSlot slot = Slot<SingleItemSlot>(root, "SingleItemsRoot/" + type, inventory);
-			slot.itemType = type;
-			Flat(slot.gameObject, i < 6 ? new Vector3(100f * i - 300f + (i > 3 ? 100f : 0f), 350f, 0f) : new Vector3(300f, 230f, 0f), 90f);
+			SingleItemSlot slot = Slot<SingleItemSlot>(root, "SingleItemsRoot/" + (SingleItemSlot.ItemType)i, inventory);
+			slot.itemType = (SingleItemSlot.ItemType)i;
+			Flat(slot.gameObject, singles[i], 90f);
 		}
 		WeaponAmmoSlot ammo = Slot<WeaponAmmoSlot>(root, "OtherItemsRoot/Ammo", inventory);
 		ammo.weaponType = WeaponAmmoSlot.WeaponType.RangedWeapon;
