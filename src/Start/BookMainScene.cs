@@ -47,8 +47,9 @@ public static class BookMainScene
 		orientation.allowAutoRotation = true;
 		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
 		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
-		managers.AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
 		managers.AddComponent<AndroidPlayServicesManager>();
+		// The book's own sounds: kept apart from the managers that outlive the scene.
+		new GameObject("AudioManager").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
 	}
 
 	static void LoadingScreenRoot()
@@ -62,8 +63,23 @@ public static class BookMainScene
 		loading.quickLoadingRoot = Node(root, "Panel/QuickLoading");
 		loading.InnerGearAnimation = Clips(Node(root, "Panel/Gear"), 1f, "Rotate");
 		loading.inputMask = Add<BoxCollider>(root, "Panel/InputMask");
-		Add<LoadingLogo>(root, "Panel/Logo");
+		LoadingLogo logo = Button(root.transform, "Panel/Logo", null).AddComponent<LoadingLogo>();
+		logo.arrowAnimation = Arrow(logo.transform, "Arrow1");
+		logo.arrowAnimation2 = Arrow(logo.transform, "Arrow2");
+		logo.rotatingTransforms = new[] { logo.transform };
+		logo.buttonBackground = Add<UISprite>(logo.transform, "ButtonBackground");
+		logo.buttonTween = Add<TweenAlpha>(logo.transform, "Button");
+		Add<UISprite>(logo.transform, "Button");
+		logo.hintRoot = Add<LoadingHint>(root, "Panel/Hint");
+		Add<UISprite>(root, "Panel/Hint/Sprite");
 		Render(Node(root, "Panel/Logo/Ring")).gameObject.AddComponent<RingFilled>();
+	}
+
+	// An arrow of the loading logo, turning in and out as the loading screen opens and closes.
+	static Animation Arrow(Transform logo, string name)
+	{
+		Add<UIPanel>(logo, name);
+		return Clips(Node(logo, name), 0.5f, "loading_arrow_reset", "loading_arrow_down", "loading_arrow_up");
 	}
 
 	static void ScrollRoot()

@@ -143,7 +143,7 @@ public static class BookPagePrefabs
 		Add<UniTextBox>(launch, "Text");
 		cheats.launchCombatButtonPrefab = launch;
 		cheats.elementSeparatorPrefab = Inactive(new GameObject("Separator"));
-		cheats.sessions = new string[0];
+		cheats.sessions = new[] { "Rockstarn_Giaks_A1 LW_Rockstarn_Arena" };
 		cheats.lockpickingSessions = new string[0];
 		cheats.shantiCubeSessions = new string[0];
 		return page;

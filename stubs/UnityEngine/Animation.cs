@@ -44,8 +44,9 @@ namespace UnityEngine
     [Serializable]
     public sealed class AnimationState
     {
-        internal Animation owner;
+        internal Animation animation; // not "owner", which cloning leaves to the engine: the clone's states belong to the clone
         internal bool playing;
+        internal bool rewind;
 
         public string name { get; internal set; }
         public AnimationClip clip { get; internal set; }
@@ -74,7 +75,7 @@ namespace UnityEngine
 
         WrapMode EffectiveWrap
         {
-            get { return wrapMode != WrapMode.Default ? wrapMode : clip.wrapMode != WrapMode.Default ? clip.wrapMode : owner.wrapMode; }
+            get { return wrapMode != WrapMode.Default ? wrapMode : clip.wrapMode != WrapMode.Default ? clip.wrapMode : animation.wrapMode; }
         }
 
         internal void Advance(float dt)
@@ -93,8 +94,10 @@ namespace UnityEngine
             FireEvents(from, Mathf.Clamp(time, 0f, length));
             if (ended && wrap != WrapMode.ClampForever)
             {
+                // Stopped at its end; rewound on the next frame, so that scripts see it end as they do in Unity.
                 playing = false;
-                time = 0f;
+                time = speed >= 0f ? length : 0f;
+                rewind = true;
             }
             else if (ended)
             {
@@ -107,8 +110,8 @@ namespace UnityEngine
             foreach (AnimationEvent evt in clip.events)
             {
                 bool passed = to >= from ? evt.time > from && evt.time <= to || evt.time == 0f && from == 0f && to > 0f : evt.time < from && evt.time >= to;
-                if (passed && owner && owner.gameObject.activeInHierarchy)
-                    Engine.SendAnimationEvent(owner.gameObject, evt);
+                if (passed && animation && animation.gameObject.activeInHierarchy)
+                    Engine.SendAnimationEvent(animation.gameObject, evt);
             }
         }
     }
@@ -156,8 +159,9 @@ namespace UnityEngine
         {
             AnimationState state = GetState(newName);
             if (state == null)
-                states.Add(state = new AnimationState { owner = this, name = newName });
+                states.Add(state = new AnimationState { animation = this, name = newName });
             state.clip = clip;
+            state.wrapMode = clip.wrapMode;
         }
 
         public void RemoveClip(string clipName)
@@ -200,6 +204,7 @@ namespace UnityEngine
             if (!state.playing)
                 state.time = state.speed >= 0f ? 0f : state.length;
             state.playing = true;
+            state.rewind = false;
             return true;
         }
 
@@ -259,6 +264,11 @@ namespace UnityEngine
         {
             if (!enabledFlag)
                 return;
+            foreach (AnimationState state in states.Where(s => s.rewind && !s.playing))
+            {
+                state.rewind = false;
+                state.time = 0f;
+            }
             foreach (AnimationState state in states.Where(s => s.playing).ToList())
                 state.Advance(dt);
             if (!isPlaying && queued.Count > 0)

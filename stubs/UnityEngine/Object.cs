@@ -113,7 +113,10 @@ namespace UnityEngine
             foreach (GameObject go in Engine.SceneObjects())
                 if (go.activeInHierarchy)
                     found.AddRange(go.components.Where(c => type.IsInstanceOfType(c) && c.IsAlive));
-            return found.ToArray();
+            // As in Unity, the array is of the type asked for, so that callers may cast it to that type's array.
+            var typed = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(typed);
+            return typed;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object

@@ -68,7 +68,8 @@ namespace UnityEngine
         static readonly List<Touch> touchList = new List<Touch>();
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector3 acceleration { get; set; }
+        /// <summary>Gravity in device coordinates: a device at rest held upright in landscape left, as deviceOrientation says, unless the host or a test tilts it.</summary>
+        public static Vector3 acceleration { get; set; } = new Vector3(-1f, 0f, 0f);
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
         public static bool multiTouchEnabled { get; set; } = true;
 
@@ -110,6 +111,7 @@ namespace UnityEngine
             axes.Clear();
             touchList.Clear();
             mousePosition = Vector3.zero;
+            acceleration = new Vector3(-1f, 0f, 0f);
         }
 
         public static bool GetKey(KeyCode key)

@@ -46,7 +46,7 @@ public class LWWeaponClass : IDeserializationCallback
 		prototypeId = proto.id;
 		techniques = InstantiateTechniques(proto.techniques);
 		offHandTechniques = InstantiateTechniques(proto.offHandTechniques);
-		numUnlockedTechniques = 0;
+		numUnlockedTechniques = techniques.Count;
 		upgraded = false;
 		mainHandTechniquesUpgraded = false;
 		InstantiateDefenseTechniques();

@@ -130,6 +130,7 @@ public class PlayerState : IDeserializationCallback
 		kaiPower = new LWConsumablePower(prototype.kai);
 
 		InitRuntime();
+		SetNumUnlockedTechniques(equipment.SwordOfTheSun, prototype.swordOfTheSunUnlockedTechniques);
 
 		health.Value = MaxHealthMod;
 		endurance.Value = MaxEnduranceMod;

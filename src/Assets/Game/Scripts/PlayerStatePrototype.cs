@@ -55,6 +55,8 @@ public class PlayerStatePrototype : ScriptableObject
 	public int skillIncrement;
 	public int swordOfTheSunSkillIncrement;
 	public float swordOfTheSunDamageMultiplier;
+	// Sword of the Sun techniques usable at the start; the others are unlocked at the ends of chapters
+	public int swordOfTheSunUnlockedTechniques;
 
 	// combat techniques
 	public LWItemTechniquePrototype introTechnique;

@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using static Builder;
+
+/*
+ * The prefabs of the combat and its fighters: the combat manager, the arena audio, the line-up, Lone Wolf, his wolf,
+ * the enemies, the weapons, the timers and the particle effects (Resources "Combat/Prefabs/...", "Combat/Lineups/...",
+ * "Combat/Enemies/...", "Combat/Weapons/Prefabs/..."). A fighter's animation clips are the clip assets its techniques
+ * name: the builder gives them the length and the events (the hits) that the fighters wait for.
+ */
+public static class CombatFighterPrefabs
+{
+	const string LoneWolfClips = "Combat/Animations/LoneWolf/";
+	const string GiakClips = "Combat/Animations/Giak/";
+	const string WolfClips = "Combat/Animations/Wolf/";
+
+	// The clip asset at the path, lasting the given time, with events given as name and time pairs.
+	static AnimationClip Clip(string path, float length, WrapMode wrapMode, params object[] events)
+	{
+		AnimationClip clip = Resources.Load<AnimationClip>(path);
+		clip.length = length;
+		clip.wrapMode = wrapMode;
+		List<AnimationEvent> list = new List<AnimationEvent>();
+		for (int i = 0; i < events.Length; i += 2)
+			list.Add(new AnimationEvent { functionName = (string)events[i], time = Convert.ToSingle(events[i + 1]) });
+		clip.events = list.ToArray();
+		return clip;
+	}
+
+	static Animation Animate(GameObject go, params AnimationClip[] clips)
+	{
+		Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+		animation.playAutomatically = false;
+		foreach (AnimationClip clip in clips)
+			animation.AddClip(clip, clip.name);
+		return animation;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/Combat")]
+	static GameObject Combat()
+	{
+		GameObject root = new GameObject("Combat");
+		Add<LWCombatManager>(root, "CombatManager");
+		Add<LWCombatCameraTarget>(root, "CameraTarget");
+		return root;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/CombatAudio")]
+	static GameObject CombatAudio()
+	{
+		GameObject root = new GameObject("CombatAudio");
+		root.AddComponent<AudioManager>().soundBankDesc = new SoundBankDesc[0];
+		return root;
+	}
+
+	// The place of Lone Wolf and the three places of the enemies, the middle one first.
+	[PrefabBuilder("Combat/Lineups/ThreeEnemies")]
+	static GameObject ThreeEnemies()
+	{
+		GameObject root = new GameObject("ThreeEnemies");
+		LWCombatLineup lineup = root.AddComponent<LWCombatLineup>();
+		lineup.playerSpawnPoint = Node(root, "Player").transform;
+		lineup.enemiesSpawnPoints = new List<LWEnemySpawnPoint>();
+		Vector3[] places = { new Vector3(0f, 0f, 4.5f), new Vector3(3f, 0f, 3.5f), new Vector3(-3f, 0f, 3.5f) };
+		for (int i = 0; i < places.Length; i++)
+		{
+			LWEnemySpawnPoint point = Add<LWEnemySpawnPoint>(root, "Enemy" + (i + 1));
+			point.transform.localPosition = places[i];
+			lineup.enemiesSpawnPoints.Add(point);
+		}
+		return root;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/ConsumablePower")]
+	static GameObject ConsumablePower()
+	{
+		GameObject go = new GameObject("ConsumablePower");
+		go.AddComponent<LWConsumablePowerUpdater>();
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/TechniqueCooldown")]
+	static GameObject TechniqueCooldown()
+	{
+		GameObject go = new GameObject("TechniqueCooldown");
+		go.AddComponent<LWTacticalCooldown>();
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/SimpleShadow")]
+	static GameObject SimpleShadow()
+	{
+		GameObject go = new GameObject("SimpleShadow");
+		go.AddComponent<SimpleShadow>();
+		Render(Node(go, "Quad"));
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/Particles/Lonewolf_Blood_hit_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Lonewolf_BloodSplat_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Death_BloodPool_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/breath_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Giak_Blood_hit_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Giak_BloodSplat_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Giak_breath_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/DeathPaperBurn_Fx")]
+	static GameObject Particles()
+	{
+		GameObject go = new GameObject("Particles");
+		go.AddComponent<LWGfx>();
+		return go;
+	}
+
+	// The head, body and foot of a fighter, the target of the camera, and the body's mesh.
+	static void Body(LWFighter fighter)
+	{
+		GameObject go = fighter.gameObject;
+		fighter.bodyTransform = Node(go, "Body").transform;
+		fighter.headTransform = Node(go, "Body/Head").transform;
+		fighter.headTransform.localPosition = new Vector3(0f, 1.7f, 0f);
+		fighter.footTransform = Node(go, "Foot").transform;
+		fighter.shieldTransform = Node(go, "Body/LeftArm").transform;
+		fighter.telekinesisTargetTransform = fighter.bodyTransform;
+		fighter.cameraTarget = Node(go, "CameraTarget").transform;
+		fighter.cameraTarget.localPosition = new Vector3(0f, 1.2f, 0f);
+		fighter.gfxLocators = new Transform[0];
+		fighter.soundBankDesc = new SoundBankDesc[0];
+		Render(Node(go, "Body/Mesh"));
+	}
+
+	[PrefabBuilder("Combat/Prefabs/LoneWolf")]
+	static GameObject LoneWolf()
+	{
+		GameObject go = new GameObject("LoneWolf");
+		Animate(go,
+			Clip(LoneWolfClips + "lw_idle", 2f, WrapMode.Loop),
+			Clip(LoneWolfClips + "lw_intro", 2f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_quick_attack", 1f, WrapMode.ClampForever, "DamageEnemy", 0.5f),
+			Clip(LoneWolfClips + "lw_heavy_attack", 1.4f, WrapMode.ClampForever, "DamageEnemy", 0.8f),
+			Clip(LoneWolfClips + "lw_combo_attack_01", 0.8f, WrapMode.ClampForever, "DamageEnemy", 0.4f),
+			Clip(LoneWolfClips + "lw_combo_attack_02", 0.8f, WrapMode.ClampForever, "DamageEnemy", 0.4f),
+			Clip(LoneWolfClips + "lw_sots_01", 1.4f, WrapMode.ClampForever, "DamageEnemy", 0.8f),
+			Clip(LoneWolfClips + "lw_sots_02", 1.4f, WrapMode.ClampForever, "DamageEnemy", 0.8f),
+			Clip(LoneWolfClips + "lw_sots_03", 1.4f, WrapMode.ClampForever, "DamageEnemy", 0.8f),
+			Clip(LoneWolfClips + "lw_back_in_position", 0.5f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_damage", 0.8f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_heavy_damage", 1.5f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_death", 2f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_wake_up", 1f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_miss", 0.8f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_clash", 0.8f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_win_01", 2f, WrapMode.ClampForever),
+			Clip(LoneWolfClips + "lw_win_02", 2f, WrapMode.ClampForever));
+		go.AddComponent<LWTacticalTime>();
+		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
+		LWPlayer player = go.AddComponent<LWPlayer>();
+		Body(player);
+		fx.bodyRenderers = new Renderer[] { Node(go, "Body/Mesh").GetComponent<Renderer>() };
+		fx.weaponRenderers = new Renderer[0];
+		fx.survivalFlowFxs = new SurvivalFlowFx[0];
+
+		player.mountPoints = new LWMountPoints();
+		player.mountPoints.mainHand = Node(go, "Body/RightHand").transform;
+		player.mountPoints.secondaryHand = Node(go, "Body/LeftHand").transform;
+		player.mountPoints.shield = player.shieldTransform;
+		player.mountPoints.mainWeaponSlot = player.mountPoints.mainHand;
+		player.mountPoints.secondaryWeaponSlot = player.mountPoints.secondaryHand;
+		player.mountPoints.shieldSlot = player.shieldTransform;
+		player.mountPoints.rangedWeaponSlot = Node(go, "Body/Back/Ranged").transform;
+		player.mountPoints.swordOfTheSunSlot = Node(go, "Body/Back/SwordOfTheSun").transform;
+		player.scabbard = Inactive(Node(go, "Body/Scabbard")).transform;
+		player.quiver = Inactive(Node(go, "Body/Quiver")).transform;
+		player.telekinesisCameraTarget = player.cameraTarget;
+		player.outfitGroup = Node(go, "Outfits").transform;
+		Render(Node(go, "Outfits/KaiCloak"));
+
+		GameObject controller = Node(go, "CameraController");
+		controller.AddComponent<LWAnimatedCameraController>().location = Node(controller, "Location").transform;
+		Animate(controller, Clip("Combat/Animations/Cameras/lw_intro_camera", 2f, WrapMode.ClampForever));
+		return go;
+	}
+
+	// The wolf that Animal Kinship summons: hidden until then.
+	[PrefabBuilder("Combat/Prefabs/Wolf")]
+	static GameObject Wolf()
+	{
+		GameObject go = new GameObject("Wolf");
+		Animate(go,
+			Clip(WolfClips + "wolf_idle", 2f, WrapMode.Loop),
+			Clip(WolfClips + "wolf_intro", 1.5f, WrapMode.ClampForever),
+			Clip(WolfClips + "wolf_exit", 1.5f, WrapMode.ClampForever));
+		LWWolf wolf = go.AddComponent<LWWolf>();
+		Body(wolf);
+		wolf.wolfPrototype = Resources.Load<WolfStatePrototype>("Combat/Wolf/Wolf");
+		wolf.lightWolfMaterialPath = "Combat/Materials/Wolf";
+		wolf.darkWolfMaterialPath = "Combat/Materials/DarkWolf";
+		return go;
+	}
+
+	// A Giak: its clips, the slots of its weapons and outfit, the skeleton the player clicks to target it.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Giak")]
+	static GameObject Giak()
+	{
+		GameObject go = new GameObject("Giak");
+		Animate(go,
+			Clip(GiakClips + "giak_idle", 2f, WrapMode.Loop),
+			Clip(GiakClips + "giak_wait", 1.5f, WrapMode.Once),
+			Clip(GiakClips + "giak_spawn", 1.2f, WrapMode.Once),
+			Clip(GiakClips + "giak_quick_attack", 1.2f, WrapMode.Once, "DamagePlayer", 0.6f),
+			Clip(GiakClips + "giak_heavy_attack", 1.6f, WrapMode.Once, "DamagePlayer", 1f),
+			Clip(GiakClips + "giak_back_in_position", 0.5f, WrapMode.Once),
+			Clip(GiakClips + "giak_damage", 0.8f, WrapMode.Once),
+			Clip(GiakClips + "giak_heavy_damage", 1.5f, WrapMode.Once),
+			Clip(GiakClips + "giak_death", 2f, WrapMode.Once),
+			Clip(GiakClips + "giak_miss", 0.8f, WrapMode.Once));
+		go.AddComponent<LWTacticalTime>();
+		DissolveAnimator dissolve = go.AddComponent<DissolveAnimator>();
+		dissolve.ColorFadeCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f));
+		dissolve.fadeOutCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		LWEnemy enemy = go.AddComponent<LWEnemy>();
+		Body(enemy);
+		enemy.dissolveAnimator = dissolve;
+		enemy.skeletonMaster = Node(go, "Skeleton");
+		enemy.skeletonMaster.AddComponent<BoxCollider>();
+		enemy.mainHandSlot = Node(go, "Body/RightHand").transform;
+		enemy.secondaryHandSlot = Node(go, "Body/LeftHand").transform;
+		enemy.shieldSlot = enemy.shieldTransform;
+		enemy.outfitSlot = Node(go, "Outfits").transform;
+		Render(Node(go, "Outfits/GiakArmor"));
+		enemy.items = new EnemyItem[0];
+		enemy.bloodGfx = "Giak_Blood_hit_fx";
+		enemy.bloodSplatGfx = "Giak_BloodSplat_fx";
+		enemy.breathGfx = "Giak_breath_fx";
+		enemy.damageCounterYOffset = 0.3f;
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Enemies/Weapons/GiakSword")]
+	static GameObject GiakSword()
+	{
+		GameObject go = new GameObject("GiakSword");
+		Render(go);
+		return go;
+	}
+
+	// Lone Wolf's weapons: melee ones, and the ranged ones that throw projectiles.
+	[PrefabBuilder("Combat/Weapons/Prefabs/Sword")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/Axe")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/Mace")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/Dagger")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/SwordOfTheSun")]
+	static GameObject Weapon()
+	{
+		GameObject go = new GameObject("Weapon");
+		go.AddComponent<LWInteractiveWeapon>().rendererComponent = Render(Node(go, "Mesh"));
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Weapons/Prefabs/Knives")]
+	static GameObject Knives()
+	{
+		GameObject go = new GameObject("Knives");
+		LWInteractiveRangedWeapon weapon = go.AddComponent<LWInteractiveRangedWeapon>();
+		weapon.rendererComponent = Render(Node(go, "Mesh"));
+		weapon.shootPoints = new[] { Node(go, "ShootPoint").transform };
+		weapon.projectilePrefab = Resources.Load<LWLineTraveller>("Combat/Weapons/Prefabs/Knife");
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Weapons/Prefabs/Knife")]
+	static GameObject Knife()
+	{
+		GameObject go = new GameObject("Knife");
+		LWLineTraveller knife = go.AddComponent<LWLineTraveller>();
+		knife.rendererComponent = Render(go);
+		knife.speed = 20f;
+		knife.hitDistance = 0.3f;
+		return go;
+	}
+}
