@@ -48,9 +48,28 @@ public class CombatTests
     {
         StartCombatFromCheats();
         for (int k = 0; k < 900 && Engine.LoadedLevel != "LW_Rockstarn_Arena"; k++) Engine.Step(1f / 30f);
-        for (int i = 0; i < 60; i++)
+        for (int i = 0; i < 150; i++)
         {
             Engine.Run(1f);
+            var sel = Play.Find("WeaponsSelector");
+            if (sel != null && sel.GetComponent<CombatGuiActionSelector>().Selectable)
+            {
+                output.WriteLine("clicking selector " + UICamera.Click(sel));
+                Engine.Run(0.5f);
+                bool attacked = false;
+                foreach (var name in new[] { "TechniqueButton1", "TechniqueButton2", "TechniqueButton3" })
+                {
+                    var b = Play.Find(name);
+                    if (b != null && b.GetComponent<Collider>().enabled && b.GetComponent<LWTechniqueButton>().buttonEnabled && UICamera.Click(b) && UnityEngine.Object.FindObjectOfType<LWPlayer>().GetCurrentState().GetType().Name == "Attack")
+                    {
+                        output.WriteLine("attack with " + name);
+                        attacked = true;
+                        break;
+                    }
+                }
+                if (!attacked)
+                    output.WriteLine("closing the wheel " + UICamera.Click(UnityEngine.Object.FindObjectOfType<LWPlayer>().gameObject));
+            }
             var player = UnityEngine.Object.FindObjectOfType<LWPlayer>();
             output.WriteLine(i + " " + Engine.LoadedLevel + " ex " + Engine.Exceptions.Count + " player " + (player == null ? "-" : player.GetHealth().Value + " " + player.GetCurrentState().GetType().Name)
                 + " enemies " + string.Join(",", UnityEngine.Object.FindObjectsOfType<LWEnemy>().Select(e => e.GetHealth().Value + " " + e.GetCurrentState().GetType().Name)));

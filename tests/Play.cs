@@ -11,6 +11,8 @@ public static class Play
         Engine.Reset();
         Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
         LWApplication.ReloadGlobalSettings();
+        LWApplication.GetInstance().ClearCurrentGame();
+        LWApplication.GetInstance().FromCheatsPage = false;
         Engine.RegisterBuilders(typeof(BuildSettings).Assembly);
         Application.LoadLevel(BuildSettings.Scenes[0]);
         Engine.Run(2f);

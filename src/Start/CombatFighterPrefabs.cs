@@ -129,6 +129,8 @@ public static class CombatFighterPrefabs
 		Render(Node(go, "Body/Mesh"));
 	}
 
+	// Lone Wolf: his clips, the mount points of his weapons, his outfits, the camera controller of his intro;
+	// clicking him closes the powers wheel.
 	[PrefabBuilder("Combat/Prefabs/LoneWolf")]
 	static GameObject LoneWolf()
 	{
@@ -153,6 +155,7 @@ public static class CombatFighterPrefabs
 			Clip(LoneWolfClips + "lw_win_01", 2f, WrapMode.ClampForever),
 			Clip(LoneWolfClips + "lw_win_02", 2f, WrapMode.ClampForever));
 		go.AddComponent<LWTacticalTime>();
+		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
 		LWPlayer player = go.AddComponent<LWPlayer>();
 		Body(player);

@@ -239,6 +239,20 @@ public static class CombatGuiPrefabs
 		return counter;
 	}
 
+	// The icons of the techniques, each with its pressed look.
+	[PrefabBuilder("Combat/GUI/TechniqueIconsAtlas")]
+	static GameObject TechniqueIcons()
+	{
+		GameObject go = new GameObject("TechniqueIconsAtlas");
+		UIAtlas atlas = go.AddComponent<UIAtlas>();
+		foreach (string icon in new[] { "quick_attack", "heavy_attack", "combo_attack", "sword_of_the_sun_01", "sword_of_the_sun_02", "sword_of_the_sun_03" })
+		{
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon });
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon + "_pressed" });
+		}
+		return go;
+	}
+
 	[PrefabBuilder("Combat/Prefabs/Gui/BuffBarGlow")]
 	static GameObject BuffBarGlow()
 	{

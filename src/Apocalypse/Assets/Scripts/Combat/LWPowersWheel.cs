@@ -177,8 +177,18 @@ public class LWPowersWheel : MonoBehaviour
         isOpen = false;
         isCompletelyOpen = false;
 
-        ReleaseButtons();
-        GUIAnimation.AnimateHide(wheelRoot, closeDuration);
+        // The buttons keep their techniques (the one chosen is read after the wheel closes) until the wheel is hidden.
+        foreach (LWTechniqueButton button in usedButtons)
+        {
+            button.Hide();
+        }
+        GUIAnimation.AnimateHide(wheelRoot, closeDuration, delegate()
+        {
+            if (!isOpen)
+            {
+                ReleaseButtons();
+            }
+        });
     }
 
     public void CloseImmediate()
