@@ -47,9 +47,8 @@ public static class BookMainScene
 		orientation.allowAutoRotation = true;
 		orientation.supportedOrientationsLargeScreen = new DeviceOrientationManager.OrientationMask { landscapeLeft = true, landscapeRight = true };
 		orientation.supportedOrientationsSmallScreen = orientation.supportedOrientationsLargeScreen;
-		managers.AddComponent<AndroidPlayServicesManager>();
-		// The book's own sounds: kept apart from the managers that outlive the scene.
 		new GameObject("AudioManager").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
+		managers.AddComponent<AndroidPlayServicesManager>();
 	}
 
 	static void LoadingScreenRoot()
@@ -63,23 +62,22 @@ public static class BookMainScene
 		loading.quickLoadingRoot = Node(root, "Panel/QuickLoading");
 		loading.InnerGearAnimation = Clips(Node(root, "Panel/Gear"), 1f, "Rotate");
 		loading.inputMask = Add<BoxCollider>(root, "Panel/InputMask");
-		LoadingLogo logo = Button(root.transform, "Panel/Logo", null).AddComponent<LoadingLogo>();
-		logo.arrowAnimation = Arrow(logo.transform, "Arrow1");
-		logo.arrowAnimation2 = Arrow(logo.transform, "Arrow2");
-		logo.rotatingTransforms = new[] { logo.transform };
-		logo.buttonBackground = Add<UISprite>(logo.transform, "ButtonBackground");
-		logo.buttonTween = Add<TweenAlpha>(logo.transform, "Button");
-		Add<UISprite>(logo.transform, "Button");
+		LoadingLogo logo = Add<LoadingLogo>(root, "Panel/Logo");
+		logo.arrowAnimation = LoadingArrow(root, "Panel/Logo/Arrow1");
+		logo.arrowAnimation2 = LoadingArrow(root, "Panel/Logo/Arrow2");
+		logo.buttonBackground = Add<UISprite>(root, "Panel/Logo/ButtonBackground");
+		logo.buttonTween = Add<TweenAlpha>(root, "Panel/Logo/Button");
+		Add<UISprite>(root, "Panel/Logo/Button");
 		logo.hintRoot = Add<LoadingHint>(root, "Panel/Hint");
 		Add<UISprite>(root, "Panel/Hint/Sprite");
 		Render(Node(root, "Panel/Logo/Ring")).gameObject.AddComponent<RingFilled>();
 	}
 
-	// An arrow of the loading logo, turning in and out as the loading screen opens and closes.
-	static Animation Arrow(Transform logo, string name)
+	// An arrow of the loading logo: a panel with the arrow's animations.
+	static Animation LoadingArrow(GameObject root, string path)
 	{
-		Add<UIPanel>(logo, name);
-		return Clips(Node(logo, name), 0.5f, "loading_arrow_reset", "loading_arrow_down", "loading_arrow_up");
+		Add<UIPanel>(root, path);
+		return Clips(Node(root, path), 0.5f, "loading_arrow_reset", "loading_arrow_down", "loading_arrow_up");
 	}
 
 	static void ScrollRoot()

@@ -44,7 +44,7 @@ namespace UnityEngine
     [Serializable]
     public sealed class AnimationState
     {
-        internal Animation animation; // not "owner", which cloning leaves to the engine: the clone's states belong to the clone
+        internal Animation owner;
         internal bool playing;
         internal bool rewind;
 
@@ -75,7 +75,7 @@ namespace UnityEngine
 
         WrapMode EffectiveWrap
         {
-            get { return wrapMode != WrapMode.Default ? wrapMode : clip.wrapMode != WrapMode.Default ? clip.wrapMode : animation.wrapMode; }
+            get { return wrapMode != WrapMode.Default ? wrapMode : clip.wrapMode != WrapMode.Default ? clip.wrapMode : owner.wrapMode; }
         }
 
         internal void Advance(float dt)
@@ -110,8 +110,8 @@ namespace UnityEngine
             foreach (AnimationEvent evt in clip.events)
             {
                 bool passed = to >= from ? evt.time > from && evt.time <= to || evt.time == 0f && from == 0f && to > 0f : evt.time < from && evt.time >= to;
-                if (passed && animation && animation.gameObject.activeInHierarchy)
-                    Engine.SendAnimationEvent(animation.gameObject, evt);
+                if (passed && owner && owner.gameObject.activeInHierarchy)
+                    Engine.SendAnimationEvent(owner.gameObject, evt);
             }
         }
     }
@@ -159,7 +159,7 @@ namespace UnityEngine
         {
             AnimationState state = GetState(newName);
             if (state == null)
-                states.Add(state = new AnimationState { animation = this, name = newName });
+                states.Add(state = new AnimationState { owner = this, name = newName });
             state.clip = clip;
             state.wrapMode = clip.wrapMode;
         }

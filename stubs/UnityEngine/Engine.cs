@@ -609,19 +609,22 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Replaces the scene at once: destroys what is not kept on load and runs the scene's builder.</summary>
+        /// <summary>Replaces the scene at once: destroys what is not kept on load and runs the scene's builder; what its Awake destroys is gone before the first frame.</summary>
         public static void LoadScene(string name)
         {
             FlushDestroyed(true);
             foreach (GameObject go in scene.Where(g => g.transform.parent == null && !g.keepOnLoad).ToList())
                 DestroyNow(go);
             var kept = scene.ToList();
+            // prefabs are built again for the new scene, with the strings of the language now chosen
+            prefabs.Clear();
             LoadedLevel = name;
             Time.LevelLoaded();
             if (sceneBuilders.TryGetValue(name, out Action build))
                 Deferred(build);
             else
                 Debug.LogWarning("Scene '" + name + "' has no builder; it is empty");
+            FlushDestroyed(false);
             foreach (GameObject go in kept.Where(g => !g.destroyed && g.activeInHierarchy))
                 SendMessage(go, "OnLevelWasLoaded", 0, SendMessageOptions.DontRequireReceiver);
         }
@@ -712,7 +715,7 @@ namespace UnityEngine
         {
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!(t.Assembly == typeof(Engine).Assembly && t.Namespace == "UnityEngine" && engineFields.Contains(f.Name)))
+                    if (!(t.Assembly == typeof(Engine).Assembly && t.Namespace == "UnityEngine" && typeof(Object).IsAssignableFrom(t) && engineFields.Contains(f.Name)))
                         yield return f;
         }
 
