@@ -291,6 +291,8 @@ public partial class LWApplication
 
 		if (!string.IsNullOrEmpty(storyId))
 			act = GetStoryAct(storyId);
+		else if (currentGame != null)
+			act = Act.Act1; // a game that has not opened its story yet (a combat of the cheats page) is at the start
 	}
 
 	Act GetStoryAct(string storyId)
