@@ -34,7 +34,7 @@ public static class Program
             switch (words[0])
             {
                 case "click":
-                    Act(words, 2, go => UICamera.Click(go));
+                    Act(new[] { words[0], string.Join(" ", words.Skip(1)) }, 2, go => UICamera.Click(go));
                     break;
                 case "drag":
                     Act(words, 4, go => UICamera.Drag(go, new Vector2(Number(words[2]), Number(words[3]))));
@@ -108,11 +108,13 @@ public static class Program
         return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(Walk);
     }
 
-    /// <summary>An object by its full path, or else the first active one whose path ends with the name given.</summary>
+    /// <summary>An object by its full path, or else the first active one whose path ends with the name given,
+    /// or else the innermost button that shows the text given (as `show` prints it).</summary>
     static GameObject FindTarget(string name)
     {
         var all = ActiveObjects().ToList();
-        Transform found = all.FirstOrDefault(t => PathOf(t) == name) ?? all.FirstOrDefault(t => ("/" + PathOf(t)).EndsWith("/" + name));
+        Transform found = all.FirstOrDefault(t => PathOf(t) == name) ?? all.FirstOrDefault(t => ("/" + PathOf(t)).EndsWith("/" + name))
+            ?? all.LastOrDefault(t => IsButton(t.gameObject) && t.GetComponentsInChildren<UniTextBox>().Any(b => b.text == name));
         return found?.gameObject;
     }
 
