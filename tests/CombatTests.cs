@@ -2,81 +2,141 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
-public class CombatTests
+public class CombatTests : IDisposable
 {
-    readonly ITestOutputHelper output;
+    const string Arena = "LW_Rockstarn_Arena";
 
-    public CombatTests(ITestOutputHelper output)
+    public void Dispose()
     {
-        this.output = output;
+        Debug.isDebugBuild = false;
     }
 
-    // Starts the Rockstarn combat from the cheats page of a development build.
+    // Runs frames until the condition holds; false if it does not within the time.
+    static bool RunUntil(Func<bool> condition, float seconds)
+    {
+        for (float t = 0f; t < seconds; t += 1f / 30f)
+        {
+            if (condition())
+                return true;
+            Engine.Step(1f / 30f);
+        }
+        return condition();
+    }
+
+    static LWPlayer Player
+    {
+        get { return UnityEngine.Object.FindObjectOfType<LWPlayer>(); }
+    }
+
+    // Lone Wolf may act, on a living target, while the enemies wait.
+    static bool PlayersTurn()
+    {
+        GameObject selector = Play.Find("WeaponsSelector");
+        return selector != null && selector.GetComponent<CombatGuiActionSelector>().Selectable && LWArenaManager.combatManager.IsCombatUnlocked()
+            && Player.Target != null && !Player.Target.IsDead()
+            && LWArenaManager.combatManager.GetAllEnemies().All(e => e.GetCurrentState() != null && e.GetCurrentState().GetType().Name.StartsWith("Idle"));
+    }
+
+    // Starts the Rockstarn combat from the cheats page of a development build, and waits for Lone Wolf's turn.
     static void StartCombatFromCheats()
     {
         Debug.isDebugBuild = true;
         Play.Boot();
         Play.Click("CheatsButton", 2f);
-        GameObject launch = UnityEngine.Object.FindObjectsOfType<UniTextBox>()
-            .First(t => t.text.Contains("A1") && t.gameObject.activeInHierarchy).transform.parent.gameObject;
+        GameObject launch = UnityEngine.Object.FindObjectsOfType<UniTextBox>().First(t => t.text == "A1 (Arena)").transform.parent.gameObject;
         Assert.True(UICamera.Click(launch));
+        Assert.True(RunUntil(() => Engine.LoadedLevel == Arena && PlayersTurn(), 30f), "no turn of Lone Wolf in the arena");
     }
 
-    static string Field(object o, string name)
+    // Opens the wheel of the main weapon and chooses its technique at that place of the wheel.
+    static void Attack(int button)
     {
-        if (o == null) return "null";
-        var f = o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-        return f == null ? "?" : "" + f.GetValue(o);
+        Play.Click("WeaponsSelector", 0.5f);
+        Play.Click("TechniqueButton" + button, 0f);
     }
 
-    static string Dump()
+    // Attacks with the first technique of the main weapon that is ready (neither cooling down nor too costly); while none
+    // is, closes the wheel (clicking Lone Wolf) and waits for the next turn.
+    static void AttackWithAReadyTechnique()
     {
-        var enemy = UnityEngine.Object.FindObjectOfType<LWEnemy>();
-        var player = UnityEngine.Object.FindObjectOfType<LWPlayer>();
-        if (enemy != null)
-            return "enemy " + string.Join(",", enemy.animation.Cast<AnimationState>().Select(s => s.name + ":" + s.length + "/" + s.clip.events.Length + (s.enabled ? "*" : ""))) + " health " + enemy.GetHealth().Value + " player " + player.GetHealth().Value;
-        var logo = UnityEngine.Object.FindObjectOfType<LoadingLogo>();
-        var screen = LoadingScreen.Instance();
-        var ring = screen == null ? null : screen.GetComponentInChildren<RingFilled>();
-        return "goal " + Field(logo, "goalAngle") + " cur " + Field(logo, "currentAngle") + " orient " + DeviceOrientationManager.Instance.orientation + " logo " + Field(logo, "state") + " loading " + Field(logo, "isLoadingLevel") + " target " + Field(screen, "targetCompletion") + " fill " + (ring == null ? -1 : ring.fill) + " enabled " + (screen != null && screen.enabled);
+        for (int tries = 0; tries < 10; tries++)
+        {
+            Play.Click("WeaponsSelector", 0.5f);
+            LWTechniqueButton ready = Enumerable.Range(1, 3).Select(i => Play.Find("TechniqueButton" + i).GetComponent<LWTechniqueButton>())
+                .FirstOrDefault(b => b.buttonEnabled && b.GetComponent<Collider>().enabled);
+            if (ready != null)
+            {
+                Assert.True(UICamera.Click(ready.gameObject));
+                return;
+            }
+            Play.Click(Player.name, 1f);
+            Assert.True(RunUntil(PlayersTurn, 30f), "no next turn");
+        }
+        Assert.Fail("no technique got ready");
     }
 
     [Fact]
-    public void Scratch()
+    public void AnAttackLowersTheTargetsHealthByItsDamageLessTheArmourAndWearsTheWeapon()
     {
         StartCombatFromCheats();
-        for (int k = 0; k < 900 && Engine.LoadedLevel != "LW_Rockstarn_Arena"; k++) Engine.Step(1f / 30f);
-        for (int i = 0; i < 150; i++)
+        LWPlayer player = Player;
+        LWEnemy target = (LWEnemy)player.Target;
+        PlayerState state = player.playerState;
+        LWWeapon sword = state.Equipment.MainWeapon;
+        LWItemTechnique quickAttack = state.GetTechniques(sword)[0];
+        EnemyState enemy = target.enemyState;
+        float health = enemy.Health.Value;
+
+        Attack(1);
+        Assert.True(RunUntil(() => enemy.Health.Value < health, 3f), "the attack did not hit");
+        Engine.Step(1f / 30f);
+
+        float damage = (state.DamageMod + sword.Damage * quickAttack.DamageMultiplier) * (1f - enemy.ArmorModAmount - enemy.OutfitArmorAmount);
+        if (target.skirmishData.attackData.isCritic)
+            damage *= LWApplication.GetInstance().Settings.GetFloat("Combat/CriticBonus");
+        Assert.Equal(health - damage, enemy.Health.Value, 2);
+        Assert.Equal(sword.MaxDurability - enemy.OutfitArmor * 0.1f, sword.Durability, 3);
+        Assert.Equal(Mathf.RoundToInt(enemy.Health.Value) + "/" + Mathf.RoundToInt(enemy.Health.MaxValueMod),
+            Play.Find("EnemyBars").transform.Find("HealthBar/ValueRoot/Value").GetComponent<UniTextBox>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheDeathOfTheLastEnemyOfTheLastWaveWinsTheCombatAndGoesBackToTheBook()
+    {
+        StartCombatFromCheats();
+        SaveState save = LWApplication.GetInstance().CurrentSave;
+        for (int killed = 0; killed < 4; killed++)
         {
-            Engine.Run(1f);
-            var sel = Play.Find("WeaponsSelector");
-            if (sel != null && sel.GetComponent<CombatGuiActionSelector>().Selectable)
-            {
-                output.WriteLine("clicking selector " + UICamera.Click(sel));
-                Engine.Run(0.5f);
-                bool attacked = false;
-                foreach (var name in new[] { "TechniqueButton1", "TechniqueButton2", "TechniqueButton3" })
-                {
-                    var b = Play.Find(name);
-                    if (b != null && b.GetComponent<Collider>().enabled && b.GetComponent<LWTechniqueButton>().buttonEnabled && UICamera.Click(b) && UnityEngine.Object.FindObjectOfType<LWPlayer>().GetCurrentState().GetType().Name == "Attack")
-                    {
-                        output.WriteLine("attack with " + name);
-                        attacked = true;
-                        break;
-                    }
-                }
-                if (!attacked)
-                    output.WriteLine("closing the wheel " + UICamera.Click(UnityEngine.Object.FindObjectOfType<LWPlayer>().gameObject));
-            }
-            var player = UnityEngine.Object.FindObjectOfType<LWPlayer>();
-            output.WriteLine(i + " " + Engine.LoadedLevel + " ex " + Engine.Exceptions.Count + " player " + (player == null ? "-" : player.GetHealth().Value + " " + player.GetCurrentState().GetType().Name)
-                + " enemies " + string.Join(",", UnityEngine.Object.FindObjectsOfType<LWEnemy>().Select(e => e.GetHealth().Value + " " + e.GetCurrentState().GetType().Name)));
-            if (Engine.Exceptions.Count > 0)
-                break;
+            Assert.True(RunUntil(PlayersTurn, 30f), "no turn after " + killed + " enemies");
+            LWEnemy target = (LWEnemy)Player.Target;
+            target.enemyState.Health.Value = 1f;
+            AttackWithAReadyTechnique();
+            Assert.True(RunUntil(() => target.GetCurrentState().GetType().Name == "Disabled", 10f), "the enemy did not die");
+            Engine.Run(0.5f);
         }
-        foreach (Exception e in Engine.Exceptions.Take(3))
-            output.WriteLine(string.Join("\n", e.ToString().Split('\n').Where(l => !l.Contains("Newtonsoft") && !l.Contains("System.Reflection")).Take(25)));
+
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Win", 10f), "the combat was not won");
+        Assert.Equal(1, save.CombatsWon(LWApplication.Act.Act1, GameState.DifficultyLevel.Normal));
+        Assert.True(RunUntil(() => Play.Find("MainMenuPage") != null, 30f), "the combat did not end on the main menu");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheDeathOfLoneWolfShowsTheGameOverMenuWhoseExitLeadsToTheMainMenu()
+    {
+        StartCombatFromCheats();
+        Player.playerState.Health.Value = 1f;
+
+        Assert.True(RunUntil(() => Player.IsDead(), 30f), "no enemy attacked");
+        Assert.True(RunUntil(() => Play.Find("ExitButton") != null && Play.Find("ExitButton").GetComponent<Collider>().enabled, 20f), "no game-over menu");
+        Assert.NotNull(Play.Find("DeathMessage"));
+        Play.Click("ExitButton");
+        Play.Click("ConfirmExitButton");
+
+        Assert.True(RunUntil(() => Engine.LoadedLevel == "BookMain", 30f), "the game-over menu did not lead out");
+        Assert.Null(LWApplication.GetInstance().CurrentGame);
+        Assert.Empty(Engine.Exceptions);
     }
 }

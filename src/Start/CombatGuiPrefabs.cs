@@ -290,10 +290,11 @@ public static class CombatGuiPrefabs
 		return menu;
 	}
 
-	// An option of the game-over menu; its click reaches the menu as "<name>_Clicked".
+	// An option of the game-over menu; its click reaches the menu as "<name>_Clicked". The menu enables it once shown.
 	static OptionButton GameOverOption(CombatGameOverMenu menu, string name, string key, string text)
 	{
 		GameObject go = Button(menu.optionsRoot.transform, name, null);
+		go.GetComponent<Collider>().enabled = false;
 		Add<UniTextBox>(go, "Text").text = GUILocalization.Instance.Localize(key, text);
 		OptionButton option = go.AddComponent<OptionButton>();
 		option.groupParent = menu.optionsRoot;
@@ -304,6 +305,7 @@ public static class CombatGuiPrefabs
 	static MenuButton Confirm(CombatGameOverMenu menu, string name)
 	{
 		GameObject go = Button(menu.confirmRoot.transform, name, null);
+		go.GetComponent<Collider>().enabled = false;
 		go.AddComponent<UniTextBox>().text = GUILocalization.Instance.Localize("COMBAT_GAME_OVER_CONFIRM", "Confirm");
 		MenuButton button = go.AddComponent<MenuButton>();
 		button.inputHandler = menu.gameObject;

@@ -92,6 +92,7 @@ public class UICamera : MonoBehaviour
         UICamera camera = FindReceiver(target);
         if (camera == null)
             return false;
+        Engine.RunStarts();
         currentCamera = camera.GetComponent<Camera>() ?? Camera.main;
         currentTouchID = LeftMouseButton;
         activeTouches = down ? 1 : 0;
@@ -134,6 +135,7 @@ public class UICamera : MonoBehaviour
     /// <summary>Press, then drag if a delta is given, then release (with a click if there was no drag), as NGUI sends them.</summary>
     static void Deliver(GameObject target, UICamera camera, Vector2? drag)
     {
+        Engine.RunStarts();
         Vector2 start = Input.mousePosition;
         Camera cam = camera.GetComponent<Camera>();
         currentCamera = cam != null ? cam : Camera.main;

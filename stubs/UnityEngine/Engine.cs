@@ -134,7 +134,8 @@ namespace UnityEngine
             return found;
         }
 
-        static void RunStarts()
+        /// <summary>Runs the Start of the behaviours that have not started: input that NGUI sends in an Update comes after them.</summary>
+        internal static void RunStarts()
         {
             for (int pass = 0; pass < 8; pass++)
             {
