@@ -102,11 +102,9 @@ public class CombatTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
-    [Fact]
-    public void TheDeathOfTheLastEnemyOfTheLastWaveWinsTheCombatAndGoesBackToTheBook()
+    // Kills the four Giaks of both waves, one blow each, as soon as Lone Wolf may act; then waits for the win.
+    static void WinTheCombat()
     {
-        StartCombatFromCheats();
-        SaveState save = LWApplication.GetInstance().CurrentSave;
         for (int killed = 0; killed < 4; killed++)
         {
             Assert.True(RunUntil(PlayersTurn, 30f), "no turn after " + killed + " enemies");
@@ -116,10 +114,48 @@ public class CombatTests : IDisposable
             Assert.True(RunUntil(() => target.GetCurrentState().GetType().Name == "Disabled", 10f), "the enemy did not die");
             Engine.Run(0.5f);
         }
-
         Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Win", 10f), "the combat was not won");
+    }
+
+    [Fact]
+    public void TheDeathOfTheLastEnemyOfTheLastWaveWinsTheCombatAndGoesBackToTheBook()
+    {
+        StartCombatFromCheats();
+        SaveState save = LWApplication.GetInstance().CurrentSave;
+
+        WinTheCombat();
+
         Assert.Equal(1, save.CombatsWon(LWApplication.Act.Act1, GameState.DifficultyLevel.Normal));
         Assert.True(RunUntil(() => Play.Find("MainMenuPage") != null, 30f), "the combat did not end on the main menu");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A combat of a story node, set up as ConfigureCombat and StartCombat do (the book's checkpoint aside, which needs a
+    // story being read): its tutorials pause it, and once won the book is loaded with the node and the loot kept.
+    [Fact]
+    public void AStoryCombatShowsItsTutorialsAndOnceWonKeepsItsNodeAndLootForTheBook()
+    {
+        Play.Boot();
+        LWApplication app = LWApplication.GetInstance();
+        app.CreateNewGame(0);
+        app.ConfigureCombat();
+        app.CurrentGame.CurrentCombatSessionName = "Rockstarn_Giaks_A1";
+        app.CurrentSave.CurrentCombatNode = "rockstarn_giaks";
+        LoadingScreen.Instance().ShowLoadingForLandscape(() => Application.LoadLevelAsync(app.Settings.GetString("Book/BookToCombatScene")));
+
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no tutorial");
+        Assert.Equal(0f, Time.timeScale);
+        Play.Click("BackButton");
+        Assert.Equal(1f, Time.timeScale);
+        WinTheCombat();
+
+        SaveState save = app.CurrentSave;
+        Assert.Equal(1, save.CombatsWon(LWApplication.Act.Act1, GameState.DifficultyLevel.Normal));
+        Assert.True(RunUntil(() => Engine.LoadedLevel == "CombatToBook", 30f), "the combat did not end");
+        Assert.Same(save, app.CurrentSave);
+        Assert.Equal("rockstarn_giaks", save.CurrentCombatNode);
+        Assert.True(save.GetCurrentLootSet().items.Count >= 3);
+        Assert.True(save.GetCurrentLootSet().money > 0);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -313,6 +313,13 @@ public static class CombatGuiPrefabs
 		return button;
 	}
 
+	// The tutorial popup of the combat: the hints on its actions.
+	[PrefabBuilder("Combat/Prefabs/Gui/CombatTutorialPopup")]
+	static GameObject CombatTutorialPopup()
+	{
+		return OptionsPrefabs.HintsPopup("CombatTutorialPopup", new[] { "CombatActionButtons 1", "CombatEnemies 1", "CombatBelt 1", "CombatDebuff 1" });
+	}
+
 	[PrefabBuilder("Combat/Prefabs/Gui/PauseMenuPrefab")]
 	static GameObject PauseMenu()
 	{

@@ -145,9 +145,15 @@ public static class OptionsPrefabs
 	[PrefabBuilder("Book/Prefabs/Popups/HintsPopup")]
 	static GameObject Hints()
 	{
-		HintsPopupController popup = Titled<HintsPopupController>("HintsPopup", "POPUP_HINTS_TITLE", "Hints");
+		return HintsPopup("HintsPopup", bookHints);
+	}
+
+	// A hints popup with the pages of the hint categories given ("Category pages").
+	public static GameObject HintsPopup(string name, string[] hints)
+	{
+		HintsPopupController popup = Titled<HintsPopupController>(name, "POPUP_HINTS_TITLE", "Hints");
 		GameObject contents = popup.objContentsRoot;
-		foreach (string hint in bookHints)
+		foreach (string hint in hints)
 		{
 			string[] parts = hint.Split(' ');
 			for (int page = 1; page <= int.Parse(parts[1]); ++page)
