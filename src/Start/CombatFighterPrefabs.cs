@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using static Builder;
 
@@ -15,25 +17,22 @@ public static class CombatFighterPrefabs
 	const string GiakClips = "Combat/Animations/Giak/";
 	const string WolfClips = "Combat/Animations/Wolf/";
 
-	// The clip asset at the path, lasting the given time, with events given as name and time pairs.
-	static AnimationClip Clip(string path, float length, WrapMode wrapMode, params object[] events)
+	// Gives the fighter the clip assets of the folder, each given as "name length [loop] [Event@time...]": the clip lasts
+	// that long, loops or plays once in the given mode, and sends its events at their times.
+	static Animation Animate(GameObject go, string folder, WrapMode wrapMode, params string[] clips)
 	{
-		AnimationClip clip = Resources.Load<AnimationClip>(path);
-		clip.length = length;
-		clip.wrapMode = wrapMode;
-		List<AnimationEvent> list = new List<AnimationEvent>();
-		for (int i = 0; i < events.Length; i += 2)
-			list.Add(new AnimationEvent { functionName = (string)events[i], time = Convert.ToSingle(events[i + 1]) });
-		clip.events = list.ToArray();
-		return clip;
-	}
-
-	static Animation Animate(GameObject go, params AnimationClip[] clips)
-	{
-		Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+		Animation animation = go.AddComponent<Animation>();
 		animation.playAutomatically = false;
-		foreach (AnimationClip clip in clips)
+		foreach (string spec in clips)
+		{
+			string[] parts = spec.Split(' ');
+			AnimationClip clip = Resources.Load<AnimationClip>(folder + parts[0]);
+			clip.length = float.Parse(parts[1], CultureInfo.InvariantCulture);
+			clip.wrapMode = parts.Contains("loop") ? WrapMode.Loop : wrapMode;
+			clip.events = parts.Skip(2).Where(p => p.Contains("@")).Select(p => new AnimationEvent
+				{ functionName = p.Split('@')[0], time = float.Parse(p.Split('@')[1], CultureInfo.InvariantCulture) }).ToArray();
 			animation.AddClip(clip, clip.name);
+		}
 		return animation;
 	}
 
@@ -135,25 +134,25 @@ public static class CombatFighterPrefabs
 	static GameObject LoneWolf()
 	{
 		GameObject go = new GameObject("LoneWolf");
-		Animate(go,
-			Clip(LoneWolfClips + "lw_idle", 2f, WrapMode.Loop),
-			Clip(LoneWolfClips + "lw_intro", 2f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_quick_attack", 1f, WrapMode.ClampForever, "DamageEnemy", 0.5f),
-			Clip(LoneWolfClips + "lw_heavy_attack", 1.4f, WrapMode.ClampForever, "DamageEnemy", 0.8f),
-			Clip(LoneWolfClips + "lw_combo_attack_01", 0.8f, WrapMode.ClampForever, "DamageEnemy", 0.4f),
-			Clip(LoneWolfClips + "lw_combo_attack_02", 0.8f, WrapMode.ClampForever, "DamageEnemy", 0.4f),
-			Clip(LoneWolfClips + "lw_sots_01", 1.4f, WrapMode.ClampForever, "DamageEnemy", 0.8f),
-			Clip(LoneWolfClips + "lw_sots_02", 1.4f, WrapMode.ClampForever, "DamageEnemy", 0.8f),
-			Clip(LoneWolfClips + "lw_sots_03", 1.4f, WrapMode.ClampForever, "DamageEnemy", 0.8f),
-			Clip(LoneWolfClips + "lw_back_in_position", 0.5f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_damage", 0.8f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_heavy_damage", 1.5f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_death", 2f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_wake_up", 1f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_miss", 0.8f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_clash", 0.8f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_win_01", 2f, WrapMode.ClampForever),
-			Clip(LoneWolfClips + "lw_win_02", 2f, WrapMode.ClampForever));
+		Animate(go, LoneWolfClips, WrapMode.ClampForever,
+			"lw_idle 2 loop",
+			"lw_intro 2",
+			"lw_quick_attack 1 DamageEnemy@0.5",
+			"lw_heavy_attack 1.4 DamageEnemy@0.8",
+			"lw_combo_attack_01 0.8 DamageEnemy@0.4",
+			"lw_combo_attack_02 0.8 DamageEnemy@0.4",
+			"lw_sots_01 1.4 DamageEnemy@0.8",
+			"lw_sots_02 1.4 DamageEnemy@0.8",
+			"lw_sots_03 1.4 DamageEnemy@0.8",
+			"lw_back_in_position 0.5",
+			"lw_damage 0.8",
+			"lw_heavy_damage 1.5",
+			"lw_death 2",
+			"lw_wake_up 1",
+			"lw_miss 0.8",
+			"lw_clash 0.8",
+			"lw_win_01 2",
+			"lw_win_02 2");
 		go.AddComponent<LWTacticalTime>();
 		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
@@ -180,7 +179,7 @@ public static class CombatFighterPrefabs
 
 		GameObject controller = Node(go, "CameraController");
 		controller.AddComponent<LWAnimatedCameraController>().location = Node(controller, "Location").transform;
-		Animate(controller, Clip("Combat/Animations/Cameras/lw_intro_camera", 2f, WrapMode.ClampForever));
+		Animate(controller, "Combat/Animations/Cameras/", WrapMode.ClampForever, "lw_intro_camera 2");
 		return go;
 	}
 
@@ -189,10 +188,10 @@ public static class CombatFighterPrefabs
 	static GameObject Wolf()
 	{
 		GameObject go = new GameObject("Wolf");
-		Animate(go,
-			Clip(WolfClips + "wolf_idle", 2f, WrapMode.Loop),
-			Clip(WolfClips + "wolf_intro", 1.5f, WrapMode.ClampForever),
-			Clip(WolfClips + "wolf_exit", 1.5f, WrapMode.ClampForever));
+		Animate(go, WolfClips, WrapMode.ClampForever,
+			"wolf_idle 2 loop",
+			"wolf_intro 1.5",
+			"wolf_exit 1.5");
 		LWWolf wolf = go.AddComponent<LWWolf>();
 		Body(wolf);
 		wolf.wolfPrototype = Resources.Load<WolfStatePrototype>("Combat/Wolf/Wolf");
@@ -206,17 +205,17 @@ public static class CombatFighterPrefabs
 	static GameObject Giak()
 	{
 		GameObject go = new GameObject("Giak");
-		Animate(go,
-			Clip(GiakClips + "giak_idle", 2f, WrapMode.Loop),
-			Clip(GiakClips + "giak_wait", 1.5f, WrapMode.Once),
-			Clip(GiakClips + "giak_spawn", 1.2f, WrapMode.Once),
-			Clip(GiakClips + "giak_quick_attack", 1.2f, WrapMode.Once, "DamagePlayer", 0.6f),
-			Clip(GiakClips + "giak_heavy_attack", 1.6f, WrapMode.Once, "DamagePlayer", 1f),
-			Clip(GiakClips + "giak_back_in_position", 0.5f, WrapMode.Once),
-			Clip(GiakClips + "giak_damage", 0.8f, WrapMode.Once),
-			Clip(GiakClips + "giak_heavy_damage", 1.5f, WrapMode.Once),
-			Clip(GiakClips + "giak_death", 2f, WrapMode.Once),
-			Clip(GiakClips + "giak_miss", 0.8f, WrapMode.Once));
+		Animate(go, GiakClips, WrapMode.Once,
+			"giak_idle 2 loop",
+			"giak_wait 1.5",
+			"giak_spawn 1.2",
+			"giak_quick_attack 1.2 DamagePlayer@0.6",
+			"giak_heavy_attack 1.6 DamagePlayer@1",
+			"giak_back_in_position 0.5",
+			"giak_damage 0.8",
+			"giak_heavy_damage 1.5",
+			"giak_death 2",
+			"giak_miss 0.8");
 		go.AddComponent<LWTacticalTime>();
 		DissolveAnimator dissolve = go.AddComponent<DissolveAnimator>();
 		dissolve.ColorFadeCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f));
