@@ -157,6 +157,7 @@ public static class CombatFighterPrefabs
 		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
 		LWPlayer player = go.AddComponent<LWPlayer>();
+		go.AddComponent<LWPlayerHandlers>();
 		Body(player);
 		fx.bodyRenderers = new Renderer[] { Node(go, "Body/Mesh").GetComponent<Renderer>() };
 		fx.weaponRenderers = new Renderer[0];
@@ -221,6 +222,7 @@ public static class CombatFighterPrefabs
 		dissolve.ColorFadeCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f));
 		dissolve.fadeOutCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		LWEnemy enemy = go.AddComponent<LWEnemy>();
+		go.AddComponent<LWGiakHandlers>();
 		Body(enemy);
 		enemy.dissolveAnimator = dissolve;
 		enemy.skeletonMaster = Node(go, "Skeleton");
