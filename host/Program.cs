@@ -47,6 +47,12 @@ public static class Program
                         UICamera.Press(go, false);
                     });
                     break;
+                case "swipe":
+                    Act(words, 5, go => Input.Swipe(ScreenPoint(go), new Vector2(Number(words[2]), Number(words[3])), Number(words[4]), Frame));
+                    break;
+                case "twist":
+                    Act(words, 4, go => go.GetComponent<RotationGestureRecognizer>().Twist(ScreenPoint(go), Number(words[2]), Number(words[3]), Frame));
+                    break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
                     break;
@@ -88,6 +94,15 @@ public static class Program
             action(target);
     }
 
+    /// <summary>Where the object (its collider, if it has one) is on screen, seen by the main camera, or else by the deepest camera that shows its layer.</summary>
+    static Vector2 ScreenPoint(GameObject go)
+    {
+        Camera camera = UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled && (c.cullingMask & (1 << go.layer)) != 0)
+            .OrderBy(c => c == Camera.main).ThenBy(c => c.depth).Last();
+        Collider collider = go.GetComponent<Collider>();
+        return camera.WorldToScreenPoint(collider != null ? collider.bounds.center : go.transform.position);
+    }
+
     static string PathOf(Transform t)
     {
         return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
@@ -108,14 +123,28 @@ public static class Program
         return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(Walk);
     }
 
-    /// <summary>An object by its full path, or else the first active one whose path ends with the name given,
-    /// or else the innermost button that shows the text given (as `show` prints it).</summary>
+    /// <summary>An object by its full path, or else the first active one whose path ends with the name given, or else the first button showing that text;
+    /// "name#n" takes the n-th of the objects so named, in the order show lists them.</summary>
     static GameObject FindTarget(string name)
     {
+        int mark = name.LastIndexOf('#'), n = 1;
+        if (mark > 0 && int.TryParse(name.Substring(mark + 1), out int nth))
+        {
+            name = name.Substring(0, mark);
+            n = nth;
+        }
         var all = ActiveObjects().ToList();
-        Transform found = all.FirstOrDefault(t => PathOf(t) == name) ?? all.FirstOrDefault(t => ("/" + PathOf(t)).EndsWith("/" + name))
-            ?? all.LastOrDefault(t => IsButton(t.gameObject) && t.GetComponentsInChildren<UniTextBox>().Any(b => b.text == name));
-        return found?.gameObject;
+        var named = all.Where(t => PathOf(t) == name).ToList();
+        if (named.Count == 0)
+            named = all.Where(t => ("/" + PathOf(t)).EndsWith("/" + name)).ToList();
+        if (named.Count == 0)
+            named = all.Where(t => t.GetComponent<UniTextBox>() != null && t.GetComponent<UniTextBox>().text == name).Select(ButtonOf).Where(t => t != null).ToList();
+        return n >= 1 && n <= named.Count ? named[n - 1].gameObject : null;
+    }
+
+    static Transform ButtonOf(Transform t)
+    {
+        return t == null || IsButton(t.gameObject) ? t : ButtonOf(t.parent);
     }
 
     static bool IsButton(GameObject go)

@@ -25,6 +25,23 @@ public static class Play
         return found != null ? found.gameObject : null;
     }
 
+    // Clicks the active button that shows that text, then lets the game run.
+    public static void ClickText(string text, float seconds = 1f)
+    {
+        UniTextBox box = Object.FindObjectsOfType<UniTextBox>().FirstOrDefault(t => t.text == text && t.gameObject.activeInHierarchy);
+        Xunit.Assert.True(box != null, "no active text " + text);
+        Xunit.Assert.True(UICamera.Click(box.transform.parent.gameObject), "no camera takes the click on " + text);
+        Engine.Run(seconds);
+    }
+
+    // Draws a finger from the active object of that name (as the main camera shows it) by delta pixels over the time given.
+    public static void Swipe(string name, float dx, float dy, float seconds)
+    {
+        GameObject target = Find(name);
+        Xunit.Assert.True(target != null, "no active object named " + name);
+        Input.Swipe(Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center), new Vector2(dx, dy), seconds);
+    }
+
     // Clicks the active object of that name, then lets the game run.
     public static void Click(string name, float seconds = 1f)
     {

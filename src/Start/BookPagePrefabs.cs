@@ -78,6 +78,7 @@ public static class BookPagePrefabs
 		menu.cheatsButton = Inactive(Button(page.transform, "ContentRoot/CheatsButton", null));
 		menu.resetAchievementsButton = Inactive(Button(page.transform, "ContentRoot/ResetAchievementsButton", null));
 		StorePrefabs.Crystals(page);
+		CloudPrefabs.Buttons(page);
 		return page;
 	}
 
@@ -156,8 +157,8 @@ public static class BookPagePrefabs
 		cheats.launchCombatButtonPrefab = launch;
 		cheats.elementSeparatorPrefab = Inactive(new GameObject("Separator"));
 		cheats.sessions = new[] { "Rockstarn_Giaks_A1 LW_Rockstarn_Arena" };
-		cheats.lockpickingSessions = new string[0];
-		cheats.shantiCubeSessions = new string[0];
+		cheats.lockpickingSessions = new[] { "Lockpicking_A1 LockpickingInterior" };
+		cheats.shantiCubeSessions = new[] { "ShantiCube_A1 ShantiCubeTemple" };
 		return page;
 	}
 }

@@ -261,10 +261,10 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
-	[PrefabBuilder("Combat/Weapons/Prefabs/Knives")]
-	static GameObject Knives()
+	[PrefabBuilder("Combat/Weapons/Prefabs/Scabbard")]
+	static GameObject Scabbard()
 	{
-		GameObject go = new GameObject("Knives");
+		GameObject go = new GameObject("Scabbard");
 		LWInteractiveRangedWeapon weapon = go.AddComponent<LWInteractiveRangedWeapon>();
 		weapon.rendererComponent = Render(Node(go, "Mesh"));
 		weapon.shootPoints = new[] { Node(go, "ShootPoint").transform };

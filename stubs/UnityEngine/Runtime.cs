@@ -68,7 +68,7 @@ namespace UnityEngine
         static readonly List<Touch> touchList = new List<Touch>();
 
         public static Vector3 mousePosition { get; set; }
-        /// <summary>Gravity in device coordinates: a device at rest held upright in landscape left, as deviceOrientation says, unless the host or a test tilts it.</summary>
+        /// <summary>Gravity in the device's frame; by default the device is held as deviceOrientation says, in landscape left.</summary>
         public static Vector3 acceleration { get; set; } = new Vector3(-1f, 0f, 0f);
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
         public static bool multiTouchEnabled { get; set; } = true;
@@ -88,6 +88,21 @@ namespace UnityEngine
         public static void AddTouch(Touch touch)
         {
             touchList.Add(touch);
+        }
+
+        /// <summary>Stand-in only: a finger put down at a screen point, drawn by delta (pixels) evenly over the given time, frame by frame, then lifted.</summary>
+        public static void Swipe(Vector2 from, Vector2 delta, float seconds, float deltaTime = 1f / 30f)
+        {
+            int frames = Math.Max(1, (int)Math.Round(seconds / deltaTime));
+            Vector2 last = from;
+            for (int i = 0; i <= frames + 1; i++)
+            {
+                Vector2 position = from + delta * (Math.Min(i, frames) / (float)frames);
+                TouchPhase phase = i == 0 ? TouchPhase.Began : i > frames ? TouchPhase.Ended : TouchPhase.Moved;
+                AddTouch(new Touch { fingerId = 0, position = position, deltaPosition = position - last, deltaTime = deltaTime, phase = phase, tapCount = 1 });
+                last = position;
+                Engine.Step(deltaTime);
+            }
         }
 
         internal static void EndFrame()
@@ -169,8 +184,10 @@ namespace UnityEngine
     {
         static string dataPath;
 
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
+        /// <summary>The game was built for Android: the stand-in runs it as an Android player.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+        /// <summary>On a local network: the online stand-ins keep their data locally. A test may set it not reachable.</summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static bool isPlaying { get; } = true;
         public static bool isEditor { get; } = false;
