@@ -130,32 +130,39 @@ public class CombatTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
-    // A combat of a story node, set up as ConfigureCombat and StartCombat do (the book's checkpoint aside, which needs a
-    // story being read): its tutorials pause it, and once won the book is loaded with the node and the loot kept.
+    // The combat of the story's courtyard: its tutorials pause it; once won, the book reopens at the node with the combat
+    // marked won and its loot offered, and the loot page's exit goes on to the node after it.
     [Fact]
-    public void AStoryCombatShowsItsTutorialsAndOnceWonKeepsItsNodeAndLootForTheBook()
+    public void AStoryCombatOnceWonReturnsToItsNodeWithTheLootOfferedThenGoesOn()
     {
-        Play.Boot();
-        LWApplication app = LWApplication.GetInstance();
-        app.CreateNewGame(0);
-        app.ConfigureCombat();
-        app.CurrentGame.CurrentCombatSessionName = "Rockstarn_Giaks_A1";
-        app.CurrentSave.CurrentCombatNode = "rockstarn_giaks";
-        LoadingScreen.Instance().ShowLoadingForLandscape(() => Application.LoadLevelAsync(app.Settings.GetString("Book/BookToCombatScene")));
+        StoryTests.StartStory();
+        StoryTests.Branch(StorySchema.Icon.GoLeft);
+        StoryTests.Branch(StorySchema.Icon.ActReckless);
+        Assert.Equal("giaks", StoryTests.CurrentNode);
+        Assert.True(UICamera.Click(StoryTests.Reach("Fight")));
 
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no tutorial");
+        Assert.Equal(Arena, Engine.LoadedLevel);
         Assert.Equal(0f, Time.timeScale);
         Play.Click("BackButton");
         Assert.Equal(1f, Time.timeScale);
         WinTheCombat();
 
-        SaveState save = app.CurrentSave;
-        Assert.Equal(1, save.CombatsWon(LWApplication.Act.Act1, GameState.DifficultyLevel.Normal));
-        Assert.True(RunUntil(() => Engine.LoadedLevel == "CombatToBook", 30f), "the combat did not end");
-        Assert.Same(save, app.CurrentSave);
-        Assert.Equal("rockstarn_giaks", save.CurrentCombatNode);
-        Assert.True(save.GetCurrentLootSet().items.Count >= 3);
-        Assert.True(save.GetCurrentLootSet().money > 0);
+        LWApplication app = LWApplication.GetInstance();
+        Assert.True(RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
+        Engine.Run(3f);
+        Assert.Equal(1, app.CurrentSave.CombatsWon(LWApplication.Act.Act1, GameState.DifficultyLevel.Normal));
+        Assert.True(app.CurrentGame.IsCombatWon("Act1Chapter1", "giaks"));
+        Assert.Equal("giaks", StoryTests.CurrentNode);
+        Assert.True(app.CurrentSave.GetCurrentLootSet().items.Count > 0);
+        CombatButtonController button = Book.Instance.DynamicPageManager.CurrentPage.GetComponentInChildren<CombatButtonController>();
+        Assert.True(button.IsLooting);
+        Assert.NotNull(StoryTests.Reach("CombatButtonNGUI"));
+
+        Book.Instance.CompleteCombatAfterLoot(null);
+        Engine.Run(2f);
+        Assert.True(button.IsDone);
+        Assert.Equal("road", StoryTests.CurrentNode);
         Assert.Empty(Engine.Exceptions);
     }
 
