@@ -161,7 +161,7 @@ public class StoryTests
     }
 
     [Fact]
-    public void TheEndOfTheChapterOpensTheEndChapterPage()
+    public void TheEndOfTheChapterOpensTheEndChapterPageWhichGoesOnToTheNextStory()
     {
         StartStory();
         Branch(Icon.GoLeft);
@@ -169,8 +169,13 @@ public class StoryTests
         Assert.Equal("chapter_end", CurrentNode);
 
         Press("EndStory");
+        Engine.Run(20f);
+        EndChapterPage page = Object.FindObjectOfType<EndChapterPage>();
+        Assert.True(UICamera.Click(page.confirmButton.gameObject));
+        Engine.Run(30f);
 
-        Assert.NotNull(Play.Find("EndChapterPage"));
+        Assert.Equal("Act1Chapter2", App.CurrentStory.storyId);
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
