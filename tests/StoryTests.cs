@@ -54,7 +54,7 @@ public class StoryTests
     }
 
     // Turns the pages until the current one shows that object.
-    static GameObject Reach(string name)
+    internal static GameObject Reach(string name)
     {
         for (int pages = 0; OnPage(name) == null; ++pages)
         {
@@ -65,14 +65,14 @@ public class StoryTests
     }
 
     // Turns the pages until the current one shows that button, then presses it.
-    static void Press(string button)
+    internal static void Press(string button)
     {
         Assert.True(UICamera.Click(Reach(button)));
         Engine.Run(2f);
         CharacterCreationTests.DismissHints();
     }
 
-    static void Branch(Icon choice)
+    internal static void Branch(Icon choice)
     {
         Press("Choose");
         for (int i = 0; i < 6; i++) { System.Console.WriteLine("anim " + BookCameraController.Instance.IsAnimating + " state " + BookstandFsm.Instance.GetCurrentState() + " paused " + TimeManager.Instance.GetUnpausedDeltaTime()); Engine.Run(0.5f); }
@@ -85,7 +85,7 @@ public class StoryTests
         return string.Join(" ", CurrentPage.GetComponentsInChildren<UniTextBox>().Select(b => b.text));
     }
 
-    static string CurrentNode
+    internal static string CurrentNode
     {
         get { return Book.Instance.StoryReadingState.CurrentNodeId; }
     }
@@ -161,7 +161,7 @@ public class StoryTests
     }
 
     [Fact]
-    public void TheEndOfTheChapterOpensTheEndChapterPage()
+    public void TheEndOfTheChapterOpensTheEndChapterPageWhichGoesOnToTheNextStory()
     {
         StartStory();
         Branch(Icon.GoLeft);
@@ -169,8 +169,13 @@ public class StoryTests
         Assert.Equal("chapter_end", CurrentNode);
 
         Press("EndStory");
+        Engine.Run(20f);
+        EndChapterPage page = Object.FindObjectOfType<EndChapterPage>();
+        Assert.True(UICamera.Click(page.confirmButton.gameObject));
+        Engine.Run(30f);
 
-        Assert.NotNull(Play.Find("EndChapterPage"));
+        Assert.Equal("Act1Chapter2", App.CurrentStory.storyId);
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]

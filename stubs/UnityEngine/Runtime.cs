@@ -126,6 +126,7 @@ namespace UnityEngine
             axes.Clear();
             touchList.Clear();
             mousePosition = Vector3.zero;
+            acceleration = new Vector3(-1f, 0f, 0f);
         }
 
         public static bool GetKey(KeyCode key)
