@@ -214,4 +214,75 @@ public class InventoryTests
         Assert.True(giaks.lockedLabel.enabled);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // Closes the popup of that name by its back button.
+    static void Back(string popup)
+    {
+        Assert.True(UICamera.Click(Play.Find(popup).GetComponent<PopupController>().objBackButton));
+        Engine.Run(2f);
+    }
+
+    static string Stat(CharacterSheetStatMonitor.StatType stat)
+    {
+        return Play.Find(stat.ToString()).transform.Find("Value").GetComponent<UniTextBox>().text;
+    }
+
+    [Fact]
+    public void TheCharacterSheetShowsTheStatsOfTheEquipmentWornAndItsButtonsOpenTheirInfo()
+    {
+        StartReading();
+        Give("Items/Jewels/Amulet");
+        OpenGui("Panels/Top/CharacterRoot/Rotation/Button");
+        Assert.Equal(Mathf.CeilToInt(Player.StrengthMod).ToString(), Stat(CharacterSheetStatMonitor.StatType.Strength));
+        string strength = Stat(CharacterSheetStatMonitor.StatType.Strength), health = Stat(CharacterSheetStatMonitor.StatType.Vitality);
+
+        Play.Click("Main1", 2f);
+        Assert.Equal("Quick attack", Text("Title"));
+        Back("ItemTechniqueInfoPopup(Clone)");
+        Play.Click("MainWeaponBuff", 2f);
+        Assert.Equal("Master every sword technique to unlock this bonus.", Play.Find("Heading").GetComponentInChildren<UniTextBox>().text);
+        Back("WeaponBuffInfoPopup(Clone)");
+        Play.Click("MainWeapon", 2f);
+        Assert.Equal("Sword", Text("ItemName"));
+        Popup("BackButton");
+        Play.Click("StatsInfoButton", 2f);
+        Play.Click("NextButton", 1f);
+        Assert.Equal("2/2", Play.Find("StatsInfoPopup(Clone)").GetComponent<StatsInfoPopupController>().objSectionsCtrlsLabel.text);
+        Back("StatsInfoPopup(Clone)");
+
+        Play.Click("KaiButton", 2f);
+        Play.Click("Kai1", 2f);
+        Assert.Equal("Sixth Sense", Text("Title"));
+        Back("KaiTechniqueInfoPopup(Clone)");
+        Play.Click("SwordButton", 2f);
+        Assert.Equal(new[] { true, false, false }, new[] { "SwordOfTheSun1", "SwordOfTheSun2", "SwordOfTheSun3" }.Select(b => Play.Find(b).GetComponent<CharacterSheetTechniqueButton>().IsUnlocked()));
+
+        // the amulet worn raises the stats the sheet shows
+        OpenGui(InventoryButton);
+        Drag("Slot00", "Necklace");
+        OpenGui("Panels/Top/CharacterRoot/Rotation/Button");
+        Assert.Equal((int.Parse(strength) + 2).ToString(), Stat(CharacterSheetStatMonitor.StatType.Strength));
+        Assert.Equal((int.Parse(health) + 400).ToString(), Stat(CharacterSheetStatMonitor.StatType.Vitality));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheModelOfLoneWolfWearsTheEquipment()
+    {
+        StartReading();
+        Give("Items/Weapons/Axe");
+        OpenGui(InventoryButton);
+        Play.Click("LoneWolfModelButton", 2f);
+        Assert.Null(Play.Find("InventoryRoot"));
+        Assert.NotNull(Play.Find("Sword(Clone)"));
+        Assert.NotNull(Play.Find("Dagger(Clone)"));
+        Assert.NotNull(Play.Find("KaiCloak"));
+
+        Play.Click("LoneWolfModelButton", 2f);
+        Drag("Slot00", "MainWeapon");
+        Play.Click("LoneWolfModelButton", 2f);
+        Assert.NotNull(Play.Find("Axe(Clone)"));
+        Assert.Null(Play.Find("Sword(Clone)"));
+        Assert.Empty(Engine.Exceptions);
+    }
 }
