@@ -93,7 +93,9 @@ public class InventoryTests
         StartReading();
         ((LWWeapon)Give("Items/Weapons/Axe")).Durability = 40f;
         Give("Items/Jewels/Amulet");
+        Give("Items/Ammo/Knives", 5);
         OpenGui(InventoryButton);
+        Assert.Equal("Knives", Icon("Ammo"));
         Assert.Equal("durability_damaged", Play.Find("Slot00").transform.Find("Durability/Icon").GetComponent<UISprite>().spriteName);
         string weapon = Equipment.MainWeapon.Prototype.id;
         float strength = Player.StrengthMod, health = Player.MaxHealthMod;
