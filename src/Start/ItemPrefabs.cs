@@ -37,6 +37,7 @@ public static class ItemPrefabs
 		slot.parent = page;
 		slot.icon = Add<UISprite>(go, "Icon");
 		slot.filler = Add<UISprite>(go, "Filler");
+		slot.filler.spriteName = "slot_filler";
 		slot.highlight = Add<UISprite>(go, "Highlight");
 		slot.dropInfo = Add<UISprite>(go, "DropInfo");
 		return slot;
