@@ -348,7 +348,7 @@ public class MapScrollPage : ScrollPage
 		List<string> accessibleLocations = new List<string>();
 		
 		foreach (MapLocation loc in this.locations.Values) {
-			loc.SetVisited(false, false);
+			loc.SetVisited(loc == this.currentLocation, false);
 		}
 		
 		foreach (MapDestination destination in this.mapOutcome.destination) {
@@ -423,7 +423,7 @@ public class MapScrollPage : ScrollPage
 				
 				this.ShowSplineAsync(spline, !reverseSpline, semaphore);
 				
-				yield return StartCoroutine(ShowLocationAnimated(startLoc, semaphore.Pending() , null, null, null));
+				yield return StartCoroutine(ShowLocationAnimated(startLoc, semaphore.Pending() , accessibleDestinations.Find(d => d.location == startLoc.name), null, null));
 				
 				// Semaphore is necessary, because some locations are visible through several paths
 				while (semaphore.Pending()) {

@@ -38,6 +38,7 @@ public static class BookMainScene
 		ScrollRoot();
 		Bookmark();
 		GuiRoot();
+		MapPrefabs.FullscreenMap();
 	}
 
 	static void Managers()
@@ -87,6 +88,8 @@ public static class BookMainScene
 		Node(root, "Pages");
 		root.AddComponent<Scroll>();
 		Add<ScrollBookmarkController>(root, "Bookmark");
+		ScrollBackButton back = Add<ScrollBackButton>(root, "ScrollBack");
+		back.scrollBackButton = Button(back.transform, "BackButtonRotation/ButtonRoot", null).AddComponent<BookGuiButton>();
 		Add<PageInputBypass>(root, "InputBypass");
 	}
 
