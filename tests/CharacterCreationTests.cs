@@ -22,7 +22,10 @@ public class CharacterCreationTests
     {
         GameObject hints = Play.Find("HintsPopup(Clone)");
         if (hints != null)
-            Play.Click(hints.transform.Find("Contents/BackButton").name, 1f);
+        {
+            Assert.True(UICamera.Click(hints.transform.Find("Contents/BackButton").gameObject));
+            Engine.Run(1f);
+        }
     }
 
     // Selects the option of that icon on the circular menu shown, then confirms it.
@@ -74,7 +77,7 @@ public class CharacterCreationTests
 
         Play.Click("YesButton", 30f);
 
-        Assert.NotNull(Play.Find("BookTitle-Chapter_1:"));
+        Assert.Contains(Object.FindObjectsOfType<UniTextBox>(), b => b.text == "Chapter 1: The Burning Sky");
         Play.Boot(data);
         LWApplication app = LWApplication.GetInstance();
         PlayerState player = LWApplication.DeserializeFromJSONFile<GameState>(app.GetSlotInfo(0).FullPathName, true).CurrentSave.PlayerState;
