@@ -313,6 +313,7 @@ public class MapScrollPage : ScrollPage
 		if (inputData != null) {
 			if (this.mapOutcome != inputData) {
 				// New set of destinations because of a story node: animate them
+				this.mapOutcome = inputData as OutcomeMap;
 				StartCoroutine(ShowDestinationsAnimated());
 			}
 			this.mapOutcome = inputData as OutcomeMap;

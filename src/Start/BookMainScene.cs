@@ -102,6 +102,15 @@ public static class BookMainScene
 		WarningButton(bookmark.facebookButton.transform, "Button");
 	}
 
+	// A power bar: its fill and its value as text ("value/max").
+	public static LWConsumablePowerGui PowerBar(GameObject parent, string path)
+	{
+		LWConsumablePowerGui bar = Add<LWConsumablePowerGui>(parent, path);
+		bar.bar = Add<UIFilledSprite>(bar.gameObject, "Foreground");
+		bar.valueLabel = Add<UniTextBox>(bar.gameObject, "Value");
+		return bar;
+	}
+
 	// A book GUI button with its icon and the warning image it may show.
 	static void WarningButton(Transform parent, string path)
 	{
@@ -117,7 +126,7 @@ public static class BookMainScene
 		root.SetActive(false);
 		BookGuiManager gui = root.AddComponent<BookGuiManager>();
 		gui.guiCamera = UiCamera(root.transform, "Camera").gameObject;
-		gui.panelsRoot = Node(root, "Panels").transform;
+		gui.panelsRoot = Clips(Node(root, "Panels"), 0.5f, "BookGuiTop_Intro", "BookGuiBottom_Intro", "BookGuiTop_Exit", "BookGuiBottom_Exit").transform;
 		Node(root, "Panels/TopVisibleLocator");
 		Node(root, "Panels/BottomVisibleLocator");
 		gui.topPanel = Node(root, "Panels/Top").transform;
@@ -132,7 +141,7 @@ public static class BookMainScene
 		foreach (string button in new[] { "InventoryRoot/Rotation/Button", "EquipmentRoot/Button" })
 			WarningButton(gui.bottomPanel, button);
 		foreach (string bar in new[] { "BarsRoot/EnduranceBar", "BarsRoot/HealthBar", "BarsRoot/KaiBar" })
-			Add<LWConsumablePowerGui>(gui.topPanel, bar);
+			PowerBar(gui.topPanel.gameObject, bar);
 		Add<UISprite>(root, "BusyIconRoot/Icon");
 		LWCombatAchievementNotifier notifier = Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
 		notifier.notifierRoot = Node(notifier.gameObject, "Root");

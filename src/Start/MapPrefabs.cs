@@ -158,19 +158,10 @@ public static class MapPrefabs
 		popup.iconRight = MeditationIcon(popup.actionRoot, "IconRight", 100f);
 		popup.iconCenter = Inactive(MeditationIcon(popup.actionRoot, "IconCenter", 0f).gameObject).transform;
 		popup.iconAmbush = Inactive(MeditationIcon(popup.actionRoot, "IconAmbush", 0f).gameObject).transform;
-		popup.healthBar = Bar(popup.actionRoot, "HealthBar");
-		popup.enduranceBar = Bar(popup.actionRoot, "EnduranceBar");
-		popup.kaiBar = Bar(popup.actionRoot, "KaiBar");
+		popup.healthBar = BookMainScene.PowerBar(popup.actionRoot, "HealthBar");
+		popup.enduranceBar = BookMainScene.PowerBar(popup.actionRoot, "EnduranceBar");
+		popup.kaiBar = BookMainScene.PowerBar(popup.actionRoot, "KaiBar");
 		return popup.gameObject;
-	}
-
-	// A power bar: its fill and its value as text ("value/max").
-	static LWConsumablePowerGui Bar(GameObject parent, string path)
-	{
-		LWConsumablePowerGui bar = Add<LWConsumablePowerGui>(parent, path);
-		bar.bar = Add<UIFilledSprite>(bar.gameObject, "Foreground");
-		bar.valueLabel = Add<UniTextBox>(bar.gameObject, "Value");
-		return bar;
 	}
 
 	static Transform MeditationIcon(GameObject parent, string name, float x)

@@ -1,0 +1,193 @@
+using System.Linq;
+using StorySchema;
+using UnityEngine;
+using Xunit;
+
+public class MapTests
+{
+    const string MapName = "Rockstarn";
+
+    static LWApplication App
+    {
+        get { return LWApplication.GetInstance(); }
+    }
+
+    // Starts a new game and reads its story to the map of the road, by the forest (where the old key lies) or by the
+    // river (whose locked gate is skipped, as the combat with the Giaks is, as a development build may).
+    static void ReadToTheMap(bool forest)
+    {
+        StoryTests.StartStory();
+        Registry settings = App.Settings;
+        Debug.isDebugBuild = true;
+        settings.SetBool("Book/Debug/SkipCombat", true);
+        settings.SetBool("Book/Debug/SkipMinigame", true);
+        try
+        {
+            StoryTests.Branch(forest ? Icon.GoLeft : Icon.GoRight);
+            StoryTests.Branch(Icon.ActReckless);
+        }
+        finally
+        {
+            Debug.isDebugBuild = false;
+            settings.SetBool("Book/Debug/SkipCombat", false);
+            settings.SetBool("Book/Debug/SkipMinigame", false);
+        }
+    }
+
+    // Reads the story to the map of the road and opens it with the book page's map button.
+    static void OpenTheMap(bool forest)
+    {
+        ReadToTheMap(forest);
+        StoryTests.Press("OpenMap");
+        Engine.Run(8f);
+    }
+
+    static MapLocation Location(string name)
+    {
+        return Object.FindObjectsOfType<MapLocation>().Single(l => l.name == name);
+    }
+
+    // Taps a location of the map twice: the first tap shows it, the second chooses it.
+    static void Choose(string location, float seconds = 6f)
+    {
+        GameObject icon = Location(location).transform.Find("iconroot").gameObject;
+        Assert.True(UICamera.Click(icon));
+        Engine.Run(1f);
+        Assert.True(UICamera.Click(icon));
+        Engine.Run(seconds);
+    }
+
+    [Fact]
+    public void ChoosingADestinationTravelsThereAndGoesOnWithTheStoryFromItsNode()
+    {
+        OpenTheMap(true);
+        Assert.Equal("Watchtower", App.CurrentSave.CurrentLocationId);
+        Assert.True(Location("Village").hasActiveDestination);
+        Assert.True(Location("Ruins").hasActiveDestination);
+
+        Choose("Village");
+        Assert.Equal("Village", App.CurrentSave.CurrentLocationId);
+        Assert.Equal("Do you want to write your story from here?", Play.Find("ConfirmPopupMap(Clone)").GetComponent<PopupController>().objMessageLabel.text);
+        Play.Click("YesButton", 5f);
+
+        Assert.True(Location("Village").visited);
+        Assert.Equal("chapter_end", Book.Instance.StoryReadingState.CurrentNodeId);
+        Assert.Equal("chapter_end", App.CurrentGame.GetMapChoiceDestination(App.CurrentStory.storyId, "road"));
+        Assert.False(Location("Village").hasActiveDestination);
+    }
+
+    [Fact]
+    public void ALocationTheStoryDoesNotAllowIsNotOffered()
+    {
+        OpenTheMap(false);
+
+        Assert.True(Location("Village").hasActiveDestination);
+        Assert.False(Location("Ruins").hasActiveDestination);
+        Assert.False(Location("Ruins").transform.Find("iconroot").gameObject.activeInHierarchy);
+    }
+
+    static PopupController Popup(string name)
+    {
+        return Play.Find(name + "(Clone)").GetComponent<PopupController>();
+    }
+
+    // Wounds Lone Wolf, then taps the place where he stands on the map, which shows its meditation button, and presses it.
+    static PlayerState Meditate(int seed)
+    {
+        OpenTheMap(true);
+        PlayerState player = App.CurrentPlayerState;
+        player.Health.Value = player.Health.MaxValueMod / 2f;
+        player.Endurance.Value = 0f;
+        player.KaiPower.Value = 0f;
+        Choose("Watchtower", 2f);
+        Play.Click("meditationroot", 2f);
+        Assert.StartsWith("This place is quiet", Popup("MeditatePopup").objMessageLabel.text);
+        Random.seed = seed;
+        Play.Click("YesButton", 3f);
+        return player;
+    }
+
+    [Fact]
+    public void MeditatingRefillsTheStatsOverTime()
+    {
+        PlayerState player = Meditate(1);
+        float health = player.Health.Value;
+        Assert.InRange(health, player.Health.MaxValueMod / 2f + 1f, player.Health.MaxValueMod - 1f);
+        Assert.True(player.KaiPower.Value > 0f);
+
+        Engine.Run(10f);
+
+        Assert.Equal(player.Health.MaxValueMod, player.Health.Value);
+        Assert.Equal(player.KaiPower.MaxValueMod, player.KaiPower.Value);
+        Assert.Null(Play.Find("MeditatePopup(Clone)"));
+        Assert.True(App.CurrentGame.AlreadyMeditated);
+        Assert.Null(Play.Find("meditationroot"));
+    }
+
+    [Fact]
+    public void AnAmbushCutsTheMeditationShortAndStartsACombatWhereLoneWolfRests()
+    {
+        PlayerState player = Meditate(19);
+        Engine.Run(15f);
+
+        Assert.True(player.Endurance.Value < player.Endurance.MaxValueMod);
+        Assert.Equal("BookToCombat", Engine.LoadedLevel);
+        Assert.Equal(GameState.CombatSessionInitiative.MeditationAmbush, App.CurrentGame.CurrentCombatSessionInitiative);
+        Assert.StartsWith("cmb_random_Rockstarn_", App.CurrentGame.CurrentCombatSessionName);
+        Assert.Equal("Watchtower", App.CurrentSave.CurrentLocationAfterAmbush);
+    }
+
+    // The way to the ruins always meets an ambush: a combat, or a Shianti cube as often, as the game's random draws it.
+    [Theory]
+    [InlineData(1, "BookToCombat")]
+    [InlineData(3, "ShantiCubeTemple")]
+    public void AnAmbushOnTheWayStartsACombatOrTheShiantiCube(int seed, string scene)
+    {
+        OpenTheMap(true);
+        Random.seed = seed;
+        Choose("Ruins", 20f);
+
+        Assert.Equal(scene, Engine.LoadedLevel);
+        Assert.Equal("Ruins", App.CurrentSave.CurrentLocationAfterAmbush);
+        if (scene == "ShantiCubeTemple")
+            Assert.Equal("ShantiCube_A1", App.CurrentGame.CurrentMinigameSession.descriptor);
+        else
+            Assert.Equal(GameState.CombatSessionInitiative.MapAmbush, App.CurrentGame.CurrentCombatSessionInitiative);
+    }
+
+    [Fact]
+    public void TheMerchantOfALocationIsOfferedBesideTheStory()
+    {
+        ReadToTheMap(true);
+        // The map of the book's bookmarks, before the page's map button: it shows the merchants the story has unlocked.
+        Assert.True(UICamera.Click(GameObject.Find("BookmarkRoot/BookmarkRotation/ButtonRoot")));
+        Engine.Run(1f);
+        CharacterCreationTests.DismissHints();
+        Assert.True(UICamera.Click(GameObject.Find("BookGui/Panels/Top/MapRoot/Rotation/Button")));
+        Engine.Run(8f);
+        CharacterCreationTests.DismissHints();
+        Assert.True(Location("Village").hasActiveVendor);
+        Assert.True(UICamera.Click(Book.Instance.DynamicPageManager.CurrentPage.gameObject));
+        Engine.Run(2f);
+        StoryTests.Press("OpenMap");
+        Engine.Run(8f);
+
+        Choose("Village");
+        Assert.Equal("Do you want to write your story from here or talk to the merchant?", Popup("ConfirmPopupMapTwo").objMessageLabel.text);
+        Play.Click("NoButton", 3f);
+
+        Assert.NotNull(Play.Find("IngameBuy"));
+        Assert.Equal("road", Book.Instance.StoryReadingState.CurrentNodeId);
+    }
+
+    [Fact]
+    public void TheZoomButtonShowsTheWholeMapUntilATap()
+    {
+        OpenTheMap(true);
+        Play.Click("ZoomButton", 2f);
+        Assert.Equal("Rockstarn - The Watchtower", Object.FindObjectOfType<FullscreenMap>().label.text);
+
+        Play.Click("InputBypass", 2f);
+        Assert.Null(Play.Find("FullscreenMap"));
+    }
+}
