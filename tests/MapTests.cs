@@ -138,21 +138,47 @@ public class MapTests
     }
 
     // The way to the ruins always meets an ambush: a combat, or a Shianti cube as often, as the game's random draws it.
-    [Theory]
-    [InlineData(1, "BookToCombat")]
-    [InlineData(3, "ShantiCubeTemple")]
-    public void AnAmbushOnTheWayStartsACombatOrTheShiantiCube(int seed, string scene)
+    static void AmbushedOnTheWayToTheRuins(int seed)
     {
         OpenTheMap(true);
         Random.seed = seed;
         Choose("Ruins", 20f);
-
-        Assert.Equal(scene, Engine.LoadedLevel);
         Assert.Equal("Ruins", App.CurrentSave.CurrentLocationAfterAmbush);
-        if (scene == "ShantiCubeTemple")
-            Assert.Equal("ShantiCube_A1", App.CurrentGame.CurrentMinigameSession.descriptor);
-        else
-            Assert.Equal(GameState.CombatSessionInitiative.MapAmbush, App.CurrentGame.CurrentCombatSessionInitiative);
+    }
+
+    [Fact]
+    public void AnAmbushOnTheWayStartsACombat()
+    {
+        AmbushedOnTheWayToTheRuins(1);
+
+        Assert.Equal("BookToCombat", Engine.LoadedLevel);
+        Assert.Equal(GameState.CombatSessionInitiative.MapAmbush, App.CurrentGame.CurrentCombatSessionInitiative);
+        Assert.StartsWith("cmb_random_Rockstarn_", App.CurrentGame.CurrentCombatSessionName);
+    }
+
+    [Fact]
+    public void AfterAShiantiCubeMetOnTheWayTheMapGoesOnFromWhereItStoppedLoneWolf()
+    {
+        AmbushedOnTheWayToTheRuins(3);
+        Assert.Equal("ShantiCubeTemple", Engine.LoadedLevel);
+        Assert.Equal("ShantiCube_A1", App.CurrentGame.CurrentMinigameSession.descriptor);
+        for (int i = 0; i < 60 && (ShantiCube.Instance == null || LoadingScreen.Instance().enabled); i++)
+            Engine.Run(0.5f);
+        Play.Click("GiveUpButton");
+        Play.Click("YesButton");
+        for (int i = 0; i < 60 && Engine.LoadedLevel != "BookMain"; i++)
+            Engine.Run(0.5f);
+        Engine.Run(5f);
+        CharacterCreationTests.DismissHints();
+
+        Assert.Equal("road", Book.Instance.StoryReadingState.CurrentNodeId);
+        StoryTests.Press("OpenMap");
+        Engine.Run(8f);
+        Assert.True(Location("Ruins").hasActiveDestination);
+        Choose("Ruins");
+        Play.Click("YesButton", 5f);
+        Assert.Equal("chapter_end", Book.Instance.StoryReadingState.CurrentNodeId);
+        Assert.Equal("Ruins", App.CurrentSave.CurrentLocationId);
     }
 
     [Fact]

@@ -424,12 +424,16 @@ public class MapScrollPage : ScrollPage
 				
 				this.ShowSplineAsync(spline, !reverseSpline, semaphore);
 				
-				yield return StartCoroutine(ShowLocationAnimated(startLoc, semaphore.Pending() , accessibleDestinations.Find(d => d.location == startLoc.name), null, null));
+				yield return StartCoroutine(ShowLocationAnimated(startLoc, semaphore.Pending() , null, null, null));
 				
 				// Semaphore is necessary, because some locations are visible through several paths
 				while (semaphore.Pending()) {
 					yield return null;
 				}
+			}
+			
+			foreach (MapDestination destination in accessibleDestinations) {
+				yield return StartCoroutine(ShowLocationAnimated(locations[destination.location], false, destination, null, null));
 			}
 			
 			StartCoroutine(AnimateEnsureVisible(true, points.ToArray()));
