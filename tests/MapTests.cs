@@ -14,9 +14,9 @@ public class MapTests
 
     // Starts a new game and reads its story to the map of the road, by the forest (where the old key lies) or by the
     // river (whose locked gate is skipped, as the combat with the Giaks is, as a development build may).
-    static void ReadToTheMap(bool forest)
+    static void ReadToTheMap(bool forest, string dataPath = null)
     {
-        StoryTests.StartStory();
+        StoryTests.StartStory(dataPath);
         Registry settings = App.Settings;
         Debug.isDebugBuild = true;
         settings.SetBool("Book/Debug/SkipCombat", true);
@@ -35,9 +35,9 @@ public class MapTests
     }
 
     // Reads the story to the map of the road and opens it with the book page's map button.
-    static void OpenTheMap(bool forest)
+    static void OpenTheMap(bool forest, string dataPath = null)
     {
-        ReadToTheMap(forest);
+        ReadToTheMap(forest, dataPath);
         StoryTests.Press("OpenMap");
         Engine.Run(8f);
     }
@@ -58,22 +58,30 @@ public class MapTests
     }
 
     [Fact]
-    public void ChoosingADestinationTravelsThereAndGoesOnWithTheStoryFromItsNode()
+    public void ChoosingADestinationTravelsThereAndGoesOnWithTheStoryFromItsNodeAndTheSavedGameRemembersIt()
     {
-        OpenTheMap(true);
+        string data = System.IO.Directory.CreateTempSubdirectory().FullName;
+        OpenTheMap(true, data);
         Assert.Equal("Watchtower", App.CurrentSave.CurrentLocationId);
         Assert.True(Location("Village").hasActiveDestination);
         Assert.True(Location("Ruins").hasActiveDestination);
 
         Choose("Village");
         Assert.Equal("Village", App.CurrentSave.CurrentLocationId);
-        Assert.Equal("Do you want to write your story from here?", Play.Find("ConfirmPopupMap(Clone)").GetComponent<PopupController>().objMessageLabel.text);
+        Assert.Equal("Do you want to write your story from here?", Popup("ConfirmPopupMap").objMessageLabel.text);
         Play.Click("YesButton", 5f);
 
-        Assert.True(Location("Village").visited);
         Assert.Equal("chapter_end", Book.Instance.StoryReadingState.CurrentNodeId);
-        Assert.Equal("chapter_end", App.CurrentGame.GetMapChoiceDestination(App.CurrentStory.storyId, "road"));
         Assert.False(Location("Village").hasActiveDestination);
+        Assert.False(App.CurrentGame.IsLocationVisited(MapName, "Ruins"));
+
+        Play.Boot(data);
+        Play.Click("WriteYourStoryButton", 2f);
+        Play.Click("Slot1", 0.1f);
+        Play.Click("Slot1", 10f);
+        Assert.Equal("chapter_end", App.CurrentGame.GetMapChoiceDestination(App.CurrentStory.storyId, "road"));
+        Assert.Equal("Village", App.CurrentSave.CurrentLocationId);
+        Assert.True(App.CurrentGame.IsLocationVisited(MapName, "Village"));
     }
 
     [Fact]
