@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using static Builder;
 
@@ -107,7 +108,7 @@ public static class MapPrefabs
 		spline.maxSegmentLength = 20f;
 		spline.width = 6f;
 		spline.material = new Material((Shader)null) { name = name };
-		spline.controlPoints = new System.Collections.Generic.List<Vector3>(points);
+		spline.controlPoints = new List<Vector3>(points);
 		spline.controlPoints.Insert(0, points[0]);
 		spline.controlPoints.Add(points[points.Length - 1]);
 		MapPath mapPath = path.AddComponent<MapPath>();
@@ -120,15 +121,10 @@ public static class MapPrefabs
 	static T Confirm<T>(string name, bool two) where T : PopupController
 	{
 		T popup = PopupPrefabs.Popup<T>(name, true, two);
-		PageButtons(popup);
+		PopupPrefabs.PageButton(popup.objContentsRoot.transform, "YesButton", null);
+		if (two)
+			PopupPrefabs.PageButton(popup.objContentsRoot.transform, "NoButton", null);
 		return popup;
-	}
-
-	static void PageButtons(PopupController popup)
-	{
-		foreach (GameObject button in new[] { popup.objYesButton, popup.objNoButton })
-			if (button != null)
-				PopupPrefabs.PageButton(popup.objContentsRoot.transform, button.name, null);
 	}
 
 	[PrefabBuilder("Book/Prefabs/Popups/ConfirmPopupMap")]
