@@ -12,6 +12,7 @@ public static class Play
         Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
         LWApplication.ReloadGlobalSettings();
         LWApplication.GetInstance().ClearCurrentGame();
+        LWApplication.GetInstance().FromCheatsPage = false;
         Engine.RegisterBuilders(typeof(BuildSettings).Assembly);
         Application.LoadLevel(BuildSettings.Scenes[0]);
         Engine.Run(2f);

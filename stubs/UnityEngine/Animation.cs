@@ -46,6 +46,7 @@ namespace UnityEngine
     {
         internal Animation owner;
         internal bool playing;
+        internal bool rewind;
 
         public string name { get; internal set; }
         public AnimationClip clip { get; internal set; }
@@ -93,8 +94,10 @@ namespace UnityEngine
             FireEvents(from, Mathf.Clamp(time, 0f, length));
             if (ended && wrap != WrapMode.ClampForever)
             {
+                // Stopped at its end; rewound on the next frame, so that scripts see it end as they do in Unity.
                 playing = false;
-                time = 0f;
+                time = speed >= 0f ? length : 0f;
+                rewind = true;
             }
             else if (ended)
             {
@@ -158,6 +161,7 @@ namespace UnityEngine
             if (state == null)
                 states.Add(state = new AnimationState { owner = this, name = newName });
             state.clip = clip;
+            state.wrapMode = clip.wrapMode;
         }
 
         public void RemoveClip(string clipName)
@@ -200,6 +204,7 @@ namespace UnityEngine
             if (!state.playing)
                 state.time = state.speed >= 0f ? 0f : state.length;
             state.playing = true;
+            state.rewind = false;
             return true;
         }
 
@@ -259,6 +264,11 @@ namespace UnityEngine
         {
             if (!enabledFlag)
                 return;
+            foreach (AnimationState state in states.Where(s => s.rewind && !s.playing))
+            {
+                state.rewind = false;
+                state.time = 0f;
+            }
             foreach (AnimationState state in states.Where(s => s.playing).ToList())
                 state.Advance(dt);
             if (!isPlaying && queued.Count > 0)

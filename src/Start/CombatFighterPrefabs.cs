@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using static Builder;
+
+/*
+ * The prefabs of the combat and its fighters: the combat manager, the arena audio, the line-up, Lone Wolf, his wolf,
+ * the enemies, the weapons, the timers and the particle effects (Resources "Combat/Prefabs/...", "Combat/Lineups/...",
+ * "Combat/Enemies/...", "Combat/Weapons/Prefabs/..."). A fighter's animation clips are the clip assets its techniques
+ * name: the builder gives them the length and the events (the hits) that the fighters wait for.
+ */
+public static class CombatFighterPrefabs
+{
+	const string LoneWolfClips = "Combat/Animations/LoneWolf/";
+	const string GiakClips = "Combat/Animations/Giak/";
+	const string WolfClips = "Combat/Animations/Wolf/";
+
+	// Gives the fighter the clip assets of the folder, each given as "name length [loop] [Event@time...]": the clip lasts
+	// that long, loops or plays once in the given mode, and sends its events at their times.
+	static Animation Animate(GameObject go, string folder, WrapMode wrapMode, params string[] clips)
+	{
+		Animation animation = go.AddComponent<Animation>();
+		animation.playAutomatically = false;
+		foreach (string spec in clips)
+		{
+			string[] parts = spec.Split(' ');
+			AnimationClip clip = Resources.Load<AnimationClip>(folder + parts[0]);
+			clip.length = float.Parse(parts[1], CultureInfo.InvariantCulture);
+			clip.wrapMode = parts.Contains("loop") ? WrapMode.Loop : wrapMode;
+			clip.events = parts.Skip(2).Where(p => p.Contains("@")).Select(p => new AnimationEvent
+				{ functionName = p.Split('@')[0], time = float.Parse(p.Split('@')[1], CultureInfo.InvariantCulture) }).ToArray();
+			animation.AddClip(clip, clip.name);
+		}
+		return animation;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/Combat")]
+	static GameObject Combat()
+	{
+		GameObject root = new GameObject("Combat");
+		Add<LWCombatManager>(root, "CombatManager");
+		Add<LWCombatCameraTarget>(root, "CameraTarget");
+		return root;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/CombatAudio")]
+	static GameObject CombatAudio()
+	{
+		GameObject root = new GameObject("CombatAudio");
+		root.AddComponent<AudioManager>().soundBankDesc = new SoundBankDesc[0];
+		return root;
+	}
+
+	// The place of Lone Wolf and the three places of the enemies, the middle one first.
+	[PrefabBuilder("Combat/Lineups/ThreeEnemies")]
+	static GameObject ThreeEnemies()
+	{
+		GameObject root = new GameObject("ThreeEnemies");
+		LWCombatLineup lineup = root.AddComponent<LWCombatLineup>();
+		lineup.playerSpawnPoint = Node(root, "Player").transform;
+		lineup.enemiesSpawnPoints = new List<LWEnemySpawnPoint>();
+		Vector3[] places = { new Vector3(0f, 0f, 4.5f), new Vector3(3f, 0f, 3.5f), new Vector3(-3f, 0f, 3.5f) };
+		for (int i = 0; i < places.Length; i++)
+		{
+			LWEnemySpawnPoint point = Add<LWEnemySpawnPoint>(root, "Enemy" + (i + 1));
+			point.transform.localPosition = places[i];
+			lineup.enemiesSpawnPoints.Add(point);
+		}
+		return root;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/ConsumablePower")]
+	static GameObject ConsumablePower()
+	{
+		GameObject go = new GameObject("ConsumablePower");
+		go.AddComponent<LWConsumablePowerUpdater>();
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/TechniqueCooldown")]
+	static GameObject TechniqueCooldown()
+	{
+		GameObject go = new GameObject("TechniqueCooldown");
+		go.AddComponent<LWTacticalCooldown>();
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/SimpleShadow")]
+	static GameObject SimpleShadow()
+	{
+		GameObject go = new GameObject("SimpleShadow");
+		go.AddComponent<SimpleShadow>();
+		Render(Node(go, "Quad"));
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Prefabs/Particles/Lonewolf_Blood_hit_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Lonewolf_BloodSplat_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Death_BloodPool_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/breath_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Giak_Blood_hit_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Giak_BloodSplat_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Giak_breath_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/DeathPaperBurn_Fx")]
+	static GameObject Particles()
+	{
+		GameObject go = new GameObject("Particles");
+		go.AddComponent<LWGfx>();
+		return go;
+	}
+
+	// The head, body and foot of a fighter, the target of the camera, and the body's mesh.
+	static void Body(LWFighter fighter)
+	{
+		GameObject go = fighter.gameObject;
+		fighter.bodyTransform = Node(go, "Body").transform;
+		fighter.headTransform = Node(go, "Body/Head").transform;
+		fighter.headTransform.localPosition = new Vector3(0f, 1.7f, 0f);
+		fighter.footTransform = Node(go, "Foot").transform;
+		fighter.shieldTransform = Node(go, "Body/LeftArm").transform;
+		fighter.telekinesisTargetTransform = fighter.bodyTransform;
+		fighter.cameraTarget = Node(go, "CameraTarget").transform;
+		fighter.cameraTarget.localPosition = new Vector3(0f, 1.2f, 0f);
+		fighter.gfxLocators = new Transform[0];
+		fighter.soundBankDesc = new SoundBankDesc[0];
+		Render(Node(go, "Body/Mesh"));
+	}
+
+	// Lone Wolf: his clips, the mount points of his weapons, his outfits, the camera controller of his intro;
+	// clicking him closes the powers wheel.
+	[PrefabBuilder("Combat/Prefabs/LoneWolf")]
+	static GameObject LoneWolf()
+	{
+		GameObject go = new GameObject("LoneWolf");
+		Animate(go, LoneWolfClips, WrapMode.ClampForever,
+			"lw_idle 2 loop",
+			"lw_intro 2",
+			"lw_quick_attack 1 DamageEnemy@0.5",
+			"lw_heavy_attack 1.4 DamageEnemy@0.8",
+			"lw_combo_attack_01 0.8 DamageEnemy@0.4",
+			"lw_combo_attack_02 0.8 DamageEnemy@0.4",
+			"lw_sots_01 1.4 DamageEnemy@0.8",
+			"lw_sots_02 1.4 DamageEnemy@0.8",
+			"lw_sots_03 1.4 DamageEnemy@0.8",
+			"lw_back_in_position 0.5",
+			"lw_damage 0.8",
+			"lw_heavy_damage 1.5",
+			"lw_death 2",
+			"lw_wake_up 1",
+			"lw_miss 0.8",
+			"lw_clash 0.8",
+			"lw_win_01 2",
+			"lw_win_02 2");
+		go.AddComponent<LWTacticalTime>();
+		go.AddComponent<BoxCollider>();
+		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
+		LWPlayer player = go.AddComponent<LWPlayer>();
+		go.AddComponent<LWPlayerHandlers>();
+		Body(player);
+		fx.bodyRenderers = new Renderer[] { Node(go, "Body/Mesh").GetComponent<Renderer>() };
+		fx.weaponRenderers = new Renderer[0];
+		fx.survivalFlowFxs = new SurvivalFlowFx[0];
+
+		player.mountPoints = new LWMountPoints();
+		player.mountPoints.mainHand = Node(go, "Body/RightHand").transform;
+		player.mountPoints.secondaryHand = Node(go, "Body/LeftHand").transform;
+		player.mountPoints.shield = player.shieldTransform;
+		player.mountPoints.mainWeaponSlot = player.mountPoints.mainHand;
+		player.mountPoints.secondaryWeaponSlot = player.mountPoints.secondaryHand;
+		player.mountPoints.shieldSlot = player.shieldTransform;
+		player.mountPoints.rangedWeaponSlot = Node(go, "Body/Back/Ranged").transform;
+		player.mountPoints.swordOfTheSunSlot = Node(go, "Body/Back/SwordOfTheSun").transform;
+		player.scabbard = Inactive(Node(go, "Body/Scabbard")).transform;
+		player.quiver = Inactive(Node(go, "Body/Quiver")).transform;
+		player.telekinesisCameraTarget = player.cameraTarget;
+		player.outfitGroup = Node(go, "Outfits").transform;
+		Render(Node(go, "Outfits/KaiCloak"));
+
+		GameObject controller = Node(go, "CameraController");
+		controller.AddComponent<LWAnimatedCameraController>().location = Node(controller, "Location").transform;
+		Animate(controller, "Combat/Animations/Cameras/", WrapMode.ClampForever, "lw_intro_camera 2");
+		return go;
+	}
+
+	// The wolf that Animal Kinship summons: hidden until then.
+	[PrefabBuilder("Combat/Prefabs/Wolf")]
+	static GameObject Wolf()
+	{
+		GameObject go = new GameObject("Wolf");
+		Animate(go, WolfClips, WrapMode.ClampForever,
+			"wolf_idle 2 loop",
+			"wolf_intro 1.5",
+			"wolf_exit 1.5");
+		LWWolf wolf = go.AddComponent<LWWolf>();
+		Body(wolf);
+		wolf.wolfPrototype = Resources.Load<WolfStatePrototype>("Combat/Wolf/Wolf");
+		wolf.lightWolfMaterialPath = "Combat/Materials/Wolf";
+		wolf.darkWolfMaterialPath = "Combat/Materials/DarkWolf";
+		return go;
+	}
+
+	// A Giak: its clips, the slots of its weapons and outfit, the skeleton the player clicks to target it.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Giak")]
+	static GameObject Giak()
+	{
+		GameObject go = new GameObject("Giak");
+		Animate(go, GiakClips, WrapMode.Once,
+			"giak_idle 2 loop",
+			"giak_wait 1.5",
+			"giak_spawn 1.2",
+			"giak_quick_attack 1.2 DamagePlayer@0.6",
+			"giak_heavy_attack 1.6 DamagePlayer@1",
+			"giak_back_in_position 0.5",
+			"giak_damage 0.8",
+			"giak_heavy_damage 1.5",
+			"giak_death 2",
+			"giak_miss 0.8");
+		go.AddComponent<LWTacticalTime>();
+		DissolveAnimator dissolve = go.AddComponent<DissolveAnimator>();
+		dissolve.ColorFadeCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f));
+		dissolve.fadeOutCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		LWEnemy enemy = go.AddComponent<LWEnemy>();
+		go.AddComponent<LWGiakHandlers>();
+		Body(enemy);
+		enemy.dissolveAnimator = dissolve;
+		enemy.skeletonMaster = Node(go, "Skeleton");
+		enemy.skeletonMaster.AddComponent<BoxCollider>();
+		enemy.mainHandSlot = Node(go, "Body/RightHand").transform;
+		enemy.secondaryHandSlot = Node(go, "Body/LeftHand").transform;
+		enemy.shieldSlot = enemy.shieldTransform;
+		enemy.outfitSlot = Node(go, "Outfits").transform;
+		Render(Node(go, "Outfits/GiakArmor"));
+		enemy.items = new EnemyItem[0];
+		enemy.bloodGfx = "Giak_Blood_hit_fx";
+		enemy.bloodSplatGfx = "Giak_BloodSplat_fx";
+		enemy.breathGfx = "Giak_breath_fx";
+		enemy.damageCounterYOffset = 0.3f;
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Enemies/Weapons/GiakSword")]
+	static GameObject GiakSword()
+	{
+		GameObject go = new GameObject("GiakSword");
+		Render(go);
+		return go;
+	}
+
+	// Lone Wolf's weapons: melee ones, and the ranged ones that throw projectiles.
+	[PrefabBuilder("Combat/Weapons/Prefabs/Sword")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/Axe")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/Mace")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/Dagger")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/SwordOfTheSun")]
+	static GameObject Weapon()
+	{
+		GameObject go = new GameObject("Weapon");
+		go.AddComponent<LWInteractiveWeapon>().rendererComponent = Render(Node(go, "Mesh"));
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Weapons/Prefabs/Scabbard")]
+	static GameObject Scabbard()
+	{
+		GameObject go = new GameObject("Scabbard");
+		LWInteractiveRangedWeapon weapon = go.AddComponent<LWInteractiveRangedWeapon>();
+		weapon.rendererComponent = Render(Node(go, "Mesh"));
+		weapon.shootPoints = new[] { Node(go, "ShootPoint").transform };
+		weapon.projectilePrefab = Resources.Load<LWLineTraveller>("Combat/Weapons/Prefabs/Knife");
+		return go;
+	}
+
+	[PrefabBuilder("Combat/Weapons/Prefabs/Knife")]
+	static GameObject Knife()
+	{
+		GameObject go = new GameObject("Knife");
+		LWLineTraveller knife = go.AddComponent<LWLineTraveller>();
+		knife.rendererComponent = Render(go);
+		knife.speed = 20f;
+		knife.hitDistance = 0.3f;
+		return go;
+	}
+}
