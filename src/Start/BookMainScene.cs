@@ -102,15 +102,6 @@ public static class BookMainScene
 		WarningButton(bookmark.facebookButton.transform, "Button");
 	}
 
-	// A power bar: its fill and its value as text ("value/max").
-	public static LWConsumablePowerGui PowerBar(GameObject parent, string path)
-	{
-		LWConsumablePowerGui bar = Add<LWConsumablePowerGui>(parent, path);
-		bar.bar = Add<UIFilledSprite>(bar.gameObject, "Foreground");
-		bar.valueLabel = Add<UniTextBox>(bar.gameObject, "Value");
-		return bar;
-	}
-
 	// A book GUI button with its icon and the warning image it may show.
 	static void WarningButton(Transform parent, string path)
 	{
@@ -141,7 +132,7 @@ public static class BookMainScene
 		foreach (string button in new[] { "InventoryRoot/Rotation/Button", "EquipmentRoot/Button" })
 			WarningButton(gui.bottomPanel, button);
 		foreach (string bar in new[] { "BarsRoot/EnduranceBar", "BarsRoot/HealthBar", "BarsRoot/KaiBar" })
-			PowerBar(gui.topPanel.gameObject, bar);
+			CombatGuiPrefabs.Bar(gui.topPanel.gameObject, bar);
 		Add<UISprite>(root, "BusyIconRoot/Icon");
 		LWCombatAchievementNotifier notifier = Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
 		notifier.notifierRoot = Node(notifier.gameObject, "Root");

@@ -92,7 +92,7 @@ public static class CombatGuiPrefabs
 	}
 
 	// A power bar: its fill, its value as text ("value/max") and the thumb that warns of a cost.
-	static LWConsumablePowerGui Bar(GameObject parent, string path)
+	public static LWConsumablePowerGui Bar(GameObject parent, string path)
 	{
 		GameObject go = Node(parent, path);
 		LWConsumablePowerGui bar = go.AddComponent<LWConsumablePowerGui>();

@@ -154,9 +154,9 @@ public static class MapPrefabs
 		popup.iconRight = MeditationIcon(popup.actionRoot, "IconRight", 100f);
 		popup.iconCenter = Inactive(MeditationIcon(popup.actionRoot, "IconCenter", 0f).gameObject).transform;
 		popup.iconAmbush = Inactive(MeditationIcon(popup.actionRoot, "IconAmbush", 0f).gameObject).transform;
-		popup.healthBar = BookMainScene.PowerBar(popup.actionRoot, "HealthBar");
-		popup.enduranceBar = BookMainScene.PowerBar(popup.actionRoot, "EnduranceBar");
-		popup.kaiBar = BookMainScene.PowerBar(popup.actionRoot, "KaiBar");
+		popup.healthBar = CombatGuiPrefabs.Bar(popup.actionRoot, "HealthBar");
+		popup.enduranceBar = CombatGuiPrefabs.Bar(popup.actionRoot, "EnduranceBar");
+		popup.kaiBar = CombatGuiPrefabs.Bar(popup.actionRoot, "KaiBar");
 		return popup.gameObject;
 	}
 
