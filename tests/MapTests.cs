@@ -136,10 +136,9 @@ public class MapTests
     public void AnAmbushCutsTheMeditationShortAndStartsACombatWhereLoneWolfRests()
     {
         PlayerState player = Meditate(19);
-        Engine.Run(15f);
 
+        Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "LW_Rockstarn_Arena", 30f), "no combat");
         Assert.True(player.Endurance.Value < player.Endurance.MaxValueMod);
-        Assert.Equal("BookToCombat", Engine.LoadedLevel);
         Assert.Equal(GameState.CombatSessionInitiative.MeditationAmbush, App.CurrentGame.CurrentCombatSessionInitiative);
         Assert.StartsWith("cmb_random_Rockstarn_", App.CurrentGame.CurrentCombatSessionName);
         Assert.Equal("Watchtower", App.CurrentSave.CurrentLocationAfterAmbush);
@@ -154,14 +153,24 @@ public class MapTests
         Assert.Equal("Ruins", App.CurrentSave.CurrentLocationAfterAmbush);
     }
 
+    // Once the combat is won, the book reopens at the map node, Lone Wolf where he was stopped, the map button offering the loot.
     [Fact]
-    public void AnAmbushOnTheWayStartsACombat()
+    public void AnAmbushOnTheWayIsACombatAfterWhichTheMapButtonOffersItsLoot()
     {
         AmbushedOnTheWayToTheRuins(1);
-
-        Assert.Equal("BookToCombat", Engine.LoadedLevel);
         Assert.Equal(GameState.CombatSessionInitiative.MapAmbush, App.CurrentGame.CurrentCombatSessionInitiative);
         Assert.StartsWith("cmb_random_Rockstarn_", App.CurrentGame.CurrentCombatSessionName);
+        Assert.True(CombatTests.RunUntil(() => Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no combat");
+        Assert.Equal("LW_Rockstarn_Arena", Engine.LoadedLevel);
+        Play.Click("BackButton");
+        CombatTests.WinTheCombat();
+        Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
+        Engine.Run(3f);
+
+        Assert.Equal("road", Book.Instance.StoryReadingState.CurrentNodeId);
+        Assert.Equal("Ruins", App.CurrentSave.CurrentLocationId);
+        Assert.True(Book.Instance.DynamicPageManager.CurrentPage.GetComponentInChildren<MapButtonController>().IsLooting);
+        Assert.NotNull(StoryTests.Reach("MapLoot"));
     }
 
     [Fact]

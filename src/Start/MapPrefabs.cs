@@ -94,7 +94,7 @@ public static class MapPrefabs
 		Point(map, "Locations/Ruins", 200f, -250f);
 		Path(map, "Monastery-Watchtower", 0f, null, 0f, new Vector3(-400f, 250f), new Vector3(-250f, 100f), new Vector3(-100f, 50f));
 		Path(map, "Watchtower-Village", 0f, null, 0f, new Vector3(-100f, 50f), new Vector3(80f, 160f), new Vector3(250f, 200f));
-		// The ruins are guarded: the way there always meets an ambush, a Shianti cube half of the times.
+		// The ruins are guarded: the way there always meets an ambush, fought in the arena, or a Shianti cube half of the times.
 		Path(map, "Watchtower-Ruins", 1f, "ShantiCube_A1", 0.5f, new Vector3(-100f, 50f), new Vector3(40f, -150f), new Vector3(200f, -250f));
 		return map;
 	}
@@ -113,6 +113,7 @@ public static class MapPrefabs
 		spline.controlPoints.Add(points[points.Length - 1]);
 		MapPath mapPath = path.AddComponent<MapPath>();
 		mapPath.ambushProbability = ambush;
+		mapPath.ambushArena = "LW_Rockstarn_Arena";
 		mapPath.shiantiCubeDescriptor = cube;
 		mapPath.shiantiCubeProbability = cubeChance;
 	}
