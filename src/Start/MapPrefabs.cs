@@ -150,7 +150,9 @@ public static class MapPrefabs
 		// The chance of an ambush over a whole meditation, by the danger of the place.
 		popup.ambushProbability = new[] { 0f, 0.25f, 0.5f, 0.75f };
 		popup.messageRoot = popup.objMessageLabel.gameObject;
+		// the meditation shown once begun, with the button that cuts it short
 		popup.actionRoot = Inactive(Node(popup.objContentsRoot, "Action"));
+		popup.objNoButton.transform.SetParent(popup.actionRoot.transform, false);
 		popup.iconLeft = MeditationIcon(popup.actionRoot, "IconLeft", -100f);
 		popup.iconRight = MeditationIcon(popup.actionRoot, "IconRight", 100f);
 		popup.iconCenter = Inactive(MeditationIcon(popup.actionRoot, "IconCenter", 0f).gameObject).transform;
