@@ -38,6 +38,7 @@ public static class BookMainScene
 		ScrollRoot();
 		Bookmark();
 		GuiRoot();
+		MapPrefabs.FullscreenMap();
 	}
 
 	static void Managers()
@@ -131,7 +132,7 @@ public static class BookMainScene
 		foreach (string button in new[] { "InventoryRoot/Rotation/Button", "EquipmentRoot/Button" })
 			WarningButton(gui.bottomPanel, button);
 		foreach (string bar in new[] { "BarsRoot/EnduranceBar", "BarsRoot/HealthBar", "BarsRoot/KaiBar" })
-			Add<UIFilledSprite>(Add<LWConsumablePowerGui>(gui.topPanel, bar).gameObject, "Bar");
+			CombatGuiPrefabs.Bar(gui.topPanel.gameObject, bar);
 		Add<UISprite>(root, "BusyIconRoot/Icon");
 		LWCombatAchievementNotifier notifier = Add<LWCombatAchievementNotifier>(root, "AchievementNotifier");
 		notifier.notifierRoot = Node(notifier.gameObject, "Root");
