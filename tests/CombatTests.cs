@@ -13,7 +13,7 @@ public class CombatTests : IDisposable
     }
 
     // Runs frames until the condition holds; false if it does not within the time.
-    static bool RunUntil(Func<bool> condition, float seconds)
+    internal static bool RunUntil(Func<bool> condition, float seconds)
     {
         for (float t = 0f; t < seconds; t += 1f / 30f)
         {
@@ -24,13 +24,13 @@ public class CombatTests : IDisposable
         return condition();
     }
 
-    static LWPlayer Player
+    internal static LWPlayer Player
     {
         get { return UnityEngine.Object.FindObjectOfType<LWPlayer>(); }
     }
 
     // Lone Wolf may act, on a living target, while the enemies wait.
-    static bool PlayersTurn()
+    internal static bool PlayersTurn()
     {
         GameObject selector = Play.Find("WeaponsSelector");
         return selector != null && selector.GetComponent<CombatGuiActionSelector>().Selectable && LWArenaManager.combatManager.IsCombatUnlocked()
@@ -39,7 +39,7 @@ public class CombatTests : IDisposable
     }
 
     // Starts the Rockstarn combat from the cheats page of a development build, and waits for Lone Wolf's turn.
-    static void StartCombatFromCheats()
+    internal static void StartCombatFromCheats()
     {
         Debug.isDebugBuild = true;
         Play.Boot();
@@ -50,7 +50,7 @@ public class CombatTests : IDisposable
     }
 
     // Opens the wheel of the main weapon and chooses its technique at that place of the wheel.
-    static void Attack(int button)
+    internal static void Attack(int button)
     {
         Play.Click("WeaponsSelector", 0.5f);
         Play.Click("TechniqueButton" + button, 0f);
@@ -103,7 +103,7 @@ public class CombatTests : IDisposable
     }
 
     // Kills the four Giaks of both waves, one blow each, as soon as Lone Wolf may act; then waits for the win.
-    static void WinTheCombat()
+    internal static void WinTheCombat()
     {
         for (int killed = 0; killed < 4; killed++)
         {

@@ -320,12 +320,26 @@ public static class CombatGuiPrefabs
 		return OptionsPrefabs.HintsPopup("CombatTutorialPopup", new[] { "CombatActionButtons 1", "CombatEnemies 1", "CombatBelt 1", "CombatDebuff 1" });
 	}
 
+	// The pause menu with the combat options: the music and effects volumes and the display of the damage.
 	[PrefabBuilder("Combat/Prefabs/Gui/PauseMenuPrefab")]
 	static GameObject PauseMenu()
 	{
-		GameObject go = new GameObject("PauseMenu");
-		go.AddComponent<PausePopup>();
-		return go;
+		PausePopup pause = LockpickingScene.PausePopup("PauseMenu");
+		GameObject go = Node(pause.gameObject, "Options");
+		CombatOptionsMenu options = go.AddComponent<CombatOptionsMenu>();
+		pause.optionsMenu = options;
+		options.musicSlider = OptionsPrefabs.Slider(go, "MusicVolume", GUILocalization.Instance.Localize("OPTIONS_MUSIC_VOLUME", "Music"));
+		options.sfxSlider = OptionsPrefabs.Slider(go, "SfxVolume", GUILocalization.Instance.Localize("OPTIONS_SFX_VOLUME", "Effects"));
+		options.damageCheckbox = Node(go, "Damage");
+		Add<UILabel>(options.damageCheckbox, "Label").text = GUILocalization.Instance.Localize("OPTIONS_SHOW_DAMAGE", "Show damage");
+		foreach (string answer in new[] { "Yes", "No" })
+		{
+			UICheckbox box = Button(options.damageCheckbox.transform, answer, GUILocalization.Instance.Localize("POPUP_" + answer.ToUpper(), answer)).AddComponent<UICheckbox>();
+			box.radioButtonRoot = options.damageCheckbox.transform;
+			box.eventReceiver = go;
+			box.functionName = answer == "Yes" ? "OnDamageActivated" : null;
+		}
+		return pause.gameObject;
 	}
 
 	// The selector over an enemy: selected or not, with the cooldown and warning animations of its turn.

@@ -139,14 +139,21 @@ public static class LockpickingScene
 	[PrefabBuilder("Minigame/Prefabs/LockpickingPausePopup")]
 	static GameObject Pause()
 	{
-		GameObject popup = Inactive(new GameObject("LockpickingPausePopup"));
+		PausePopup pause = PausePopup("LockpickingPausePopup");
+		pause.hintsPopupPrefab = Resources.Load("Minigame/Prefabs/LockpickingHintsPopup") as GameObject;
+		return pause.gameObject;
+	}
+
+	// A pause popup with its title and its resume, hints and exit buttons.
+	public static PausePopup PausePopup(string name)
+	{
+		GameObject popup = Inactive(new GameObject(name));
 		Add<UILabel>(popup, "Title").text = GUILocalization.Instance.Localize("PAUSE_TITLE", "Pause");
 		PausePopup pause = popup.AddComponent<PausePopup>();
-		pause.hintsPopupPrefab = Resources.Load("Minigame/Prefabs/LockpickingHintsPopup") as GameObject;
 		Message(popup, "ResumeButton", popup, "ResumeButton_Clicked", GUILocalization.Instance.Localize("PAUSE_RESUME", "Resume"));
 		Message(popup, "HintsButton", popup, "HintsButton_Clicked", GUILocalization.Instance.Localize("PAUSE_HINTS", "Hints"));
 		Message(popup, "ExitButton", popup, "ExitButton_Clicked", GUILocalization.Instance.Localize("PAUSE_EXIT", "Exit"));
-		return popup;
+		return pause;
 	}
 
 	[PrefabBuilder("Minigame/Prefabs/LockpickingHintsPopup")]

@@ -37,7 +37,7 @@ public static class OptionsPrefabs
 	}
 
 	// A slider on a collider that takes the drags, with its name written beside it.
-	static TwoTextureSlider Slider(GameObject parent, string name, string text)
+	public static TwoTextureSlider Slider(GameObject parent, string name, string text)
 	{
 		GameObject go = Button(parent.transform, name, text);
 		TwoTextureSlider slider = go.AddComponent<TwoTextureSlider>();

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static CombatTests;
+
+public class CombatActionTests : IDisposable
+{
+    static LWPlayer Player
+    {
+        get { return CombatTests.Player; }
+    }
+
+    public void Dispose()
+    {
+        Debug.isDebugBuild = false;
+    }
+
+    // The pause button stops the combat's time and shows the pause menu; its resume button lets time run again.
+    [Fact]
+    public void ThePauseMenuStopsTimeAndResumesIt()
+    {
+        StartCombatFromCheats();
+        float health = ((LWEnemy)Player.Target).enemyState.Health.Value;
+
+        Play.Click("PauseButton");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.NotNull(Play.Find("ResumeButton"));
+        Assert.NotNull(Play.Find("MusicVolume"));
+        Play.Click("Yes");
+        Assert.True(LWApplication.GetInstance().UserPrefs.GetBool("Options/ShowDamageInCombat", false));
+        Engine.Run(5f);
+        Assert.True(LWArenaManager.combatManager.GetAllEnemies().All(e => e.GetCurrentState().GetType().Name.StartsWith("Idle")));
+
+        Play.Click("ResumeButton");
+        Assert.True(RunUntil(() => Time.timeScale == 1f, 2f), "time did not resume");
+        Assert.Null(Play.Find("ResumeButton"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Starts the combat of the story's courtyard, closes its tutorial and waits for Lone Wolf's turn.
+    static void StartStoryCombat()
+    {
+        StoryTests.StartStory();
+        StoryTests.Branch(StorySchema.Icon.GoLeft);
+        StoryTests.Branch(StorySchema.Icon.ActReckless);
+        Assert.True(UICamera.Click(StoryTests.Reach("Fight")));
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no tutorial");
+        Play.Click("BackButton");
+        Assert.True(RunUntil(PlayersTurn, 30f), "no turn of Lone Wolf");
+    }
+
+    // "Kai, help me!" after a death, once confirmed, lowers the difficulty a step and restarts the combat.
+    [Fact]
+    public void KaiHelpMeLowersTheDifficultyAndRestartsTheCombat()
+    {
+        StartStoryCombat();
+        Player.playerState.Health.Value = 1f;
+        Assert.True(RunUntil(() => Play.Find("KaiHelpMeButton") != null && Play.Find("KaiHelpMeButton").GetComponent<Collider>().enabled
+            && !UnityEngine.Object.FindObjectOfType<CombatGameOverMenu>().inputMask.activeSelf, 60f), "no game-over menu");
+
+        Play.Click("KaiHelpMeButton");
+        Assert.NotNull(Play.Find("Easy"));
+        Play.Click("ConfirmRestartButton");
+
+        Assert.Equal(GameState.DifficultyLevel.Easy, LWApplication.GetInstance().CurrentGame.CurrentDifficultyLevel);
+        Assert.True(RunUntil(() => Engine.LoadedLevel == "LW_Rockstarn_Arena" && Player != null && UnityEngine.Object.FindObjectOfType<HintsPopupController>() == null && Player.playerState.Health.Value > 1f && PlayersTurn(), 60f), "the combat did not restart");
+        Assert.Empty(Engine.Exceptions);
+    }
+}
