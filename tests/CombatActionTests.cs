@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using static CombatTests;
+using BuffId = Player.BuffId;
 
 public class CombatActionTests : IDisposable
 {
@@ -40,9 +41,11 @@ public class CombatActionTests : IDisposable
     }
 
     // Starts the combat of the story's courtyard, closes its tutorial and waits for Lone Wolf's turn.
-    static void StartStoryCombat()
+    static void StartStoryCombat(Action<PlayerState> beforeTheFight = null)
     {
         StoryTests.StartStory();
+        if (beforeTheFight != null)
+            beforeTheFight(LWApplication.GetInstance().CurrentPlayerState);
         StoryTests.Branch(StorySchema.Icon.GoLeft);
         StoryTests.Branch(StorySchema.Icon.ActReckless);
         Assert.True(UICamera.Click(StoryTests.Reach("Fight")));
@@ -66,6 +69,26 @@ public class CombatActionTests : IDisposable
 
         Assert.Equal(GameState.DifficultyLevel.Easy, LWApplication.GetInstance().CurrentGame.CurrentDifficultyLevel);
         Assert.True(RunUntil(() => Engine.LoadedLevel == "LW_Rockstarn_Arena" && Player != null && UnityEngine.Object.FindObjectOfType<HintsPopupController>() == null && Player.playerState.Health.Value > 1f && PlayersTurn(), 60f), "the combat did not restart");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A Laumspur potion on the belt, used from its belt button: Lone Wolf drinks it, it heals him over a few seconds, and
+    // the last one leaves the belt (its button no longer takes clicks) while the potions' cooldown runs.
+    [Fact]
+    public void APotionHealsAndLeavesTheBelt()
+    {
+        StartStoryCombat(state => state.Equipment.Belt.AddItem((Resources.Load("Items/Potions/Laumspur") as LWItemPrototype).Instantiate()));
+        PlayerState state = Player.playerState;
+        state.Health.Value = 1000f;
+
+        Play.Click("BeltButton1", 0f);
+        Assert.True(RunUntil(() => state.ActiveBuffs.Any(b => b.id == BuffId.REFILL), 3f), "the potion was not drunk");
+        Assert.True(RunUntil(() => state.Equipment.Belt.Contents.Count() == 0, 3f), "the potion did not leave the belt");
+        Assert.False(Play.Find("BeltButton1").GetComponent<Collider>().enabled);
+        Assert.NotNull(Player.gui.playerBuffsBar.GetShownBuff(BuffId.REFILL));
+        Assert.True(RunUntil(() => !state.ActiveBuffs.Any(b => b.id == BuffId.REFILL), 10f), "the potion's effect did not end");
+        Assert.InRange(state.Health.Value, 1800f, 1950f);
+        Assert.Null(Player.gui.playerBuffsBar.GetShownBuff(BuffId.REFILL));
         Assert.Empty(Engine.Exceptions);
     }
 }

@@ -152,7 +152,8 @@ public static class CombatFighterPrefabs
 			"lw_miss 0.8",
 			"lw_clash 0.8",
 			"lw_win_01 2",
-			"lw_win_02 2");
+			"lw_win_02 2",
+			"lw_drink 1.5 ShowBeltItem@0.2 ActivateBuffsFromTimeLine@0.8 HideBeltItem@1.3");
 		go.AddComponent<LWTacticalTime>();
 		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
@@ -269,6 +270,15 @@ public static class CombatFighterPrefabs
 		weapon.rendererComponent = Render(Node(go, "Mesh"));
 		weapon.shootPoints = new[] { Node(go, "ShootPoint").transform };
 		weapon.projectilePrefab = Resources.Load<LWLineTraveller>("Combat/Weapons/Prefabs/Knife");
+		return go;
+	}
+
+	// The belt items Lone Wolf holds while he uses them.
+	[PrefabBuilder("Items/Prefabs/Laumspur")]
+	static GameObject Potion()
+	{
+		GameObject go = new GameObject("Potion");
+		go.AddComponent<PotionDrinkFx>().potionRenderer = Render(go);
 		return go;
 	}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using static Builder;
+using BuffId = Player.BuffId;
 
 /*
  * The combat HUD prefabs (Resources "Combat/Prefabs/Gui/..." and "Combat/Prefabs/EnemyGUI"): the player's bars, the
@@ -222,10 +223,17 @@ public static class CombatGuiPrefabs
 		return go.AddComponent<RangedWeaponGui>();
 	}
 
+	// A bar of the icons of the buffs and debuffs of a fighter: an icon a buff ("bufficon_<id>").
 	static LWBuffsBar BuffsBar(GameObject parent, string path)
 	{
-		LWBuffsBar bar = Add<LWBuffsBar>(parent, path);
+		GameObject go = Node(parent, path);
+		UIAtlas atlas = Add<UIAtlas>(go, "Atlas");
+		foreach (BuffId id in Enum.GetValues(typeof(BuffId)))
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = LWBuffsBar.BuffLocator.GetBuffIconName(id) });
+		LWBuffsBar bar = go.AddComponent<LWBuffsBar>();
+		bar.buffIconAtlas = atlas;
 		bar.iconScale = 1f;
+		bar.positionStep = new Vector3(40f, 0f, 0f);
 		return bar;
 	}
 
@@ -258,7 +266,7 @@ public static class CombatGuiPrefabs
 	{
 		GameObject go = new GameObject("BuffBarGlow");
 		go.AddComponent<UISprite>();
-		Clips(go, 0.5f, "BuffIconAppear").gameObject.AddComponent<UnscaledAnimationPlayer>();
+		Clips(go, 0.5f, "BuffBarIconAppear").gameObject.AddComponent<UnscaledAnimationPlayer>();
 		return go;
 	}
 
