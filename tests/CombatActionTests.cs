@@ -91,4 +91,35 @@ public class CombatActionTests : IDisposable
         Assert.Null(Player.gui.playerBuffsBar.GetShownBuff(BuffId.REFILL));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The QTE of that kind once it plays (its component enabled), within the time.
+    static T WaitForQTE<T>(float seconds = 30f) where T : LWQTE
+    {
+        T qte = null;
+        Assert.True(RunUntil(() => (qte = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(q => q.enabled && q.gameObject.activeInHierarchy)) != null, seconds),
+            "no " + typeof(T).Name);
+        return qte;
+    }
+
+    // The combo attack's precision QTE: a tap as the ring reaches the button's edge strikes the second blow; a tap too
+    // early misses it and Lone Wolf steps back.
+    [Theory]
+    [InlineData(1.0f, true)]
+    [InlineData(0.4f, false)]
+    public void TheComboAttacksPrecisionQTESucceedsOnATimelyTapAndFailsOnAnEarlyOne(float tapAfter, bool secondBlow)
+    {
+        StartCombatFromCheats();
+        LWEnemy target = (LWEnemy)Player.Target;
+        target.enemyState.Health.Value = 100000f;
+
+        Attack(3);
+        LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
+        float afterFirstBlow = target.enemyState.Health.Value;
+        Engine.Run(tapAfter);
+        Assert.True(UICamera.Click(qte.gameObject));
+        Assert.NotNull(Play.Find(secondBlow ? "Success" : "Fail"));
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the attack did not end");
+        Assert.Equal(secondBlow, target.enemyState.Health.Value < afterFirstBlow);
+        Assert.Empty(Engine.Exceptions);
+    }
 }

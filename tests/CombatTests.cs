@@ -102,6 +102,15 @@ public class CombatTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Closes the tutorial popup that the story's combats show before a new action; true once none is shown.
+    internal static bool DismissTutorial()
+    {
+        if (UnityEngine.Object.FindObjectOfType<HintsPopupController>() == null)
+            return true;
+        Play.Click("BackButton", 0f);
+        return false;
+    }
+
     // Kills the four Giaks of both waves, one blow each, as soon as Lone Wolf may act; then waits for the win.
     internal static void WinTheCombat()
     {
@@ -111,7 +120,7 @@ public class CombatTests : IDisposable
             LWEnemy target = (LWEnemy)Player.Target;
             target.enemyState.Health.Value = 1f;
             AttackWithAReadyTechnique();
-            Assert.True(RunUntil(() => target.GetCurrentState().GetType().Name == "Disabled", 10f), "the enemy did not die");
+            Assert.True(RunUntil(() => DismissTutorial() && target.GetCurrentState().GetType().Name == "Disabled", 10f), "the enemy did not die");
             Engine.Run(0.5f);
         }
         Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Win", 10f), "the combat was not won");

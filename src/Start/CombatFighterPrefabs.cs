@@ -139,7 +139,7 @@ public static class CombatFighterPrefabs
 			"lw_intro 2",
 			"lw_quick_attack 1 DamageEnemy@0.5",
 			"lw_heavy_attack 1.4 DamageEnemy@0.8",
-			"lw_combo_attack_01 0.8 DamageEnemy@0.4",
+			"lw_combo_attack_01 0.8 DamageEnemy@0.4 ActivateQTEFromTimeLine@0.45",
 			"lw_combo_attack_02 0.8 DamageEnemy@0.4",
 			"lw_sots_01 1.4 DamageEnemy@0.8",
 			"lw_sots_02 1.4 DamageEnemy@0.8",

@@ -17,10 +17,14 @@ public static class CombatGuiPrefabs
 		GameObject root = new GameObject("CombatGui");
 		root.SetActive(false);
 		root.AddComponent<UIPanel>();
-		UiCamera(root.transform, "Camera").depth = 1f;
+		// The camera looks at the GUI from the front; the QTEs are nearest to it, so that the touches that play them reach them.
+		Camera camera = UiCamera(root.transform, "Camera");
+		camera.depth = 1f;
+		camera.transform.localPosition = new Vector3(0f, 0f, -10f);
 		UIAtlas atlas = Add<UIAtlas>(root, "Atlas");
 		LWGuiManager manager = root.AddComponent<LWGuiManager>();
 		manager.QTERoot = Node(root, "QTERoot");
+		manager.QTERoot.transform.localPosition = new Vector3(0f, 0f, -1f);
 		manager.slowMotionSprite = Fader(root, "SlowMotionSprite");
 		manager.flashSprite = Fader(root, "FlashSprite");
 		manager.seamSprite = Add<SeamSpriteFx>(root, "SeamSprite");

@@ -289,6 +289,66 @@ public partial class LWPlayer : LWFighter
         OnBeginSlowMotion(0f);
     }
 
+    // The QTE of the current technique, started by the event of its clip: the QTE of the descriptor's kind, the game slowed
+    // down so that it ends with the clip. A QTE that the result of the previous one cancelled is skipped.
+    private void ActivateQTEFromTimeLine()
+    {
+        if (!activateNextQte)
+        {
+            activateNextQte = true;
+            return;
+        }
+
+        LWQTEDescriptor descriptor = currentTechnique.QTEDescriptor;
+        bool healthConsuming = currentTechnique.ChildTechniques.Count > 0 && IsHealthConsumingTechnique(currentTechnique.ChildTechniques[0]);
+        float remainingTime = animationSequence.RemainingTime();
+        if (descriptor is LWPrecisionQTEDescriptor)
+        {
+            LWPrecisionQTE qte = LWArenaManager.guiManager.GetQTE<LWPrecisionQTE>(descriptor);
+            qte.Setup(descriptor as LWPrecisionQTEDescriptor, healthConsuming);
+            ActivatePrecisionQTE(qte, Mathf.Min(remainingTime / descriptor.Seconds, 1.0f));
+        }
+        else if (descriptor is LWMultiplePrecisionQTEDescriptor)
+        {
+            LWMultiplePrecisionQTEDescriptor multiple = descriptor as LWMultiplePrecisionQTEDescriptor;
+            LWArenaManager.guiManager.MultiplePrecisionQTE.Setup(multiple);
+            ActivateMultiplePrecisionQTE(Mathf.Min(remainingTime / multiple.GetTotalQTEDuration(), 1.0f));
+        }
+        else if (descriptor is LWChargeQTEDescriptor)
+        {
+            LWChargeQTE qte = LWArenaManager.guiManager.GetQTE<LWChargeQTE>(descriptor);
+            qte.Setup(descriptor as LWChargeQTEDescriptor, healthConsuming);
+            ActivateChargeQTE(qte, Mathf.Min(remainingTime / descriptor.Seconds, 1.0f));
+        }
+        else if (descriptor is LWSwipeQTEDescriptor)
+        {
+            LWSwipeQTE qte = LWArenaManager.guiManager.GetQTE<LWSwipeQTE>(descriptor);
+            qte.Setup(descriptor as LWSwipeQTEDescriptor, healthConsuming);
+            if ((descriptor as LWSwipeQTEDescriptor).CanBeFlipped && ShouldDirectionalQTEBeFlipped())
+            {
+                qte.FlipHorizontally();
+            }
+            ActivateSwipeQTE(qte, Mathf.Min(remainingTime / descriptor.Seconds, 1.0f));
+        }
+        else if (descriptor is LWPrecisionSwipeQTEDescriptor)
+        {
+            LWPrecisionSwipeQTEDescriptor precisionSwipe = descriptor as LWPrecisionSwipeQTEDescriptor;
+            LWPrecisionSwipeQTE qte = LWArenaManager.guiManager.precisionSwipeQTE;
+            qte.Setup(precisionSwipe, healthConsuming);
+            if (precisionSwipe.CanBeFlipped && ShouldDirectionalQTEBeFlipped())
+            {
+                qte.FlipHorizontally();
+            }
+            ActivatePrecisionSwipeQTE(Mathf.Min(remainingTime / precisionSwipe.TotalDuration(), 1.0f));
+        }
+        else if (descriptor is LWCurvedSwipeQTEDescriptor)
+        {
+            LWCurvedSwipeQTEDescriptor curved = descriptor as LWCurvedSwipeQTEDescriptor;
+            LWArenaManager.guiManager.GetQTE<LWCurvedSwipeQTE>(descriptor).Setup(curved, curved.CanBeFlipped && ShouldDirectionalQTEBeFlipped());
+            ActivateCurvedSwipeQTE(Mathf.Min(remainingTime / descriptor.Seconds, 1.0f));
+        }
+    }
+
     public void ActivateImpaleQTE(bool precision)
     {
         LWPlayerHandlers handlers = GetComponent<LWPlayerHandlers>();

@@ -60,6 +60,18 @@ public class LWCurvedSwipeQTE : LWQTE
         }
     }
 
+    // The QTE as the descriptor gives it; flipped, the curve starts on the other side and turns the other way.
+    public void Setup(LWCurvedSwipeQTEDescriptor qteDescriptor, bool flipped)
+    {
+        combat = true;
+        seconds = qteDescriptor.Seconds;
+        OutputHandler = qteDescriptor.Handler;
+        orientation = flipped ? 180.0f - qteDescriptor.Orientation : qteDescriptor.Orientation;
+        clockwise = qteDescriptor.Clockwise != flipped;
+        targetAngle = qteDescriptor.TargetAngle;
+        transform.localPosition = (Vector3)qteDescriptor.ScreenPosition;
+    }
+
     public void Enable()
     {
         timer = 0.0f;

@@ -6,10 +6,10 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        private float m_Time;
-        private float m_Value;
-        private float m_InTangent;
-        private float m_OutTangent;
+        [SerializeField] private float m_Time;
+        [SerializeField] private float m_Value;
+        [SerializeField] private float m_InTangent;
+        [SerializeField] private float m_OutTangent;
 
         public Keyframe(float time, float value)
         {
@@ -57,7 +57,8 @@ namespace UnityEngine
     [Serializable]
     public sealed class AnimationCurve
     {
-        private Keyframe[] m_Keys;
+        // Serialised as Unity does, so that assets give their curves.
+        [SerializeField] private Keyframe[] m_Keys;
 
         public AnimationCurve(params Keyframe[] keys)
         {
