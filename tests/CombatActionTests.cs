@@ -122,4 +122,100 @@ public class CombatActionTests : IDisposable
         Assert.Equal(secondBlow, target.enemyState.Health.Value < afterFirstBlow);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // A finger drawn over the QTE by delta pixels over the time, as the combat GUI's camera sees it.
+    static void SwipeQTE(GameObject qte, Vector2 delta, float seconds)
+    {
+        Camera camera = LWArenaManager.guiManager.GetUICamera().GetComponent<Camera>();
+        Input.Swipe(camera.WorldToScreenPoint(qte.GetComponent<Collider>().bounds.center), delta, seconds);
+    }
+
+    static void AlwaysDodgeOrParry()
+    {
+        Player.playerState.ModifierManager.AddModifier("Global", new LWValueModifier { targetAttribute = LWTargetAttribute.DODGE_PROBABILITY, blendMode = LWBlendMode.ADD, value = 1f });
+    }
+
+    // The precision QTE of a parry, once an enemy's attack is met by one (a Lone Wolf who always answers an attack).
+    static LWPrecisionQTE WaitForParry()
+    {
+        LWPrecisionQTE qte = null;
+        Assert.True(RunUntil(() => (qte = UnityEngine.Object.FindObjectsOfType<LWPrecisionQTE>().FirstOrDefault(q => q.enabled && q.OutputHandler == "OnParryQTEResult")) != null, 90f), "no parry");
+        return qte;
+    }
+
+    // The health that the attack under way takes: the first loss of health from now, once Lone Wolf is back in his stance.
+    static float HealthLost(float health)
+    {
+        PlayerState state = Player.playerState;
+        float lost = 0f;
+        Assert.True(RunUntil(() => { if (lost == 0f) lost = health - state.Health.Value; return Player.GetCurrentState().GetType().Name == "Idle"
+            && LWArenaManager.combatManager.IsCombatUnlocked(); }, 20f), "the attack did not end");
+        return lost;
+    }
+
+    // The dodge's QTE: a swipe along its arrow once its ring has closed dodges the attack, which does no damage; a touch
+    // while the ring still closes fails it, and the attack lands. Lone Wolf then steps back, as no counter-attack is tapped.
+    [Theory]
+    [InlineData(0.7f, true)]
+    [InlineData(0.5f, false)]
+    public void TheDodgesPrecisionSwipeQTESucceedsOnASwipeOnceTheRingHasClosed(float swipeAfter, bool dodged)
+    {
+        StartCombatFromCheats();
+        AlwaysDodgeOrParry();
+        LWPrecisionSwipeQTE qte = WaitForQTE<LWPrecisionSwipeQTE>(90f);
+        float health = Player.playerState.Health.Value;
+        Engine.Run(swipeAfter);
+        SwipeQTE(qte.gameObject, qte.Direction * 200f, 0.2f);
+        Assert.NotNull(Play.Find(dodged ? "Success" : "Fail"));
+
+        float lost = HealthLost(health);
+        Assert.Equal(dodged, lost == 0f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The parry's QTE: a tap late in its ring parries the blow, whose damage the weapons' armour then lessens instead of the
+    // outfit's; without a tap the blow lands in full.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AParryLessensTheDamageTakenByTheWeaponsArmour(bool tap)
+    {
+        StartCombatFromCheats();
+        AlwaysDodgeOrParry();
+        PlayerState state = Player.playerState;
+        LWPrecisionQTE qte = WaitForParry();
+        float health = state.Health.Value;
+        LWWeapon sword = state.Equipment.MainWeapon, dagger = state.Equipment.SecondaryWeapon;
+        LWOutfit outfit = state.Equipment.Outfit;
+        float parryArmour = Mathf.Clamp01(state.ArmorModAmount + dagger.ArmorAmountMod * dagger.GetDurabilityFactor() + sword.ArmorAmountMod * sword.GetDurabilityFactor());
+        float outfitArmour = Mathf.Clamp01(state.ArmorModAmount + outfit.ArmorAmount * outfit.GetDurabilityFactor());
+        Engine.Run(1.1f);
+        if (tap)
+            Assert.True(UICamera.Click(qte.gameObject));
+        float lost = HealthLost(health);
+
+        AttackData attack = Player.skirmishData.attackData;
+        float damage = attack.damagePoints * (attack.isCritic ? LWApplication.GetInstance().Settings.GetFloat("Combat/CriticBonus") : 1f);
+        Assert.Equal(Mathf.Max(1f, tap ? attack.damagePoints * (1f - parryArmour) : damage * (1f - outfitArmour)), lost, 2);
+        Assert.True(parryArmour > outfitArmour);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(1.1f)]
+    [InlineData(0.95f)]
+    public void Explore(float t)
+    {
+        StartCombatFromCheats();
+        AlwaysDodgeOrParry();
+        PlayerState state = Player.playerState;
+        LWPrecisionQTE qte = null;
+        int n = 0;
+        Assert.True(RunUntil(() => { if (n++ % 30 == 0) Console.WriteLine("DBG wait " + Player.GetCurrentState().GetType().Name + " " + string.Join(",", LWArenaManager.combatManager.GetAllEnemies().Select(e => e.GetCurrentState().GetType().Name + ":" + ((LWEnemy)e).currentTechnique?.Name)) + " " + string.Join(",", UnityEngine.Object.FindObjectsOfType<LWQTE>().Where(q => q.enabled).Select(q => q.name + q.OutputHandler))); return (qte = UnityEngine.Object.FindObjectsOfType<LWPrecisionQTE>().FirstOrDefault(q => q.enabled && q.OutputHandler == "OnParryQTEResult")) != null; }, 30f));
+        Console.WriteLine("DBG parry QTE hp " + state.Health.Value);
+        Engine.Run(t);
+        UICamera.Click(qte.gameObject);
+        for (int i = 0; i < 150; i++) { Engine.Step(1f/30f); if (i % 6 == 0) Console.WriteLine("DBG " + i + " " + Player.GetCurrentState().GetType().Name + " " + Player.currentTechnique.Name + " hp " + state.Health.Value + " " + ((LWEnemy)Player.Target).GetCurrentState().GetType().Name + " ts " + Time.timeScale + " " + string.Join(",", UnityEngine.Object.FindObjectsOfType<LWQTE>().Where(q => q.enabled).Select(q => q.name))); }
+        foreach (var e in Engine.Exceptions) Console.WriteLine("DBG EX " + e);
+    }
 }

@@ -104,6 +104,7 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Giak_BloodSplat_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Giak_breath_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/DeathPaperBurn_Fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/sparks_oneshot_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
@@ -153,7 +154,16 @@ public static class CombatFighterPrefabs
 			"lw_clash 0.8",
 			"lw_win_01 2",
 			"lw_win_02 2",
-			"lw_drink 1.5 ShowBeltItem@0.2 ActivateBuffsFromTimeLine@0.8 HideBeltItem@1.3");
+			"lw_drink 1.5 ShowBeltItem@0.2 ActivateBuffsFromTimeLine@0.8 HideBeltItem@1.3",
+			"lw_dodge 0.6",
+			"lw_dodge_idle 1.5",
+			"lw_parry 1",
+			"lw_counter_attack 1 DamageEnemy@0.5",
+			"lw_defense_intro 0.5",
+			"lw_defense_idle 2 loop",
+			"lw_clash_idle 3 loop",
+			"lw_clash_push 0.8",
+			"lw_counter_wait 1.5");
 		go.AddComponent<LWTacticalTime>();
 		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
@@ -211,8 +221,13 @@ public static class CombatFighterPrefabs
 			"giak_idle 2 loop",
 			"giak_wait 1.5",
 			"giak_spawn 1.2",
-			"giak_quick_attack 1.2 DamagePlayer@0.6",
-			"giak_heavy_attack 1.6 DamagePlayer@1",
+			"giak_quick_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+			"giak_heavy_attack 1.6 NotifyParry@0.4 NotifyDodge@0.4 EndOfQte@0.95 DamagePlayer@1",
+			"giak_counter_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+			"giak_clash 0.8",
+			"giak_clash_idle 2 loop",
+			"giak_clash_push 0.8",
+			"giak_pushed 1",
 			"giak_back_in_position 0.5",
 			"giak_damage 0.8",
 			"giak_heavy_damage 1.5",
@@ -258,7 +273,9 @@ public static class CombatFighterPrefabs
 	static GameObject Weapon()
 	{
 		GameObject go = new GameObject("Weapon");
-		go.AddComponent<LWInteractiveWeapon>().rendererComponent = Render(Node(go, "Mesh"));
+		LWInteractiveWeapon weapon = go.AddComponent<LWInteractiveWeapon>();
+		weapon.rendererComponent = Render(Node(go, "Mesh"));
+		weapon.parryGfxLocator = Node(go, "ParryLocator").transform;
 		return go;
 	}
 

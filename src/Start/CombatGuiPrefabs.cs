@@ -257,7 +257,8 @@ public static class CombatGuiPrefabs
 	{
 		GameObject go = new GameObject("TechniqueIconsAtlas");
 		UIAtlas atlas = go.AddComponent<UIAtlas>();
-		foreach (string icon in new[] { "quick_attack", "heavy_attack", "combo_attack", "sword_of_the_sun_01", "sword_of_the_sun_02", "sword_of_the_sun_03" })
+		foreach (string icon in new[] { "quick_attack", "heavy_attack", "combo_attack", "sword_of_the_sun_01", "sword_of_the_sun_02", "sword_of_the_sun_03",
+			"defense" })
 		{
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon });
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon + "_pressed" });

@@ -461,9 +461,10 @@ public class PlayerState : IDeserializationCallback
 		return GetWeaponClass(weapon).OffHandTechniques;
 	}
 
+	// The weapon's techniques, its off-hand ones included.
 	public int GetNumTechniques(LWWeapon weapon)
 	{
-		return GetTechniques(weapon).Count;
+		return GetTechniques(weapon).Count + GetOffHandTechniques(weapon).Count;
 	}
 
 	public int GetNumUnlockedTechniques(LWWeapon weapon)

@@ -33,9 +33,11 @@ public class LWPrecisionQTECombatGraphics : LWPrecisionQTEGraphics
 		ring.gameObject.SetActive(true);
 	}
 
+	// Once played, the QTE no longer shows nor takes touches until it is enabled again.
 	public override void HideButton()
 	{
 		ring.gameObject.SetActive(false);
+		GetComponent<LWGameButton>().Hide();
 	}
 
 	public override void PlayFailAnimation(Action endedDelegate = null)
