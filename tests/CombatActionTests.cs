@@ -201,21 +201,66 @@ public class CombatActionTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Taps the QTE the number of times, one every interval.
+    static void Tap(LWQTE qte, int times, float interval)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            UICamera.Click(qte.gameObject);
+            Engine.Run(interval);
+        }
+    }
+
+    // A perfect parry leads to a clash of blades and its charge QTE: taps fast enough fill the charge, and Lone Wolf pushes
+    // the Giak back and may counter-attack (a precision QTE); taps too slow leave it short, and he is pushed back himself.
     [Theory]
-    [InlineData(1.1f)]
-    [InlineData(0.95f)]
-    public void Explore(float t)
+    [InlineData(10, 0.1f, true)]
+    [InlineData(5, 0.5f, false)]
+    public void TheClashsChargeQTESucceedsWhenTappedFastEnough(int taps, float tapInterval, bool won)
     {
         StartCombatFromCheats();
         AlwaysDodgeOrParry();
-        PlayerState state = Player.playerState;
-        LWPrecisionQTE qte = null;
-        int n = 0;
-        Assert.True(RunUntil(() => { if (n++ % 30 == 0) Console.WriteLine("DBG wait " + Player.GetCurrentState().GetType().Name + " " + string.Join(",", LWArenaManager.combatManager.GetAllEnemies().Select(e => e.GetCurrentState().GetType().Name + ":" + ((LWEnemy)e).currentTechnique?.Name)) + " " + string.Join(",", UnityEngine.Object.FindObjectsOfType<LWQTE>().Where(q => q.enabled).Select(q => q.name + q.OutputHandler))); return (qte = UnityEngine.Object.FindObjectsOfType<LWPrecisionQTE>().FirstOrDefault(q => q.enabled && q.OutputHandler == "OnParryQTEResult")) != null; }, 30f));
-        Console.WriteLine("DBG parry QTE hp " + state.Health.Value);
-        Engine.Run(t);
-        UICamera.Click(qte.gameObject);
-        for (int i = 0; i < 150; i++) { Engine.Step(1f/30f); if (i % 6 == 0) Console.WriteLine("DBG " + i + " " + Player.GetCurrentState().GetType().Name + " " + Player.currentTechnique.Name + " hp " + state.Health.Value + " " + ((LWEnemy)Player.Target).GetCurrentState().GetType().Name + " ts " + Time.timeScale + " " + string.Join(",", UnityEngine.Object.FindObjectsOfType<LWQTE>().Where(q => q.enabled).Select(q => q.name))); }
-        foreach (var e in Engine.Exceptions) Console.WriteLine("DBG EX " + e);
+        LWPrecisionQTE parry = WaitForParry();
+        LWEnemy giak = (LWEnemy)LWArenaManager.combatManager.GetAttackingEnemy();
+        Engine.Run(0.95f);
+        Assert.True(UICamera.Click(parry.gameObject));
+        LWChargeQTE charge = WaitForQTE<LWChargeQTE>(5f);
+        Assert.Equal("Clash", Player.GetCurrentState().GetType().Name);
+
+        Tap(charge, taps, tapInterval);
+        Assert.True(RunUntil(() => !charge.enabled, 5f), "the clash did not end");
+        Assert.Equal(won ? "Stagger" : "Clash", giak.GetCurrentState().GetType().Name);
+        Assert.Equal(won ? "Clash" : "Stagger", Player.GetCurrentState().GetType().Name);
+        if (won)
+        {
+            float health = giak.enemyState.Health.Value;
+            LWPrecisionQTE counter = WaitForQTE<LWPrecisionQTE>(5f);
+            Engine.Run(1f);
+            Assert.True(UICamera.Click(counter.gameObject));
+            Assert.True(RunUntil(() => giak.enemyState.Health.Value < health, 5f), "no counter-attack");
+        }
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The defensive stance, taken from the dagger's wheel: an attack then shows the swipe QTE; a swipe along its arrow
+    // dodges the blow, a swipe against it fails, and the blow is parried instead.
+    [Theory]
+    [InlineData(1f, true)]
+    [InlineData(-1f, false)]
+    public void TheDefensiveStancesSwipeQTEDodgesOnASwipeAlongItsArrow(float along, bool dodged)
+    {
+        StartCombatFromCheats();
+        AlwaysDodgeOrParry();
+        Attack(4);
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Defense", 2f), "no defensive stance");
+
+        LWSwipeQTE qte = WaitForQTE<LWSwipeQTE>(60f);
+        float health = Player.playerState.Health.Value;
+        Engine.Run(0.2f);
+        SwipeQTE(qte.transform.Find("SwipeButton").gameObject, qte.Direction * along * 200f, 0.3f);
+        Assert.NotNull(Play.Find(dodged ? "Success" : "Fail"));
+        Assert.Equal(dodged ? "Dodge" : "Parry", Player.GetCurrentState().GetType().Name);
+        Assert.Equal(dodged, HealthLost(health) == 0f);
+        Assert.Empty(Engine.Exceptions);
     }
 }
