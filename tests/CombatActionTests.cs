@@ -263,4 +263,57 @@ public class CombatActionTests : IDisposable
         Assert.Equal(dodged, HealthLost(health) == 0f);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // Opens the wheel of Lone Wolf's Kai powers and chooses the one at that place.
+    static void UseKaiPower(int button)
+    {
+        Play.Click("KaiButton", 0.5f);
+        Play.Click("TechniqueButton" + button, 0f);
+    }
+
+    // Healing, from the Kai wheel: it spends its Kai, starts its cooldown (its button no longer takes a choice meanwhile),
+    // and gives Lone Wolf his health back.
+    [Fact]
+    public void AKaiPowerSpendsKaiAndStartsItsCooldown()
+    {
+        StartCombatFromCheats();
+        PlayerState state = Player.playerState;
+        state.Health.Value = 1000f;
+        float kai = state.KaiPower.Value;
+        LWItemTechnique healing = state.KaiTechniques[3];
+        Assert.True(healing.HasTag(LWItemTechniqueTags.Healing));
+
+        UseKaiPower(4);
+        Assert.Equal(kai - healing.KaiMod, state.KaiPower.Value);
+        LWTacticalCooldown cooldown = Player.kaiTechniquesCooldown[3];
+        Assert.True(cooldown.IsInCooldown());
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 5f), "no healing");
+        Assert.Equal(state.Health.MaxValueMod, state.Health.Value);
+
+        Assert.True(RunUntil(PlayersTurn, 30f), "no next turn");
+        Play.Click("KaiButton", 0.5f);
+        Assert.False(Play.Find("TechniqueButton4").GetComponent<LWTechniqueButton>().buttonEnabled);
+        Play.Click(Player.name, 0.5f);
+        Assert.True(RunUntil(() => !cooldown.IsInCooldown(), healing.CooldownTimeMod + 60f), "the cooldown did not end");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Mind blast's charge QTE: taps fast enough blast the target, whose health drops; taps too slow end the power unused.
+    [Theory]
+    [InlineData(10, 0.1f, true)]
+    [InlineData(5, 0.6f, false)]
+    public void MindBlastsChargeQTEBlastsTheTargetWhenTappedFastEnough(int taps, float tapInterval, bool blasted)
+    {
+        StartCombatFromCheats();
+        LWEnemy target = (LWEnemy)Player.Target;
+        float health = target.enemyState.Health.Value;
+
+        UseKaiPower(3);
+        LWChargeQTE charge = WaitForQTE<LWChargeQTE>(5f);
+        Assert.Equal("MindShield", target.GetCurrentState().GetType().Name);
+        Tap(charge, taps, tapInterval);
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the power did not end");
+        Assert.Equal(blasted, target.enemyState.Health.Value < health);
+        Assert.Empty(Engine.Exceptions);
+    }
 }

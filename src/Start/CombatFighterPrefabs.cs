@@ -105,6 +105,9 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Giak_breath_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/DeathPaperBurn_Fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/sparks_oneshot_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Kai_Healing_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/WeaponSkill_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Camouflage_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
@@ -163,7 +166,12 @@ public static class CombatFighterPrefabs
 			"lw_defense_idle 2 loop",
 			"lw_clash_idle 3 loop",
 			"lw_clash_push 0.8",
-			"lw_counter_wait 1.5");
+			"lw_counter_wait 1.5",
+			"lw_kai_healing 2 ActivateHealing@0.6 DeactivateHealing@1.6",
+			"lw_kai_buff 1.5 ActivateBuffsFromTimeLine@1",
+			"lw_kai_mindblast_intro 1",
+			"lw_kai_mindblast 3 loop",
+			"lw_kai_mindblast_attack 1.2 DamageEnemy@0.6");
 		go.AddComponent<LWTacticalTime>();
 		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();

@@ -258,7 +258,8 @@ public static class CombatGuiPrefabs
 		GameObject go = new GameObject("TechniqueIconsAtlas");
 		UIAtlas atlas = go.AddComponent<UIAtlas>();
 		foreach (string icon in new[] { "quick_attack", "heavy_attack", "combo_attack", "sword_of_the_sun_01", "sword_of_the_sun_02", "sword_of_the_sun_03",
-			"defense" })
+			"defense", "kai_healing", "kai_weaponskill", "kai_camouflage", "kai_sixthsense", "kai_mindblast", "kai_survival", "kai_animalkinship",
+			"kai_mindovermatter" })
 		{
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon });
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon + "_pressed" });

@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 ///
 /// Runtime technique (attack, defense, belt action...) instantiated from its prototype
 ///
-[System.Serializable]
 [DoNotSerializePublic]
 public class LWItemTechnique : IDeserializationCallback {
 
