@@ -316,4 +316,24 @@ public class CombatActionTests : IDisposable
         Assert.Equal(blasted, target.enemyState.Health.Value < health);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The Giaks' heavy attack may poison Lone Wolf: the poison shows on his buff bar and drains his health while its timer
+    // runs; when its time is over, the timer ends it and its icon leaves the bar.
+    [Fact]
+    public void ADebuffsTimerEndsIt()
+    {
+        StartCombatFromCheats();
+        LWPlayer player = Player;
+        Assert.True(RunUntil(() => player.HasActiveDebuff(BuffId.POISONED), 300f), "Lone Wolf was not poisoned");
+        LWBuff poison = player.GetActiveDebuffByType(BuffId.POISONED);
+        Assert.NotNull(player.gui.playerBuffsBar.GetShownBuff(BuffId.POISONED));
+        float start = Time.time;
+        float health = player.playerState.Health.Value;
+
+        Assert.True(RunUntil(() => !player.HasActiveDebuff(BuffId.POISONED), 60f), "the poison did not end");
+        Assert.True(Time.time - start >= poison.time, (Time.time - start) + " " + poison.time);
+        Assert.True(player.playerState.Health.Value < health);
+        Assert.Null(player.gui.playerBuffsBar.GetShownBuff(BuffId.POISONED));
+        Assert.Empty(Engine.Exceptions);
+    }
 }

@@ -70,6 +70,8 @@ public class LWTimer : MonoBehaviour
 		elapsedTime += UnityEngine.Time.deltaTime;
 		if (elapsedTime >= time)
 		{
+			// Once over, a timer restarted counts its whole time again (a poison's ticks).
+			elapsedTime = 0f;
 			enabled = false;
 			if (onTimeOver != null)
 				onTimeOver(this, EventArgs.Empty);
