@@ -336,4 +336,33 @@ public class CombatActionTests : IDisposable
         Assert.Null(player.gui.playerBuffsBar.GetShownBuff(BuffId.POISONED));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The Sword of the Sun's Wind Blade and its curved swipe QTE: a drag around the QTE through its angle strikes the
+    // blade with its full power; a drag the other way fails it, and the blade strikes at 60%.
+    [Theory]
+    [InlineData(300f, 1f)]
+    [InlineData(-300f, 0.6f)]
+    public void TheWindBladesCurvedSwipeQTEStrikesInFullOnADragThroughItsAngle(float drag, float power)
+    {
+        StartCombatFromCheats();
+        PlayerState state = Player.playerState;
+        LWEnemy target = (LWEnemy)Player.Target;
+        target.enemyState.Health.Value = 100000f;
+        float health = target.enemyState.Health.Value;
+        Play.Click("SwordOfTheSunSelector", 0.5f);
+        Play.Click("TechniqueButton1", 0f);
+
+        LWCurvedSwipeQTE qte = WaitForQTE<LWCurvedSwipeQTE>(3f);
+        Engine.Run(0.2f);
+        SwipeQTE(qte.gameObject, new Vector2(0f, drag), 0.3f);
+        Assert.NotNull(Play.Find(power == 1f ? "Success" : "Fail"));
+        Assert.True(RunUntil(() => target.enemyState.Health.Value < health, 5f), "the blade did not strike");
+
+        LWWeapon sword = state.Equipment.SwordOfTheSun;
+        LWItemTechnique blade = state.GetTechniques(sword)[0].ChildTechniques[0];
+        float damage = (state.DamageMod + sword.DamageMod * sword.GetDurabilityFactor() * blade.DamageMultiplierMod) * power
+            * state.SwordOfTheSunDamageMultiplierMod * target.SwordOfTheSunDamageFactor;
+        Assert.Equal(damage, target.skirmishData.attackData.damagePoints, 2);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
