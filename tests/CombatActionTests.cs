@@ -365,4 +365,38 @@ public class CombatActionTests : IDisposable
         Assert.Equal(damage, target.skirmishData.attackData.damagePoints, 2);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The scabbard's three knives and their multiple precision QTE: three rings, one after the other; each timely tap
+    // sends its knife home, and the knives thrown without one miss.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TheKnivesMultiplePrecisionQTEHitsWithEachTimelyTap(bool tap)
+    {
+        StartStoryCombat(state =>
+        {
+            LWItem knives = (Resources.Load("Items/Weapons/Knives") as LWItemPrototype).Instantiate();
+            knives.StackCounter = 10;
+            state.Equipment.AddItem(knives);
+        });
+        LWEnemy target = (LWEnemy)Player.Target;
+        target.enemyState.Health.Value = 100000f;
+        float health = target.enemyState.Health.Value;
+        Play.Click("RangedSelector", 0.5f);
+        Play.Click("TechniqueButton2", 0f);
+        Assert.True(RunUntil(() => CombatTests.DismissTutorial(), 2f));
+
+        LWMultiplePrecisionQTE qte = WaitForQTE<LWMultiplePrecisionQTE>(3f);
+        LWPrecisionQTE[] rings = qte.GetComponentsInChildren<LWPrecisionQTE>(true);
+        Assert.Equal(3, rings.Length);
+        for (int i = 0; i < rings.Length; i++)
+        {
+            Engine.Run(i == 0 ? 1.0f : 0.3f);
+            if (tap)
+                Assert.True(UICamera.Click(rings[i].gameObject));
+        }
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the throw did not end");
+        Assert.Equal(tap, target.enemyState.Health.Value < health);
+        Assert.Empty(Engine.Exceptions);
+    }
 }

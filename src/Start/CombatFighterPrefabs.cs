@@ -172,7 +172,9 @@ public static class CombatFighterPrefabs
 			"lw_kai_buff 1.5 ActivateBuffsFromTimeLine@1",
 			"lw_kai_mindblast_intro 1",
 			"lw_kai_mindblast 3 loop",
-			"lw_kai_mindblast_attack 1.2 DamageEnemy@0.6");
+			"lw_kai_mindblast_attack 1.2 DamageEnemy@0.6",
+			"lw_knife_throw 2 ActivateQTEFromTimeLine@0.1 Shoot@1.5",
+			"lw_knives_throw 2.6 ActivateQTEFromTimeLine@0.1 Shoot@2.1");
 		go.AddComponent<LWTacticalTime>();
 		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
@@ -294,7 +296,7 @@ public static class CombatFighterPrefabs
 		GameObject go = new GameObject("Scabbard");
 		LWInteractiveRangedWeapon weapon = go.AddComponent<LWInteractiveRangedWeapon>();
 		weapon.rendererComponent = Render(Node(go, "Mesh"));
-		weapon.shootPoints = new[] { Node(go, "ShootPoint").transform };
+		weapon.shootPoints = new[] { Node(go, "ShootPoint1").transform, Node(go, "ShootPoint2").transform, Node(go, "ShootPoint3").transform };
 		weapon.projectilePrefab = Resources.Load<LWLineTraveller>("Combat/Weapons/Prefabs/Knife");
 		return go;
 	}

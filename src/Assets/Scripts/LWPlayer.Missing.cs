@@ -349,6 +349,12 @@ public partial class LWPlayer : LWFighter
         }
     }
 
+    // The ranged weapon throws the shots that the QTE's results queued, at the clip's event; each hit is counted when it lands.
+    private void Shoot()
+    {
+        rangedWeapon.Shoot(new ProjectileEvent(OnProjectileHit));
+    }
+
     public void ActivateImpaleQTE(bool precision)
     {
         LWPlayerHandlers handlers = GetComponent<LWPlayerHandlers>();
