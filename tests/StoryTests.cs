@@ -141,23 +141,32 @@ public class StoryTests
         Assert.NotNull(Reach("TakeLoot"));
     }
 
-    [Fact]
-    public void AQTEChoiceFailedLeadsToItsFailureNode()
+    // The climb's precision QTE, played by the reader: a tap while the ring is still wide fails it (a fall, the end of the
+    // story); a tap as it reaches the button's edge succeeds (over the battlements to the end of the chapter).
+    [Theory]
+    [InlineData(0.3f, "fall", false)]
+    [InlineData(1.7f, "chapter_end", true)]
+    public void AQTEChoiceLeadsToTheNodeThatThePlayedQTEDecides(float tapAfter, string node, bool success)
     {
         StartStory();
         Branch(Icon.GoLeft);
         Press("Choose");
         Engine.Run(1f);
-        CharacterCreationTests.Choose(Icon.ActSkillful);
+        Assert.True(UICamera.Click(Object.FindObjectsOfType<CircularMenuOption>().First(o => o.OptionType.type == Icon.ActSkillful && o.gameObject.activeInHierarchy).gameObject));
+        Engine.Run(0.5f);
+        Play.Click("CircularConfirmButton", 0f);
         Assert.NotNull(Play.Find("QteRoot"));
         Assert.Equal("qte_climb", Play.Find("QteIcon").GetComponent<UIFreeSprite>().spriteName);
 
-        Object.FindObjectOfType<ScrollChoicePage>().SendMessage("OnBookQTEResult", 0.2f);
+        LWPrecisionQTE qte = Object.FindObjectsOfType<LWPrecisionQTE>().Single(q => q.enabled);
+        Engine.Run(tapAfter);
+        Assert.True(UICamera.Click(qte.gameObject));
         Engine.Run(3f);
 
-        Assert.Equal("fall", CurrentNode);
-        Assert.False(App.CurrentGame.GetBranchChoiceData("Act1Chapter1", "courtyard").successStatus);
-        Assert.NotNull(Reach("EndStory"));
+        Assert.Equal(node, CurrentNode);
+        Assert.Equal(success, App.CurrentGame.GetBranchChoiceData("Act1Chapter1", "courtyard").successStatus);
+        if (!success)
+            Assert.NotNull(Reach("EndStory"));
     }
 
     [Fact]

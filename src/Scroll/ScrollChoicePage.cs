@@ -220,6 +220,7 @@ public class ScrollChoicePage : ScrollPage
 				LWQTE widgetQte = widget.GetComponent<LWQTE>();
 				widgetQte.resultTarget = gameObject;
 				widgetQte.OutputHandler = "OnBookQTEResult";
+				StartQTE(widgetQte, data);
 			}
 			while (qteResult < 0f) {
 				yield return null;
@@ -238,6 +239,19 @@ public class ScrollChoicePage : ScrollPage
 		CreateChoiceMenu();
 		Effect.EvalImmediateEffects(choice.effects);
 		Exit(choice, success ? qte.onSuccess : qte.onFailure, success);
+	}
+
+	// Gives the widget the settings of its QTE's data and starts it, for the kinds of QTE the story's choices hold.
+	private static void StartQTE(LWQTE widget, LWQTEData data)
+	{
+		if (widget is LWPrecisionQTE) {
+			LWPrecisionQTE precision = widget as LWPrecisionQTE;
+			LWPrecisionQTEData precisionData = data as LWPrecisionQTEData;
+			precision.Seconds = precisionData.Seconds;
+			precision.ScaleAmountCurve = precisionData.ScaleAmountCurve;
+			precision.SuccessCurve = precisionData.SuccessCurve;
+			precision.Enable();
+		}
 	}
 
 	// The result of the QTE being played (0..1), sent by its widget.
