@@ -60,7 +60,7 @@ public class CombatActionTests : IDisposable
     {
         StartStoryCombat();
         Player.playerState.Health.Value = 1f;
-        Assert.True(RunUntil(() => Play.Find("KaiHelpMeButton") != null && Play.Find("KaiHelpMeButton").GetComponent<Collider>().enabled
+        Assert.True(RunUntil(() => DismissTutorial() && Play.Find("KaiHelpMeButton") != null && Play.Find("KaiHelpMeButton").GetComponent<Collider>().enabled
             && !UnityEngine.Object.FindObjectOfType<CombatGameOverMenu>().inputMask.activeSelf, 60f), "no game-over menu");
 
         Play.Click("KaiHelpMeButton");
@@ -82,11 +82,11 @@ public class CombatActionTests : IDisposable
         state.Health.Value = 1000f;
 
         Play.Click("BeltButton1", 0f);
-        Assert.True(RunUntil(() => state.ActiveBuffs.Any(b => b.id == BuffId.REFILL), 3f), "the potion was not drunk");
-        Assert.True(RunUntil(() => state.Equipment.Belt.Contents.Count() == 0, 3f), "the potion did not leave the belt");
+        Assert.True(RunUntil(() => DismissTutorial() && state.ActiveBuffs.Any(b => b.id == BuffId.REFILL), 3f), "the potion was not drunk");
+        Assert.True(RunUntil(() => DismissTutorial() && state.Equipment.Belt.Contents.Count() == 0, 3f), "the potion did not leave the belt");
         Assert.False(Play.Find("BeltButton1").GetComponent<Collider>().enabled);
         Assert.NotNull(Player.gui.playerBuffsBar.GetShownBuff(BuffId.REFILL));
-        Assert.True(RunUntil(() => !state.ActiveBuffs.Any(b => b.id == BuffId.REFILL), 10f), "the potion's effect did not end");
+        Assert.True(RunUntil(() => DismissTutorial() && !state.ActiveBuffs.Any(b => b.id == BuffId.REFILL), 10f), "the potion's effect did not end");
         Assert.InRange(state.Health.Value, 1800f, 1950f);
         Assert.Null(Player.gui.playerBuffsBar.GetShownBuff(BuffId.REFILL));
         Assert.Empty(Engine.Exceptions);
@@ -251,10 +251,16 @@ public class CombatActionTests : IDisposable
     {
         StartCombatFromCheats();
         AlwaysDodgeOrParry();
-        Attack(4);
-        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Defense", 2f), "no defensive stance");
-
-        LWSwipeQTE qte = WaitForQTE<LWSwipeQTE>(60f);
+        LWSwipeQTE qte = null;
+        for (int stances = 0; qte == null; stances++)
+        {
+            Assert.True(stances < 5, "no attack met the stance with a dodge");
+            Assert.True(RunUntil(PlayersTurn, 30f), "no turn of Lone Wolf");
+            Attack(4);
+            Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Defense", 2f), "no defensive stance");
+            RunUntil(() => (qte = UnityEngine.Object.FindObjectsOfType<LWSwipeQTE>().FirstOrDefault(q => q.enabled)) != null
+                || Player.GetCurrentState().GetType().Name != "Defense", 30f);
+        }
         float health = Player.playerState.Health.Value;
         Engine.Run(0.2f);
         SwipeQTE(qte.transform.Find("SwipeButton").gameObject, qte.Direction * along * 200f, 0.3f);
@@ -384,7 +390,7 @@ public class CombatActionTests : IDisposable
         float health = target.enemyState.Health.Value;
         Play.Click("RangedSelector", 0.5f);
         Play.Click("TechniqueButton2", 0f);
-        Assert.True(RunUntil(() => CombatTests.DismissTutorial(), 2f));
+        Assert.True(RunUntil(DismissTutorial, 2f));
 
         LWMultiplePrecisionQTE qte = WaitForQTE<LWMultiplePrecisionQTE>(3f);
         LWPrecisionQTE[] rings = qte.GetComponentsInChildren<LWPrecisionQTE>(true);
