@@ -243,7 +243,7 @@ public class CombatActionTests : IDisposable
     }
 
     // The defensive stance, taken from the dagger's wheel: an attack then shows the swipe QTE; a swipe along its arrow
-    // dodges the blow, a swipe against it fails, and the blow is parried instead.
+    // dodges the blow, a swipe against it fails, and the blow is parried instead (or lands, when it cannot be parried).
     [Theory]
     [InlineData(1f, true)]
     [InlineData(-1f, false)]
@@ -265,7 +265,8 @@ public class CombatActionTests : IDisposable
         Engine.Run(0.2f);
         SwipeQTE(qte.transform.Find("SwipeButton").gameObject, qte.Direction * along * 200f, 0.3f);
         Assert.NotNull(Play.Find(dodged ? "Success" : "Fail"));
-        Assert.Equal(dodged ? "Dodge" : "Parry", Player.GetCurrentState().GetType().Name);
+        bool parried = !dodged && Player.skirmishData.attackData.attackTechnique.AllowParry;
+        Assert.Equal(dodged ? "Dodge" : parried ? "Parry" : "Defense", Player.GetCurrentState().GetType().Name);
         Assert.Equal(dodged, HealthLost(health) == 0f);
         Assert.Empty(Engine.Exceptions);
     }

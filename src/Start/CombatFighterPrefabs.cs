@@ -17,8 +17,8 @@ public static class CombatFighterPrefabs
 	const string GiakClips = "Combat/Animations/Giak/";
 	const string WolfClips = "Combat/Animations/Wolf/";
 
-	// Gives the fighter the clip assets of the folder, each given as "name length [loop] [Event@time...]": the clip lasts
-	// that long, loops or plays once in the given mode, and sends its events at their times.
+	// Gives the fighter the clip assets of the folder, each given as "name length [loop] [Event[:argument]@time...]": the clip
+	// lasts that long, loops or plays once in the given mode, and sends its events (with their string argument) at their times.
 	static Animation Animate(GameObject go, string folder, WrapMode wrapMode, params string[] clips)
 	{
 		Animation animation = go.AddComponent<Animation>();
@@ -30,7 +30,8 @@ public static class CombatFighterPrefabs
 			clip.length = float.Parse(parts[1], CultureInfo.InvariantCulture);
 			clip.wrapMode = parts.Contains("loop") ? WrapMode.Loop : wrapMode;
 			clip.events = parts.Skip(2).Where(p => p.Contains("@")).Select(p => new AnimationEvent
-				{ functionName = p.Split('@')[0], time = float.Parse(p.Split('@')[1], CultureInfo.InvariantCulture) }).ToArray();
+				{ functionName = p.Split('@', ':')[0], stringParameter = p.Contains(":") ? p.Split(':', '@')[1] : null,
+					time = float.Parse(p.Split('@')[1], CultureInfo.InvariantCulture) }).ToArray();
 			animation.AddClip(clip, clip.name);
 		}
 		return animation;
@@ -106,6 +107,7 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/DeathPaperBurn_Fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/sparks_oneshot_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Kai_Healing_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Stone_impact_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/WeaponSkill_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Camouflage_fx")]
 	static GameObject Particles()
@@ -239,6 +241,7 @@ public static class CombatFighterPrefabs
 			"giak_clash_idle 2 loop",
 			"giak_clash_push 0.8",
 			"giak_pushed 1",
+			"giak_throw_stone 1.8 ShowItem:stone@0.1 NotifyParry@0.6 NotifyDodge@0.6 EndOfQte@1.05 StoneImpact@1.1 DamagePlayer@1.1",
 			"giak_back_in_position 0.5",
 			"giak_damage 0.8",
 			"giak_heavy_damage 1.5",
@@ -259,7 +262,7 @@ public static class CombatFighterPrefabs
 		enemy.shieldSlot = enemy.shieldTransform;
 		enemy.outfitSlot = Node(go, "Outfits").transform;
 		Render(Node(go, "Outfits/GiakArmor"));
-		enemy.items = new EnemyItem[0];
+		enemy.items = new[] { new EnemyItem { name = "stone", itemPrefab = Resources.Load<Transform>("Combat/Enemies/Items/Stone"), itemLocator = enemy.mainHandSlot } };
 		enemy.bloodGfx = "Giak_Blood_hit_fx";
 		enemy.bloodSplatGfx = "Giak_BloodSplat_fx";
 		enemy.breathGfx = "Giak_breath_fx";
@@ -267,6 +270,8 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
+	// The stone a Giak throws, in its hand from the throw until the impact.
+	[PrefabBuilder("Combat/Enemies/Items/Stone")]
 	[PrefabBuilder("Combat/Enemies/Weapons/GiakSword")]
 	static GameObject GiakSword()
 	{

@@ -3126,7 +3126,7 @@ public class LWEnemy : LWFighter {
 		#region CREATE ITEMS
 		for(int i = 0; i < items.Length; i++)
 		{
-			items[i].item = ((GameObject)Instantiate(items[i].itemPrefab)).transform;
+			items[i].item = ((GameObject)Instantiate(items[i].itemPrefab.gameObject)).transform;
 			items[i].item.parent = items[i].itemLocator;
 			items[i].item.transform.localPosition = Vector3.zero;
 			items[i].item.transform.localRotation = Quaternion.identity;
