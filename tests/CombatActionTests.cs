@@ -406,4 +406,22 @@ public class CombatActionTests : IDisposable
         Assert.Equal(tap, target.enemyState.Health.Value < health);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // A technique used once more than its mastery takes is mastered: the achievement notifier shows it for a while.
+    [Fact]
+    public void AMasteredTechniqueIsShownByTheAchievementNotifier()
+    {
+        StartStoryCombat();
+        PlayerState state = Player.playerState;
+        LWItemTechnique quickAttack = state.GetTechniques(state.Equipment.MainWeapon)[0];
+        quickAttack.SkillPoints = LWItemTechnique.MaxSkillPoints - state.SkillIncrement;
+
+        Attack(1);
+        UniTextBox sign = null;
+        Assert.True(RunUntil(() => DismissTutorial() && (sign = Play.Find("Sign")?.GetComponentInChildren<UniTextBox>()) != null, 5f), "no notification");
+        Assert.Equal("You have mastered a technique!", sign.text);
+        Assert.True(RunUntil(() => Play.Find("Sign") == null, 10f), "the notification stayed");
+        Assert.True(quickAttack.Upgraded);
+        Assert.Empty(Engine.Exceptions);
+    }
 }

@@ -84,7 +84,7 @@ public static class CombatGuiPrefabs
 		gui.playerDamageCounter = Counter(guiObject, "PlayerDamageCounter");
 		gui.playerCureCounter = Counter(guiObject, "PlayerCureCounter");
 		gui.playerDebuffCounter = Counter(guiObject, "PlayerDebuffCounter");
-		gui.achievementNotifier = Add<LWCombatAchievementNotifier>(guiObject, "AchievementNotifier");
+		gui.achievementNotifier = AchievementNotifier(guiObject);
 		gui.gameOverMenu = GameOverMenu(guiObject);
 		return root;
 	}
@@ -274,6 +274,18 @@ public static class CombatGuiPrefabs
 		go.AddComponent<UISprite>();
 		Clips(go, 0.5f, "BuffBarIconAppear").gameObject.AddComponent<UnscaledAnimationPlayer>();
 		return go;
+	}
+
+	// The sign that shows a mastered technique or weapon for a while: its icon and its message.
+	static LWCombatAchievementNotifier AchievementNotifier(GameObject parent)
+	{
+		LWCombatAchievementNotifier notifier = Add<LWCombatAchievementNotifier>(parent, "AchievementNotifier");
+		notifier.notifierRoot = Node(notifier.gameObject, "Root");
+		Add<UISprite>(notifier.notifierRoot, "Icon");
+		notifier.sign = Node(notifier.notifierRoot, "Sign");
+		Clips(notifier.sign, 3f, "AchievementNotifier");
+		notifier.label = Add<UniTextBox>(notifier.sign, "Text");
+		return notifier;
 	}
 
 	// The death message, then the choice: restart the combat, reload the checkpoint or leave, each confirmed.
