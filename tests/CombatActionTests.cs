@@ -331,6 +331,8 @@ public class CombatActionTests : IDisposable
     {
         StartCombatFromCheats();
         LWPlayer player = Player;
+        // armour enough to outlast the blows until one poisons him
+        player.playerState.ModifierManager.AddModifier("Global", new LWValueModifier { targetAttribute = LWTargetAttribute.ARMOR, blendMode = LWBlendMode.ADD, value = 1000f });
         Assert.True(RunUntil(() => player.HasActiveDebuff(BuffId.POISONED), 300f), "Lone Wolf was not poisoned");
         LWBuff poison = player.GetActiveDebuffByType(BuffId.POISONED);
         Assert.NotNull(player.gui.playerBuffsBar.GetShownBuff(BuffId.POISONED));

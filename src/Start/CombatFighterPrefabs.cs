@@ -176,7 +176,9 @@ public static class CombatFighterPrefabs
 			"lw_kai_mindblast 3 loop",
 			"lw_kai_mindblast_attack 1.2 DamageEnemy@0.6",
 			"lw_knife_throw 2 ActivateQTEFromTimeLine@0.1 Shoot@1.5",
-			"lw_knives_throw 2.6 ActivateQTEFromTimeLine@0.1 Shoot@2.1");
+			"lw_knives_throw 2.6 ActivateQTEFromTimeLine@0.1 Shoot@2.1",
+			"lw_petard 1.6 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyPetardAttack@0.7 NotifyPetardExplosionAttack@0.7 DamageAll@0.8",
+			"lw_dust 1.4 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyDustAttack@0.7 DamageAll@0.8");
 		go.AddComponent<LWTacticalTime>();
 		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
@@ -307,6 +309,8 @@ public static class CombatFighterPrefabs
 	}
 
 	// The belt items Lone Wolf holds while he uses them.
+	[PrefabBuilder("Items/Prefabs/Petard")]
+	[PrefabBuilder("Items/Prefabs/Dust")]
 	[PrefabBuilder("Items/Prefabs/Laumspur")]
 	static GameObject Potion()
 	{

@@ -259,6 +259,18 @@ public partial class LWPlayer : LWFighter
         DamageTarget(Target);
     }
 
+    // The blow that reaches every enemy the attack was notified to (a gadget's blast, dust thrown at them all).
+    private void DamageAll()
+    {
+        foreach (LWFighter enemy in LWArenaManager.combatManager.GetAllEnemies())
+        {
+            if (enemy.skirmishData.attackData.attackTechnique == currentTechnique)
+            {
+                DamageTarget(enemy);
+            }
+        }
+    }
+
     private void NotifyParryToFighter(LWFighter fighter)
     {
         fighter.OnParryNotification();
