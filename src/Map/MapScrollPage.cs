@@ -313,6 +313,7 @@ public class MapScrollPage : ScrollPage
 		if (inputData != null) {
 			if (this.mapOutcome != inputData) {
 				// New set of destinations because of a story node: animate them
+				this.mapOutcome = inputData as OutcomeMap;
 				StartCoroutine(ShowDestinationsAnimated());
 			}
 			this.mapOutcome = inputData as OutcomeMap;
@@ -348,7 +349,7 @@ public class MapScrollPage : ScrollPage
 		List<string> accessibleLocations = new List<string>();
 		
 		foreach (MapLocation loc in this.locations.Values) {
-			loc.SetVisited(false, false);
+			loc.SetVisited(loc == this.currentLocation, false);
 		}
 		
 		foreach (MapDestination destination in this.mapOutcome.destination) {
@@ -429,6 +430,10 @@ public class MapScrollPage : ScrollPage
 				while (semaphore.Pending()) {
 					yield return null;
 				}
+			}
+			
+			foreach (MapDestination destination in accessibleDestinations) {
+				yield return StartCoroutine(ShowLocationAnimated(locations[destination.location], false, destination, null, null));
 			}
 			
 			StartCoroutine(AnimateEnsureVisible(true, points.ToArray()));
