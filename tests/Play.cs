@@ -9,6 +9,8 @@ public static class Play
     public static void Boot(string dataPath = null)
     {
         Engine.Reset();
+        // the same chances in every run
+        UnityEngine.Random.seed = 1;
         Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
         LWApplication.ReloadGlobalSettings();
         LWApplication.GetInstance().ClearCurrentGame();

@@ -41,10 +41,11 @@ namespace UnityEngine
             timeSinceLevelLoad = 0f;
         }
 
+        // The real time since the process started goes on, as the game's own static timers expect.
         internal static void Reset()
         {
             scale = 1f;
-            deltaTime = unscaledDeltaTime = time = timeSinceLevelLoad = realtimeSinceStartup = 0f;
+            deltaTime = unscaledDeltaTime = time = timeSinceLevelLoad = 0f;
             frameCount = 0;
         }
     }
