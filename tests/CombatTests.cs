@@ -24,7 +24,7 @@ public class CombatTests : IDisposable
         return condition();
     }
 
-    static LWPlayer Player
+    internal static LWPlayer Player
     {
         get { return UnityEngine.Object.FindObjectOfType<LWPlayer>(); }
     }
@@ -39,7 +39,7 @@ public class CombatTests : IDisposable
     }
 
     // Starts the Rockstarn combat from the cheats page of a development build, and waits for Lone Wolf's turn.
-    static void StartCombatFromCheats()
+    internal static void StartCombatFromCheats()
     {
         Debug.isDebugBuild = true;
         Play.Boot();
@@ -50,7 +50,7 @@ public class CombatTests : IDisposable
     }
 
     // Opens the wheel of the main weapon and chooses its technique at that place of the wheel.
-    static void Attack(int button)
+    internal static void Attack(int button)
     {
         Play.Click("WeaponsSelector", 0.5f);
         Play.Click("TechniqueButton" + button, 0f);
@@ -102,6 +102,15 @@ public class CombatTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Closes the tutorial popup that the story's combats show before a new action; true once none is shown.
+    internal static bool DismissTutorial()
+    {
+        if (UnityEngine.Object.FindObjectOfType<HintsPopupController>() == null)
+            return true;
+        Play.Click("BackButton", 0f);
+        return false;
+    }
+
     // Kills the four Giaks of both waves, one blow each, as soon as Lone Wolf may act; then waits for the win.
     internal static void WinTheCombat()
     {
@@ -111,7 +120,7 @@ public class CombatTests : IDisposable
             LWEnemy target = (LWEnemy)Player.Target;
             target.enemyState.Health.Value = 1f;
             AttackWithAReadyTechnique();
-            Assert.True(RunUntil(() => target.GetCurrentState().GetType().Name == "Disabled", 10f), "the enemy did not die");
+            Assert.True(RunUntil(() => DismissTutorial() && target.GetCurrentState().GetType().Name == "Disabled", 10f), "the enemy did not die");
             Engine.Run(0.5f);
         }
         Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Win", 10f), "the combat was not won");

@@ -93,7 +93,7 @@ public class InventoryTests
         StartReading();
         ((LWWeapon)Give("Items/Weapons/Axe")).Durability = 40f;
         Give("Items/Jewels/Amulet");
-        Give("Items/Ammo/Knives", 5);
+        Give("Items/Weapons/Knives", 5);
         OpenGui(InventoryButton);
         Assert.Equal("Knives", Icon("Ammo"));
         Assert.Equal("durability_damaged", Play.Find("Slot00").transform.Find("Durability/Icon").GetComponent<UISprite>().spriteName);
@@ -146,9 +146,10 @@ public class InventoryTests
         // back on the item's info, wounded as by a fight
         Popup("BackButton");
         Player.Health.Value = 100f;
+        float refill = Equipment.Backpack.GetSlotContent(0).BeltAction.LifeRefillPts;
         Popup("UseButton", 5f);
         Assert.Null(Play.Find("ItemInfoPopup(Clone)"));
-        Assert.Equal(500f, Player.Health.Value);
+        Assert.Equal(100f + refill, Player.Health.Value);
         Assert.Equal("2", Play.Find("Slot00").transform.Find("StackCounter/Label").GetComponent<UILabel>().text);
 
         Drag("Slot00", "Belt1");

@@ -17,8 +17,8 @@ public static class CombatFighterPrefabs
 	const string GiakClips = "Combat/Animations/Giak/";
 	const string WolfClips = "Combat/Animations/Wolf/";
 
-	// Gives the fighter the clip assets of the folder, each given as "name length [loop] [Event@time...]": the clip lasts
-	// that long, loops or plays once in the given mode, and sends its events at their times.
+	// Gives the fighter the clip assets of the folder, each given as "name length [loop] [Event[:argument]@time...]": the clip
+	// lasts that long, loops or plays once in the given mode, and sends its events (with their string argument) at their times.
 	static Animation Animate(GameObject go, string folder, WrapMode wrapMode, params string[] clips)
 	{
 		Animation animation = go.AddComponent<Animation>();
@@ -30,7 +30,8 @@ public static class CombatFighterPrefabs
 			clip.length = float.Parse(parts[1], CultureInfo.InvariantCulture);
 			clip.wrapMode = parts.Contains("loop") ? WrapMode.Loop : wrapMode;
 			clip.events = parts.Skip(2).Where(p => p.Contains("@")).Select(p => new AnimationEvent
-				{ functionName = p.Split('@')[0], time = float.Parse(p.Split('@')[1], CultureInfo.InvariantCulture) }).ToArray();
+				{ functionName = p.Split('@', ':')[0], stringParameter = p.Contains(":") ? p.Split(':', '@')[1] : null,
+					time = float.Parse(p.Split('@')[1], CultureInfo.InvariantCulture) }).ToArray();
 			animation.AddClip(clip, clip.name);
 		}
 		return animation;
@@ -104,6 +105,11 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Giak_BloodSplat_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Giak_breath_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/DeathPaperBurn_Fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/sparks_oneshot_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Kai_Healing_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Stone_impact_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/WeaponSkill_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Camouflage_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
@@ -139,9 +145,10 @@ public static class CombatFighterPrefabs
 			"lw_intro 2",
 			"lw_quick_attack 1 DamageEnemy@0.5",
 			"lw_heavy_attack 1.4 DamageEnemy@0.8",
-			"lw_combo_attack_01 0.8 DamageEnemy@0.4",
+			"lw_combo_attack_01 0.8 DamageEnemy@0.4 ActivateQTEFromTimeLine@0.45",
 			"lw_combo_attack_02 0.8 DamageEnemy@0.4",
-			"lw_sots_01 1.4 DamageEnemy@0.8",
+			"lw_sots_01 1.4 ActivateQTEFromTimeLine@0.3",
+			"lw_sots_01_blade 1 DamageEnemy@0.5",
 			"lw_sots_02 1.4 DamageEnemy@0.8",
 			"lw_sots_03 1.4 DamageEnemy@0.8",
 			"lw_back_in_position 0.5",
@@ -152,7 +159,26 @@ public static class CombatFighterPrefabs
 			"lw_miss 0.8",
 			"lw_clash 0.8",
 			"lw_win_01 2",
-			"lw_win_02 2");
+			"lw_win_02 2",
+			"lw_drink 1.5 ShowBeltItem@0.2 ActivateBuffsFromTimeLine@0.8 HideBeltItem@1.3",
+			"lw_dodge 0.6",
+			"lw_dodge_idle 1.5",
+			"lw_parry 1",
+			"lw_counter_attack 1 DamageEnemy@0.5",
+			"lw_defense_intro 0.5",
+			"lw_defense_idle 2 loop",
+			"lw_clash_idle 3 loop",
+			"lw_clash_push 0.8",
+			"lw_counter_wait 1.5",
+			"lw_kai_healing 2 ActivateHealing@0.6 DeactivateHealing@1.6",
+			"lw_kai_buff 1.5 ActivateBuffsFromTimeLine@1",
+			"lw_kai_mindblast_intro 1",
+			"lw_kai_mindblast 3 loop",
+			"lw_kai_mindblast_attack 1.2 DamageEnemy@0.6",
+			"lw_knife_throw 2 ActivateQTEFromTimeLine@0.1 Shoot@1.5",
+			"lw_knives_throw 2.6 ActivateQTEFromTimeLine@0.1 Shoot@2.1",
+			"lw_petard 1.6 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyPetardAttack@0.7 NotifyPetardExplosionAttack@0.7 DamageAll@0.8",
+			"lw_dust 1.4 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyDustAttack@0.7 DamageAll@0.8");
 		go.AddComponent<LWTacticalTime>();
 		go.AddComponent<BoxCollider>();
 		LoneWolfFxManager fx = go.AddComponent<LoneWolfFxManager>();
@@ -210,8 +236,14 @@ public static class CombatFighterPrefabs
 			"giak_idle 2 loop",
 			"giak_wait 1.5",
 			"giak_spawn 1.2",
-			"giak_quick_attack 1.2 DamagePlayer@0.6",
-			"giak_heavy_attack 1.6 DamagePlayer@1",
+			"giak_quick_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+			"giak_heavy_attack 1.6 NotifyParry@0.4 NotifyDodge@0.4 EndOfQte@0.95 DamagePlayer@1",
+			"giak_counter_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+			"giak_clash 0.8",
+			"giak_clash_idle 2 loop",
+			"giak_clash_push 0.8",
+			"giak_pushed 1",
+			"giak_throw_stone 1.8 ShowItem:stone@0.1 NotifyParry@0.6 NotifyDodge@0.6 EndOfQte@1.05 StoneImpact@1.1 DamagePlayer@1.1",
 			"giak_back_in_position 0.5",
 			"giak_damage 0.8",
 			"giak_heavy_damage 1.5",
@@ -232,7 +264,7 @@ public static class CombatFighterPrefabs
 		enemy.shieldSlot = enemy.shieldTransform;
 		enemy.outfitSlot = Node(go, "Outfits").transform;
 		Render(Node(go, "Outfits/GiakArmor"));
-		enemy.items = new EnemyItem[0];
+		enemy.items = new[] { new EnemyItem { name = "stone", itemPrefab = Resources.Load<Transform>("Combat/Enemies/Items/Stone"), itemLocator = enemy.mainHandSlot } };
 		enemy.bloodGfx = "Giak_Blood_hit_fx";
 		enemy.bloodSplatGfx = "Giak_BloodSplat_fx";
 		enemy.breathGfx = "Giak_breath_fx";
@@ -240,6 +272,8 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
+	// The stone a Giak throws, in its hand from the throw until the impact.
+	[PrefabBuilder("Combat/Enemies/Items/Stone")]
 	[PrefabBuilder("Combat/Enemies/Weapons/GiakSword")]
 	static GameObject GiakSword()
 	{
@@ -257,7 +291,9 @@ public static class CombatFighterPrefabs
 	static GameObject Weapon()
 	{
 		GameObject go = new GameObject("Weapon");
-		go.AddComponent<LWInteractiveWeapon>().rendererComponent = Render(Node(go, "Mesh"));
+		LWInteractiveWeapon weapon = go.AddComponent<LWInteractiveWeapon>();
+		weapon.rendererComponent = Render(Node(go, "Mesh"));
+		weapon.parryGfxLocator = Node(go, "ParryLocator").transform;
 		return go;
 	}
 
@@ -267,8 +303,19 @@ public static class CombatFighterPrefabs
 		GameObject go = new GameObject("Scabbard");
 		LWInteractiveRangedWeapon weapon = go.AddComponent<LWInteractiveRangedWeapon>();
 		weapon.rendererComponent = Render(Node(go, "Mesh"));
-		weapon.shootPoints = new[] { Node(go, "ShootPoint").transform };
+		weapon.shootPoints = new[] { Node(go, "ShootPoint1").transform, Node(go, "ShootPoint2").transform, Node(go, "ShootPoint3").transform };
 		weapon.projectilePrefab = Resources.Load<LWLineTraveller>("Combat/Weapons/Prefabs/Knife");
+		return go;
+	}
+
+	// The belt items Lone Wolf holds while he uses them.
+	[PrefabBuilder("Items/Prefabs/Petard")]
+	[PrefabBuilder("Items/Prefabs/Dust")]
+	[PrefabBuilder("Items/Prefabs/Laumspur")]
+	static GameObject Potion()
+	{
+		GameObject go = new GameObject("Potion");
+		go.AddComponent<PotionDrinkFx>().potionRenderer = Render(go);
 		return go;
 	}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using static Builder;
+using BuffId = Player.BuffId;
 
 /*
  * The combat HUD prefabs (Resources "Combat/Prefabs/Gui/..." and "Combat/Prefabs/EnemyGUI"): the player's bars, the
@@ -16,10 +17,14 @@ public static class CombatGuiPrefabs
 		GameObject root = new GameObject("CombatGui");
 		root.SetActive(false);
 		root.AddComponent<UIPanel>();
-		UiCamera(root.transform, "Camera").depth = 1f;
+		// The camera looks at the GUI from the front; the QTEs are nearest to it, so that the touches that play them reach them.
+		Camera camera = UiCamera(root.transform, "Camera");
+		camera.depth = 1f;
+		camera.transform.localPosition = new Vector3(0f, 0f, -10f);
 		UIAtlas atlas = Add<UIAtlas>(root, "Atlas");
 		LWGuiManager manager = root.AddComponent<LWGuiManager>();
 		manager.QTERoot = Node(root, "QTERoot");
+		manager.QTERoot.transform.localPosition = new Vector3(0f, 0f, -1f);
 		manager.slowMotionSprite = Fader(root, "SlowMotionSprite");
 		manager.flashSprite = Fader(root, "FlashSprite");
 		manager.seamSprite = Add<SeamSpriteFx>(root, "SeamSprite");
@@ -79,7 +84,7 @@ public static class CombatGuiPrefabs
 		gui.playerDamageCounter = Counter(guiObject, "PlayerDamageCounter");
 		gui.playerCureCounter = Counter(guiObject, "PlayerCureCounter");
 		gui.playerDebuffCounter = Counter(guiObject, "PlayerDebuffCounter");
-		gui.achievementNotifier = Add<LWCombatAchievementNotifier>(guiObject, "AchievementNotifier");
+		gui.achievementNotifier = AchievementNotifier(guiObject);
 		gui.gameOverMenu = GameOverMenu(guiObject);
 		return root;
 	}
@@ -222,10 +227,17 @@ public static class CombatGuiPrefabs
 		return go.AddComponent<RangedWeaponGui>();
 	}
 
+	// A bar of the icons of the buffs and debuffs of a fighter: an icon a buff ("bufficon_<id>").
 	static LWBuffsBar BuffsBar(GameObject parent, string path)
 	{
-		LWBuffsBar bar = Add<LWBuffsBar>(parent, path);
+		GameObject go = Node(parent, path);
+		UIAtlas atlas = Add<UIAtlas>(go, "Atlas");
+		foreach (BuffId id in Enum.GetValues(typeof(BuffId)))
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = LWBuffsBar.BuffLocator.GetBuffIconName(id) });
+		LWBuffsBar bar = go.AddComponent<LWBuffsBar>();
+		bar.buffIconAtlas = atlas;
 		bar.iconScale = 1f;
+		bar.positionStep = new Vector3(40f, 0f, 0f);
 		return bar;
 	}
 
@@ -245,7 +257,9 @@ public static class CombatGuiPrefabs
 	{
 		GameObject go = new GameObject("TechniqueIconsAtlas");
 		UIAtlas atlas = go.AddComponent<UIAtlas>();
-		foreach (string icon in new[] { "quick_attack", "heavy_attack", "combo_attack", "sword_of_the_sun_01", "sword_of_the_sun_02", "sword_of_the_sun_03" })
+		foreach (string icon in new[] { "quick_attack", "heavy_attack", "combo_attack", "sword_of_the_sun_01", "sword_of_the_sun_02", "sword_of_the_sun_03",
+			"defense", "kai_healing", "kai_weaponskill", "kai_camouflage", "kai_sixthsense", "kai_mindblast", "kai_survival", "kai_animalkinship",
+			"kai_mindovermatter", "knife", "knives_area", "knives_multiple" })
 		{
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon });
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon + "_pressed" });
@@ -258,8 +272,20 @@ public static class CombatGuiPrefabs
 	{
 		GameObject go = new GameObject("BuffBarGlow");
 		go.AddComponent<UISprite>();
-		Clips(go, 0.5f, "BuffIconAppear").gameObject.AddComponent<UnscaledAnimationPlayer>();
+		Clips(go, 0.5f, "BuffBarIconAppear").gameObject.AddComponent<UnscaledAnimationPlayer>();
 		return go;
+	}
+
+	// The sign that shows a mastered technique or weapon for a while: its icon and its message.
+	static LWCombatAchievementNotifier AchievementNotifier(GameObject parent)
+	{
+		LWCombatAchievementNotifier notifier = Add<LWCombatAchievementNotifier>(parent, "AchievementNotifier");
+		notifier.notifierRoot = Node(notifier.gameObject, "Root");
+		Add<UISprite>(notifier.notifierRoot, "Icon");
+		notifier.sign = Node(notifier.notifierRoot, "Sign");
+		Clips(notifier.sign, 3f, "AchievementNotifier");
+		notifier.label = Add<UniTextBox>(notifier.sign, "Text");
+		return notifier;
 	}
 
 	// The death message, then the choice: restart the combat, reload the checkpoint or leave, each confirmed.
@@ -320,12 +346,26 @@ public static class CombatGuiPrefabs
 		return OptionsPrefabs.HintsPopup("CombatTutorialPopup", new[] { "CombatActionButtons 1", "CombatEnemies 1", "CombatBelt 1", "CombatDebuff 1" });
 	}
 
+	// The pause menu with the combat options: the music and effects volumes and the display of the damage.
 	[PrefabBuilder("Combat/Prefabs/Gui/PauseMenuPrefab")]
 	static GameObject PauseMenu()
 	{
-		GameObject go = new GameObject("PauseMenu");
-		go.AddComponent<PausePopup>();
-		return go;
+		PausePopup pause = LockpickingScene.PausePopup("PauseMenu");
+		GameObject go = Node(pause.gameObject, "Options");
+		CombatOptionsMenu options = go.AddComponent<CombatOptionsMenu>();
+		pause.optionsMenu = options;
+		options.musicSlider = OptionsPrefabs.Slider(go, "MusicVolume", GUILocalization.Instance.Localize("OPTIONS_MUSIC_VOLUME", "Music"));
+		options.sfxSlider = OptionsPrefabs.Slider(go, "SfxVolume", GUILocalization.Instance.Localize("OPTIONS_SFX_VOLUME", "Effects"));
+		options.damageCheckbox = Node(go, "Damage");
+		Add<UILabel>(options.damageCheckbox, "Label").text = GUILocalization.Instance.Localize("OPTIONS_SHOW_DAMAGE", "Show damage");
+		foreach (string answer in new[] { "Yes", "No" })
+		{
+			UICheckbox box = Button(options.damageCheckbox.transform, answer, GUILocalization.Instance.Localize("POPUP_" + answer.ToUpper(), answer)).AddComponent<UICheckbox>();
+			box.radioButtonRoot = options.damageCheckbox.transform;
+			box.eventReceiver = go;
+			box.functionName = answer == "Yes" ? "OnDamageActivated" : null;
+		}
+		return pause.gameObject;
 	}
 
 	// The selector over an enemy: selected or not, with the cooldown and warning animations of its turn.

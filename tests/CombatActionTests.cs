@@ -1,0 +1,429 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static CombatTests;
+using BuffId = Player.BuffId;
+
+public class CombatActionTests : IDisposable
+{
+    static LWPlayer Player
+    {
+        get { return CombatTests.Player; }
+    }
+
+    public void Dispose()
+    {
+        Debug.isDebugBuild = false;
+    }
+
+    // The pause button stops the combat's time and shows the pause menu; its resume button lets time run again.
+    [Fact]
+    public void ThePauseMenuStopsTimeAndResumesIt()
+    {
+        StartCombatFromCheats();
+        float health = ((LWEnemy)Player.Target).enemyState.Health.Value;
+
+        Play.Click("PauseButton");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.NotNull(Play.Find("ResumeButton"));
+        Assert.NotNull(Play.Find("MusicVolume"));
+        Play.Click("Yes");
+        Assert.True(LWApplication.GetInstance().UserPrefs.GetBool("Options/ShowDamageInCombat", false));
+        Engine.Run(5f);
+        Assert.True(LWArenaManager.combatManager.GetAllEnemies().All(e => e.GetCurrentState().GetType().Name.StartsWith("Idle")));
+
+        Play.Click("ResumeButton");
+        Assert.True(RunUntil(() => Time.timeScale == 1f, 2f), "time did not resume");
+        Assert.Null(Play.Find("ResumeButton"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Starts the combat of the story's courtyard, closes its tutorial and waits for Lone Wolf's turn.
+    static void StartStoryCombat(Action<PlayerState> beforeTheFight = null)
+    {
+        StoryTests.StartStory();
+        if (beforeTheFight != null)
+            beforeTheFight(LWApplication.GetInstance().CurrentPlayerState);
+        StoryTests.Branch(StorySchema.Icon.GoLeft);
+        StoryTests.Branch(StorySchema.Icon.ActReckless);
+        Assert.True(UICamera.Click(StoryTests.Reach("Fight")));
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no tutorial");
+        Play.Click("BackButton");
+        Assert.True(RunUntil(PlayersTurn, 30f), "no turn of Lone Wolf");
+    }
+
+    // "Kai, help me!" after a death, once confirmed, lowers the difficulty a step and restarts the combat.
+    [Fact]
+    public void KaiHelpMeLowersTheDifficultyAndRestartsTheCombat()
+    {
+        StartStoryCombat();
+        Player.playerState.Health.Value = 1f;
+        Assert.True(RunUntil(() => DismissTutorial() && Play.Find("KaiHelpMeButton") != null && Play.Find("KaiHelpMeButton").GetComponent<Collider>().enabled
+            && !UnityEngine.Object.FindObjectOfType<CombatGameOverMenu>().inputMask.activeSelf, 60f), "no game-over menu");
+
+        Play.Click("KaiHelpMeButton");
+        Assert.NotNull(Play.Find("Easy"));
+        Play.Click("ConfirmRestartButton");
+
+        Assert.Equal(GameState.DifficultyLevel.Easy, LWApplication.GetInstance().CurrentGame.CurrentDifficultyLevel);
+        Assert.True(RunUntil(() => Engine.LoadedLevel == "LW_Rockstarn_Arena" && Player != null && UnityEngine.Object.FindObjectOfType<HintsPopupController>() == null && Player.playerState.Health.Value > 1f && PlayersTurn(), 60f), "the combat did not restart");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A Laumspur potion on the belt, used from its belt button: Lone Wolf drinks it, it heals him over a few seconds, and
+    // the last one leaves the belt (its button no longer takes clicks) while the potions' cooldown runs.
+    [Fact]
+    public void APotionHealsAndLeavesTheBelt()
+    {
+        StartStoryCombat(state => state.Equipment.Belt.AddItem((Resources.Load("Items/Potions/Laumspur") as LWItemPrototype).Instantiate()));
+        PlayerState state = Player.playerState;
+        state.Health.Value = 1000f;
+
+        Play.Click("BeltButton1", 0f);
+        Assert.True(RunUntil(() => DismissTutorial() && state.ActiveBuffs.Any(b => b.id == BuffId.REFILL), 3f), "the potion was not drunk");
+        Assert.True(RunUntil(() => DismissTutorial() && state.Equipment.Belt.Contents.Count() == 0, 3f), "the potion did not leave the belt");
+        Assert.False(Play.Find("BeltButton1").GetComponent<Collider>().enabled);
+        Assert.NotNull(Player.gui.playerBuffsBar.GetShownBuff(BuffId.REFILL));
+        Assert.True(RunUntil(() => DismissTutorial() && !state.ActiveBuffs.Any(b => b.id == BuffId.REFILL), 10f), "the potion's effect did not end");
+        Assert.InRange(state.Health.Value, 1800f, 1950f);
+        Assert.Null(Player.gui.playerBuffsBar.GetShownBuff(BuffId.REFILL));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The QTE of that kind once it plays (its component enabled), within the time.
+    static T WaitForQTE<T>(float seconds = 30f) where T : LWQTE
+    {
+        T qte = null;
+        Assert.True(RunUntil(() => (qte = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(q => q.enabled && q.gameObject.activeInHierarchy)) != null, seconds),
+            "no " + typeof(T).Name);
+        return qte;
+    }
+
+    // The combo attack's precision QTE: a tap as the ring reaches the button's edge strikes the second blow; a tap too
+    // early misses it and Lone Wolf steps back.
+    [Theory]
+    [InlineData(1.0f, true)]
+    [InlineData(0.4f, false)]
+    public void TheComboAttacksPrecisionQTESucceedsOnATimelyTapAndFailsOnAnEarlyOne(float tapAfter, bool secondBlow)
+    {
+        StartCombatFromCheats();
+        LWEnemy target = (LWEnemy)Player.Target;
+        target.enemyState.Health.Value = 100000f;
+
+        Attack(3);
+        LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
+        float afterFirstBlow = target.enemyState.Health.Value;
+        Engine.Run(tapAfter);
+        Assert.True(UICamera.Click(qte.gameObject));
+        Assert.NotNull(Play.Find(secondBlow ? "Success" : "Fail"));
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the attack did not end");
+        Assert.Equal(secondBlow, target.enemyState.Health.Value < afterFirstBlow);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A finger drawn over the QTE by delta pixels over the time, as the combat GUI's camera sees it.
+    static void SwipeQTE(GameObject qte, Vector2 delta, float seconds)
+    {
+        Camera camera = LWArenaManager.guiManager.GetUICamera().GetComponent<Camera>();
+        Input.Swipe(camera.WorldToScreenPoint(qte.GetComponent<Collider>().bounds.center), delta, seconds);
+    }
+
+    static void AlwaysDodgeOrParry()
+    {
+        Player.playerState.ModifierManager.AddModifier("Global", new LWValueModifier { targetAttribute = LWTargetAttribute.DODGE_PROBABILITY, blendMode = LWBlendMode.ADD, value = 1f });
+    }
+
+    // The precision QTE of a parry, once an enemy's attack is met by one (a Lone Wolf who always answers an attack).
+    static LWPrecisionQTE WaitForParry()
+    {
+        LWPrecisionQTE qte = null;
+        Assert.True(RunUntil(() => (qte = UnityEngine.Object.FindObjectsOfType<LWPrecisionQTE>().FirstOrDefault(q => q.enabled && q.OutputHandler == "OnParryQTEResult")) != null, 90f), "no parry");
+        return qte;
+    }
+
+    // The health that the attack under way takes: the first loss of health from now, once Lone Wolf is back in his stance.
+    static float HealthLost(float health)
+    {
+        PlayerState state = Player.playerState;
+        float lost = 0f;
+        Assert.True(RunUntil(() => { if (lost == 0f) lost = health - state.Health.Value; return Player.GetCurrentState().GetType().Name == "Idle"
+            && LWArenaManager.combatManager.IsCombatUnlocked(); }, 20f), "the attack did not end");
+        return lost;
+    }
+
+    // The dodge's QTE: a swipe along its arrow once its ring has closed dodges the attack, which does no damage; a touch
+    // while the ring still closes fails it, and the attack lands. Lone Wolf then steps back, as no counter-attack is tapped.
+    [Theory]
+    [InlineData(0.7f, true)]
+    [InlineData(0.5f, false)]
+    public void TheDodgesPrecisionSwipeQTESucceedsOnASwipeOnceTheRingHasClosed(float swipeAfter, bool dodged)
+    {
+        StartCombatFromCheats();
+        AlwaysDodgeOrParry();
+        LWPrecisionSwipeQTE qte = WaitForQTE<LWPrecisionSwipeQTE>(90f);
+        float health = Player.playerState.Health.Value;
+        Engine.Run(swipeAfter);
+        SwipeQTE(qte.gameObject, qte.Direction * 200f, 0.2f);
+        Assert.NotNull(Play.Find(dodged ? "Success" : "Fail"));
+
+        float lost = HealthLost(health);
+        Assert.Equal(dodged, lost == 0f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The parry's QTE: a tap late in its ring parries the blow, whose damage the weapons' armour then lessens instead of the
+    // outfit's; without a tap the blow lands in full.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AParryLessensTheDamageTakenByTheWeaponsArmour(bool tap)
+    {
+        StartCombatFromCheats();
+        AlwaysDodgeOrParry();
+        PlayerState state = Player.playerState;
+        LWPrecisionQTE qte = WaitForParry();
+        float health = state.Health.Value;
+        LWWeapon sword = state.Equipment.MainWeapon, dagger = state.Equipment.SecondaryWeapon;
+        LWOutfit outfit = state.Equipment.Outfit;
+        float parryArmour = Mathf.Clamp01(state.ArmorModAmount + dagger.ArmorAmountMod * dagger.GetDurabilityFactor() + sword.ArmorAmountMod * sword.GetDurabilityFactor());
+        float outfitArmour = Mathf.Clamp01(state.ArmorModAmount + outfit.ArmorAmount * outfit.GetDurabilityFactor());
+        Engine.Run(1.1f);
+        if (tap)
+            Assert.True(UICamera.Click(qte.gameObject));
+        float lost = HealthLost(health);
+
+        AttackData attack = Player.skirmishData.attackData;
+        float damage = attack.damagePoints * (attack.isCritic ? LWApplication.GetInstance().Settings.GetFloat("Combat/CriticBonus") : 1f);
+        Assert.Equal(Mathf.Max(1f, tap ? attack.damagePoints * (1f - parryArmour) : damage * (1f - outfitArmour)), lost, 2);
+        Assert.True(parryArmour > outfitArmour);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Taps the QTE the number of times, one every interval.
+    static void Tap(LWQTE qte, int times, float interval)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            UICamera.Click(qte.gameObject);
+            Engine.Run(interval);
+        }
+    }
+
+    // A perfect parry leads to a clash of blades and its charge QTE: taps fast enough fill the charge, and Lone Wolf pushes
+    // the Giak back and may counter-attack (a precision QTE); taps too slow leave it short, and he is pushed back himself.
+    [Theory]
+    [InlineData(10, 0.1f, true)]
+    [InlineData(5, 0.5f, false)]
+    public void TheClashsChargeQTESucceedsWhenTappedFastEnough(int taps, float tapInterval, bool won)
+    {
+        StartCombatFromCheats();
+        AlwaysDodgeOrParry();
+        LWPrecisionQTE parry = WaitForParry();
+        LWEnemy giak = (LWEnemy)LWArenaManager.combatManager.GetAttackingEnemy();
+        Engine.Run(0.95f);
+        Assert.True(UICamera.Click(parry.gameObject));
+        LWChargeQTE charge = WaitForQTE<LWChargeQTE>(5f);
+        Assert.Equal("Clash", Player.GetCurrentState().GetType().Name);
+
+        Tap(charge, taps, tapInterval);
+        Assert.True(RunUntil(() => !charge.enabled, 5f), "the clash did not end");
+        Assert.Equal(won ? "Stagger" : "Clash", giak.GetCurrentState().GetType().Name);
+        Assert.Equal(won ? "Clash" : "Stagger", Player.GetCurrentState().GetType().Name);
+        if (won)
+        {
+            float health = giak.enemyState.Health.Value;
+            LWPrecisionQTE counter = WaitForQTE<LWPrecisionQTE>(5f);
+            Engine.Run(1f);
+            Assert.True(UICamera.Click(counter.gameObject));
+            Assert.True(RunUntil(() => giak.enemyState.Health.Value < health, 5f), "no counter-attack");
+        }
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The defensive stance, taken from the dagger's wheel: an attack then shows the swipe QTE; a swipe along its arrow
+    // dodges the blow, a swipe against it fails, and the blow is parried instead (or lands, when it cannot be parried).
+    [Theory]
+    [InlineData(1f, true)]
+    [InlineData(-1f, false)]
+    public void TheDefensiveStancesSwipeQTEDodgesOnASwipeAlongItsArrow(float along, bool dodged)
+    {
+        StartCombatFromCheats();
+        AlwaysDodgeOrParry();
+        LWSwipeQTE qte = null;
+        for (int stances = 0; qte == null; stances++)
+        {
+            Assert.True(stances < 5, "no attack met the stance with a dodge");
+            Assert.True(RunUntil(PlayersTurn, 30f), "no turn of Lone Wolf");
+            Attack(4);
+            Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Defense", 2f), "no defensive stance");
+            RunUntil(() => (qte = UnityEngine.Object.FindObjectsOfType<LWSwipeQTE>().FirstOrDefault(q => q.enabled)) != null
+                || Player.GetCurrentState().GetType().Name != "Defense", 30f);
+        }
+        float health = Player.playerState.Health.Value;
+        Engine.Run(0.2f);
+        SwipeQTE(qte.transform.Find("SwipeButton").gameObject, qte.Direction * along * 200f, 0.3f);
+        Assert.NotNull(Play.Find(dodged ? "Success" : "Fail"));
+        bool parried = !dodged && Player.skirmishData.attackData.attackTechnique.AllowParry;
+        Assert.Equal(dodged ? "Dodge" : parried ? "Parry" : "Defense", Player.GetCurrentState().GetType().Name);
+        Assert.Equal(dodged, HealthLost(health) == 0f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Opens the wheel of Lone Wolf's Kai powers and chooses the one at that place.
+    static void UseKaiPower(int button)
+    {
+        Play.Click("KaiButton", 0.5f);
+        Play.Click("TechniqueButton" + button, 0f);
+    }
+
+    // Healing, from the Kai wheel: it spends its Kai, starts its cooldown (its button no longer takes a choice meanwhile),
+    // and gives Lone Wolf his health back.
+    [Fact]
+    public void AKaiPowerSpendsKaiAndStartsItsCooldown()
+    {
+        StartCombatFromCheats();
+        PlayerState state = Player.playerState;
+        state.Health.Value = 1000f;
+        float kai = state.KaiPower.Value;
+        LWItemTechnique healing = state.KaiTechniques[3];
+        Assert.True(healing.HasTag(LWItemTechniqueTags.Healing));
+
+        UseKaiPower(4);
+        Assert.Equal(kai - healing.KaiMod, state.KaiPower.Value);
+        LWTacticalCooldown cooldown = Player.kaiTechniquesCooldown[3];
+        Assert.True(cooldown.IsInCooldown());
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 5f), "no healing");
+        Assert.Equal(state.Health.MaxValueMod, state.Health.Value);
+
+        Assert.True(RunUntil(PlayersTurn, 30f), "no next turn");
+        Play.Click("KaiButton", 0.5f);
+        Assert.False(Play.Find("TechniqueButton4").GetComponent<LWTechniqueButton>().buttonEnabled);
+        Play.Click(Player.name, 0.5f);
+        Assert.True(RunUntil(() => !cooldown.IsInCooldown(), healing.CooldownTimeMod + 60f), "the cooldown did not end");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Mind blast's charge QTE: taps fast enough blast the target, whose health drops; taps too slow end the power unused.
+    [Theory]
+    [InlineData(10, 0.1f, true)]
+    [InlineData(5, 0.6f, false)]
+    public void MindBlastsChargeQTEBlastsTheTargetWhenTappedFastEnough(int taps, float tapInterval, bool blasted)
+    {
+        StartCombatFromCheats();
+        LWEnemy target = (LWEnemy)Player.Target;
+        float health = target.enemyState.Health.Value;
+
+        UseKaiPower(3);
+        LWChargeQTE charge = WaitForQTE<LWChargeQTE>(5f);
+        Assert.Equal("MindShield", target.GetCurrentState().GetType().Name);
+        Tap(charge, taps, tapInterval);
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the power did not end");
+        Assert.Equal(blasted, target.enemyState.Health.Value < health);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The Giaks' heavy attack may poison Lone Wolf: the poison shows on his buff bar and drains his health while its timer
+    // runs; when its time is over, the timer ends it and its icon leaves the bar.
+    [Fact]
+    public void ADebuffsTimerEndsIt()
+    {
+        StartCombatFromCheats();
+        LWPlayer player = Player;
+        // armour enough to outlast the blows until one poisons him
+        player.playerState.ModifierManager.AddModifier("Global", new LWValueModifier { targetAttribute = LWTargetAttribute.ARMOR, blendMode = LWBlendMode.ADD, value = 1000f });
+        Assert.True(RunUntil(() => player.HasActiveDebuff(BuffId.POISONED), 300f), "Lone Wolf was not poisoned");
+        LWBuff poison = player.GetActiveDebuffByType(BuffId.POISONED);
+        Assert.NotNull(player.gui.playerBuffsBar.GetShownBuff(BuffId.POISONED));
+        float start = Time.time;
+        float health = player.playerState.Health.Value;
+
+        Assert.True(RunUntil(() => !player.HasActiveDebuff(BuffId.POISONED), 60f), "the poison did not end");
+        Assert.True(Time.time - start >= poison.time, (Time.time - start) + " " + poison.time);
+        Assert.True(player.playerState.Health.Value < health);
+        Assert.Null(player.gui.playerBuffsBar.GetShownBuff(BuffId.POISONED));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The Sword of the Sun's Wind Blade and its curved swipe QTE: a drag around the QTE through its angle strikes the
+    // blade with its full power; a drag the other way fails it, and the blade strikes at 60%.
+    [Theory]
+    [InlineData(300f, 1f)]
+    [InlineData(-300f, 0.6f)]
+    public void TheWindBladesCurvedSwipeQTEStrikesInFullOnADragThroughItsAngle(float drag, float power)
+    {
+        StartCombatFromCheats();
+        PlayerState state = Player.playerState;
+        LWEnemy target = (LWEnemy)Player.Target;
+        target.enemyState.Health.Value = 100000f;
+        float health = target.enemyState.Health.Value;
+        Play.Click("SwordOfTheSunSelector", 0.5f);
+        Play.Click("TechniqueButton1", 0f);
+
+        LWCurvedSwipeQTE qte = WaitForQTE<LWCurvedSwipeQTE>(3f);
+        Engine.Run(0.2f);
+        SwipeQTE(qte.gameObject, new Vector2(0f, drag), 0.3f);
+        Assert.NotNull(Play.Find(power == 1f ? "Success" : "Fail"));
+        Assert.True(RunUntil(() => target.enemyState.Health.Value < health, 5f), "the blade did not strike");
+
+        LWWeapon sword = state.Equipment.SwordOfTheSun;
+        LWItemTechnique blade = state.GetTechniques(sword)[0].ChildTechniques[0];
+        float damage = (state.DamageMod + sword.DamageMod * sword.GetDurabilityFactor() * blade.DamageMultiplierMod) * power
+            * state.SwordOfTheSunDamageMultiplierMod * target.SwordOfTheSunDamageFactor;
+        Assert.Equal(damage, target.skirmishData.attackData.damagePoints, 2);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The scabbard's three knives and their multiple precision QTE: three rings, one after the other; each timely tap
+    // sends its knife home, and the knives thrown without one miss.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TheKnivesMultiplePrecisionQTEHitsWithEachTimelyTap(bool tap)
+    {
+        StartStoryCombat(state =>
+        {
+            LWItem knives = (Resources.Load("Items/Weapons/Knives") as LWItemPrototype).Instantiate();
+            knives.StackCounter = 10;
+            state.Equipment.AddItem(knives);
+        });
+        LWEnemy target = (LWEnemy)Player.Target;
+        target.enemyState.Health.Value = 100000f;
+        float health = target.enemyState.Health.Value;
+        Play.Click("RangedSelector", 0.5f);
+        Play.Click("TechniqueButton2", 0f);
+        Assert.True(RunUntil(DismissTutorial, 2f));
+
+        LWMultiplePrecisionQTE qte = WaitForQTE<LWMultiplePrecisionQTE>(3f);
+        LWPrecisionQTE[] rings = qte.GetComponentsInChildren<LWPrecisionQTE>(true);
+        Assert.Equal(3, rings.Length);
+        for (int i = 0; i < rings.Length; i++)
+        {
+            Engine.Run(i == 0 ? 1.0f : 0.3f);
+            if (tap)
+                Assert.True(UICamera.Click(rings[i].gameObject));
+        }
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the throw did not end");
+        Assert.Equal(tap, target.enemyState.Health.Value < health);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A technique used once more than its mastery takes is mastered: the achievement notifier shows it for a while.
+    [Fact]
+    public void AMasteredTechniqueIsShownByTheAchievementNotifier()
+    {
+        StartStoryCombat();
+        PlayerState state = Player.playerState;
+        LWItemTechnique quickAttack = state.GetTechniques(state.Equipment.MainWeapon)[0];
+        quickAttack.SkillPoints = LWItemTechnique.MaxSkillPoints - state.SkillIncrement;
+
+        Attack(1);
+        UniTextBox sign = null;
+        Assert.True(RunUntil(() => DismissTutorial() && (sign = Play.Find("Sign")?.GetComponentInChildren<UniTextBox>()) != null, 5f), "no notification");
+        Assert.Equal("You have mastered a technique!", sign.text);
+        Assert.True(RunUntil(() => Play.Find("Sign") == null, 10f), "the notification stayed");
+        Assert.True(quickAttack.Upgraded);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
