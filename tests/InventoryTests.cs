@@ -49,6 +49,7 @@ public class InventoryTests
         Engine.Run(seconds);
     }
 
+    // Drags the item of a slot onto another, by as many pixels as the book's camera shows between them.
     static void Drag(string from, string to)
     {
         Vector3 delta = Play.Find(to).transform.position - Play.Find(from).transform.position;
@@ -65,6 +66,7 @@ public class InventoryTests
         Assert.NotNull(Play.Find("ItemInfoPopup(Clone)"));
     }
 
+    // Clicks that button of the item info popup.
     static void Popup(string button, float seconds = 2f)
     {
         Assert.True(UICamera.Click(Play.Find("ItemInfoPopup(Clone)").transform.Find("Root/" + button).gameObject));
