@@ -106,6 +106,11 @@ namespace UnityEngine
             owner.BroadcastMessage(methodName, parameter, options);
         }
 
+        public void BroadcastMessage(string methodName, SendMessageOptions options)
+        {
+            owner.BroadcastMessage(methodName, null, options);
+        }
+
         public Animation animation
         {
             get { return owner.animation; }
