@@ -7,7 +7,7 @@ using static LockpickingScene;
 /*
  * The item info popup ("Book/Prefabs/Popups/ItemInfoPopup") with the parts its states show and hide: the item's
  * frame, title and details, the use, discard, confirm and back buttons, the count selector, the sell value and
- * the warnings; and the item details it lays in its content ("Book/Prefabs/Popups/ItemDetailsPrefab").
+ * the warnings (the item details come from "Book/Prefabs/Popups/ItemDetailsPrefab").
  */
 public static class ItemInfoPrefabs
 {
@@ -46,19 +46,5 @@ public static class ItemInfoPrefabs
 		Node(root, "3DModelRoot");
 		popup.AddComponent<ItemInfoPopup>();
 		return popup;
-	}
-
-	[PrefabBuilder("Book/Prefabs/Popups/ItemDetailsPrefab")]
-	static GameObject ItemDetails()
-	{
-		GameObject details = Inactive(new GameObject("ItemDetailsPrefab"));
-		foreach (string text in new[] { "Type", "Description", "DescriptionLower", "DescriptionQuestItem", "Stat0", "Stat1", "Stat2", "Durability" })
-			Add<UniTextBox>(details, text);
-		UniTextBox mainStat = Add<UniTextBox>(details, "MainStat");
-		mainStat.style = ScriptableObject.CreateInstance<UniTextStyle>();
-		mainStat.style.descriptions.Add(new UniTextStyleDesc { SharedMaterial = new Material((Shader)null) });
-		for (int level = 0; level < 3; ++level)
-			Node(details, string.Format("UpgradeRoot/u{0}/diamond", level));
-		return details;
 	}
 }

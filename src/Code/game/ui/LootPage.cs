@@ -268,6 +268,10 @@ public class LootPage : ScrollPage
             // If all items are moved, get out of loot page by taking all the gold and return the focus to the map.
             if (items.Count == 0 && outputDelegate != null)
             {
+                LootSet lootSet = LWApplication.GetInstance().CurrentSave.GetCurrentLootSet();
+                LWApplication.GetInstance().CurrentPlayerState.Equipment.Gold += lootSet.money;
+                Achievements.IncreaseTotalEarnedGoldCrowns(lootSet.money);
+                lootSet.money = 0;
                 outputDelegate(null);
                 outputDelegate = null;
             }
