@@ -5,7 +5,7 @@ using Xunit;
 
 public class LootTests
 {
-    const string LootNode = "spoils";
+    const string LootNode = "cellar";
 
     static LWApplication App
     {
@@ -17,71 +17,14 @@ public class LootTests
         get { return App.CurrentPlayerState.Equipment; }
     }
 
-    static Transform CurrentPage
-    {
-        get { return Book.Instance.DynamicPageManager.CurrentPage; }
-    }
-
-    static GameObject OnPage(string name)
-    {
-        Transform found = CurrentPage.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
-        return found != null ? found.gameObject : null;
-    }
-
-    // Turns the pages with a double tap on their corner until the current one shows that button, then presses it.
-    static void Press(string button)
-    {
-        for (int pages = 0; OnPage(button) == null; ++pages)
-        {
-            Assert.True(pages < 10, "no page shows " + button);
-            for (int tap = 0; tap < 2; ++tap)
-            {
-                Assert.True(UICamera.Press(Play.Find("FlipForwardCenter"), true));
-                Engine.Run(0.05f);
-                UICamera.Press(Play.Find("FlipForwardCenter"), false);
-                Engine.Run(0.1f);
-            }
-            Engine.Run(2f);
-            CharacterCreationTests.DismissHints();
-        }
-        Assert.True(UICamera.Click(OnPage(button)));
-        Engine.Run(2f);
-        CharacterCreationTests.DismissHints();
-    }
-
-    static void Branch(Icon choice)
-    {
-        Press("Choose");
-        CharacterCreationTests.Choose(choice);
-        Engine.Run(2f);
-    }
-
-    // A new game in a development build (its first slot skips the character creation and combats are won at once),
-    // read from the start to the story's loot, whose page is then opened.
+    // A new game read from the start to the story's loot, whose page is then opened.
     static void OpenStoryLoot()
     {
-        Debug.isDebugBuild = true;
-        try
-        {
-            Play.Boot();
-            App.Settings.SetBool("Book/Debug/Slot1/SkipCharacterCreation", true);
-            App.Settings.SetBool("Book/Debug/SkipCombat", true);
-            Play.Click("WriteYourStoryButton", 2f);
-            Play.Click("Slot1", 0.1f);
-            Play.Click("Slot1", 1f);
-            Play.Click("NormalButton", 0.1f);
-            Play.Click("SaveButton", 8f);
-            CharacterCreationTests.DismissHints();
-            Branch(Icon.GoLeft);
-            Branch(Icon.ActReckless);
-        }
-        finally
-        {
-            Debug.isDebugBuild = false;
-        }
+        StoryTests.StartStory();
+        StoryTests.Branch(Icon.GoLeft);
+        StoryTests.Branch(Icon.GoLeft);
         Assert.Equal(LootNode, Book.Instance.StoryReadingState.CurrentNodeId);
-        Press("TakeLoot");
-        Engine.Exceptions.Clear();
+        StoryTests.Press("TakeLoot");
     }
 
     static string[] LootShown()

@@ -6,7 +6,7 @@ using Xunit;
 public class StoryTests
 {
     // A new game whose slot skips the character creation, as the debug slots do in a development build.
-    static void StartStory(string dataPath = null)
+    internal static void StartStory(string dataPath = null)
     {
         Debug.isDebugBuild = true;
         try
@@ -65,14 +65,14 @@ public class StoryTests
     }
 
     // Turns the pages until the current one shows that button, then presses it.
-    static void Press(string button)
+    internal static void Press(string button)
     {
         Assert.True(UICamera.Click(Reach(button)));
         Engine.Run(2f);
         CharacterCreationTests.DismissHints();
     }
 
-    static void Branch(Icon choice)
+    internal static void Branch(Icon choice)
     {
         Press("Choose");
         for (int i = 0; i < 6; i++) { System.Console.WriteLine("anim " + BookCameraController.Instance.IsAnimating + " state " + BookstandFsm.Instance.GetCurrentState() + " paused " + TimeManager.Instance.GetUnpausedDeltaTime()); Engine.Run(0.5f); }
