@@ -54,7 +54,7 @@ public class StoryTests
     }
 
     // Turns the pages until the current one shows that object.
-    static GameObject Reach(string name)
+    internal static GameObject Reach(string name)
     {
         for (int pages = 0; OnPage(name) == null; ++pages)
         {
@@ -85,7 +85,7 @@ public class StoryTests
         return string.Join(" ", CurrentPage.GetComponentsInChildren<UniTextBox>().Select(b => b.text));
     }
 
-    static string CurrentNode
+    internal static string CurrentNode
     {
         get { return Book.Instance.StoryReadingState.CurrentNodeId; }
     }
