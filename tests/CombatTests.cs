@@ -13,7 +13,7 @@ public class CombatTests : IDisposable
     }
 
     // Runs frames until the condition holds; false if it does not within the time.
-    static bool RunUntil(Func<bool> condition, float seconds)
+    internal static bool RunUntil(Func<bool> condition, float seconds)
     {
         for (float t = 0f; t < seconds; t += 1f / 30f)
         {
@@ -103,7 +103,7 @@ public class CombatTests : IDisposable
     }
 
     // Kills the four Giaks of both waves, one blow each, as soon as Lone Wolf may act; then waits for the win.
-    static void WinTheCombat()
+    internal static void WinTheCombat()
     {
         for (int killed = 0; killed < 4; killed++)
         {

@@ -130,4 +130,76 @@ public class LootTests
         Assert.Equal(gold + 10, Equipment.Gold);
         AssertClaimed();
     }
+
+    [Fact]
+    public void AWonCombatsLootIsOfferedOnItsButtonAndOnceTakenTheStoryGoesOnAfterTheCombat()
+    {
+        StoryTests.StartStory();
+        StoryTests.Branch(Icon.GoLeft);
+        StoryTests.Branch(Icon.ActReckless);
+        Assert.True(UICamera.Click(StoryTests.Reach("Fight")));
+        Assert.True(CombatTests.RunUntil(() => Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no tutorial");
+        Play.Click("BackButton");
+        CombatTests.WinTheCombat();
+        Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
+        Engine.Run(3f);
+        LootSet loot = App.CurrentSave.GetCurrentLootSet();
+        var dropped = loot.items.Select(i => new { i.Prototype, Count = (int)i.StackCounter, Name = LWItemsStrings.instance.ItemDescription(i.Prototype.id).shortDesc }).ToList();
+        int money = loot.money, gold = Equipment.Gold;
+        Assert.InRange(dropped.Count, 3, 5);
+        Assert.True(money > 0);
+
+        CombatButtonController button = Book.Instance.DynamicPageManager.CurrentPage.GetComponentInChildren<CombatButtonController>();
+        StoryTests.Press("CombatButtonNGUI");
+        Assert.Equal(dropped.Select(d => d.Name).OrderBy(n => n), LootShown().OrderBy(n => n));
+        Assert.Equal(money.ToString(), Play.Find("GoldAmount").GetComponent<UniTextBox>().text);
+        Play.Click("TakeAllButton", 3f);
+
+        foreach (var item in dropped)
+            Assert.Equal(item.Count, Equipment.GetItemCount(item.Prototype));
+        Assert.Equal(gold + money, Equipment.Gold);
+        Assert.True(App.CurrentGame.IsCombatLooted(App.CurrentStory.storyId, "giaks"));
+        Assert.True(button.IsDone);
+        Assert.Null(App.CurrentSave.GetCurrentLootSet());
+        Assert.Equal("road", StoryTests.CurrentNode);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The loot that the Rockstarn combat session gives at that difficulty, set up as given, drawn from the same random numbers.
+    static LootSet CombatLoot(GameState.DifficultyLevel difficulty, System.Action<LWCombatSession> setUp = null)
+    {
+        App.CurrentGame.CurrentDifficultyLevel = difficulty;
+        LWCombatSession session = (LWCombatSession)Object.Instantiate(Resources.Load("Combat/CombatSessions/Rockstarn_Giaks_A1", typeof(LWCombatSession)));
+        if (setUp != null)
+            setUp(session);
+        Random.seed = 7;
+        return new LootSet(session);
+    }
+
+    static bool HasMace(LootSet loot)
+    {
+        return loot.items.Any(i => i.Prototype.id == "Items/Weapons/Mace");
+    }
+
+    [Fact]
+    public void ACombatsLootIsDrawnFromItsEnemiesListsWithMoreGoldOnHardAndTheSessionsOwnItemButNoWeaponOnEasy()
+    {
+        Play.Boot();
+        App.CreateNewGame(-1, false);
+        EnemyLootList giakLoot = Resources.Load<EnemyLootList>("Combat/Enemies/GiakLoot");
+
+        LootSet normal = CombatLoot(GameState.DifficultyLevel.Normal);
+        Assert.InRange(normal.items.Count, 3, 5);
+        Assert.All(normal.items, i => Assert.Contains(giakLoot.items, l => l.itemPrototype.id == i.Prototype.id));
+        Assert.True(normal.money > 0);
+        Assert.Equal(Mathf.RoundToInt(normal.money * 1.5f), CombatLoot(GameState.DifficultyLevel.Hard).money);
+
+        Assert.True(HasMace(CombatLoot(GameState.DifficultyLevel.Normal, s => s.lootObject = "Items/Weapons/Mace")));
+        Assert.False(HasMace(CombatLoot(GameState.DifficultyLevel.Easy, s => s.lootObject = "Items/Weapons/Mace")));
+        Assert.True(HasMace(CombatLoot(GameState.DifficultyLevel.Easy, s => { s.lootObject = "Items/Weapons/Mace"; s.dropLootOnEasyMode = true; })));
+
+        LootSet none = CombatLoot(GameState.DifficultyLevel.Normal, s => s.dontDropLoot = true);
+        Assert.True(none.IsEmpty());
+        Assert.Equal(0, none.money);
+    }
 }
