@@ -6,8 +6,8 @@ using static LockpickingScene;
 
 /*
  * The item info popup ("Book/Prefabs/Popups/ItemInfoPopup") with the parts its states show and hide: the item's
- * frame, title and details, the use, discard, confirm and back buttons, the count selector, the sell value and
- * the warnings (the item details come from "Book/Prefabs/Popups/ItemDetailsPrefab").
+ * frame, title and details, the use, discard, confirm and back buttons, the count selector, the sell value, the
+ * warnings and the bars of the stats that an item used changes.
  */
 public static class ItemInfoPrefabs
 {
@@ -18,8 +18,9 @@ public static class ItemInfoPrefabs
 		GameObject root = Node(popup, "Root");
 		GUILocalization strings = GUILocalization.Instance;
 		Node(root, "PopupBackground");
+		Message(root, "Shade", popup, "Shade_Clicked", null);
 		Message(root, "BackButton", popup, "BackButton_Clicked", strings.Localize("POPUP_BACK", "Back"));
-		Message(root, "UseButton", popup, "UseButton_Clicked", strings.Localize("POPUP_ITEM_TAKE", "Take"));
+		Message(root, "UseButton", popup, "UseButton_Clicked", strings.Localize("POPUP_ITEM_USE", "Use"));
 		Message(root, "DiscardButton", popup, "DiscardButton_Clicked", strings.Localize("POPUP_ITEM_DISCARD", "Discard"));
 		Message(root, "ConfirmButton", popup, "ConfirmButton_Clicked", strings.Localize("POPUP_ITEM_CONFIRM", "Confirm"));
 		Button(root.transform, "InventoryButtonRoot", strings.Localize("POPUP_ITEM_INVENTORY", "Inventory"));
@@ -30,7 +31,9 @@ public static class ItemInfoPrefabs
 		Add<UniTextBox>(root, "SellValueRoot/Value");
 		Inactive(Node(root, "SellValueRoot/GoldSymbol"));
 		Text(root, "ContentText/CantSellRoot", "POPUP_ITEM_CANT_SELL", "Cannot be sold");
-		Node(root, "BarsRoot");
+		string[] bars = { "VitalityRoot", "EnduranceRoot", "KaiPowerRoot" };
+		for (int i = 0; i < bars.Length; ++i)
+			Bar(Node(root, "BarsRoot/" + bars[i]), (PopupSliderStat.StatType)i);
 		Add<UniTextBox>(root, "Title/ItemName");
 		Text(root, "Title/WarningTitle", "POPUP_ITEM_WARNING", "Warning");
 		Text(root, "ContentText/ConfirmDiscardSingleText", "POPUP_ITEM_DISCARD_SINGLE", "Discard this item?");
@@ -46,5 +49,19 @@ public static class ItemInfoPrefabs
 		Node(root, "3DModelRoot");
 		popup.AddComponent<ItemInfoPopup>();
 		return popup;
+	}
+
+	// A bar of a stat: its track, frame, filling, glow and value.
+	static void Bar(GameObject root, PopupSliderStat.StatType type)
+	{
+		PopupSliderStat bar = root.AddComponent<PopupSliderStat>();
+		bar.statType = type;
+		bar.saturationScale = 1f;
+		bar.barTrack = Node(root, "Track").transform;
+		bar.barTrack.localScale = new Vector3(300f, 20f, 1f);
+		bar.frameSprite = Add<UISprite>(root, "Frame");
+		bar.filledSprite = Add<UISprite>(root, "Filled");
+		bar.glow = Add<UISprite>(root, "Glow");
+		bar.valueTextBox = Add<UniTextBox>(root, "Value");
 	}
 }
