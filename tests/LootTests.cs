@@ -173,7 +173,9 @@ public class LootTests
         if (setUp != null)
             setUp(session);
         Random.seed = 7;
-        return new LootSet(session);
+        LootSet loot = new LootSet(session);
+        Random.seed = System.Environment.TickCount;
+        return loot;
     }
 
     static bool HasMace(LootSet loot)
