@@ -44,7 +44,8 @@ namespace UnityEngine
         internal static void Reset()
         {
             scale = 1f;
-            deltaTime = unscaledDeltaTime = time = timeSinceLevelLoad = realtimeSinceStartup = 0f;
+            // the real time of the process goes on, as the game's static state that counts on it does
+            deltaTime = unscaledDeltaTime = time = timeSinceLevelLoad = 0f;
             frameCount = 0;
         }
     }
