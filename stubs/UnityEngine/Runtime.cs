@@ -41,10 +41,10 @@ namespace UnityEngine
             timeSinceLevelLoad = 0f;
         }
 
+        // The real time since the process started goes on, as the game's own static timers expect.
         internal static void Reset()
         {
             scale = 1f;
-            // the real time of the process goes on, as the game's static state that counts on it does
             deltaTime = unscaledDeltaTime = time = timeSinceLevelLoad = 0f;
             frameCount = 0;
         }

@@ -259,6 +259,18 @@ public partial class LWPlayer : LWFighter
         DamageTarget(Target);
     }
 
+    // The blow that reaches every enemy the attack was notified to (a gadget's blast, dust thrown at them all).
+    private void DamageAll()
+    {
+        foreach (LWFighter enemy in LWArenaManager.combatManager.GetAllEnemies())
+        {
+            if (enemy.skirmishData.attackData.attackTechnique == currentTechnique)
+            {
+                DamageTarget(enemy);
+            }
+        }
+    }
+
     private void NotifyParryToFighter(LWFighter fighter)
     {
         fighter.OnParryNotification();
@@ -287,6 +299,72 @@ public partial class LWPlayer : LWFighter
     public void OnBeginSlowMotion()
     {
         OnBeginSlowMotion(0f);
+    }
+
+    // The QTE of the current technique, started by the event of its clip: the QTE of the descriptor's kind, the game slowed
+    // down so that it ends with the clip. A QTE that the result of the previous one cancelled is skipped.
+    private void ActivateQTEFromTimeLine()
+    {
+        if (!activateNextQte)
+        {
+            activateNextQte = true;
+            return;
+        }
+
+        LWQTEDescriptor descriptor = currentTechnique.QTEDescriptor;
+        bool healthConsuming = currentTechnique.ChildTechniques.Count > 0 && IsHealthConsumingTechnique(currentTechnique.ChildTechniques[0]);
+        float remainingTime = animationSequence.RemainingTime();
+        if (descriptor is LWPrecisionQTEDescriptor)
+        {
+            LWPrecisionQTE qte = LWArenaManager.guiManager.GetQTE<LWPrecisionQTE>(descriptor);
+            qte.Setup(descriptor as LWPrecisionQTEDescriptor, healthConsuming);
+            ActivatePrecisionQTE(qte, Mathf.Min(remainingTime / descriptor.Seconds, 1.0f));
+        }
+        else if (descriptor is LWMultiplePrecisionQTEDescriptor)
+        {
+            LWMultiplePrecisionQTEDescriptor multiple = descriptor as LWMultiplePrecisionQTEDescriptor;
+            LWArenaManager.guiManager.MultiplePrecisionQTE.Setup(multiple);
+            ActivateMultiplePrecisionQTE(Mathf.Min(remainingTime / multiple.GetTotalQTEDuration(), 1.0f));
+        }
+        else if (descriptor is LWChargeQTEDescriptor)
+        {
+            LWChargeQTE qte = LWArenaManager.guiManager.GetQTE<LWChargeQTE>(descriptor);
+            qte.Setup(descriptor as LWChargeQTEDescriptor, healthConsuming);
+            ActivateChargeQTE(qte, Mathf.Min(remainingTime / descriptor.Seconds, 1.0f));
+        }
+        else if (descriptor is LWSwipeQTEDescriptor)
+        {
+            LWSwipeQTE qte = LWArenaManager.guiManager.GetQTE<LWSwipeQTE>(descriptor);
+            qte.Setup(descriptor as LWSwipeQTEDescriptor, healthConsuming);
+            if ((descriptor as LWSwipeQTEDescriptor).CanBeFlipped && ShouldDirectionalQTEBeFlipped())
+            {
+                qte.FlipHorizontally();
+            }
+            ActivateSwipeQTE(qte, Mathf.Min(remainingTime / descriptor.Seconds, 1.0f));
+        }
+        else if (descriptor is LWPrecisionSwipeQTEDescriptor)
+        {
+            LWPrecisionSwipeQTEDescriptor precisionSwipe = descriptor as LWPrecisionSwipeQTEDescriptor;
+            LWPrecisionSwipeQTE qte = LWArenaManager.guiManager.precisionSwipeQTE;
+            qte.Setup(precisionSwipe, healthConsuming);
+            if (precisionSwipe.CanBeFlipped && ShouldDirectionalQTEBeFlipped())
+            {
+                qte.FlipHorizontally();
+            }
+            ActivatePrecisionSwipeQTE(Mathf.Min(remainingTime / precisionSwipe.TotalDuration(), 1.0f));
+        }
+        else if (descriptor is LWCurvedSwipeQTEDescriptor)
+        {
+            LWCurvedSwipeQTEDescriptor curved = descriptor as LWCurvedSwipeQTEDescriptor;
+            LWArenaManager.guiManager.GetQTE<LWCurvedSwipeQTE>(descriptor).Setup(curved, curved.CanBeFlipped && ShouldDirectionalQTEBeFlipped());
+            ActivateCurvedSwipeQTE(Mathf.Min(remainingTime / descriptor.Seconds, 1.0f));
+        }
+    }
+
+    // The ranged weapon throws the shots that the QTE's results queued, at the clip's event; each hit is counted when it lands.
+    private void Shoot()
+    {
+        rangedWeapon.Shoot(new ProjectileEvent(OnProjectileHit));
     }
 
     public void ActivateImpaleQTE(bool precision)
