@@ -131,6 +131,17 @@ public class LootTests
         AssertClaimed();
     }
 
+    // Wins the combat under way (its tutorial closed) and waits for the book; the loot that the combat left.
+    static LootSet WinTheCombat()
+    {
+        Assert.True(CombatTests.RunUntil(() => Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no combat");
+        Play.Click("BackButton");
+        CombatTests.WinTheCombat();
+        Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
+        Engine.Run(3f);
+        return App.CurrentSave.GetCurrentLootSet();
+    }
+
     [Fact]
     public void AWonCombatsLootIsOfferedOnItsButtonAndOnceTakenTheStoryGoesOnAfterTheCombat()
     {
@@ -138,12 +149,7 @@ public class LootTests
         StoryTests.Branch(Icon.GoLeft);
         StoryTests.Branch(Icon.ActReckless);
         Assert.True(UICamera.Click(StoryTests.Reach("Fight")));
-        Assert.True(CombatTests.RunUntil(() => Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no tutorial");
-        Play.Click("BackButton");
-        CombatTests.WinTheCombat();
-        Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
-        Engine.Run(3f);
-        LootSet loot = App.CurrentSave.GetCurrentLootSet();
+        LootSet loot = WinTheCombat();
         var dropped = loot.items.Select(i => new { i.Prototype, Count = (int)i.StackCounter, Name = LWItemsStrings.instance.ItemDescription(i.Prototype.id).shortDesc }).ToList();
         int money = loot.money, gold = Equipment.Gold;
         Assert.InRange(dropped.Count, 3, 5);
@@ -161,6 +167,30 @@ public class LootTests
         Assert.True(App.CurrentGame.IsCombatLooted(App.CurrentStory.storyId, "giaks"));
         Assert.True(button.IsDone);
         Assert.Null(App.CurrentSave.GetCurrentLootSet());
+        Assert.Equal("road", StoryTests.CurrentNode);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheLootOfAnAmbushOnTheMapTakenLeavesTheMapToBeOpenedAgainWhereLoneWolfWasStopped()
+    {
+        // an ambush loot that an earlier game of this process left on its button keeps the map's destinations shut (a static)
+        MapScrollPage.SetLootButtonActive(false);
+        MapTests.AmbushedOnTheWayToTheRuins(1);
+        LootSet loot = WinTheCombat();
+        int money = loot.money, gold = Equipment.Gold;
+        MapButtonController button = Book.Instance.DynamicPageManager.CurrentPage.GetComponentInChildren<MapButtonController>();
+
+        StoryTests.Press("MapLoot");
+        Assert.Equal(money.ToString(), Play.Find("GoldAmount").GetComponent<UniTextBox>().text);
+        Play.Click("TakeAllButton", 3f);
+
+        Assert.Equal(gold + money, Equipment.Gold);
+        Assert.Null(App.CurrentSave.GetCurrentLootSet());
+        Assert.Null(App.CurrentSave.CurrentLocationAfterAmbush);
+        Assert.False(button.IsLooting);
+        Assert.False(button.IsDecided);
+        Assert.NotNull(StoryTests.Reach("OpenMap"));
         Assert.Equal("road", StoryTests.CurrentNode);
         Assert.Empty(Engine.Exceptions);
     }

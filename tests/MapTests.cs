@@ -145,7 +145,7 @@ public class MapTests
     }
 
     // The way to the ruins always meets an ambush: a combat, or a Shianti cube as often, as the game's random draws it.
-    static void AmbushedOnTheWayToTheRuins(int seed)
+    internal static void AmbushedOnTheWayToTheRuins(int seed)
     {
         OpenTheMap(true);
         Random.seed = seed;
