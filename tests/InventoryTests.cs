@@ -290,4 +290,35 @@ public class InventoryTests
         Assert.Null(Play.Find("Sword(Clone)"));
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void AFullBagRefusesTheLootUntilTheInventoryOpenedFromThePopupMakesRoom()
+    {
+        StoryTests.StartStory();
+        StoryTests.Branch(StorySchema.Icon.GoLeft);
+        StoryTests.Branch(StorySchema.Icon.GoLeft);
+        while (Equipment.AddItem(Resources.Load<LWItemPrototype>("Items/Crafting/Iron").Instantiate()))
+        {
+        }
+        StoryTests.Press("TakeLoot");
+        Play.Click("LootItem(Clone)", 2f);
+        Popup("UseButton");
+        Assert.NotNull(Play.Find("FullInventoryText"));
+        Assert.Equal(0, Equipment.GetItemCount(Resources.Load<LWItemPrototype>("Items/Weapons/Mace")));
+
+        Popup("InventoryButtonRoot", 3f);
+        CharacterCreationTests.DismissHints();
+        Assert.NotNull(Play.Find("InventoryPage"));
+        Inspect("Slot00");
+        Popup("DiscardButton");
+        Popup("ConfirmButton");
+        Assert.Null(Item("Slot00"));
+
+        StoryTests.Press("TakeLoot");
+        Play.Click("LootItem(Clone)", 2f);
+        Popup("UseButton", 3f);
+        Assert.Equal("Items/Weapons/Mace", Equipment.Backpack.GetSlotContent(0).Prototype.id);
+        Assert.Equal("road", StoryTests.CurrentNode);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
