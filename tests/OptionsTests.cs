@@ -18,13 +18,36 @@ public class OptionsTests
         Engine.Run(seconds);
     }
 
-    // Starts a game as the code makes one and opens the options as the book GUI's options button does.
+    // Opens the options of the story being read with the bookmark and the book GUI's options button.
     static void OpenInGameOptions()
     {
-        LWApplication.GetInstance().CreateNewGame(0);
-        GameObject button = GameObject.Find("BookGui").transform.Find("Panels/Top/OptionsRoot/Rotation/Button").gameObject;
-        UIEventListener.Get(button).onClick(button);
-        Engine.Run(1f);
+        Assert.True(UICamera.Click(GameObject.Find("BookmarkRoot/BookmarkRotation/ButtonRoot")));
+        Engine.Run(2f);
+        CharacterCreationTests.DismissHints();
+        Assert.True(UICamera.Click(GameObject.Find("BookGui").transform.Find("Panels/Top/OptionsRoot/Rotation/Button").gameObject));
+        Engine.Run(3f);
+    }
+
+    [Fact]
+    public void RestartingTheChapterAndQuittingToTheMenuFromTheBookAskFirst()
+    {
+        StoryTests.StartStory();
+        StoryTests.Branch(StorySchema.Icon.GoLeft);
+        OpenInGameOptions();
+        Play.Click("RestartButton");
+        Play.Click("NoButton");
+        Assert.Equal("courtyard", StoryTests.CurrentNode);
+
+        Play.Click("RestartButton");
+        Play.Click("YesButton", 15f);
+        Assert.Equal("start", StoryTests.CurrentNode);
+
+        StoryTests.TurnPage();
+        OpenInGameOptions();
+        Play.Click("ExitButton");
+        Play.Click("YesButton", 15f);
+        Assert.NotNull(Play.Find("MainMenuPage"));
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
@@ -142,7 +165,8 @@ public class OptionsTests
     [Fact]
     public void TheHintsPageThroughTheTutorialsAndTheirToggleTurnsTutorialsOff()
     {
-        Play.Boot();
+        StoryTests.StartStory();
+        StoryTests.TurnPage();
         OpenInGameOptions();
         Play.Click("HelpButton");
         UniTextBox pageLabel = Play.Find("PageLabel").GetComponent<UniTextBox>();
@@ -165,7 +189,8 @@ public class OptionsTests
     [Fact]
     public void TheDifficultyOfTheCurrentGameChangesFromTheInGameOptions()
     {
-        Play.Boot();
+        StoryTests.StartStory();
+        StoryTests.TurnPage();
         OpenInGameOptions();
         Assert.NotNull(Play.Find("CurrentStoryOnly"));
 
@@ -174,6 +199,9 @@ public class OptionsTests
         Play.Click("SaveButton");
 
         Assert.Equal(GameState.DifficultyLevel.Hard, LWApplication.GetInstance().CurrentGame.CurrentDifficultyLevel);
+        Engine.Run(1f);
+        GameState saved = LWApplication.DeserializeFromJSONFile<GameState>(LWApplication.GetInstance().GetSlotInfo(0).FullPathName, true);
+        Assert.Equal(GameState.DifficultyLevel.Hard, saved.CurrentDifficultyLevel);
         Assert.Empty(Engine.Exceptions);
     }
 }

@@ -75,7 +75,7 @@ public class StoryTests
     internal static void Branch(Icon choice)
     {
         Press("Choose");
-        for (int i = 0; i < 6; i++) { System.Console.WriteLine("anim " + BookCameraController.Instance.IsAnimating + " state " + BookstandFsm.Instance.GetCurrentState() + " paused " + TimeManager.Instance.GetUnpausedDeltaTime()); Engine.Run(0.5f); }
+        Engine.Run(3f);
         CharacterCreationTests.Choose(choice);
         Engine.Run(2f);
     }
