@@ -30,6 +30,7 @@ public static class BookMainScene
 		Node(book, "PagesRoot/BarsRoot");
 		Book bookComponent = book.AddComponent<Book>();
 		bookComponent.flips = BookFlips.Build(book);
+		BookEffects.Build(book);
 		book.AddComponent<BookCameraController>();
 
 		new GameObject("EmptyLeftPageRoot");
@@ -51,6 +52,8 @@ public static class BookMainScene
 		// The scene's sounds, and the Google Play manager that keeps itself: apart from the managers kept once.
 		new GameObject("AudioManager").AddComponent<AudioManager>().soundBankDesc = new[] { Resources.Load<SoundBankDesc>("Sound/BookSounds") };
 		new GameObject("AndroidPlayServicesManager").AddComponent<AndroidPlayServicesManager>();
+		// The object the system's memory warnings are sent to.
+		new GameObject("LWMemoryManager").AddComponent<LWMemoryManager>();
 	}
 
 	static void LoadingScreenRoot()
@@ -91,6 +94,8 @@ public static class BookMainScene
 		ScrollBackButton back = Add<ScrollBackButton>(root, "ScrollBack");
 		back.scrollBackButton = Button(back.transform, "BackButtonRotation/ButtonRoot", null).AddComponent<BookGuiButton>();
 		Add<PageInputBypass>(root, "InputBypass");
+		// the collider over the pages that takes a tap while the bypass is enabled
+		Button(root.transform, "InputBypass/PagesCollider", null).AddComponent<PageInputBypassButton>().collider.enabled = false;
 	}
 
 	static void Bookmark()

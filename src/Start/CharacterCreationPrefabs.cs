@@ -100,6 +100,8 @@ public static class CharacterCreationPrefabs
 		Animated<ContentAnimation>(Node(page, "ContentRoot"), 0.3f, "Intro", "Exit");
 		text = Add<UniTextBox>(page, "ContentRoot/ChoiceText");
 		segue = Add<UniTextBox>(page, "ContentRoot/ChoiceTextSegue");
+		Animated<BlotEffectTextContent>(text.gameObject, 0.3f, "Intro", "Exit");
+		Animated<BlotEffectTextContent>(segue.gameObject, 0.3f, "Intro", "Exit");
 		menu = CircularMenu();
 		position = Node(page, "ContentRoot/MenuPosition").transform;
 		return page;

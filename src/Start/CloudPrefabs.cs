@@ -22,7 +22,8 @@ public static class CloudPrefabs
 	{
 		CloudPopupController popup = PopupPrefabs.Popup<CloudPopupController>("CloudPopup", false, false);
 		// The popup comes in with an intro, after which its pages start their work.
-		StorePrefabs.Animated(popup.objBackground, "Intro", "Exit");
+		Render(popup.objBackground);
+		Animated<BlotEffectContent>(popup.objBackground, 0.25f, "Intro", "Exit");
 		StorePrefabs.Animated(popup.objContentsRoot, "Intro", "Exit");
 
 		popup.loadingPage = Page(popup, "LoadingPage", out popup.loadingPageMsg);

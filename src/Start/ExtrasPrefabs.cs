@@ -96,6 +96,10 @@ public static class ExtrasPrefabs
 		CodexEntryButton entry = button.AddComponent<CodexEntryButton>();
 		entry.label = label;
 		entry.lockedLabel = lockedLabel;
+		// the arrows around an open entry, as wide as its title
+		MenuButtonArrows arrows = button.AddComponent<MenuButtonArrows>();
+		arrows.label = label;
+		arrows.target = Add<UISprite>(button, "Arrows").transform;
 		return button;
 	}
 

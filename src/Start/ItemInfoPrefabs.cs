@@ -46,7 +46,12 @@ public static class ItemInfoPrefabs
 		Node(root, "WarningFrame");
 		Node(root, "WarningFrameNoButton");
 		Button(root.transform, "3DModelButton", null);
-		Node(root, "3DModelRoot");
+		// the item's model, turned by a drag and, left alone, turning by itself
+		RotateOnMouseDrag rotate = Button(root.transform, "3DModelRoot", null).AddComponent<RotateOnMouseDrag>();
+		rotate.target = rotate.rotationPoint = Node(rotate.gameObject, "ModelPivot").transform;
+		rotate.autoRotateOnIdle = true;
+		rotate.idleTimeout = 2f;
+		rotate.autoRotationSpeed = 30f;
 		popup.AddComponent<ItemInfoPopup>();
 		return popup;
 	}

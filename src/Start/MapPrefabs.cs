@@ -92,6 +92,8 @@ public static class MapPrefabs
 		Point(map, "Locations/Watchtower", -100f, 50f);
 		Point(map, "Locations/Village", 250f, 200f);
 		Point(map, "Locations/Ruins", 200f, -250f);
+		// the ruins' gate, drawn open once Lone Wolf holds the key that opens it
+		Add<UISprite>(map, "Locations/Ruins/OpenGate").gameObject.AddComponent<ConditionalObject>().condition = "HasStoryItem('OldKey')";
 		Path(map, "Monastery-Watchtower", 0f, null, 0f, new Vector3(-400f, 250f), new Vector3(-250f, 100f), new Vector3(-100f, 50f));
 		Path(map, "Watchtower-Village", 0f, null, 0f, new Vector3(-100f, 50f), new Vector3(80f, 160f), new Vector3(250f, 200f));
 		// The ruins are guarded: the way there always meets an ambush, fought in the arena, or a Shianti cube half of the times.

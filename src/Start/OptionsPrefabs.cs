@@ -76,6 +76,12 @@ public static class OptionsPrefabs
 		options.checkpointButton = Option(story, "CheckpointButton", Text("OPTIONS_CHECKPOINT_BUTTON", "Last checkpoint"));
 		options.exitButton = Option(story, "ExitButton", Text("OPTIONS_QUIT_TO_MENU_BUTTON", "Quit to menu"));
 		options.inputBypass = Button(page.transform, "InputBypass", null);
+		GameObject confirm = Button(content.transform, "ConfirmButton", null);
+		options.confirmButton = confirm.AddComponent<OptionsPageConfirmButton>();
+		options.confirmButton.filler = Add<UISprite>(confirm, "Filler");
+		options.confirmButton.icon = Add<UISprite>(confirm, "Icon");
+		options.confirmButton.icon.gameObject.AddComponent<TweenAlpha>();
+		options.confirmButton.highlight = Add<UISprite>(confirm, "Highlight");
 		return page;
 	}
 

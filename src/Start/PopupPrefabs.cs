@@ -19,12 +19,22 @@ public static class PopupPrefabs
 		controller.objContentsRoot = Node(popup, "Contents");
 		controller.objTitleLabel = Add<UniTextBox>(popup, "Contents/Title");
 		controller.objMessageLabel = Add<UniTextBox>(popup, "Contents/Message");
-		controller.objBackButton = Button(popup.transform, "Contents/BackButton", GUILocalization.Instance.Localize("POPUP_BACK", "Back"));
+		controller.objBackButton = PopupButton(popup.transform, "Contents/BackButton", GUILocalization.Instance.Localize("POPUP_BACK", "Back"));
 		if (yes)
-			controller.objYesButton = Button(popup.transform, "Contents/YesButton", GUILocalization.Instance.Localize("POPUP_YES", "Yes"));
+			controller.objYesButton = PopupButton(popup.transform, "Contents/YesButton", GUILocalization.Instance.Localize("POPUP_YES", "Yes"));
 		if (no)
-			controller.objNoButton = Button(popup.transform, "Contents/NoButton", GUILocalization.Instance.Localize("POPUP_NO", "No"));
+			controller.objNoButton = PopupButton(popup.transform, "Contents/NoButton", GUILocalization.Instance.Localize("POPUP_NO", "No"));
 		return controller;
+	}
+
+	// A button of a popup, whose frame grows while it is pressed.
+	static GameObject PopupButton(Transform parent, string path, string text)
+	{
+		GameObject go = Button(parent, path, text);
+		BookPopupButton button = go.AddComponent<BookPopupButton>();
+		button.frameSprite = Add<UISprite>(go, "Frame");
+		button.frameScaleRoot = button.frameSprite.transform;
+		return go;
 	}
 
 	[PrefabBuilder("Book/Prefabs/Popups/InfoPopup")]

@@ -101,7 +101,8 @@ public static class StoryPrefabs
 		GameObject filler = Inactive(new GameObject("FillerImage"));
 		filler.tag = "FillerImage";
 		filler.AddComponent<UIFreeSprite>();
-		Animated<ContentAnimation>(filler, 0.5f, "Intro");
+		Render(filler);
+		Animated<BlotEffectFillerContent>(filler, 0.5f, "Intro");
 		return filler;
 	}
 
@@ -134,8 +135,10 @@ public static class StoryPrefabs
 	static GameObject State(GameObject parent, string name, string button)
 	{
 		GameObject state = Node(parent, name);
-		Add<UIFreeSprite>(state, "ButtonBackground").transform.localScale = new Vector3(400f, 80f, 1f);
-		Animated<ContentAnimation>(state, 0.3f, "Intro");
+		UIFreeSprite background = Add<UIFreeSprite>(state, "ButtonBackground");
+		background.transform.localScale = new Vector3(400f, 80f, 1f);
+		Render(background.gameObject);
+		Animated<BlotEffectFrameContent>(state, 0.3f, "Intro");
 		if (button != null)
 			PageButton(state, button);
 		return state;
