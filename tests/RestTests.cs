@@ -24,5 +24,37 @@ public class RestTests
         Play.Click("PagesCollider", 0.1f);
         Assert.False(PageInputBypass.Instance.IsEnabled());
         Assert.False(pages.enabled);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // With the cheats page's quality debugger on, a belt button of the combat sets the quality level through the arena's
+    // quality manager, and the arena's decorations allowed only at higher levels go.
+    [Fact]
+    public void TheQualityDebuggerLowersTheArenasQuality()
+    {
+        try
+        {
+            // the temple's session, whose Lone Wolf carries gadgets on his belt
+            Debug.isDebugBuild = true;
+            Play.Boot();
+            Play.Click("CheatsButton", 2f);
+            Play.ClickText("T1 (Arena)", 0f);
+            Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "LW_Rockstarn_Arena" && CombatTests.PlayersTurn(), 30f));
+            QualityManager.useQualityDebugger = true;
+            GameObject grass = Play.Find("Grass");
+            Assert.NotNull(grass);
+
+            Play.Click("BeltButton1", 0.1f);
+            Assert.Equal(0, QualitySettings.GetQualityLevel());
+            Assert.False(grass.activeSelf);
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally
+        {
+            QualityManager.useQualityDebugger = false;
+            QualitySettings.SetQualityLevel(2);
+            TimeManager.Instance.SetPause(false);
+            Debug.isDebugBuild = false;
+        }
     }
 }

@@ -51,6 +51,8 @@ public static class CombatFighterPrefabs
 	{
 		GameObject root = new GameObject("CombatAudio");
 		root.AddComponent<AudioManager>().soundBankDesc = new SoundBankDesc[0];
+		// the listener of the combat's sounds, following the camera in use
+		Add<LWCombatListener>(root, "Listener");
 		return root;
 	}
 

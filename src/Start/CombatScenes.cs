@@ -31,8 +31,9 @@ public static class CombatScenes
 	{
 		GameObject globals = new GameObject("ShaderGlobals");
 		Add<Camera>(globals, "Projector");
-		globals.AddComponent<LWShaderGlobals>();
-		Render(new GameObject("DeathScreen")).enabled = false;
+		MeshRenderer deathScreen = Render(new GameObject("DeathScreen"));
+		deathScreen.enabled = false;
+		ArenaEffects.Build(globals.AddComponent<LWShaderGlobals>(), deathScreen.gameObject);
 
 		GameObject locatorObject = new GameObject("CombatLocator");
 		LWCombatLocator locator = locatorObject.AddComponent<LWCombatLocator>();

@@ -1,0 +1,44 @@
+using System;
+using UnityEngine;
+using static Builder;
+
+/*
+ * The visual parts of an arena: its fog, the dynamic light of its shader globals, the random cameras of its sides, the ink drape of the death screen, the quality manager with the
+ * decorations shown at some quality levels only, and the decoration of a single combat session.
+ */
+public static class ArenaEffects
+{
+	public static void Build(LWShaderGlobals globals, GameObject deathScreen)
+	{
+		LWGlobalFog fog = new GameObject("GlobalFog").AddComponent<LWGlobalFog>();
+		fog.fogStart = 20f;
+		fog.fogEnd = 80f;
+		fog.fogColor = new Color(0.6f, 0.6f, 0.55f, 1f);
+		fog.fogYScale = 0.1f;
+		fog.fogYColor = fog.fogColor;
+
+		GameObject light = Node(globals.gameObject, "DynamicLight");
+		light.AddComponent<Light>().intensity = 1f;
+		globals.dynamicLightAnimator = light.AddComponent<LightAnimator>();
+
+		GameObject cameras = new GameObject("RandomCameras");
+		LWRandomCameraAreaGroup group = cameras.AddComponent<LWRandomCameraAreaGroup>();
+		group.area = LWRandomCameraGroupPosition.NOT_POSITIONAL;
+		Add<Camera>(cameras, "Camera1");
+		group.introCamera = Add<Camera>(cameras, "IntroCamera");
+
+		deathScreen.AddComponent<DrapeAlpha>().color = Color.black;
+
+		// the quality debugger of the cheats page sets the quality level; these follow it
+		new GameObject("QualityManager").AddComponent<QualityManager>();
+		QualityDependence grass = new GameObject("Grass").AddComponent<QualityDependence>();
+		grass.allowedQualities = new[] { "Simple", "Good", "Beautiful", "Fantastic" };
+		grass.destroyIfNotAllowed = false;
+		QualityDependenceNew details = new GameObject("Details").AddComponent<QualityDependenceNew>();
+		details.quality = 2;
+		details.objects = new[] { Node(details.gameObject, "Rocks") };
+
+		SessionDependence banner = new GameObject("GiakBanner").AddComponent<SessionDependence>();
+		banner.sessions = new[] { "Rockstarn_Giaks_A1" };
+	}
+}
