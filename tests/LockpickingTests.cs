@@ -80,18 +80,22 @@ public class LockpickingTests : System.IDisposable
         Assert.NotNull(Play.Find("MainMenuPage"));
     }
 
-    [Fact]
-    public void TurningTheKnifeWithThePicklockInTheGreenZoneOpensTheLockAndStoresAWin()
+    // The player moves the picklock round the keyhole and tries the knife at each place, until the lock gives.
+    static void OpenTheLock(StorySchema.MinigameSession session)
     {
-        StorySchema.MinigameSession session = Launch(0);
-
-        // The player moves the picklock round the keyhole and tries the knife at each place, until the lock gives.
         for (float angle = 90f; angle < 315f && !session.isWon; angle += 20f)
         {
             TurnPicklock(angle, angle + 20f);
             TurnKnife(0.2f);
             Engine.Run(0.5f);
         }
+    }
+
+    [Fact]
+    public void TurningTheKnifeWithThePicklockInTheGreenZoneOpensTheLockAndStoresAWin()
+    {
+        StorySchema.MinigameSession session = Launch(0);
+        OpenTheLock(session);
 
         Assert.True(session.isWon);
         ReturnToBook();
@@ -141,6 +145,57 @@ public class LockpickingTests : System.IDisposable
         Play.Click("YesButton");
         ReturnToBook();
         Assert.False(session.isWon);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The story's locked gate, reached by the river road where the picklocks are taken, is picked with its button: the
+    // trial, opened or given up, stores its result and the book goes on at the node it leads to (the courtyard, either
+    // way), with the button showing the lock opened or left shut.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TheStorysLockedGateIsPickedWithThePicklocksFoundByTheRiverAndTheBookGoesOnPastIt(bool open)
+    {
+        StoryTests.StartStory();
+        StoryTests.Branch(StorySchema.Icon.GoRight);
+        StoryTests.TakeLoot();
+        LWApplication app = LWApplication.GetInstance();
+        Assert.Equal(2, app.CurrentPlayerState.Equipment.GetItemCount(ItemTag.Picklock));
+        Assert.Equal("gate_locked", StoryTests.CurrentNode);
+
+        StoryTests.Press("PickLock");
+        // the game's first trial opens on the tutorial
+        for (int i = 0; i < 80 && State() != "PAUSE"; i++)
+            Engine.Run(0.5f);
+        Play.Click("BackButton");
+        Assert.Equal("RUNNING", State());
+        StorySchema.MinigameSession session = app.CurrentGame.CurrentMinigameSession;
+        Assert.Equal("Lockpicking_A1", session.descriptor);
+        if (open)
+            OpenTheLock(session);
+        else
+        {
+            Play.Click("GiveUpButton");
+            Play.Click("YesButton");
+        }
+        Assert.Equal(open, session.isWon);
+
+        MinigameButtonController button = null;
+        for (int i = 0; i < 60 && (button == null || !button.IsPlayed); i++)
+        {
+            Engine.Run(0.5f);
+            button = Object.FindObjectOfType<MinigameButtonController>();
+        }
+        Assert.Equal("BookMain", Application.loadedLevelName);
+        Assert.Equal("courtyard", StoryTests.CurrentNode);
+        PlayedMinigame played = app.CurrentGame.GetMinigameData("Act1Chapter1", "gate_locked");
+        Assert.Equal(open, played.succeeded);
+        Assert.Equal("courtyard", played.destination);
+        Assert.Equal(open, button.IsWon);
+        Assert.Same(open ? button.playedWonObject : button.playedFailedObject, button.GetActiveObject());
+        Assert.True(button.GetActiveObject().activeInHierarchy);
+        Assert.Equal(2, app.CurrentPlayerState.Equipment.GetItemCount(ItemTag.Picklock));
+        Assert.NotNull(StoryTests.Reach("Choose"));
         Assert.Empty(Engine.Exceptions);
     }
 

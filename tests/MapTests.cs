@@ -13,7 +13,8 @@ public class MapTests
     }
 
     // Starts a new game and reads its story to the map of the road, by the forest (where the old key lies) or by the
-    // river (whose locked gate is skipped, as the combat with the Giaks is, as a development build may).
+    // river (whose picklocks are taken and whose locked gate is skipped, as the combat with the Giaks is, as a
+    // development build may).
     static void ReadToTheMap(bool forest, string dataPath = null)
     {
         StoryTests.StartStory(dataPath);
@@ -24,6 +25,8 @@ public class MapTests
         try
         {
             StoryTests.Branch(forest ? Icon.GoLeft : Icon.GoRight);
+            if (!forest)
+                StoryTests.TakeLoot();
             StoryTests.Branch(Icon.ActReckless);
         }
         finally

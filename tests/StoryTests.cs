@@ -80,6 +80,13 @@ public class StoryTests
         Engine.Run(2f);
     }
 
+    // Opens the loot that the book shows and takes all of it.
+    internal static void TakeLoot()
+    {
+        Press("TakeLoot");
+        Play.Click("TakeAllButton", 3f);
+    }
+
     static string PageText()
     {
         return string.Join(" ", CurrentPage.GetComponentsInChildren<UniTextBox>().Select(b => b.text));
@@ -117,6 +124,7 @@ public class StoryTests
     {
         StartStory();
         Branch(Icon.GoRight);
+        TakeLoot();
         Assert.Equal("gate_locked", CurrentNode);
         Assert.NotNull(Reach("PickLock"));
 
