@@ -193,7 +193,7 @@ public static class CombatGuiPrefabs
 			LWBeltActionButton action = button.AddComponent<LWBeltActionButton>();
 			action.buttonIcon = Add<UISprite>(button, "IconRoot/Icon");
 			Add<UISprite>(button, "IconRoot/IconBackground");
-			button.AddComponent<UIImageButton>().target = Add<UISprite>(button, "Background");
+			button.AddComponent<CombatImageButton>().target = Add<UISprite>(button, "Background");
 			Add<UISprite>(button, "Glow");
 			action.stackCounterRoot = Node(button, "StackCounter");
 			Add<UISprite>(button, "StackCounter/Background");
@@ -248,6 +248,8 @@ public static class CombatGuiPrefabs
 		DigitalCounterScreen counter = go.AddComponent<DigitalCounterScreen>();
 		counter.digits = 4;
 		Clips(go, 0.5f, "CounterAnimation").gameObject.AddComponent<UnscaledAnimationPlayer>();
+		// a counter left shown goes after a while
+		go.AddComponent<LWDigitalCounterDissolver>().seconds = 2f;
 		return counter;
 	}
 
