@@ -177,7 +177,9 @@ public static class MapPrefabs
 	{
 		GameObject root = new GameObject("FullscreenMap");
 		root.SetActive(false);
-		root.AddComponent<Camera>().orthographic = true;
+		Camera camera = root.AddComponent<Camera>();
+		camera.orthographic = true;
+		Add<FullscreenStretch>(root, "Background").refCamera = camera;
 		FullscreenMap map = root.AddComponent<FullscreenMap>();
 		map.rootObj = Node(root, "Root").transform;
 		Margins(map.rootObj.gameObject, 512f, 384f);

@@ -69,7 +69,8 @@ public static class StorePrefabs
 	static GameObject Loading(GameObject parent)
 	{
 		GameObject loading = Animated(Node(parent, "Loading"), "Rotate");
-		Animated(Node(loading, "Icon"), "Intro", "Exit");
+		Add<UISprite>(loading, "Icon");
+		Animated<SpriteFadeContent>(Node(loading, "Icon"), 0.25f, "Intro", "Exit");
 		return loading;
 	}
 
