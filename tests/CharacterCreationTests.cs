@@ -38,7 +38,7 @@ public class CharacterCreationTests
     }
 
     // Opens the current creation step and makes its choices, one for each of its sessions.
-    static void Step(params Icon[] choices)
+    internal static void Step(params Icon[] choices)
     {
         Play.Click("StepButton", 2f);
         DismissHints();

@@ -41,9 +41,9 @@ public class CombatActionTests : IDisposable
     }
 
     // Starts the combat of the story's courtyard, closes its tutorial and waits for Lone Wolf's turn.
-    static void StartStoryCombat(Action<PlayerState> beforeTheFight = null)
+    static void StartStoryCombat(Action<PlayerState> beforeTheFight = null, Action startStory = null)
     {
-        StoryTests.StartStory();
+        (startStory ?? (() => StoryTests.StartStory()))();
         if (beforeTheFight != null)
             beforeTheFight(LWApplication.GetInstance().CurrentPlayerState);
         StoryTests.Branch(StorySchema.Icon.GoLeft);
@@ -424,6 +424,133 @@ public class CombatActionTests : IDisposable
         Assert.Equal("You have mastered a technique!", sign.text);
         Assert.True(RunUntil(() => Play.Find("Sign") == null, 10f), "the notification stayed");
         Assert.True(quickAttack.Upgraded);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The story's combat, for a Lone Wolf made in a new game's character creation with the Kai disciplines that the
+    // debug character lacks, in the wheel's order: Survival, Mind over Matter, Animal Kinship and Camouflage.
+    static void StartStoryCombatAsCreated()
+    {
+        StartStoryCombat(null, () =>
+        {
+            CharacterCreationTests.NewGame();
+            CharacterCreationTests.Step(StorySchema.Icon.ActSkillful);
+            CharacterCreationTests.Step(StorySchema.Icon.Sword);
+            CharacterCreationTests.Step(StorySchema.Icon.KaiSurvival, StorySchema.Icon.KaiMindOverMatter, StorySchema.Icon.KaiAnimalKinship,
+                StorySchema.Icon.KaiCamouflage);
+            Play.Click("StepButton", 4f);
+            Play.Click("ConfirmButton", 1f);
+            Play.Click("YesButton", 30f);
+            CharacterCreationTests.DismissHints();
+        });
+    }
+
+    // Uses the Kai power at that place of the wheel, whose buff lasts as long as the Kai button's cooldown: it spends its
+    // Kai, starts its own cooldown and the Kai button's, and once Lone Wolf is back in his stance, he has the buff.
+    static LWItemTechnique UseKaiBuff(int button, LWItemTechniqueTags tag, BuffId buff)
+    {
+        PlayerState state = Player.playerState;
+        LWItemTechnique power = state.KaiTechniques[button - 1];
+        Assert.True(power.HasTag(tag));
+        float kai = state.KaiPower.Value;
+        UseKaiPower(button);
+        Assert.Equal(kai - power.KaiMod, state.KaiPower.Value);
+        Assert.True(Player.kaiTechniquesCooldown[button - 1].IsInCooldown());
+        Assert.True(Player.kaiGlobalCooldown.IsInCooldown());
+        Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 5f), "the power did not end");
+        Assert.True(Player.HasActiveBuff(buff));
+        Assert.NotNull(Player.gui.playerBuffsBar.GetShownBuff(buff));
+        return power;
+    }
+
+    // Waits until the Kai button's cooldown ends, which ends the buff of the power.
+    static void WaitForTheKaiCooldown(BuffId buff)
+    {
+        Assert.True(RunUntil(() => DismissTutorial() && !Player.kaiGlobalCooldown.IsInCooldown(), 120f), "the Kai cooldown did not end");
+        Engine.Run(0.1f);
+        Assert.False(Player.HasActiveBuff(buff));
+    }
+
+    // Camouflage, chosen at the character's creation: Lone Wolf hides, and every enemy suffers its debuff, until the Kai
+    // button's cooldown ends it.
+    [Fact]
+    public void CamouflageHidesLoneWolfFromEveryEnemyUntilTheKaiCooldownEnds()
+    {
+        StartStoryCombatAsCreated();
+        UseKaiBuff(4, LWItemTechniqueTags.Camouflage, BuffId.CAMOUFLAGE);
+        Assert.All(LWArenaManager.combatManager.GetAllEnemies(), enemy => Assert.True(enemy.HasActiveDebuff(BuffId.CAMOUFLAGE)));
+        WaitForTheKaiCooldown(BuffId.CAMOUFLAGE);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Survival: while it lasts, the damage that Lone Wolf deals flows back to him as health, twice over.
+    [Fact]
+    public void SurvivalGivesLoneWolfTheHealthOfTheDamageHeDeals()
+    {
+        StartStoryCombatAsCreated();
+        PlayerState state = Player.playerState;
+        state.Health.Value = 500f;
+        UseKaiBuff(1, LWItemTechniqueTags.Survival, BuffId.SURVIVAL);
+        Assert.True(RunUntil(() => DismissTutorial() && PlayersTurn(), 30f), "no turn of Lone Wolf");
+        LWEnemy target = (LWEnemy)Player.Target;
+        float health = state.Health.Value, enemyHealth = target.enemyState.Health.Value;
+
+        Attack(1);
+        Assert.True(RunUntil(() => DismissTutorial() && state.Health.Value > health, 10f), "no health flowed back");
+        Assert.Equal(health + (enemyHealth - target.enemyState.Health.Value) * state.SurvivalRefillMultiplier, state.Health.Value, 1);
+        WaitForTheKaiCooldown(BuffId.SURVIVAL);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Animal Kinship summons the wolf, which bites Lone Wolf's target while he recovers from his attacks, and leaves when the
+    // Kai button's cooldown ends.
+    [Fact]
+    public void AnimalKinshipSummonsTheWolfThatBitesTheTargetUntilTheKaiCooldownEnds()
+    {
+        StartStoryCombatAsCreated();
+        LWEnemy target = (LWEnemy)Player.Target;
+        float health = target.enemyState.Health.Value;
+        UseKaiBuff(3, LWItemTechniqueTags.Animal_Kinship, BuffId.ANIMAL_KINSHIP);
+        LWWolf wolf = (LWWolf)LWArenaManager.combatManager.GetWolf();
+        Assert.True(wolf.GetComponentInChildren<Renderer>().enabled);
+        Assert.True(RunUntil(() => DismissTutorial() && target.enemyState.Health.Value < health, 10f), "the wolf did not bite");
+        WolfStatePrototype wolfData = Resources.Load<WolfStatePrototype>("Combat/Wolf/Wolf");
+        float bite = wolfData.damages[0] * (1 + Player.GetIntelligenceMod() * 0.025f) * (1f - target.enemyState.ArmorModAmount - target.enemyState.OutfitArmorAmount);
+        if (!target.skirmishData.attackData.isCritic)
+            Assert.Equal(health - bite, target.enemyState.Health.Value, 1);
+
+        WaitForTheKaiCooldown(BuffId.ANIMAL_KINSHIP);
+        Assert.True(RunUntil(() => wolf.GetCurrentState().GetType().Name == "Disabled", 5f), "the wolf did not leave");
+        Assert.False(wolf.GetComponentInChildren<Renderer>().enabled);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Mind over Matter (Kai focus): the objects of the arena and the enemies get selectors; the rock chosen rises and flies
+    // at the target, whose health drops by the rock's damage, and only then is the power's Kai spent.
+    [Fact]
+    public void KaiFocusThrowsTheChosenObjectAtTheTarget()
+    {
+        StartStoryCombatAsCreated();
+        PlayerState state = Player.playerState;
+        LWItemTechnique focus = state.KaiTechniques[1];
+        Assert.True(focus.HasTag(LWItemTechniqueTags.Telekinesis));
+        LWEnemy target = (LWEnemy)Player.Target;
+        float kai = state.KaiPower.Value, health = target.enemyState.Health.Value;
+
+        UseKaiPower(2);
+        Assert.True(Player.kaiTechniquesCooldown[1].IsInCooldown());
+        List<CombatGuiActionSelector> selectors = null;
+        int enemies = LWArenaManager.combatManager.GetAllEnemies().Count;
+        Assert.True(RunUntil(() => DismissTutorial() && (selectors = UnityEngine.Object.FindObjectsOfType<CombatGuiActionSelector>()
+            .Where(c => c.name == "GenericSelector(Clone)").ToList()).Count == enemies + 2, 5f), "no selectors");
+        Assert.Equal(kai, state.KaiPower.Value);
+        // the selectors over the enemies come first, then those over the rock and the log
+        Assert.True(UICamera.Click(selectors[enemies].gameObject));
+        Assert.Equal(kai - focus.KaiMod, state.KaiPower.Value);
+
+        Assert.True(RunUntil(() => DismissTutorial() && Play.Find("Rock") == null, 10f), "the rock did not hit");
+        Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 10f), "the power did not end");
+        Assert.True(target.enemyState.Health.Value < health);
         Assert.Empty(Engine.Exceptions);
     }
 }

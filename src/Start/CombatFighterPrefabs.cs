@@ -110,10 +110,30 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Stone_impact_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/WeaponSkill_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Camouflage_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Survival_Explosion_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
 		go.AddComponent<LWGfx>();
+		return go;
+	}
+
+	// The glow of Survival, shown while Lone Wolf stands idle.
+	[PrefabBuilder("Combat/Prefabs/Particles/Survival_fx")]
+	static GameObject IdleParticles()
+	{
+		GameObject go = Particles();
+		go.AddComponent<LoneWolfEnableOnIdleFx>();
+		return go;
+	}
+
+	// The mark of a crippled enemy, faded in and out with its idle.
+	[PrefabBuilder("Combat/Prefabs/Particles/Cripple_fx")]
+	static GameObject FadingParticles()
+	{
+		GameObject go = Particles();
+		go.AddComponent<DissolverFx>();
+		Render(Node(go, "Mesh"));
 		return go;
 	}
 
@@ -172,6 +192,9 @@ public static class CombatFighterPrefabs
 			"lw_counter_wait 1.5",
 			"lw_kai_healing 2 ActivateHealing@0.6 DeactivateHealing@1.6",
 			"lw_kai_buff 1.5 ActivateBuffsFromTimeLine@1",
+			"lw_kai_animal_kinship 1.5 ActivateAnimalKinship@1",
+			"lw_kai_telekinesis_intro 1",
+			"lw_kai_telekinesis 2 loop",
 			"lw_kai_mindblast_intro 1",
 			"lw_kai_mindblast 3 loop",
 			"lw_kai_mindblast_attack 1.2 DamageEnemy@0.6",
@@ -187,7 +210,13 @@ public static class CombatFighterPrefabs
 		Body(player);
 		fx.bodyRenderers = new Renderer[] { Node(go, "Body/Mesh").GetComponent<Renderer>() };
 		fx.weaponRenderers = new Renderer[0];
-		fx.survivalFlowFxs = new SurvivalFlowFx[0];
+		fx.survivalFlowFxs = new SurvivalFlowFx[3];
+		for (int i = 0; i < 3; i++)
+		{
+			fx.survivalFlowFxs[i] = Add<SurvivalFlowFx>(go, "SurvivalFlow" + (i + 1));
+			fx.survivalFlowFxs[i].gameObject.AddComponent<LWGfx>();
+			fx.survivalFlowFxs[i].followingCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		}
 
 		player.mountPoints = new LWMountPoints();
 		player.mountPoints.mainHand = Node(go, "Body/RightHand").transform;
@@ -206,7 +235,7 @@ public static class CombatFighterPrefabs
 
 		GameObject controller = Node(go, "CameraController");
 		controller.AddComponent<LWAnimatedCameraController>().location = Node(controller, "Location").transform;
-		Animate(controller, "Combat/Animations/Cameras/", WrapMode.ClampForever, "lw_intro_camera 2");
+		Animate(controller, "Combat/Animations/Cameras/", WrapMode.ClampForever, "lw_intro_camera 2", "lw_kai_telekinesis_camera 1");
 		return go;
 	}
 
@@ -218,6 +247,7 @@ public static class CombatFighterPrefabs
 		Animate(go, WolfClips, WrapMode.ClampForever,
 			"wolf_idle 2 loop",
 			"wolf_intro 1.5",
+			"wolf_attack 1.2 DamageEnemy@0.6",
 			"wolf_exit 1.5");
 		LWWolf wolf = go.AddComponent<LWWolf>();
 		Body(wolf);

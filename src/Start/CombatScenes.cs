@@ -44,6 +44,23 @@ public static class CombatScenes
 
 		new GameObject("ArenaManager").AddComponent<LWArenaManager>();
 		Cameras(locatorObject.transform);
+		Throwable("Rock", new Vector3(2.5f, 0f, 1.5f));
+		Throwable("Log", new Vector3(-2.5f, 0f, 1.5f));
+	}
+
+	// An object of the arena that Kai focus lifts and throws at the target.
+	static void Throwable(string name, Vector3 position)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.position = position;
+		go.AddComponent<BoxCollider>();
+		Render(go);
+		LWTelekinesisThrowable throwable = go.AddComponent<LWTelekinesisThrowable>();
+		throwable.floatingCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.8f, 1f));
+		throwable.damagePoints = 300f;
+		throwable.criticProbability = 0.1f;
+		throwable.heavyDamageProbability = 0.5f;
+		throwable.linkedThrowables = new LWTelekinesisThrowable[0];
 	}
 
 	// The player camera that orbits the fighters (and takes the clicks on the enemies) and an arena camera.
@@ -57,6 +74,7 @@ public static class CombatScenes
 		hatch.hatchMaterial = new Material((Shader)null) { name = "Hatch" };
 		manager.playerCamera = playerCamera.AddComponent<LWPlayerCamera>();
 		manager.playerCamera.defaultSettings = Resources.Load<LWCameraSettings>("Combat/Cameras/Default");
+		manager.playerCamera.telekinesisSettings = Resources.Load<LWCameraSettings>("Combat/Cameras/Telekinesis");
 		manager.playerCamera.settings = new LWCameraSettings[] { manager.playerCamera.defaultSettings };
 		LWCombatCameraManager.CombatCamera arena = new LWCombatCameraManager.CombatCamera();
 		arena.type = LWCameraType.ARENA;

@@ -648,5 +648,15 @@ namespace UnityEngine
         {
             AddForce(force, mode);
         }
+
+        /// <summary>A body that is not kinematic moves by its velocity, which gravity pulls down; nothing collides.</summary>
+        internal void Simulate(float deltaTime)
+        {
+            if (isKinematic)
+                return;
+            if (useGravity)
+                velocity += new Vector3(0f, -9.81f, 0f) * deltaTime;
+            transform.position += velocity * deltaTime;
+        }
     }
 }

@@ -92,6 +92,8 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             RunStarts();
+            foreach (Rigidbody body in ActiveComponents<Rigidbody>())
+                body.Simulate(Time.deltaTime);
             foreach (MonoBehaviour behaviour in ActiveBehaviours())
                 if (behaviour.started && behaviour.isActiveAndEnabled)
                     Call(behaviour, "Update", null, out _);

@@ -65,9 +65,12 @@ public class LWTimer : MonoBehaviour
 		elapsedTime = 0f;
 	}
 
+	/// <summary>
+	/// The time counted up to the last frame being over, the timer tells so: an owner that removed it meanwhile (the Kai
+	/// cooldown ending the buff of its power, in the frame the buff's time runs out) is not told again.
+	/// </summary>
 	protected virtual void Update()
 	{
-		elapsedTime += UnityEngine.Time.deltaTime;
 		if (elapsedTime >= time)
 		{
 			// Once over, a timer restarted counts its whole time again (a poison's ticks).
@@ -75,7 +78,9 @@ public class LWTimer : MonoBehaviour
 			enabled = false;
 			if (onTimeOver != null)
 				onTimeOver(this, EventArgs.Empty);
+			return;
 		}
+		elapsedTime += UnityEngine.Time.deltaTime;
 	}
 
 	public override string ToString()
