@@ -553,4 +553,81 @@ public class CombatActionTests : IDisposable
         Assert.True(target.enemyState.Health.Value < health);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The damage that a Sword of the Sun technique's blow deals to that enemy at that power.
+    static float SwordOfTheSunDamage(LWItemTechnique blow, LWEnemy enemy, float power)
+    {
+        PlayerState state = Player.playerState;
+        LWWeapon sword = state.Equipment.SwordOfTheSun;
+        return (state.DamageMod + sword.DamageMod * sword.GetDurabilityFactor() * blow.DamageMultiplierMod) * power
+            * state.SwordOfTheSunDamageMultiplierMod * enemy.SwordOfTheSunDamageFactor;
+    }
+
+    // The Sword of the Sun's second technique (its three techniques unlocked in the temple session): Rising Sun's swipe up, then
+    // its precision QTE, strike every enemy in full; a swipe down skips the second QTE, and the blow strikes them all at 60%.
+    [Theory]
+    [InlineData(1f, 1f)]
+    [InlineData(-1f, 0.6f)]
+    public void RisingSunStrikesEveryEnemyInFullWhenBothItsQTEsSucceed(float swipe, float power)
+    {
+        StartCombatFromCheats("T1 (Arena)");
+        List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
+        float[] health = enemies.Select(e => ((LWEnemy)e).enemyState.Health.Value).ToArray();
+        Play.Click("SwordOfTheSunSelector", 0.5f);
+        Play.Click("TechniqueButton2", 0f);
+
+        LWSwipeQTE rise = WaitForQTE<LWSwipeQTE>(3f);
+        Engine.Run(0.2f);
+        SwipeQTE(rise.transform.Find("SwipeButton").gameObject, rise.Direction * swipe * 200f, 0.3f);
+        Assert.NotNull(Play.Find(power == 1f ? "Success" : "Fail"));
+        if (power == 1f)
+        {
+            LWPrecisionQTE strike = WaitForQTE<LWPrecisionQTE>(3f);
+            Engine.Run(1f);
+            Assert.True(UICamera.Click(strike.gameObject));
+        }
+        else
+            Assert.False(RunUntil(() => UnityEngine.Object.FindObjectsOfType<LWPrecisionQTE>().Any(q => q.enabled), 1.5f), "a second QTE");
+
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the technique did not end");
+        LWItemTechnique blow = Player.playerState.GetTechniques(Player.playerState.Equipment.SwordOfTheSun)[1].ChildTechniques[0];
+        for (int i = 0; i < enemies.Count; i++)
+        {
+            LWEnemy enemy = (LWEnemy)enemies[i];
+            Assert.True(enemy.enemyState.Health.Value < health[i]);
+            Assert.Equal(SwordOfTheSunDamage(blow, enemy, power), enemy.skirmishData.attackData.damagePoints, 2);
+        }
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The Sword of the Sun's third technique: Sun Storm's precision swipe, once its ring has closed, then its charge QTE filled
+    // in time, strike every enemy in full; a charge left short strikes them at 60%.
+    [Theory]
+    [InlineData(0.1f, 1f)]
+    [InlineData(0.6f, 0.6f)]
+    public void SunStormStrikesEveryEnemyInFullWhenItsChargeIsFilled(float tapInterval, float power)
+    {
+        StartCombatFromCheats("T1 (Arena)");
+        List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
+        float[] health = enemies.Select(e => ((LWEnemy)e).enemyState.Health.Value).ToArray();
+        Play.Click("SwordOfTheSunSelector", 0.5f);
+        Play.Click("TechniqueButton3", 0f);
+
+        LWPrecisionSwipeQTE gather = WaitForQTE<LWPrecisionSwipeQTE>(3f);
+        Engine.Run(0.7f);
+        SwipeQTE(gather.gameObject, gather.Direction * 200f, 0.2f);
+        Assert.NotNull(Play.Find("Success"));
+        LWChargeQTE storm = WaitForQTE<LWChargeQTE>(3f);
+        Tap(storm, 10, tapInterval);
+
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the technique did not end");
+        LWItemTechnique blow = Player.playerState.GetTechniques(Player.playerState.Equipment.SwordOfTheSun)[2].ChildTechniques[0];
+        for (int i = 0; i < enemies.Count; i++)
+        {
+            LWEnemy enemy = (LWEnemy)enemies[i];
+            Assert.True(enemy.enemyState.Health.Value < health[i]);
+            Assert.Equal(SwordOfTheSunDamage(blow, enemy, power), enemy.skirmishData.attackData.damagePoints, 2);
+        }
+        Assert.Empty(Engine.Exceptions);
+    }
 }

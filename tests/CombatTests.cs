@@ -38,13 +38,14 @@ public class CombatTests : IDisposable
             && LWArenaManager.combatManager.GetAllEnemies().All(e => e.GetCurrentState() != null && e.GetCurrentState().GetType().Name.StartsWith("Idle"));
     }
 
-    // Starts the Rockstarn combat from the cheats page of a development build, and waits for Lone Wolf's turn.
-    internal static void StartCombatFromCheats()
+    // Starts the Rockstarn combat (or the session of that launch button) from the cheats page of a development build, and
+    // waits for Lone Wolf's turn.
+    internal static void StartCombatFromCheats(string session = "A1 (Arena)")
     {
         Debug.isDebugBuild = true;
         Play.Boot();
         Play.Click("CheatsButton", 2f);
-        GameObject launch = UnityEngine.Object.FindObjectsOfType<UniTextBox>().First(t => t.text == "A1 (Arena)").transform.parent.gameObject;
+        GameObject launch = UnityEngine.Object.FindObjectsOfType<UniTextBox>().First(t => t.text == session).transform.parent.gameObject;
         Assert.True(UICamera.Click(launch));
         Assert.True(RunUntil(() => Engine.LoadedLevel == Arena && PlayersTurn(), 30f), "no turn of Lone Wolf in the arena");
     }
