@@ -630,4 +630,82 @@ public class CombatActionTests : IDisposable
         }
         Assert.Empty(Engine.Exceptions);
     }
+
+    static LWItem Item(string path, int count = 1)
+    {
+        LWItem item = (Resources.Load(path) as LWItemPrototype).Instantiate();
+        item.StackCounter = count;
+        return item;
+    }
+
+    // The number that the ranged weapon's counter of that kind of projectile shows.
+    static string Counter(string kind)
+    {
+        return string.Concat(Play.Find("RangedWeapon").transform.Find(kind + "/Counter").GetComponent<DigitalCounter>().DigitSprites
+            .Where(d => d.gameObject.activeSelf).Select(d => d.spriteName.Last()));
+    }
+
+    // The crossbow, with one arrow of the first level and five of the second: a timely tap on its precision QTE sends the arrow
+    // home, by the crossbow's and the arrow's damage; the first level used up, the crossbow goes on with the second, as the
+    // level's icon and the counter show.
+    [Fact]
+    public void TheCrossbowShootsItsArrowsLevelAfterLevel()
+    {
+        StartStoryCombat(state =>
+        {
+            state.Equipment.RangedWeapon = (LWWeapon)Item("Items/Weapons/Crossbow");
+            state.Equipment.AddItem(Item("Items/Weapons/Arrows", 1));
+            state.Equipment.AddItem(Item("Items/Weapons/SteelArrows", 5));
+        });
+        LWEquipment equipment = Player.playerState.Equipment;
+        LWEnemy target = (LWEnemy)Player.Target;
+        float health = target.enemyState.Health.Value;
+        GameObject level = Play.Find("RangedWeapon").transform.Find("Crossbow/Normal").gameObject;
+        Assert.Equal("arrow_icon01", level.transform.Find("Background").GetComponent<UISprite>().spriteName);
+
+        Play.Click("RangedSelector", 0.5f);
+        Play.Click("TechniqueButton1", 0f);
+        Assert.True(RunUntil(DismissTutorial, 2f));
+        LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
+        Engine.Run(1f);
+        Assert.True(UICamera.Click(qte.gameObject));
+        Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 10f), "the shot did not end");
+
+        float arrow = ((LWProjectileItemPrototype)Resources.Load("Items/Weapons/Arrows")).damage;
+        if (!target.skirmishData.attackData.isCritic)
+            Assert.Equal(health - (equipment.RangedWeapon.DamageMod + arrow) * (1f - target.enemyState.ArmorModAmount - target.enemyState.OutfitArmorAmount),
+                target.enemyState.Health.Value, 1);
+        Assert.Equal(1, equipment.GetProjectileLevel("Combat/Weapons/Classes/Crossbow"));
+        Assert.Equal(0, equipment.GetItemCount(ItemTag.Arrow, 0, false));
+        Assert.Equal("arrow_icon02", level.transform.Find("Background").GetComponent<UISprite>().spriteName);
+        Assert.Equal("5", Counter("Crossbow/Normal"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The crossbow's poisoned arrow (the wheel's second place) poisons its target; its explosive arrow (the third) bursts and
+    // sets it burning; each uses up one arrow of its kind, as its counter shows.
+    [Theory]
+    [InlineData(2, "Items/Weapons/PoisonedArrows", "Crossbow/Poison", BuffId.POISONED)]
+    [InlineData(3, "Items/Weapons/ExplosiveArrows", "Crossbow/Fire", BuffId.BURNING)]
+    public void TheCrossbowsSpecialArrowsLeaveTheirDebuffOnTheTarget(int button, string arrows, string counter, BuffId debuff)
+    {
+        StartStoryCombat(state =>
+        {
+            state.Equipment.RangedWeapon = (LWWeapon)Item("Items/Weapons/Crossbow");
+            state.Equipment.AddItem(Item(arrows, 2));
+        });
+        LWEnemy target = (LWEnemy)Player.Target;
+
+        Play.Click("RangedSelector", 0.5f);
+        Play.Click("TechniqueButton" + button, 0f);
+        Assert.True(RunUntil(DismissTutorial, 2f));
+        LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
+        Engine.Run(1f);
+        Assert.True(UICamera.Click(qte.gameObject));
+        Assert.True(RunUntil(() => DismissTutorial() && target.HasActiveDebuff(debuff), 10f), "no " + debuff);
+        Assert.NotNull(LWArenaManager.guiManager.playerGui.enemyBuffsBar.GetShownBuff(debuff));
+        Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 10f), "the shot did not end");
+        Assert.Equal("1", Counter(counter));
+        Assert.Empty(Engine.Exceptions);
+    }
 }

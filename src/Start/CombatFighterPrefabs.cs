@@ -111,6 +111,7 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/WeaponSkill_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Camouflage_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Survival_Explosion_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Explosion_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
@@ -202,6 +203,7 @@ public static class CombatFighterPrefabs
 			"lw_kai_mindblast_attack 1.2 DamageEnemy@0.6",
 			"lw_knife_throw 2 ActivateQTEFromTimeLine@0.1 Shoot@1.5",
 			"lw_knives_throw 2.6 ActivateQTEFromTimeLine@0.1 Shoot@2.1",
+			"lw_crossbow_shoot 1.6 ActivateQTEFromTimeLine@0.1 Shoot@1.4",
 			"lw_petard 1.6 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyPetardAttack@0.7 NotifyPetardExplosionAttack@0.7 DamageAll@0.8",
 			"lw_dust 1.4 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyDustAttack@0.7 DamageAll@0.8");
 		go.AddComponent<LWTacticalTime>();
@@ -340,6 +342,22 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
+	// The crossbow, which plays its shot and shoots its arrow from its bolt.
+	[PrefabBuilder("Combat/Weapons/Prefabs/Crossbow")]
+	static GameObject Crossbow()
+	{
+		GameObject go = new GameObject("Crossbow");
+		Animation clips = Clips(go, 0.5f, "crossbow_idle", "crossbow_shoot");
+		LWInteractiveRangedWeapon weapon = go.AddComponent<LWInteractiveRangedWeapon>();
+		weapon.rendererComponent = Render(Node(go, "Mesh"));
+		weapon.shootingWeapon = true;
+		weapon.idleClip = clips.GetClip("crossbow_idle");
+		weapon.shootingClip = clips.GetClip("crossbow_shoot");
+		weapon.shootPoints = new[] { Node(go, "ShootPoint").transform };
+		weapon.projectilePrefab = Resources.Load<LWLineTraveller>("Combat/Weapons/Prefabs/Arrow");
+		return go;
+	}
+
 	// The belt items Lone Wolf holds while he uses them.
 	[PrefabBuilder("Items/Prefabs/Petard")]
 	[PrefabBuilder("Items/Prefabs/Dust")]
@@ -351,7 +369,9 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
+	// A knife or an arrow, flying in a line to its target.
 	[PrefabBuilder("Combat/Weapons/Prefabs/Knife")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/Arrow")]
 	static GameObject Knife()
 	{
 		GameObject go = new GameObject("Knife");

@@ -259,7 +259,7 @@ public static class CombatGuiPrefabs
 		UIAtlas atlas = go.AddComponent<UIAtlas>();
 		foreach (string icon in new[] { "quick_attack", "heavy_attack", "combo_attack", "sword_of_the_sun_01", "sword_of_the_sun_02", "sword_of_the_sun_03",
 			"defense", "kai_healing", "kai_weaponskill", "kai_camouflage", "kai_sixthsense", "kai_mindblast", "kai_survival", "kai_animalkinship",
-			"kai_mindovermatter", "knife", "knives_area", "knives_multiple" })
+			"kai_mindovermatter", "knife", "knives_area", "knives_multiple", "crossbow", "crossbow_fire", "crossbow_poison" })
 		{
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon });
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = icon + "_pressed" });
