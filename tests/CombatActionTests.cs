@@ -708,4 +708,45 @@ public class CombatActionTests : IDisposable
         Assert.Equal("1", Counter(counter));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The special move of each kind of enemy, seen once the condition holds on the fighters in the arena.
+    static readonly Dictionary<EnemyType, Func<LWEnemy, bool>> SpecialMoves = new Dictionary<EnemyType, Func<LWEnemy, bool>>
+    {
+        // the Gourgaz's roar sends the Giaks beside it into a frenzy
+        { EnemyType.GOURGAZ, enemy => enemy.HasBehaviour(BuffId.FRENZY) },
+        // a Doom Wolf's howl spurs on the Doom Wolves
+        { EnemyType.DOOM_WOLF, enemy => enemy.HasActiveBuff(BuffId.HOWL) },
+        // the Drakkar's horn sends the enemies beside it to attack
+        { EnemyType.DRAKKAR, enemy => enemy.GetCurrentState().GetType().Name == "WaitingForAttack" },
+        // the Vordak heals every enemy beside it
+        { EnemyType.VORDAK, enemy => enemy.HasActiveDebuff(BuffId.REFILL) },
+    };
+
+    // The cheats page's session of the kinds of enemies, fought to its end: an enemy falls only once the special move of every
+    // kind in the arena has been seen (the Vordak's allies hurt enough for it to heal them).
+    [Fact]
+    public void EachKindOfEnemyMakesItsSpecialMoveInAFightToTheEnd()
+    {
+        StartCombatFromCheats("K1 (Arena)");
+        HashSet<EnemyType> seen = new HashSet<EnemyType>();
+        Func<List<LWEnemy>> enemies = () => LWArenaManager.combatManager.GetAllEnemies().Cast<LWEnemy>().ToList();
+        for (float time = 0f; Player.GetCurrentState().GetType().Name != "Win"; time += 0.5f)
+        {
+            Assert.True(time < 1500f, "the fight did not end; seen " + string.Join(", ", seen));
+            Engine.Run(0.5f);
+            foreach (KeyValuePair<EnemyType, Func<LWEnemy, bool>> move in SpecialMoves)
+                if (enemies().Any(move.Value))
+                    seen.Add(move.Key);
+            if (enemies().Any(e => e.enemyState.Type == EnemyType.VORDAK))
+                foreach (LWEnemy ally in enemies().Where(e => e.enemyState.Type != EnemyType.VORDAK && e.enemyState.Health.Amount > 0.75f))
+                    ally.enemyState.Health.Value = ally.enemyState.Health.MaxValueMod / 2f;
+            if (PlayersTurn() && enemies().All(e => !SpecialMoves.ContainsKey(e.enemyState.Type) || seen.Contains(e.enemyState.Type)))
+            {
+                ((LWEnemy)Player.Target).enemyState.Health.Value = 1f;
+                AttackWithAReadyTechnique();
+            }
+        }
+        Assert.Equal(SpecialMoves.Keys.OrderBy(k => k), seen.OrderBy(k => k));
+        Assert.Empty(Engine.Exceptions);
+    }
 }

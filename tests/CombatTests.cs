@@ -59,7 +59,7 @@ public class CombatTests : IDisposable
 
     // Attacks with the first technique of the main weapon that is ready (neither cooling down nor too costly); while none
     // is, closes the wheel (clicking Lone Wolf) and waits for the next turn.
-    static void AttackWithAReadyTechnique()
+    internal static void AttackWithAReadyTechnique()
     {
         for (int tries = 0; tries < 10; tries++)
         {

@@ -156,7 +156,7 @@ public static class BookPagePrefabs
 		Add<UniTextBox>(launch, "Text");
 		cheats.launchCombatButtonPrefab = launch;
 		cheats.elementSeparatorPrefab = Inactive(new GameObject("Separator"));
-		cheats.sessions = new[] { "Rockstarn_Giaks_A1 LW_Rockstarn_Arena", "Temple_Giaks_T1 LW_Rockstarn_Arena" };
+		cheats.sessions = new[] { "Rockstarn_Giaks_A1 LW_Rockstarn_Arena", "Temple_Giaks_T1 LW_Rockstarn_Arena", "Kinds_Enemies_K1 LW_Rockstarn_Arena" };
 		cheats.lockpickingSessions = new[] { "Lockpicking_A1 LockpickingInterior" };
 		cheats.shantiCubeSessions = new[] { "ShantiCube_A1 ShantiCubeTemple" };
 		return page;

@@ -21,7 +21,7 @@ public static class CombatFighterPrefabs
 	// lasts that long, loops or plays once in the given mode, and sends its events (with their string argument) at their times.
 	static Animation Animate(GameObject go, string folder, WrapMode wrapMode, params string[] clips)
 	{
-		Animation animation = go.AddComponent<Animation>();
+		Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
 		animation.playAutomatically = false;
 		foreach (string spec in clips)
 		{
@@ -112,10 +112,22 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Camouflage_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Survival_Explosion_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Explosion_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_loop_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
 		go.AddComponent<LWGfx>();
+		return go;
+	}
+
+	// The glow of a buff on an enemy, shown while it stands idle.
+	[PrefabBuilder("Combat/Prefabs/Particles/Howl_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Refill_fx")]
+	static GameObject EnemyIdleParticles()
+	{
+		GameObject go = Particles();
+		go.AddComponent<EnableOnIdleFx>();
 		return go;
 	}
 
@@ -261,34 +273,43 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
-	// A Giak: its clips, the slots of its weapons and outfit, the skeleton the player clicks to target it.
-	[PrefabBuilder("Combat/Enemies/Prefabs/Giak")]
-	static GameObject Giak()
+	// The moves that every kind of enemy makes as the Giaks do (their clips, in the Giaks' folder).
+	static readonly string[] GiakMoves =
 	{
-		GameObject go = new GameObject("Giak");
-		Animate(go, GiakClips, WrapMode.Once,
-			"giak_idle 2 loop",
-			"giak_wait 1.5",
-			"giak_spawn 1.2",
-			"giak_quick_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
-			"giak_heavy_attack 1.6 NotifyParry@0.4 NotifyDodge@0.4 EndOfQte@0.95 DamagePlayer@1",
-			"giak_counter_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
-			"giak_clash 0.8",
-			"giak_clash_idle 2 loop",
-			"giak_clash_push 0.8",
-			"giak_pushed 1",
-			"giak_throw_stone 1.8 ShowItem:stone@0.1 NotifyParry@0.6 NotifyDodge@0.6 EndOfQte@1.05 StoneImpact@1.1 DamagePlayer@1.1",
-			"giak_back_in_position 0.5",
-			"giak_damage 0.8",
-			"giak_heavy_damage 1.5",
-			"giak_death 2",
-			"giak_miss 0.8");
+		"giak_idle 2 loop",
+		"giak_wait 1.5",
+		"giak_spawn 1.2",
+		"giak_quick_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+		"giak_heavy_attack 1.6 NotifyParry@0.4 NotifyDodge@0.4 EndOfQte@0.95 DamagePlayer@1",
+		"giak_counter_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+		"giak_clash 0.8",
+		"giak_clash_idle 2 loop",
+		"giak_clash_push 0.8",
+		"giak_pushed 1",
+		"giak_throw_stone 1.8 ShowItem:stone@0.1 NotifyParry@0.6 NotifyDodge@0.6 EndOfQte@1.05 StoneImpact@1.1 DamagePlayer@1.1",
+		"giak_back_in_position 0.5",
+		"giak_damage 0.8",
+		"giak_heavy_damage 1.5",
+		"giak_death 2",
+		"giak_miss 0.8"
+	};
+
+	// An enemy of a kind: the Giaks' moves and its own (clips of its kind's folder), its handlers, the slots of its weapons
+	// and outfit, the skeleton the player clicks to target it, its frenzy's rim light.
+	static LWEnemy Enemy<T>(string kind, params string[] moves) where T : LWEnemyHandlers
+	{
+		GameObject go = new GameObject(kind);
+		Animate(go, GiakClips, WrapMode.Once, GiakMoves);
+		Animate(go, "Combat/Animations/" + kind + "/", WrapMode.Once, moves);
 		go.AddComponent<LWTacticalTime>();
 		DissolveAnimator dissolve = go.AddComponent<DissolveAnimator>();
 		dissolve.ColorFadeCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f));
 		dissolve.fadeOutCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		LWEnemy enemy = go.AddComponent<LWEnemy>();
-		go.AddComponent<LWGiakHandlers>();
+		go.AddComponent<T>();
+		FrenzyFx frenzy = go.AddComponent<FrenzyFx>();
+		frenzy.frenzyRamps = new Texture2D[2];
+		frenzy.animationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		Body(enemy);
 		enemy.dissolveAnimator = dissolve;
 		enemy.skeletonMaster = Node(go, "Skeleton");
@@ -298,12 +319,60 @@ public static class CombatFighterPrefabs
 		enemy.shieldSlot = enemy.shieldTransform;
 		enemy.outfitSlot = Node(go, "Outfits").transform;
 		Render(Node(go, "Outfits/GiakArmor"));
-		enemy.items = new[] { new EnemyItem { name = "stone", itemPrefab = Resources.Load<Transform>("Combat/Enemies/Items/Stone"), itemLocator = enemy.mainHandSlot } };
+		enemy.items = new EnemyItem[0];
 		enemy.bloodGfx = "Giak_Blood_hit_fx";
 		enemy.bloodSplatGfx = "Giak_BloodSplat_fx";
 		enemy.breathGfx = "Giak_breath_fx";
 		enemy.damageCounterYOffset = 0.3f;
-		return go;
+		return enemy;
+	}
+
+	// A Giak, which throws stones and may be sent into a frenzy.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Giak")]
+	static GameObject Giak()
+	{
+		LWEnemy enemy = Enemy<LWGiakHandlers>("Giak", "giak_frenzy 1.2");
+		enemy.items = new[] { new EnemyItem { name = "stone", itemPrefab = Resources.Load<Transform>("Combat/Enemies/Items/Stone"), itemLocator = enemy.mainHandSlot } };
+		return enemy.gameObject;
+	}
+
+	// A Gourgaz, whose roar sends the Giaks beside it into a frenzy.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Gourgaz")]
+	static GameObject Gourgaz()
+	{
+		return Enemy<LWGourgazHandlers>("Gourgaz", "gourgaz_roar 2 ApplyFrenzy@1").gameObject;
+	}
+
+	// A Doom Wolf, whose howl spurs on the Doom Wolves; its eyes glow in its rage.
+	[PrefabBuilder("Combat/Enemies/Prefabs/DoomWolf")]
+	static GameObject DoomWolf()
+	{
+		LWEnemy enemy = Enemy<LWDoomWolfHandlers>("DoomWolf", "doomwolf_howl 2 loop EndHowl@1.5");
+		LWDoomWolfHandlers handlers = enemy.GetComponent<LWDoomWolfHandlers>();
+		handlers.eyesRenderer = Render(Node(enemy.headTransform, "Eyes"));
+		handlers.eyesGlowAnimation = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		handlers.eyesGlowSeconds = 1f;
+		handlers.eyesGlowEndValue = 1f;
+		return enemy.gameObject;
+	}
+
+	// A Drakkar, whose horn sends the Giaks beside it to attack.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Drakkar")]
+	static GameObject Drakkar()
+	{
+		return Enemy<LWDrakkarHandlers>("Drakkar", "drakkar_horn_call 2 ForceAttack@1").gameObject;
+	}
+
+	// A Vordak, which heals the enemies beside it; its heart shows its spells.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Vordak")]
+	static GameObject Vordak()
+	{
+		LWEnemy enemy = Enemy<LWVordakHandlers>("Vordak", "vordak_cure_all 2 ApplyCureAll@1");
+		GameObject hearth = new GameObject("VordakHearth");
+		Clips(hearth, 1f, "vordak_hearth");
+		hearth.AddComponent<VordakHearth>();
+		enemy.GetComponent<LWVordakHandlers>().vordakHearthPrefab = hearth;
+		return enemy.gameObject;
 	}
 
 	// The stone a Giak throws, in its hand from the throw until the impact.
