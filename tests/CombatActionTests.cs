@@ -720,10 +720,13 @@ public class CombatActionTests : IDisposable
         { EnemyType.DRAKKAR, enemy => enemy.GetCurrentState().GetType().Name == "WaitingForAttack" },
         // the Vordak heals every enemy beside it
         { EnemyType.VORDAK, enemy => enemy.HasActiveDebuff(BuffId.REFILL) },
+        // Gunzar, alone, calls Giaks with his horn (once): they come to his side
+        { EnemyType.GUNZAR, enemy => enemy.enemyState.Type == EnemyType.GUNZAR && enemy.enemyState.SpecialTechniques[0].count == 0
+            && LWArenaManager.combatManager.GetAllEnemies().Count(e => e.GetType() == EnemyType.GIAK) == 2 },
     };
 
     // The cheats page's session of the kinds of enemies, fought to its end: an enemy falls only once the special move of every
-    // kind in the arena has been seen (the Vordak's allies hurt enough for it to heal them).
+    // kind in the arena has been seen (the Vordak's allies hurt enough for it to heal them); the Giaks that Gunzar calls fall too.
     [Fact]
     public void EachKindOfEnemyMakesItsSpecialMoveInAFightToTheEnd()
     {
@@ -740,8 +743,12 @@ public class CombatActionTests : IDisposable
             if (enemies().Any(e => e.enemyState.Type == EnemyType.VORDAK))
                 foreach (LWEnemy ally in enemies().Where(e => e.enemyState.Type != EnemyType.VORDAK && e.enemyState.Health.Amount > 0.75f))
                     ally.enemyState.Health.Value = ally.enemyState.Health.MaxValueMod / 2f;
-            if (PlayersTurn() && enemies().All(e => !SpecialMoves.ContainsKey(e.enemyState.Type) || seen.Contains(e.enemyState.Type)))
+            // Gunzar, who calls only once alone, falls last
+            List<LWEnemy> others = enemies().Where(e => e.enemyState.Type != EnemyType.GUNZAR || seen.Contains(EnemyType.GUNZAR)).ToList();
+            if (PlayersTurn() && others.Count > 0 && others.All(e => !SpecialMoves.ContainsKey(e.enemyState.Type) || seen.Contains(e.enemyState.Type)))
             {
+                if (!others.Contains(Player.Target))
+                    Assert.True(UICamera.Click(others[0].skeletonMaster));
                 ((LWEnemy)Player.Target).enemyState.Health.Value = 1f;
                 AttackWithAReadyTechnique();
             }

@@ -114,6 +114,7 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Explosion_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_loop_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Gunzar_Sacrifice_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
@@ -216,6 +217,7 @@ public static class CombatFighterPrefabs
 			"lw_knife_throw 2 ActivateQTEFromTimeLine@0.1 Shoot@1.5",
 			"lw_knives_throw 2.6 ActivateQTEFromTimeLine@0.1 Shoot@2.1",
 			"lw_crossbow_shoot 1.6 ActivateQTEFromTimeLine@0.1 Shoot@1.4",
+			"lw_finishing_gunzar 3",
 			"lw_petard 1.6 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyPetardAttack@0.7 NotifyPetardExplosionAttack@0.7 DamageAll@0.8",
 			"lw_dust 1.4 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyDustAttack@0.7 DamageAll@0.8");
 		go.AddComponent<LWTacticalTime>();
@@ -372,6 +374,22 @@ public static class CombatFighterPrefabs
 		Clips(hearth, 1f, "vordak_hearth");
 		hearth.AddComponent<VordakHearth>();
 		enemy.GetComponent<LWVordakHandlers>().vordakHearthPrefab = hearth;
+		return enemy.gameObject;
+	}
+
+	// Gunzar, who calls Giaks to his side with his horn once he stands alone; his armour and weapons glow with his powers.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Gunzar")]
+	static GameObject Gunzar()
+	{
+		LWEnemy enemy = Enemy<LWGunzarHandlers>("Gunzar", "gunzar_horn_call 2.5 loop HornCallStart@0.1 CallGiaks@1 HornCallEnd@2",
+			"gunzar_finishing_death 3");
+		LWGunzarHandlers handlers = enemy.GetComponent<LWGunzarHandlers>();
+		handlers.armorRenderer = Render(Node(enemy.bodyTransform, "Armor"));
+		GameObject flow = new GameObject("SurvivalFlow");
+		flow.AddComponent<LWGfx>();
+		flow.AddComponent<SurvivalFlowFx>();
+		handlers.survivalFlowPrefab = flow;
+		enemy.gameObject.AddComponent<LWSpecialSession>().specialCombatSessions = new[] { Resources.Load<LWCombatSession>("Combat/CombatSessions/Gunzar_Giaks") };
 		return enemy.gameObject;
 	}
 
