@@ -720,13 +720,16 @@ public class CombatActionTests : IDisposable
         { EnemyType.DRAKKAR, enemy => enemy.GetCurrentState().GetType().Name == "WaitingForAttack" },
         // the Vordak heals every enemy beside it
         { EnemyType.VORDAK, enemy => enemy.HasActiveDebuff(BuffId.REFILL) },
+        // the Dark Lone Wolf, hurt, heals himself
+        { EnemyType.DARK_LONEWOLF, enemy => enemy.enemyState.Type == EnemyType.DARK_LONEWOLF && enemy.GetCurrentState().GetType().Name == "ExecuteAction" },
         // Gunzar, alone, calls Giaks with his horn (once): they come to his side
         { EnemyType.GUNZAR, enemy => enemy.enemyState.Type == EnemyType.GUNZAR && enemy.enemyState.SpecialTechniques[0].count == 0
             && LWArenaManager.combatManager.GetAllEnemies().Count(e => e.GetType() == EnemyType.GIAK) == 2 },
     };
 
     // The cheats page's session of the kinds of enemies, fought to its end: an enemy falls only once the special move of every
-    // kind in the arena has been seen (the Vordak's allies hurt enough for it to heal them); the Giaks that Gunzar calls fall too.
+    // kind in the arena has been seen (the Dark Lone Wolf, and the Vordak's allies, hurt enough to be healed); the Giaks that
+    // Gunzar calls fall too.
     [Fact]
     public void EachKindOfEnemyMakesItsSpecialMoveInAFightToTheEnd()
     {
@@ -740,6 +743,8 @@ public class CombatActionTests : IDisposable
             foreach (KeyValuePair<EnemyType, Func<LWEnemy, bool>> move in SpecialMoves)
                 if (enemies().Any(move.Value))
                     seen.Add(move.Key);
+            foreach (LWEnemy wolf in enemies().Where(e => e.enemyState.Type == EnemyType.DARK_LONEWOLF && e.enemyState.Health.Amount > 0.25f && !seen.Contains(EnemyType.DARK_LONEWOLF)))
+                wolf.enemyState.Health.Value = wolf.enemyState.Health.MaxValueMod / 5f;
             if (enemies().Any(e => e.enemyState.Type == EnemyType.VORDAK))
                 foreach (LWEnemy ally in enemies().Where(e => e.enemyState.Type != EnemyType.VORDAK && e.enemyState.Health.Amount > 0.75f))
                     ally.enemyState.Health.Value = ally.enemyState.Health.MaxValueMod / 2f;

@@ -393,6 +393,20 @@ public static class CombatFighterPrefabs
 		return enemy.gameObject;
 	}
 
+	// The Dark Lone Wolf, who heals himself with the Kai; his knives' scabbard on his back, his quiver put away.
+	[PrefabBuilder("Combat/Enemies/Prefabs/DarkLoneWolf")]
+	static GameObject DarkLoneWolf()
+	{
+		LWEnemy enemy = Enemy<LWDarkLoneWolfHandlers>("DarkLoneWolf", "dlw_healing 3 loop StartHealing@0.1 ActivateHealing@1 DeactivateHealing@2 EndHealing@2.8");
+		enemy.gameObject.AddComponent<LoneWolfFX>();
+		LWDarkLoneWolfHandlers handlers = enemy.GetComponent<LWDarkLoneWolfHandlers>();
+		handlers.rangedWeaponPrefab = Resources.Load("Combat/Weapons/Prefabs/Scabbard") as GameObject;
+		handlers.rangedWeaponMountPoint = Node(enemy.bodyTransform, "Back/Ranged").transform;
+		handlers.scabbard = Render(Node(enemy.bodyTransform, "Scabbard")).transform;
+		handlers.quiver = Render(Node(enemy.bodyTransform, "Quiver")).transform;
+		return enemy.gameObject;
+	}
+
 	// The stone a Giak throws, in its hand from the throw until the impact.
 	[PrefabBuilder("Combat/Enemies/Items/Stone")]
 	[PrefabBuilder("Combat/Enemies/Weapons/GiakSword")]
