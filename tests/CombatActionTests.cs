@@ -554,13 +554,21 @@ public class CombatActionTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
-    // The damage that a Sword of the Sun technique's blow deals to that enemy at that power.
-    static float SwordOfTheSunDamage(LWItemTechnique blow, LWEnemy enemy, float power)
+    // Once the Sword of the Sun's technique at that place is over, every enemy has lost health, and its blow struck each at
+    // that power.
+    static void AssertEveryEnemyStruck(List<LWFighter> enemies, float[] health, int technique, float power)
     {
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the technique did not end");
         PlayerState state = Player.playerState;
         LWWeapon sword = state.Equipment.SwordOfTheSun;
-        return (state.DamageMod + sword.DamageMod * sword.GetDurabilityFactor() * blow.DamageMultiplierMod) * power
-            * state.SwordOfTheSunDamageMultiplierMod * enemy.SwordOfTheSunDamageFactor;
+        LWItemTechnique blow = state.GetTechniques(sword)[technique].ChildTechniques[0];
+        for (int i = 0; i < enemies.Count; i++)
+        {
+            LWEnemy enemy = (LWEnemy)enemies[i];
+            Assert.True(enemy.enemyState.Health.Value < health[i]);
+            Assert.Equal((state.DamageMod + sword.DamageMod * sword.GetDurabilityFactor() * blow.DamageMultiplierMod) * power
+                * state.SwordOfTheSunDamageMultiplierMod * enemy.SwordOfTheSunDamageFactor, enemy.skirmishData.attackData.damagePoints, 2);
+        }
     }
 
     // The Sword of the Sun's second technique (its three techniques unlocked in the temple session): Rising Sun's swipe up, then
@@ -589,14 +597,7 @@ public class CombatActionTests : IDisposable
         else
             Assert.False(RunUntil(() => UnityEngine.Object.FindObjectsOfType<LWPrecisionQTE>().Any(q => q.enabled), 1.5f), "a second QTE");
 
-        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the technique did not end");
-        LWItemTechnique blow = Player.playerState.GetTechniques(Player.playerState.Equipment.SwordOfTheSun)[1].ChildTechniques[0];
-        for (int i = 0; i < enemies.Count; i++)
-        {
-            LWEnemy enemy = (LWEnemy)enemies[i];
-            Assert.True(enemy.enemyState.Health.Value < health[i]);
-            Assert.Equal(SwordOfTheSunDamage(blow, enemy, power), enemy.skirmishData.attackData.damagePoints, 2);
-        }
+        AssertEveryEnemyStruck(enemies, health, 1, power);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -620,14 +621,7 @@ public class CombatActionTests : IDisposable
         LWChargeQTE storm = WaitForQTE<LWChargeQTE>(3f);
         Tap(storm, 10, tapInterval);
 
-        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the technique did not end");
-        LWItemTechnique blow = Player.playerState.GetTechniques(Player.playerState.Equipment.SwordOfTheSun)[2].ChildTechniques[0];
-        for (int i = 0; i < enemies.Count; i++)
-        {
-            LWEnemy enemy = (LWEnemy)enemies[i];
-            Assert.True(enemy.enemyState.Health.Value < health[i]);
-            Assert.Equal(SwordOfTheSunDamage(blow, enemy, power), enemy.skirmishData.attackData.damagePoints, 2);
-        }
+        AssertEveryEnemyStruck(enemies, health, 2, power);
         Assert.Empty(Engine.Exceptions);
     }
 
