@@ -554,14 +554,26 @@ public class CombatActionTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
+    // In the temple session (the three techniques of the Sword of the Sun unlocked), chooses the sword's technique at that place
+    // of the wheel; the enemies and their health before it.
+    static List<LWFighter> UseSwordOfTheSun(int button, out float[] health)
+    {
+        StartCombatFromCheats("T1 (Arena)");
+        List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
+        health = enemies.Select(e => ((LWEnemy)e).enemyState.Health.Value).ToArray();
+        Play.Click("SwordOfTheSunSelector", 0.5f);
+        Play.Click("TechniqueButton" + button, 0f);
+        return enemies;
+    }
+
     // Once the Sword of the Sun's technique at that place is over, every enemy has lost health, and its blow struck each at
     // that power.
-    static void AssertEveryEnemyStruck(List<LWFighter> enemies, float[] health, int technique, float power)
+    static void AssertEveryEnemyStruck(List<LWFighter> enemies, float[] health, int button, float power)
     {
         Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the technique did not end");
         PlayerState state = Player.playerState;
         LWWeapon sword = state.Equipment.SwordOfTheSun;
-        LWItemTechnique blow = state.GetTechniques(sword)[technique].ChildTechniques[0];
+        LWItemTechnique blow = state.GetTechniques(sword)[button - 1].ChildTechniques[0];
         for (int i = 0; i < enemies.Count; i++)
         {
             LWEnemy enemy = (LWEnemy)enemies[i];
@@ -571,18 +583,14 @@ public class CombatActionTests : IDisposable
         }
     }
 
-    // The Sword of the Sun's second technique (its three techniques unlocked in the temple session): Rising Sun's swipe up, then
+    // The Sword of the Sun's second technique: Rising Sun's swipe up, then
     // its precision QTE, strike every enemy in full; a swipe down skips the second QTE, and the blow strikes them all at 60%.
     [Theory]
     [InlineData(1f, 1f)]
     [InlineData(-1f, 0.6f)]
     public void RisingSunStrikesEveryEnemyInFullWhenBothItsQTEsSucceed(float swipe, float power)
     {
-        StartCombatFromCheats("T1 (Arena)");
-        List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
-        float[] health = enemies.Select(e => ((LWEnemy)e).enemyState.Health.Value).ToArray();
-        Play.Click("SwordOfTheSunSelector", 0.5f);
-        Play.Click("TechniqueButton2", 0f);
+        List<LWFighter> enemies = UseSwordOfTheSun(2, out float[] health);
 
         LWSwipeQTE rise = WaitForQTE<LWSwipeQTE>(3f);
         Engine.Run(0.2f);
@@ -597,7 +605,7 @@ public class CombatActionTests : IDisposable
         else
             Assert.False(RunUntil(() => UnityEngine.Object.FindObjectsOfType<LWPrecisionQTE>().Any(q => q.enabled), 1.5f), "a second QTE");
 
-        AssertEveryEnemyStruck(enemies, health, 1, power);
+        AssertEveryEnemyStruck(enemies, health, 2, power);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -608,11 +616,7 @@ public class CombatActionTests : IDisposable
     [InlineData(0.6f, 0.6f)]
     public void SunStormStrikesEveryEnemyInFullWhenItsChargeIsFilled(float tapInterval, float power)
     {
-        StartCombatFromCheats("T1 (Arena)");
-        List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
-        float[] health = enemies.Select(e => ((LWEnemy)e).enemyState.Health.Value).ToArray();
-        Play.Click("SwordOfTheSunSelector", 0.5f);
-        Play.Click("TechniqueButton3", 0f);
+        List<LWFighter> enemies = UseSwordOfTheSun(3, out float[] health);
 
         LWPrecisionSwipeQTE gather = WaitForQTE<LWPrecisionSwipeQTE>(3f);
         Engine.Run(0.7f);
@@ -621,7 +625,7 @@ public class CombatActionTests : IDisposable
         LWChargeQTE storm = WaitForQTE<LWChargeQTE>(3f);
         Tap(storm, 10, tapInterval);
 
-        AssertEveryEnemyStruck(enemies, health, 2, power);
+        AssertEveryEnemyStruck(enemies, health, 3, power);
         Assert.Empty(Engine.Exceptions);
     }
 
