@@ -305,6 +305,31 @@ public class CombatActionTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Sixth Sense, from the Kai wheel: it spends its Kai and starts its cooldown, then makes the enemies attack one after the
+    // other; Lone Wolf dodges every blow, each attacker staggering, and is back in his stance unhurt.
+    [Fact]
+    public void SixthSenseMakesEachEnemyAttackAndLoneWolfDodgesEveryBlow()
+    {
+        StartCombatFromCheats();
+        PlayerState state = Player.playerState;
+        LWItemTechnique sense = state.KaiTechniques[0];
+        Assert.True(sense.HasTag(LWItemTechniqueTags.Sixth_Sense));
+        float kai = state.KaiPower.Value, health = state.Health.Value;
+
+        UseKaiPower(1);
+        Assert.Equal(kai - sense.KaiMod, state.KaiPower.Value);
+        Assert.True(Player.kaiTechniquesCooldown[0].IsInCooldown());
+        List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
+        HashSet<LWFighter> staggered = new HashSet<LWFighter>();
+        Assert.True(RunUntil(() =>
+        {
+            staggered.UnionWith(enemies.Where(e => e.GetCurrentState().GetType().Name == "Stagger"));
+            return staggered.Count == enemies.Count && Player.GetCurrentState().GetType().Name == "Idle";
+        }, 30f), staggered.Count + " of " + enemies.Count + " enemies staggered");
+        Assert.Equal(health, state.Health.Value);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // Mind blast's charge QTE: taps fast enough blast the target, whose health drops; taps too slow end the power unused.
     [Theory]
     [InlineData(10, 0.1f, true)]
