@@ -13,7 +13,8 @@ public class MapTests
     }
 
     // Starts a new game and reads its story to the map of the road, by the forest (where the old key lies) or by the
-    // river (whose locked gate is skipped, as the combat with the Giaks is, as a development build may).
+    // river (whose picklocks are taken and whose locked gate is skipped, as the combat with the Giaks is, as a
+    // development build may).
     static void ReadToTheMap(bool forest, string dataPath = null)
     {
         StoryTests.StartStory(dataPath);
@@ -24,6 +25,8 @@ public class MapTests
         try
         {
             StoryTests.Branch(forest ? Icon.GoLeft : Icon.GoRight);
+            if (!forest)
+                StoryTests.TakeLoot();
             StoryTests.Branch(Icon.ActReckless);
         }
         finally
@@ -145,7 +148,7 @@ public class MapTests
     }
 
     // The way to the ruins always meets an ambush: a combat, or a Shianti cube as often, as the game's random draws it.
-    static void AmbushedOnTheWayToTheRuins(int seed)
+    internal static void AmbushedOnTheWayToTheRuins(int seed)
     {
         OpenTheMap(true);
         Random.seed = seed;

@@ -39,7 +39,7 @@ public class StoryTests
     }
 
     // Turns the page as the reader does, with a double tap on its corner.
-    static void TurnPage()
+    internal static void TurnPage()
     {
         GameObject corner = Play.Find("FlipForwardCenter");
         for (int tap = 0; tap < 2; ++tap)
@@ -75,9 +75,16 @@ public class StoryTests
     internal static void Branch(Icon choice)
     {
         Press("Choose");
-        for (int i = 0; i < 6; i++) { System.Console.WriteLine("anim " + BookCameraController.Instance.IsAnimating + " state " + BookstandFsm.Instance.GetCurrentState() + " paused " + TimeManager.Instance.GetUnpausedDeltaTime()); Engine.Run(0.5f); }
+        Engine.Run(3f);
         CharacterCreationTests.Choose(choice);
         Engine.Run(2f);
+    }
+
+    // Opens the loot that the book shows and takes all of it.
+    internal static void TakeLoot()
+    {
+        Press("TakeLoot");
+        Play.Click("TakeAllButton", 3f);
     }
 
     static string PageText()
@@ -117,6 +124,7 @@ public class StoryTests
     {
         StartStory();
         Branch(Icon.GoRight);
+        TakeLoot();
         Assert.Equal("gate_locked", CurrentNode);
         Assert.NotNull(Reach("PickLock"));
 
