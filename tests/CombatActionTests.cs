@@ -305,6 +305,19 @@ public class CombatActionTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Uses the Kai power (of that kind) at that place of the wheel: it spends its Kai and starts its cooldown.
+    static LWItemTechnique UseKaiPowerSpendingItsKai(int button, LWItemTechniqueTags tag)
+    {
+        PlayerState state = Player.playerState;
+        LWItemTechnique power = state.KaiTechniques[button - 1];
+        Assert.True(power.HasTag(tag));
+        float kai = state.KaiPower.Value;
+        UseKaiPower(button);
+        Assert.Equal(kai - power.KaiMod, state.KaiPower.Value);
+        Assert.True(Player.kaiTechniquesCooldown[button - 1].IsInCooldown());
+        return power;
+    }
+
     // Sixth Sense, from the Kai wheel: it spends its Kai and starts its cooldown, then makes the enemies attack one after the
     // other; Lone Wolf dodges every blow, each attacker staggering, and is back in his stance unhurt.
     [Fact]
@@ -312,13 +325,9 @@ public class CombatActionTests : IDisposable
     {
         StartCombatFromCheats();
         PlayerState state = Player.playerState;
-        LWItemTechnique sense = state.KaiTechniques[0];
-        Assert.True(sense.HasTag(LWItemTechniqueTags.Sixth_Sense));
-        float kai = state.KaiPower.Value, health = state.Health.Value;
+        float health = state.Health.Value;
 
-        UseKaiPower(1);
-        Assert.Equal(kai - sense.KaiMod, state.KaiPower.Value);
-        Assert.True(Player.kaiTechniquesCooldown[0].IsInCooldown());
+        UseKaiPowerSpendingItsKai(1, LWItemTechniqueTags.Sixth_Sense);
         List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
         HashSet<LWFighter> staggered = new HashSet<LWFighter>();
         Assert.True(RunUntil(() =>
@@ -470,17 +479,11 @@ public class CombatActionTests : IDisposable
         });
     }
 
-    // Uses the Kai power at that place of the wheel, whose buff lasts as long as the Kai button's cooldown: it spends its
-    // Kai, starts its own cooldown and the Kai button's, and once Lone Wolf is back in his stance, he has the buff.
+    // Uses the Kai power at that place of the wheel, whose buff lasts as long as the Kai button's cooldown: it also starts the
+    // Kai button's cooldown, and once Lone Wolf is back in his stance, he has the buff.
     static LWItemTechnique UseKaiBuff(int button, LWItemTechniqueTags tag, BuffId buff)
     {
-        PlayerState state = Player.playerState;
-        LWItemTechnique power = state.KaiTechniques[button - 1];
-        Assert.True(power.HasTag(tag));
-        float kai = state.KaiPower.Value;
-        UseKaiPower(button);
-        Assert.Equal(kai - power.KaiMod, state.KaiPower.Value);
-        Assert.True(Player.kaiTechniquesCooldown[button - 1].IsInCooldown());
+        LWItemTechnique power = UseKaiPowerSpendingItsKai(button, tag);
         Assert.True(Player.kaiGlobalCooldown.IsInCooldown());
         Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 5f), "the power did not end");
         Assert.True(Player.HasActiveBuff(buff));
