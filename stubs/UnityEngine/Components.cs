@@ -1,4 +1,4 @@
-// Stand-in for Unity's built-in components (Unity itself is absent): they hold their state; nothing is drawn, heard or simulated.
+// Stand-in for Unity's built-in components (Unity itself is absent): they hold their state; nothing is drawn or heard, and a body only moves by its velocity.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -87,7 +87,7 @@ namespace UnityEngine
             Input.Reset();
         }
 
-        /// <summary>Runs one frame: Start, Update, Invoke, coroutines, animations, LateUpdate, end of frame, then scene loads and destruction.</summary>
+        /// <summary>Runs one frame: Start, the bodies' motion, Update, Invoke, coroutines, animations, LateUpdate, end of frame, then scene loads and destruction.</summary>
         public static void Step(float deltaTime)
         {
             Time.Advance(deltaTime);
