@@ -41,9 +41,9 @@ public class CombatActionTests : IDisposable
     }
 
     // Starts the combat of the story's courtyard, closes its tutorial and waits for Lone Wolf's turn.
-    static void StartStoryCombat(Action<PlayerState> beforeTheFight = null)
+    static void StartStoryCombat(Action<PlayerState> beforeTheFight = null, Action startStory = null)
     {
-        StoryTests.StartStory();
+        (startStory ?? (() => StoryTests.StartStory()))();
         if (beforeTheFight != null)
             beforeTheFight(LWApplication.GetInstance().CurrentPlayerState);
         StoryTests.Branch(StorySchema.Icon.GoLeft);
@@ -305,6 +305,40 @@ public class CombatActionTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Uses the Kai power (of that kind) at that place of the wheel: it spends its Kai and starts its cooldown.
+    static LWItemTechnique UseKaiPowerSpendingItsKai(int button, LWItemTechniqueTags tag)
+    {
+        PlayerState state = Player.playerState;
+        LWItemTechnique power = state.KaiTechniques[button - 1];
+        Assert.True(power.HasTag(tag));
+        float kai = state.KaiPower.Value;
+        UseKaiPower(button);
+        Assert.Equal(kai - power.KaiMod, state.KaiPower.Value);
+        Assert.True(Player.kaiTechniquesCooldown[button - 1].IsInCooldown());
+        return power;
+    }
+
+    // Sixth Sense, from the Kai wheel: it spends its Kai and starts its cooldown, then makes the enemies attack one after the
+    // other; Lone Wolf dodges every blow, each attacker staggering, and is back in his stance unhurt.
+    [Fact]
+    public void SixthSenseMakesEachEnemyAttackAndLoneWolfDodgesEveryBlow()
+    {
+        StartCombatFromCheats();
+        PlayerState state = Player.playerState;
+        float health = state.Health.Value;
+
+        UseKaiPowerSpendingItsKai(1, LWItemTechniqueTags.Sixth_Sense);
+        List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
+        HashSet<LWFighter> staggered = new HashSet<LWFighter>();
+        Assert.True(RunUntil(() =>
+        {
+            staggered.UnionWith(enemies.Where(e => e.GetCurrentState().GetType().Name == "Stagger"));
+            return staggered.Count == enemies.Count && Player.GetCurrentState().GetType().Name == "Idle";
+        }, 30f), staggered.Count + " of " + enemies.Count + " enemies staggered");
+        Assert.Equal(health, state.Health.Value);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // Mind blast's charge QTE: taps fast enough blast the target, whose health drops; taps too slow end the power unused.
     [Theory]
     [InlineData(10, 0.1f, true)]
@@ -424,6 +458,333 @@ public class CombatActionTests : IDisposable
         Assert.Equal("You have mastered a technique!", sign.text);
         Assert.True(RunUntil(() => Play.Find("Sign") == null, 10f), "the notification stayed");
         Assert.True(quickAttack.Upgraded);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The story's combat, for a Lone Wolf made in a new game's character creation with the Kai disciplines that the
+    // debug character lacks, in the wheel's order: Survival, Mind over Matter, Animal Kinship and Camouflage.
+    static void StartStoryCombatAsCreated()
+    {
+        StartStoryCombat(null, () =>
+        {
+            CharacterCreationTests.NewGame();
+            CharacterCreationTests.Step(StorySchema.Icon.ActSkillful);
+            CharacterCreationTests.Step(StorySchema.Icon.Sword);
+            CharacterCreationTests.Step(StorySchema.Icon.KaiSurvival, StorySchema.Icon.KaiMindOverMatter, StorySchema.Icon.KaiAnimalKinship,
+                StorySchema.Icon.KaiCamouflage);
+            Play.Click("StepButton", 4f);
+            Play.Click("ConfirmButton", 1f);
+            Play.Click("YesButton", 30f);
+            CharacterCreationTests.DismissHints();
+        });
+    }
+
+    // Uses the Kai power at that place of the wheel, whose buff lasts as long as the Kai button's cooldown: it also starts the
+    // Kai button's cooldown, and once Lone Wolf is back in his stance, he has the buff.
+    static LWItemTechnique UseKaiBuff(int button, LWItemTechniqueTags tag, BuffId buff)
+    {
+        LWItemTechnique power = UseKaiPowerSpendingItsKai(button, tag);
+        Assert.True(Player.kaiGlobalCooldown.IsInCooldown());
+        Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 5f), "the power did not end");
+        Assert.True(Player.HasActiveBuff(buff));
+        Assert.NotNull(Player.gui.playerBuffsBar.GetShownBuff(buff));
+        return power;
+    }
+
+    // Waits until the Kai button's cooldown ends, which ends the buff of the power.
+    static void WaitForTheKaiCooldown(BuffId buff)
+    {
+        Assert.True(RunUntil(() => DismissTutorial() && !Player.kaiGlobalCooldown.IsInCooldown(), 120f), "the Kai cooldown did not end");
+        Engine.Run(0.1f);
+        Assert.False(Player.HasActiveBuff(buff));
+    }
+
+    // Camouflage, chosen at the character's creation: Lone Wolf hides, and every enemy suffers its debuff, until the Kai
+    // button's cooldown ends it.
+    [Fact]
+    public void CamouflageHidesLoneWolfFromEveryEnemyUntilTheKaiCooldownEnds()
+    {
+        StartStoryCombatAsCreated();
+        UseKaiBuff(4, LWItemTechniqueTags.Camouflage, BuffId.CAMOUFLAGE);
+        Assert.All(LWArenaManager.combatManager.GetAllEnemies(), enemy => Assert.True(enemy.HasActiveDebuff(BuffId.CAMOUFLAGE)));
+        WaitForTheKaiCooldown(BuffId.CAMOUFLAGE);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Survival: while it lasts, the damage that Lone Wolf deals flows back to him as health, twice over.
+    [Fact]
+    public void SurvivalGivesLoneWolfTheHealthOfTheDamageHeDeals()
+    {
+        StartStoryCombatAsCreated();
+        PlayerState state = Player.playerState;
+        state.Health.Value = 500f;
+        UseKaiBuff(1, LWItemTechniqueTags.Survival, BuffId.SURVIVAL);
+        Assert.True(RunUntil(() => DismissTutorial() && PlayersTurn(), 30f), "no turn of Lone Wolf");
+        LWEnemy target = (LWEnemy)Player.Target;
+        float health = state.Health.Value, enemyHealth = target.enemyState.Health.Value;
+
+        Attack(1);
+        Assert.True(RunUntil(() => DismissTutorial() && state.Health.Value > health, 10f), "no health flowed back");
+        Assert.Equal(health + (enemyHealth - target.enemyState.Health.Value) * state.SurvivalRefillMultiplier, state.Health.Value, 1);
+        WaitForTheKaiCooldown(BuffId.SURVIVAL);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Animal Kinship summons the wolf, which bites Lone Wolf's target while he recovers from his attacks, and leaves when the
+    // Kai button's cooldown ends.
+    [Fact]
+    public void AnimalKinshipSummonsTheWolfThatBitesTheTargetUntilTheKaiCooldownEnds()
+    {
+        StartStoryCombatAsCreated();
+        LWEnemy target = (LWEnemy)Player.Target;
+        float health = target.enemyState.Health.Value;
+        UseKaiBuff(3, LWItemTechniqueTags.Animal_Kinship, BuffId.ANIMAL_KINSHIP);
+        LWWolf wolf = (LWWolf)LWArenaManager.combatManager.GetWolf();
+        Assert.True(wolf.GetComponentInChildren<Renderer>().enabled);
+        Assert.True(RunUntil(() => DismissTutorial() && target.enemyState.Health.Value < health, 10f), "the wolf did not bite");
+        WolfStatePrototype wolfData = Resources.Load<WolfStatePrototype>("Combat/Wolf/Wolf");
+        float bite = wolfData.damages[0] * (1 + Player.GetIntelligenceMod() * 0.025f) * (1f - target.enemyState.ArmorModAmount - target.enemyState.OutfitArmorAmount);
+        if (!target.skirmishData.attackData.isCritic)
+            Assert.Equal(health - bite, target.enemyState.Health.Value, 1);
+
+        WaitForTheKaiCooldown(BuffId.ANIMAL_KINSHIP);
+        Assert.True(RunUntil(() => wolf.GetCurrentState().GetType().Name == "Disabled", 5f), "the wolf did not leave");
+        Assert.False(wolf.GetComponentInChildren<Renderer>().enabled);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Mind over Matter (Kai focus): the objects of the arena and the enemies get selectors; the rock chosen rises and flies
+    // at the target, whose health drops by the rock's damage, and only then is the power's Kai spent.
+    [Fact]
+    public void KaiFocusThrowsTheChosenObjectAtTheTarget()
+    {
+        StartStoryCombatAsCreated();
+        PlayerState state = Player.playerState;
+        LWItemTechnique focus = state.KaiTechniques[1];
+        Assert.True(focus.HasTag(LWItemTechniqueTags.Telekinesis));
+        LWEnemy target = (LWEnemy)Player.Target;
+        float kai = state.KaiPower.Value, health = target.enemyState.Health.Value;
+
+        UseKaiPower(2);
+        Assert.True(Player.kaiTechniquesCooldown[1].IsInCooldown());
+        List<CombatGuiActionSelector> selectors = null;
+        int enemies = LWArenaManager.combatManager.GetAllEnemies().Count;
+        Assert.True(RunUntil(() => DismissTutorial() && (selectors = UnityEngine.Object.FindObjectsOfType<CombatGuiActionSelector>()
+            .Where(c => c.name == "GenericSelector(Clone)").ToList()).Count == enemies + 2, 5f), "no selectors");
+        Assert.Equal(kai, state.KaiPower.Value);
+        // the selectors over the enemies come first, then those over the rock and the log
+        Assert.True(UICamera.Click(selectors[enemies].gameObject));
+        Assert.Equal(kai - focus.KaiMod, state.KaiPower.Value);
+
+        Assert.True(RunUntil(() => DismissTutorial() && Play.Find("Rock") == null, 10f), "the rock did not hit");
+        Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 10f), "the power did not end");
+        Assert.True(target.enemyState.Health.Value < health);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // In the temple session (the three techniques of the Sword of the Sun unlocked), chooses the sword's technique at that place
+    // of the wheel; the enemies and their health before it.
+    static List<LWFighter> UseSwordOfTheSun(int button, out float[] health)
+    {
+        StartCombatFromCheats("T1 (Arena)");
+        List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
+        health = enemies.Select(e => ((LWEnemy)e).enemyState.Health.Value).ToArray();
+        Play.Click("SwordOfTheSunSelector", 0.5f);
+        Play.Click("TechniqueButton" + button, 0f);
+        return enemies;
+    }
+
+    // Once the Sword of the Sun's technique at that place is over, every enemy has lost health, and its blow struck each at
+    // that power.
+    static void AssertEveryEnemyStruck(List<LWFighter> enemies, float[] health, int button, float power)
+    {
+        Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 10f), "the technique did not end");
+        PlayerState state = Player.playerState;
+        LWWeapon sword = state.Equipment.SwordOfTheSun;
+        LWItemTechnique blow = state.GetTechniques(sword)[button - 1].ChildTechniques[0];
+        for (int i = 0; i < enemies.Count; i++)
+        {
+            LWEnemy enemy = (LWEnemy)enemies[i];
+            Assert.True(enemy.enemyState.Health.Value < health[i]);
+            Assert.Equal((state.DamageMod + sword.DamageMod * sword.GetDurabilityFactor() * blow.DamageMultiplierMod) * power
+                * state.SwordOfTheSunDamageMultiplierMod * enemy.SwordOfTheSunDamageFactor, enemy.skirmishData.attackData.damagePoints, 2);
+        }
+    }
+
+    // The Sword of the Sun's second technique: Rising Sun's swipe up, then
+    // its precision QTE, strike every enemy in full; a swipe down skips the second QTE, and the blow strikes them all at 60%.
+    [Theory]
+    [InlineData(1f, 1f)]
+    [InlineData(-1f, 0.6f)]
+    public void RisingSunStrikesEveryEnemyInFullWhenBothItsQTEsSucceed(float swipe, float power)
+    {
+        List<LWFighter> enemies = UseSwordOfTheSun(2, out float[] health);
+
+        LWSwipeQTE rise = WaitForQTE<LWSwipeQTE>(3f);
+        Engine.Run(0.2f);
+        SwipeQTE(rise.transform.Find("SwipeButton").gameObject, rise.Direction * swipe * 200f, 0.3f);
+        Assert.NotNull(Play.Find(power == 1f ? "Success" : "Fail"));
+        if (power == 1f)
+        {
+            LWPrecisionQTE strike = WaitForQTE<LWPrecisionQTE>(3f);
+            Engine.Run(1f);
+            Assert.True(UICamera.Click(strike.gameObject));
+        }
+        else
+            Assert.False(RunUntil(() => UnityEngine.Object.FindObjectsOfType<LWPrecisionQTE>().Any(q => q.enabled), 1.5f), "a second QTE");
+
+        AssertEveryEnemyStruck(enemies, health, 2, power);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The Sword of the Sun's third technique: Sun Storm's precision swipe, once its ring has closed, then its charge QTE filled
+    // in time, strike every enemy in full; a charge left short strikes them at 60%.
+    [Theory]
+    [InlineData(0.1f, 1f)]
+    [InlineData(0.6f, 0.6f)]
+    public void SunStormStrikesEveryEnemyInFullWhenItsChargeIsFilled(float tapInterval, float power)
+    {
+        List<LWFighter> enemies = UseSwordOfTheSun(3, out float[] health);
+
+        LWPrecisionSwipeQTE gather = WaitForQTE<LWPrecisionSwipeQTE>(3f);
+        Engine.Run(0.7f);
+        SwipeQTE(gather.gameObject, gather.Direction * 200f, 0.2f);
+        Assert.NotNull(Play.Find("Success"));
+        LWChargeQTE storm = WaitForQTE<LWChargeQTE>(3f);
+        Tap(storm, 10, tapInterval);
+
+        AssertEveryEnemyStruck(enemies, health, 3, power);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    static LWItem Item(string path, int count = 1)
+    {
+        LWItem item = (Resources.Load(path) as LWItemPrototype).Instantiate();
+        item.StackCounter = count;
+        return item;
+    }
+
+    // The number that the ranged weapon's counter of that kind of projectile shows.
+    static string Counter(string kind)
+    {
+        return string.Concat(Play.Find("RangedWeapon").transform.Find(kind + "/Counter").GetComponent<DigitalCounter>().DigitSprites
+            .Where(d => d.gameObject.activeSelf).Select(d => d.spriteName.Last()));
+    }
+
+    // The crossbow, with one arrow of the first level and five of the second: a timely tap on its precision QTE sends the arrow
+    // home, by the crossbow's and the arrow's damage; the first level used up, the crossbow goes on with the second, as the
+    // level's icon and the counter show.
+    [Fact]
+    public void TheCrossbowShootsItsArrowsLevelAfterLevel()
+    {
+        StartStoryCombat(state =>
+        {
+            state.Equipment.RangedWeapon = (LWWeapon)Item("Items/Weapons/Crossbow");
+            state.Equipment.AddItem(Item("Items/Weapons/Arrows", 1));
+            state.Equipment.AddItem(Item("Items/Weapons/SteelArrows", 5));
+        });
+        LWEquipment equipment = Player.playerState.Equipment;
+        LWEnemy target = (LWEnemy)Player.Target;
+        float health = target.enemyState.Health.Value;
+        GameObject level = Play.Find("RangedWeapon").transform.Find("Crossbow/Normal").gameObject;
+        Assert.Equal("arrow_icon01", level.transform.Find("Background").GetComponent<UISprite>().spriteName);
+
+        Play.Click("RangedSelector", 0.5f);
+        Play.Click("TechniqueButton1", 0f);
+        Assert.True(RunUntil(DismissTutorial, 2f));
+        LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
+        Engine.Run(1f);
+        Assert.True(UICamera.Click(qte.gameObject));
+        Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 10f), "the shot did not end");
+
+        float arrow = ((LWProjectileItemPrototype)Resources.Load("Items/Weapons/Arrows")).damage;
+        if (!target.skirmishData.attackData.isCritic)
+            Assert.Equal(health - (equipment.RangedWeapon.DamageMod + arrow) * (1f - target.enemyState.ArmorModAmount - target.enemyState.OutfitArmorAmount),
+                target.enemyState.Health.Value, 1);
+        Assert.Equal(1, equipment.GetProjectileLevel("Combat/Weapons/Classes/Crossbow"));
+        Assert.Equal(0, equipment.GetItemCount(ItemTag.Arrow, 0, false));
+        Assert.Equal("arrow_icon02", level.transform.Find("Background").GetComponent<UISprite>().spriteName);
+        Assert.Equal("5", Counter("Crossbow/Normal"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The crossbow's poisoned arrow (the wheel's second place) poisons its target; its explosive arrow (the third) bursts and
+    // sets it burning; each uses up one arrow of its kind, as its counter shows.
+    [Theory]
+    [InlineData(2, "Items/Weapons/PoisonedArrows", "Crossbow/Poison", BuffId.POISONED)]
+    [InlineData(3, "Items/Weapons/ExplosiveArrows", "Crossbow/Fire", BuffId.BURNING)]
+    public void TheCrossbowsSpecialArrowsLeaveTheirDebuffOnTheTarget(int button, string arrows, string counter, BuffId debuff)
+    {
+        StartStoryCombat(state =>
+        {
+            state.Equipment.RangedWeapon = (LWWeapon)Item("Items/Weapons/Crossbow");
+            state.Equipment.AddItem(Item(arrows, 2));
+        });
+        LWEnemy target = (LWEnemy)Player.Target;
+
+        Play.Click("RangedSelector", 0.5f);
+        Play.Click("TechniqueButton" + button, 0f);
+        Assert.True(RunUntil(DismissTutorial, 2f));
+        LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
+        Engine.Run(1f);
+        Assert.True(UICamera.Click(qte.gameObject));
+        Assert.True(RunUntil(() => DismissTutorial() && target.HasActiveDebuff(debuff), 10f), "no " + debuff);
+        Assert.NotNull(LWArenaManager.guiManager.playerGui.enemyBuffsBar.GetShownBuff(debuff));
+        Assert.True(RunUntil(() => DismissTutorial() && Player.GetCurrentState().GetType().Name == "Idle", 10f), "the shot did not end");
+        Assert.Equal("1", Counter(counter));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The special move of each kind of enemy, seen once the condition holds on the fighters in the arena.
+    static readonly Dictionary<EnemyType, Func<LWEnemy, bool>> SpecialMoves = new Dictionary<EnemyType, Func<LWEnemy, bool>>
+    {
+        // the Gourgaz's roar sends the Giaks beside it into a frenzy
+        { EnemyType.GOURGAZ, enemy => enemy.HasBehaviour(BuffId.FRENZY) },
+        // a Doom Wolf's howl spurs on the Doom Wolves
+        { EnemyType.DOOM_WOLF, enemy => enemy.HasActiveBuff(BuffId.HOWL) },
+        // the Drakkar's horn sends the enemies beside it to attack
+        { EnemyType.DRAKKAR, enemy => enemy.GetCurrentState().GetType().Name == "WaitingForAttack" },
+        // the Vordak heals every enemy beside it
+        { EnemyType.VORDAK, enemy => enemy.HasActiveDebuff(BuffId.REFILL) },
+        // the Dark Lone Wolf, hurt, heals himself
+        { EnemyType.DARK_LONEWOLF, enemy => enemy.enemyState.Type == EnemyType.DARK_LONEWOLF && enemy.GetCurrentState().GetType().Name == "ExecuteAction" },
+        // Gunzar, alone, calls Giaks with his horn (once): they come to his side
+        { EnemyType.GUNZAR, enemy => enemy.enemyState.Type == EnemyType.GUNZAR && enemy.enemyState.SpecialTechniques[0].count == 0
+            && LWArenaManager.combatManager.GetAllEnemies().Count(e => e.GetType() == EnemyType.GIAK) == 2 },
+    };
+
+    // The cheats page's session of the kinds of enemies, fought to its end: an enemy falls only once the special move of every
+    // kind in the arena has been seen (the Dark Lone Wolf, and the Vordak's allies, hurt enough to be healed); the Giaks that
+    // Gunzar calls fall too.
+    [Fact]
+    public void EachKindOfEnemyMakesItsSpecialMoveInAFightToTheEnd()
+    {
+        StartCombatFromCheats("K1 (Arena)");
+        HashSet<EnemyType> seen = new HashSet<EnemyType>();
+        Func<List<LWEnemy>> enemies = () => LWArenaManager.combatManager.GetAllEnemies().Cast<LWEnemy>().ToList();
+        for (float time = 0f; Player.GetCurrentState().GetType().Name != "Win"; time += 0.5f)
+        {
+            Assert.True(time < 1500f, "the fight did not end; seen " + string.Join(", ", seen));
+            Engine.Run(0.5f);
+            foreach (KeyValuePair<EnemyType, Func<LWEnemy, bool>> move in SpecialMoves)
+                if (enemies().Any(move.Value))
+                    seen.Add(move.Key);
+            foreach (LWEnemy wolf in enemies().Where(e => e.enemyState.Type == EnemyType.DARK_LONEWOLF && e.enemyState.Health.Amount > 0.25f && !seen.Contains(EnemyType.DARK_LONEWOLF)))
+                wolf.enemyState.Health.Value = wolf.enemyState.Health.MaxValueMod / 5f;
+            if (enemies().Any(e => e.enemyState.Type == EnemyType.VORDAK))
+                foreach (LWEnemy ally in enemies().Where(e => e.enemyState.Type != EnemyType.VORDAK && e.enemyState.Health.Amount > 0.75f))
+                    ally.enemyState.Health.Value = ally.enemyState.Health.MaxValueMod / 2f;
+            // Gunzar, who calls only once alone, falls last
+            List<LWEnemy> others = enemies().Where(e => e.enemyState.Type != EnemyType.GUNZAR || seen.Contains(EnemyType.GUNZAR)).ToList();
+            if (PlayersTurn() && others.Count > 0 && others.All(e => !SpecialMoves.ContainsKey(e.enemyState.Type) || seen.Contains(e.enemyState.Type)))
+            {
+                if (!others.Contains(Player.Target))
+                    Assert.True(UICamera.Click(others[0].skeletonMaster));
+                ((LWEnemy)Player.Target).enemyState.Health.Value = 1f;
+                AttackWithAReadyTechnique();
+            }
+        }
+        Assert.Equal(SpecialMoves.Keys.OrderBy(k => k), seen.OrderBy(k => k));
         Assert.Empty(Engine.Exceptions);
     }
 }

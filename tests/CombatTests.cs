@@ -38,13 +38,14 @@ public class CombatTests : IDisposable
             && LWArenaManager.combatManager.GetAllEnemies().All(e => e.GetCurrentState() != null && e.GetCurrentState().GetType().Name.StartsWith("Idle"));
     }
 
-    // Starts the Rockstarn combat from the cheats page of a development build, and waits for Lone Wolf's turn.
-    internal static void StartCombatFromCheats()
+    // Starts the Rockstarn combat (or the session of that launch button) from the cheats page of a development build, and
+    // waits for Lone Wolf's turn.
+    internal static void StartCombatFromCheats(string session = "A1 (Arena)")
     {
         Debug.isDebugBuild = true;
         Play.Boot();
         Play.Click("CheatsButton", 2f);
-        GameObject launch = UnityEngine.Object.FindObjectsOfType<UniTextBox>().First(t => t.text == "A1 (Arena)").transform.parent.gameObject;
+        GameObject launch = UnityEngine.Object.FindObjectsOfType<UniTextBox>().First(t => t.text == session).transform.parent.gameObject;
         Assert.True(UICamera.Click(launch));
         Assert.True(RunUntil(() => Engine.LoadedLevel == Arena && PlayersTurn(), 30f), "no turn of Lone Wolf in the arena");
     }
@@ -58,7 +59,7 @@ public class CombatTests : IDisposable
 
     // Attacks with the first technique of the main weapon that is ready (neither cooling down nor too costly); while none
     // is, closes the wheel (clicking Lone Wolf) and waits for the next turn.
-    static void AttackWithAReadyTechnique()
+    internal static void AttackWithAReadyTechnique()
     {
         for (int tries = 0; tries < 10; tries++)
         {

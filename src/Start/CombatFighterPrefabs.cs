@@ -21,7 +21,7 @@ public static class CombatFighterPrefabs
 	// lasts that long, loops or plays once in the given mode, and sends its events (with their string argument) at their times.
 	static Animation Animate(GameObject go, string folder, WrapMode wrapMode, params string[] clips)
 	{
-		Animation animation = go.AddComponent<Animation>();
+		Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
 		animation.playAutomatically = false;
 		foreach (string spec in clips)
 		{
@@ -112,10 +112,44 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Stone_impact_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/WeaponSkill_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Camouflage_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Survival_Explosion_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Explosion_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_loop_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Gunzar_Sacrifice_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
 		go.AddComponent<LWGfx>();
+		return go;
+	}
+
+	// The glow of a buff on an enemy, shown while it stands idle.
+	[PrefabBuilder("Combat/Prefabs/Particles/Howl_fx")]
+	[PrefabBuilder("Combat/Prefabs/Particles/Refill_fx")]
+	static GameObject EnemyIdleParticles()
+	{
+		GameObject go = Particles();
+		go.AddComponent<EnableOnIdleFx>();
+		return go;
+	}
+
+	// The glow of Survival, shown while Lone Wolf stands idle.
+	[PrefabBuilder("Combat/Prefabs/Particles/Survival_fx")]
+	static GameObject IdleParticles()
+	{
+		GameObject go = Particles();
+		go.AddComponent<LoneWolfEnableOnIdleFx>();
+		return go;
+	}
+
+	// The mark of a crippled enemy, faded in and out with its idle.
+	[PrefabBuilder("Combat/Prefabs/Particles/Cripple_fx")]
+	static GameObject FadingParticles()
+	{
+		GameObject go = Particles();
+		go.AddComponent<DissolverFx>();
+		Render(Node(go, "Mesh"));
 		return go;
 	}
 
@@ -151,8 +185,10 @@ public static class CombatFighterPrefabs
 			"lw_combo_attack_02 0.8 DamageEnemy@0.4",
 			"lw_sots_01 1.4 ActivateQTEFromTimeLine@0.3",
 			"lw_sots_01_blade 1 DamageEnemy@0.5",
-			"lw_sots_02 1.4 DamageEnemy@0.8",
-			"lw_sots_03 1.4 DamageEnemy@0.8",
+			"lw_sots_02 2 ActivateQTEFromTimeLine@0.3",
+			"lw_sots_02_rise 1.8 ActivateQTEFromTimeLine@0.1 DamageAll@1.5",
+			"lw_sots_03 2.2 ActivateQTEFromTimeLine@0.3",
+			"lw_sots_03_storm 3.6 ActivateQTEFromTimeLine@0.1 DamageAll@3.4",
 			"lw_back_in_position 0.5",
 			"lw_damage 0.8",
 			"lw_heavy_damage 1.5",
@@ -174,11 +210,16 @@ public static class CombatFighterPrefabs
 			"lw_counter_wait 1.5",
 			"lw_kai_healing 2 ActivateHealing@0.6 DeactivateHealing@1.6",
 			"lw_kai_buff 1.5 ActivateBuffsFromTimeLine@1",
+			"lw_kai_animal_kinship 1.5 ActivateAnimalKinship@1",
+			"lw_kai_telekinesis_intro 1",
+			"lw_kai_telekinesis 2 loop",
 			"lw_kai_mindblast_intro 1",
 			"lw_kai_mindblast 3 loop",
 			"lw_kai_mindblast_attack 1.2 DamageEnemy@0.6",
 			"lw_knife_throw 2 ActivateQTEFromTimeLine@0.1 Shoot@1.5",
 			"lw_knives_throw 2.6 ActivateQTEFromTimeLine@0.1 Shoot@2.1",
+			"lw_crossbow_shoot 1.6 ActivateQTEFromTimeLine@0.1 Shoot@1.4",
+			"lw_finishing_gunzar 3",
 			"lw_petard 1.6 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyPetardAttack@0.7 NotifyPetardExplosionAttack@0.7 DamageAll@0.8",
 			"lw_dust 1.4 ShowBeltItem@0.1 HideBeltItem@0.6 NotifyDustAttack@0.7 DamageAll@0.8");
 		go.AddComponent<LWTacticalTime>();
@@ -189,7 +230,13 @@ public static class CombatFighterPrefabs
 		Body(player);
 		fx.bodyRenderers = new Renderer[] { Node(go, "Body/Mesh").GetComponent<Renderer>() };
 		fx.weaponRenderers = new Renderer[0];
-		fx.survivalFlowFxs = new SurvivalFlowFx[0];
+		fx.survivalFlowFxs = new SurvivalFlowFx[3];
+		for (int i = 0; i < 3; i++)
+		{
+			fx.survivalFlowFxs[i] = Add<SurvivalFlowFx>(go, "SurvivalFlow" + (i + 1));
+			fx.survivalFlowFxs[i].gameObject.AddComponent<LWGfx>();
+			fx.survivalFlowFxs[i].followingCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		}
 
 		player.mountPoints = new LWMountPoints();
 		player.mountPoints.mainHand = Node(go, "Body/RightHand").transform;
@@ -208,7 +255,7 @@ public static class CombatFighterPrefabs
 
 		GameObject controller = Node(go, "CameraController");
 		controller.AddComponent<LWAnimatedCameraController>().location = Node(controller, "Location").transform;
-		Animate(controller, "Combat/Animations/Cameras/", WrapMode.ClampForever, "lw_intro_camera 2");
+		Animate(controller, "Combat/Animations/Cameras/", WrapMode.ClampForever, "lw_intro_camera 2", "lw_kai_telekinesis_camera 1");
 		return go;
 	}
 
@@ -220,6 +267,7 @@ public static class CombatFighterPrefabs
 		Animate(go, WolfClips, WrapMode.ClampForever,
 			"wolf_idle 2 loop",
 			"wolf_intro 1.5",
+			"wolf_attack 1.2 DamageEnemy@0.6",
 			"wolf_exit 1.5");
 		LWWolf wolf = go.AddComponent<LWWolf>();
 		Body(wolf);
@@ -229,34 +277,43 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
-	// A Giak: its clips, the slots of its weapons and outfit, the skeleton the player clicks to target it.
-	[PrefabBuilder("Combat/Enemies/Prefabs/Giak")]
-	static GameObject Giak()
+	// The moves that every kind of enemy makes as the Giaks do (their clips, in the Giaks' folder).
+	static readonly string[] GiakMoves =
 	{
-		GameObject go = new GameObject("Giak");
-		Animate(go, GiakClips, WrapMode.Once,
-			"giak_idle 2 loop",
-			"giak_wait 1.5",
-			"giak_spawn 1.2",
-			"giak_quick_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
-			"giak_heavy_attack 1.6 NotifyParry@0.4 NotifyDodge@0.4 EndOfQte@0.95 DamagePlayer@1",
-			"giak_counter_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
-			"giak_clash 0.8",
-			"giak_clash_idle 2 loop",
-			"giak_clash_push 0.8",
-			"giak_pushed 1",
-			"giak_throw_stone 1.8 ShowItem:stone@0.1 NotifyParry@0.6 NotifyDodge@0.6 EndOfQte@1.05 StoneImpact@1.1 DamagePlayer@1.1",
-			"giak_back_in_position 0.5",
-			"giak_damage 0.8",
-			"giak_heavy_damage 1.5",
-			"giak_death 2",
-			"giak_miss 0.8");
+		"giak_idle 2 loop",
+		"giak_wait 1.5",
+		"giak_spawn 1.2",
+		"giak_quick_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+		"giak_heavy_attack 1.6 NotifyParry@0.4 NotifyDodge@0.4 EndOfQte@0.95 DamagePlayer@1",
+		"giak_counter_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+		"giak_clash 0.8",
+		"giak_clash_idle 2 loop",
+		"giak_clash_push 0.8",
+		"giak_pushed 1",
+		"giak_throw_stone 1.8 ShowItem:stone@0.1 NotifyParry@0.6 NotifyDodge@0.6 EndOfQte@1.05 StoneImpact@1.1 DamagePlayer@1.1",
+		"giak_back_in_position 0.5",
+		"giak_damage 0.8",
+		"giak_heavy_damage 1.5",
+		"giak_death 2",
+		"giak_miss 0.8"
+	};
+
+	// An enemy of a kind: the Giaks' moves and its own (clips of its kind's folder), its handlers, the slots of its weapons
+	// and outfit, the skeleton the player clicks to target it, its frenzy's rim light.
+	static LWEnemy Enemy<T>(string kind, params string[] moves) where T : LWEnemyHandlers
+	{
+		GameObject go = new GameObject(kind);
+		Animate(go, GiakClips, WrapMode.Once, GiakMoves);
+		Animate(go, "Combat/Animations/" + kind + "/", WrapMode.Once, moves);
 		go.AddComponent<LWTacticalTime>();
 		DissolveAnimator dissolve = go.AddComponent<DissolveAnimator>();
 		dissolve.ColorFadeCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f));
 		dissolve.fadeOutCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		LWEnemy enemy = go.AddComponent<LWEnemy>();
-		go.AddComponent<LWGiakHandlers>();
+		go.AddComponent<T>();
+		FrenzyFx frenzy = go.AddComponent<FrenzyFx>();
+		frenzy.frenzyRamps = new Texture2D[2];
+		frenzy.animationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		Body(enemy);
 		enemy.dissolveAnimator = dissolve;
 		enemy.skeletonMaster = Node(go, "Skeleton");
@@ -266,12 +323,90 @@ public static class CombatFighterPrefabs
 		enemy.shieldSlot = enemy.shieldTransform;
 		enemy.outfitSlot = Node(go, "Outfits").transform;
 		Render(Node(go, "Outfits/GiakArmor"));
-		enemy.items = new[] { new EnemyItem { name = "stone", itemPrefab = Resources.Load<Transform>("Combat/Enemies/Items/Stone"), itemLocator = enemy.mainHandSlot } };
+		enemy.items = new EnemyItem[0];
 		enemy.bloodGfx = "Giak_Blood_hit_fx";
 		enemy.bloodSplatGfx = "Giak_BloodSplat_fx";
 		enemy.breathGfx = "Giak_breath_fx";
 		enemy.damageCounterYOffset = 0.3f;
-		return go;
+		return enemy;
+	}
+
+	// A Giak, which throws stones and may be sent into a frenzy.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Giak")]
+	static GameObject Giak()
+	{
+		LWEnemy enemy = Enemy<LWGiakHandlers>("Giak", "giak_frenzy 1.2");
+		enemy.items = new[] { new EnemyItem { name = "stone", itemPrefab = Resources.Load<Transform>("Combat/Enemies/Items/Stone"), itemLocator = enemy.mainHandSlot } };
+		return enemy.gameObject;
+	}
+
+	// A Gourgaz, whose roar sends the Giaks beside it into a frenzy.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Gourgaz")]
+	static GameObject Gourgaz()
+	{
+		return Enemy<LWGourgazHandlers>("Gourgaz", "gourgaz_roar 2 ApplyFrenzy@1").gameObject;
+	}
+
+	// A Doom Wolf, whose howl spurs on the Doom Wolves; its eyes glow in its rage.
+	[PrefabBuilder("Combat/Enemies/Prefabs/DoomWolf")]
+	static GameObject DoomWolf()
+	{
+		LWEnemy enemy = Enemy<LWDoomWolfHandlers>("DoomWolf", "doomwolf_howl 2 loop EndHowl@1.5");
+		LWDoomWolfHandlers handlers = enemy.GetComponent<LWDoomWolfHandlers>();
+		handlers.eyesRenderer = Render(Node(enemy.headTransform, "Eyes"));
+		handlers.eyesGlowAnimation = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		handlers.eyesGlowSeconds = 1f;
+		handlers.eyesGlowEndValue = 1f;
+		return enemy.gameObject;
+	}
+
+	// A Drakkar, whose horn sends the Giaks beside it to attack.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Drakkar")]
+	static GameObject Drakkar()
+	{
+		return Enemy<LWDrakkarHandlers>("Drakkar", "drakkar_horn_call 2 ForceAttack@1").gameObject;
+	}
+
+	// A Vordak, which heals the enemies beside it; its heart shows its spells.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Vordak")]
+	static GameObject Vordak()
+	{
+		LWEnemy enemy = Enemy<LWVordakHandlers>("Vordak", "vordak_cure_all 2 ApplyCureAll@1");
+		GameObject hearth = new GameObject("VordakHearth");
+		Clips(hearth, 1f, "vordak_hearth");
+		hearth.AddComponent<VordakHearth>();
+		enemy.GetComponent<LWVordakHandlers>().vordakHearthPrefab = hearth;
+		return enemy.gameObject;
+	}
+
+	// Gunzar, who calls Giaks to his side with his horn once he stands alone; his armour and weapons glow with his powers.
+	[PrefabBuilder("Combat/Enemies/Prefabs/Gunzar")]
+	static GameObject Gunzar()
+	{
+		LWEnemy enemy = Enemy<LWGunzarHandlers>("Gunzar", "gunzar_horn_call 2.5 loop HornCallStart@0.1 CallGiaks@1 HornCallEnd@2",
+			"gunzar_finishing_death 3");
+		LWGunzarHandlers handlers = enemy.GetComponent<LWGunzarHandlers>();
+		handlers.armorRenderer = Render(Node(enemy.bodyTransform, "Armor"));
+		GameObject flow = new GameObject("SurvivalFlow");
+		flow.AddComponent<LWGfx>();
+		flow.AddComponent<SurvivalFlowFx>();
+		handlers.survivalFlowPrefab = flow;
+		enemy.gameObject.AddComponent<LWSpecialSession>().specialCombatSessions = new[] { Resources.Load<LWCombatSession>("Combat/CombatSessions/Gunzar_Giaks") };
+		return enemy.gameObject;
+	}
+
+	// The Dark Lone Wolf, who heals himself with the Kai; his knives' scabbard on his back, his quiver put away.
+	[PrefabBuilder("Combat/Enemies/Prefabs/DarkLoneWolf")]
+	static GameObject DarkLoneWolf()
+	{
+		LWEnemy enemy = Enemy<LWDarkLoneWolfHandlers>("DarkLoneWolf", "dlw_healing 3 loop StartHealing@0.1 ActivateHealing@1 DeactivateHealing@2 EndHealing@2.8");
+		enemy.gameObject.AddComponent<LoneWolfFX>();
+		LWDarkLoneWolfHandlers handlers = enemy.GetComponent<LWDarkLoneWolfHandlers>();
+		handlers.rangedWeaponPrefab = Resources.Load("Combat/Weapons/Prefabs/Scabbard") as GameObject;
+		handlers.rangedWeaponMountPoint = Node(enemy.bodyTransform, "Back/Ranged").transform;
+		handlers.scabbard = Render(Node(enemy.bodyTransform, "Scabbard")).transform;
+		handlers.quiver = Render(Node(enemy.bodyTransform, "Quiver")).transform;
+		return enemy.gameObject;
 	}
 
 	// The stone a Giak throws, in its hand from the throw until the impact.
@@ -310,6 +445,22 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
+	// The crossbow, which plays its shot and shoots its arrow from its bolt.
+	[PrefabBuilder("Combat/Weapons/Prefabs/Crossbow")]
+	static GameObject Crossbow()
+	{
+		GameObject go = new GameObject("Crossbow");
+		Animation clips = Clips(go, 0.5f, "crossbow_idle", "crossbow_shoot");
+		LWInteractiveRangedWeapon weapon = go.AddComponent<LWInteractiveRangedWeapon>();
+		weapon.rendererComponent = Render(Node(go, "Mesh"));
+		weapon.shootingWeapon = true;
+		weapon.idleClip = clips.GetClip("crossbow_idle");
+		weapon.shootingClip = clips.GetClip("crossbow_shoot");
+		weapon.shootPoints = new[] { Node(go, "ShootPoint").transform };
+		weapon.projectilePrefab = Resources.Load<LWLineTraveller>("Combat/Weapons/Prefabs/Arrow");
+		return go;
+	}
+
 	// The belt items Lone Wolf holds while he uses them.
 	[PrefabBuilder("Items/Prefabs/Petard")]
 	[PrefabBuilder("Items/Prefabs/Dust")]
@@ -321,7 +472,9 @@ public static class CombatFighterPrefabs
 		return go;
 	}
 
+	// A knife or an arrow, flying in a line to its target.
 	[PrefabBuilder("Combat/Weapons/Prefabs/Knife")]
+	[PrefabBuilder("Combat/Weapons/Prefabs/Arrow")]
 	static GameObject Knife()
 	{
 		GameObject go = new GameObject("Knife");

@@ -1,4 +1,4 @@
-// Stand-in for Unity's built-in components (Unity itself is absent): they hold their state; nothing is drawn, heard or simulated.
+// Stand-in for Unity's built-in components (Unity itself is absent): they hold their state; nothing is drawn or heard, and a body only moves by its velocity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -647,6 +647,16 @@ namespace UnityEngine
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
         {
             AddForce(force, mode);
+        }
+
+        /// <summary>A body that is not kinematic moves by its velocity, which gravity pulls down; nothing collides.</summary>
+        internal void Simulate(float deltaTime)
+        {
+            if (isKinematic)
+                return;
+            if (useGravity)
+                velocity += new Vector3(0f, -9.81f, 0f) * deltaTime;
+            transform.position += velocity * deltaTime;
         }
     }
 }

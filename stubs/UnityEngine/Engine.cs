@@ -87,11 +87,13 @@ namespace UnityEngine
             Input.Reset();
         }
 
-        /// <summary>Runs one frame: Start, Update, Invoke, coroutines, animations, LateUpdate, end of frame, then scene loads and destruction.</summary>
+        /// <summary>Runs one frame: Start, the bodies' motion, Update, Invoke, coroutines, animations, LateUpdate, end of frame, then scene loads and destruction.</summary>
         public static void Step(float deltaTime)
         {
             Time.Advance(deltaTime);
             RunStarts();
+            foreach (Rigidbody body in ActiveComponents<Rigidbody>())
+                body.Simulate(Time.deltaTime);
             foreach (MonoBehaviour behaviour in ActiveBehaviours())
                 if (behaviour.started && behaviour.isActiveAndEnabled)
                     Call(behaviour, "Update", null, out _);
