@@ -3,7 +3,8 @@ using UnityEngine;
 using static Builder;
 
 /*
- * The visual parts of an arena: its fog, the dynamic light of its shader globals, the random cameras of its sides, the ink drape of the death screen, the quality manager with the
+ * The visual parts of an arena: its fog, the dynamic light of its shader globals and the dust of the fighters'
+ * footsteps, the random cameras of its sides, the ink drape of the death screen, the quality manager with the
  * decorations shown at some quality levels only, and the decoration of a single combat session.
  */
 public static class ArenaEffects
@@ -20,6 +21,8 @@ public static class ArenaEffects
 		GameObject light = Node(globals.gameObject, "DynamicLight");
 		light.AddComponent<Light>().intensity = 1f;
 		globals.dynamicLightAnimator = light.AddComponent<LightAnimator>();
+		globals.footstepsPrefabs = new[] { Resources.Load<LWGfx>("Combat/Prefabs/Particles/Footstep_fx") };
+		globals.groundImpactPrefab = Resources.Load<LWGfx>("Combat/Prefabs/Particles/GroundImpact_fx");
 
 		GameObject cameras = new GameObject("RandomCameras");
 		LWRandomCameraAreaGroup group = cameras.AddComponent<LWRandomCameraAreaGroup>();

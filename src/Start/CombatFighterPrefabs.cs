@@ -104,19 +104,11 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Death_BloodPool_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/breath_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Giak_Blood_hit_fx")]
-	[PrefabBuilder("Combat/Prefabs/Particles/Giak_BloodSplat_fx")]
-	[PrefabBuilder("Combat/Prefabs/Particles/Giak_breath_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/DeathPaperBurn_Fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/sparks_oneshot_fx")]
-	[PrefabBuilder("Combat/Prefabs/Particles/Kai_Healing_fx")]
-	[PrefabBuilder("Combat/Prefabs/Particles/Stone_impact_fx")]
-	[PrefabBuilder("Combat/Prefabs/Particles/WeaponSkill_fx")]
-	[PrefabBuilder("Combat/Prefabs/Particles/Camouflage_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Survival_Explosion_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Explosion_fx")]
 	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_fx")]
-	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_loop_fx")]
-	[PrefabBuilder("Combat/Prefabs/Particles/Gunzar_Sacrifice_fx")]
 	static GameObject Particles()
 	{
 		GameObject go = new GameObject("Particles");
@@ -140,6 +132,7 @@ public static class CombatFighterPrefabs
 	{
 		GameObject go = Particles();
 		go.AddComponent<LoneWolfEnableOnIdleFx>();
+		CombatEffects.SurvivalRing(go);
 		return go;
 	}
 
@@ -228,6 +221,7 @@ public static class CombatFighterPrefabs
 		LWPlayer player = go.AddComponent<LWPlayer>();
 		go.AddComponent<LWPlayerHandlers>();
 		Body(player);
+		CombatEffects.LoneWolf(player);
 		fx.bodyRenderers = new Renderer[] { Node(go, "Body/Mesh").GetComponent<Renderer>() };
 		fx.weaponRenderers = new Renderer[0];
 		fx.survivalFlowFxs = new SurvivalFlowFx[3];
@@ -236,6 +230,7 @@ public static class CombatFighterPrefabs
 			fx.survivalFlowFxs[i] = Add<SurvivalFlowFx>(go, "SurvivalFlow" + (i + 1));
 			fx.survivalFlowFxs[i].gameObject.AddComponent<LWGfx>();
 			fx.survivalFlowFxs[i].followingCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+			CombatEffects.SurvivalTrail(fx.survivalFlowFxs[i]);
 		}
 
 		player.mountPoints = new LWMountPoints();
@@ -271,6 +266,7 @@ public static class CombatFighterPrefabs
 			"wolf_exit 1.5");
 		LWWolf wolf = go.AddComponent<LWWolf>();
 		Body(wolf);
+		CombatEffects.Wolf(wolf);
 		wolf.wolfPrototype = Resources.Load<WolfStatePrototype>("Combat/Wolf/Wolf");
 		wolf.lightWolfMaterialPath = "Combat/Materials/Wolf";
 		wolf.darkWolfMaterialPath = "Combat/Materials/DarkWolf";
@@ -283,9 +279,9 @@ public static class CombatFighterPrefabs
 		"giak_idle 2 loop",
 		"giak_wait 1.5",
 		"giak_spawn 1.2",
-		"giak_quick_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
-		"giak_heavy_attack 1.6 NotifyParry@0.4 NotifyDodge@0.4 EndOfQte@0.95 DamagePlayer@1",
-		"giak_counter_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 DamagePlayer@0.6",
+		"giak_quick_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 ShowSlashOnDamage@0.55 DamagePlayer@0.6",
+		"giak_heavy_attack 1.6 NotifyParry@0.4 NotifyDodge@0.4 EndOfQte@0.95 ShowSlashOnDamage@0.95 DamagePlayer@1",
+		"giak_counter_attack 1.2 NotifyParry@0.2 NotifyDodge@0.2 EndOfQte@0.55 ShowSlashOnDamage@0.55 DamagePlayer@0.6",
 		"giak_clash 0.8",
 		"giak_clash_idle 2 loop",
 		"giak_clash_push 0.8",
@@ -315,6 +311,7 @@ public static class CombatFighterPrefabs
 		frenzy.frenzyRamps = new Texture2D[2];
 		frenzy.animationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		Body(enemy);
+		CombatEffects.Enemy(enemy);
 		enemy.dissolveAnimator = dissolve;
 		enemy.skeletonMaster = Node(go, "Skeleton");
 		enemy.skeletonMaster.AddComponent<BoxCollider>();
@@ -344,7 +341,9 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Enemies/Prefabs/Gourgaz")]
 	static GameObject Gourgaz()
 	{
-		return Enemy<LWGourgazHandlers>("Gourgaz", "gourgaz_roar 2 ApplyFrenzy@1").gameObject;
+		LWEnemy enemy = Enemy<LWGourgazHandlers>("Gourgaz", "gourgaz_roar 2 ApplyFrenzy@1");
+		CombatEffects.Gourgaz(enemy);
+		return enemy.gameObject;
 	}
 
 	// A Doom Wolf, whose howl spurs on the Doom Wolves; its eyes glow in its rage.
@@ -375,6 +374,7 @@ public static class CombatFighterPrefabs
 		GameObject hearth = new GameObject("VordakHearth");
 		Clips(hearth, 1f, "vordak_hearth");
 		hearth.AddComponent<VordakHearth>();
+		CombatEffects.VordakHearth(hearth);
 		enemy.GetComponent<LWVordakHandlers>().vordakHearthPrefab = hearth;
 		return enemy.gameObject;
 	}
@@ -384,8 +384,9 @@ public static class CombatFighterPrefabs
 	static GameObject Gunzar()
 	{
 		LWEnemy enemy = Enemy<LWGunzarHandlers>("Gunzar", "gunzar_horn_call 2.5 loop HornCallStart@0.1 CallGiaks@1 HornCallEnd@2",
-			"gunzar_finishing_death 3");
+			"gunzar_finishing_death 3 StartFractureFX@1");
 		LWGunzarHandlers handlers = enemy.GetComponent<LWGunzarHandlers>();
+		CombatEffects.Gunzar(enemy);
 		handlers.armorRenderer = Render(Node(enemy.bodyTransform, "Armor"));
 		GameObject flow = new GameObject("SurvivalFlow");
 		flow.AddComponent<LWGfx>();
@@ -401,6 +402,7 @@ public static class CombatFighterPrefabs
 	{
 		LWEnemy enemy = Enemy<LWDarkLoneWolfHandlers>("DarkLoneWolf", "dlw_healing 3 loop StartHealing@0.1 ActivateHealing@1 DeactivateHealing@2 EndHealing@2.8");
 		enemy.gameObject.AddComponent<LoneWolfFX>();
+		CombatEffects.DarkLoneWolf(enemy);
 		LWDarkLoneWolfHandlers handlers = enemy.GetComponent<LWDarkLoneWolfHandlers>();
 		handlers.rangedWeaponPrefab = Resources.Load("Combat/Weapons/Prefabs/Scabbard") as GameObject;
 		handlers.rangedWeaponMountPoint = Node(enemy.bodyTransform, "Back/Ranged").transform;
@@ -411,7 +413,6 @@ public static class CombatFighterPrefabs
 
 	// The stone a Giak throws, in its hand from the throw until the impact.
 	[PrefabBuilder("Combat/Enemies/Items/Stone")]
-	[PrefabBuilder("Combat/Enemies/Weapons/GiakSword")]
 	static GameObject GiakSword()
 	{
 		GameObject go = new GameObject("GiakSword");

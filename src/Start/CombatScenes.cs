@@ -62,6 +62,7 @@ public static class CombatScenes
 		throwable.criticProbability = 0.1f;
 		throwable.heavyDamageProbability = 0.5f;
 		throwable.linkedThrowables = new LWTelekinesisThrowable[0];
+		CombatEffects.Throwable(throwable);
 	}
 
 	// The player camera that orbits the fighters (and takes the clicks on the enemies) and an arena camera.
