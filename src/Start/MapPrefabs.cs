@@ -17,7 +17,7 @@ public static class MapPrefabs
 		GameObject page = Inactive(new GameObject("MapScrollPage"));
 		Margins(page, 280f, 380f);
 		page.AddComponent<BoxCollider>().size = new Vector3(560f, 760f, 1f);
-		page.AddComponent<DragGestureRecognizer>();
+		page.AddComponent<DragGestureRecognizerLW>();
 		page.AddComponent<PinchGestureRecognizer>();
 		Animation clips = Clips(page, 0.5f, "Intro", "Exit");
 		clips["Intro"].clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "OnIntroAnimationEnded" });
@@ -179,7 +179,12 @@ public static class MapPrefabs
 		root.SetActive(false);
 		Camera camera = root.AddComponent<Camera>();
 		camera.orthographic = true;
-		Add<FullscreenStretch>(root, "Background").refCamera = camera;
+		FullscreenStretch background = Add<FullscreenStretch>(root, "Background");
+		background.refCamera = camera;
+		// the map's large texture, loaded only when the full-screen map is built
+		LoadTextureOnAwake texture = background.gameObject.AddComponent<LoadTextureOnAwake>();
+		texture.target = Render(background.gameObject);
+		texture.textures = new[] { new TextureEntry { propertyName = "_MainTex", texturePath = "Book/Textures/Maps/map_Rockstarn" } };
 		FullscreenMap map = root.AddComponent<FullscreenMap>();
 		map.rootObj = Node(root, "Root").transform;
 		Margins(map.rootObj.gameObject, 512f, 384f);
