@@ -10,14 +10,7 @@ public class RestTests
     {
         StoryTests.StartStory();
         Collider pages = Play.Find("PagesCollider").GetComponent<Collider>();
-        GameObject corner = Play.Find("FlipForwardCenter");
-        for (int tap = 0; tap < 2; ++tap)
-        {
-            Assert.True(UICamera.Press(corner, true));
-            Engine.Run(0.05f);
-            UICamera.Press(corner, false);
-            Engine.Run(0.1f);
-        }
+        StoryTests.TapTheCorner();
         for (int frame = 0; frame < 60 && !pages.enabled; ++frame)
             Engine.Run(0.02f);
 
@@ -35,11 +28,7 @@ public class RestTests
         try
         {
             // the temple's session, whose Lone Wolf carries gadgets on his belt
-            Debug.isDebugBuild = true;
-            Play.Boot();
-            Play.Click("CheatsButton", 2f);
-            Play.ClickText("T1 (Arena)", 0f);
-            Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "LW_Rockstarn_Arena" && CombatTests.PlayersTurn(), 30f));
+            CombatTests.StartCombatFromCheats("T1 (Arena)");
             QualityManager.useQualityDebugger = true;
             GameObject grass = Play.Find("Grass");
             Assert.NotNull(grass);

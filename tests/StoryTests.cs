@@ -38,8 +38,8 @@ public class StoryTests
         return found != null ? found.gameObject : null;
     }
 
-    // Turns the page as the reader does, with a double tap on its corner.
-    internal static void TurnPage()
+    // A double tap on the page's corner, which turns it.
+    internal static void TapTheCorner()
     {
         GameObject corner = Play.Find("FlipForwardCenter");
         for (int tap = 0; tap < 2; ++tap)
@@ -49,6 +49,12 @@ public class StoryTests
             UICamera.Press(corner, false);
             Engine.Run(0.1f);
         }
+    }
+
+    // Turns the page as the reader does, with a double tap on its corner.
+    internal static void TurnPage()
+    {
+        TapTheCorner();
         Engine.Run(2f);
         CharacterCreationTests.DismissHints();
     }
