@@ -276,7 +276,7 @@ public class MerchantTests
         Play.Boot(data);
         SaveState save = LWApplication.DeserializeFromJSONFile<GameState>(LWApplication.GetInstance().GetSlotInfo(0).FullPathName, true).CurrentSave;
         Merchant merchant = save.GetMerchant(Merchant);
-        Assert.Equal(new[] { "Items/Potions/Laumspur", "Items/Crafting/Iron" }, merchant.OnSaleItems().Select(i => i.Item.Prototype.id));
+        Assert.Equal(new[] { "Items/Potions/Laumspur", "Items/Crafting/Iron", "Items/Weapons/Crossbow", "Items/Weapons/Arrows" }, merchant.OnSaleItems().Select(i => i.Item.Prototype.id));
         ShopItemBuyBack potions = merchant.OnBuyBackItems().Single();
         Assert.Equal("Items/Potions/Laumspur", potions.Item.Prototype.id);
         Assert.Equal(1, potions.BuyBackQuantity);
