@@ -5,7 +5,8 @@ using static Builder;
 /*
  * The visual parts of an arena: its fog, the dynamic light of its shader globals and the dust of the fighters'
  * footsteps, the random cameras of its sides, the ink drape of the death screen, the quality manager with the
- * decorations shown at some quality levels only, and the decoration of a single combat session.
+ * decorations shown at some quality levels only, the decoration of a single combat session, and the storm over
+ * Gunzar's fights, whose bolts strike at random and which his handlers pause and strike.
  */
 public static class ArenaEffects
 {
@@ -43,5 +44,28 @@ public static class ArenaEffects
 
 		SessionDependence banner = new GameObject("GiakBanner").AddComponent<SessionDependence>();
 		banner.sessions = new[] { "Rockstarn_Giaks_A1" };
+
+		SessionDependence storm = new GameObject("Storm").AddComponent<SessionDependence>();
+		storm.sessions = new[] { "Gunzar_Giaks", "Kinds_Enemies_K1" };
+		LightningFX lightning = storm.gameObject.AddComponent<LightningFX>();
+		lightning.flashLight = Add<Light>(storm.gameObject, "Flash");
+		Transform viewPoint = Node(storm.gameObject, "ViewPoint").transform;
+		viewPoint.position = new Vector3(0f, 2f, -10f);
+		lightning.bolts = new[] { Bolt(storm.gameObject, "Bolt1", -20f, viewPoint), Bolt(storm.gameObject, "Bolt2", 20f, viewPoint) };
+	}
+
+	static LightningBoltFX Bolt(GameObject storm, string name, float x, Transform viewPoint)
+	{
+		LightningBoltFX bolt = Add<LightningBoltFX>(storm, name);
+		bolt.transform.position = new Vector3(x, 40f, 40f);
+		bolt.targetPos = Node(bolt.gameObject, "Target").transform;
+		bolt.targetPos.position = new Vector3(x, 0f, 40f);
+		bolt.viewPoint = viewPoint;
+		bolt.generations = 5;
+		bolt.maxOffset = 6f;
+		bolt.boltWidth = 0.5f;
+		bolt.branchDimmming = 0.5f;
+		bolt.branchProbability = 0.3f;
+		return bolt;
 	}
 }
