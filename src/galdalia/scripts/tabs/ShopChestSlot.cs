@@ -45,12 +45,11 @@ public class ShopChestSlot : InventorySlot {
     }
 
     public override LWItem Drop(LWItem droppedItem) {
-        int free = FindFreeSlot();
-        if (free < 0) {
-            free = Chest.Slots;
-            Chest.SetMinSize(Chest.Slots + RowSize);
+        if (!Chest.AddItem(droppedItem)) {
+            int free = Chest.Slots;
+            Chest.SetMinSize(free + RowSize);
+            Chest.AddItemAt(droppedItem, free);
         }
-        Chest.AddItemAt(droppedItem, free);
         return null;
     }
 
@@ -64,14 +63,5 @@ public class ShopChestSlot : InventorySlot {
 
     protected override float GetFillerDraggedScaleFactor() {
         return LWApplication.GetInstance().Settings.GetFloat("Book/Inventory/ShopChestSlot/FillerDraggedScaleFactor", 0f);
-    }
-
-    private int FindFreeSlot() {
-        for (int i = 0; i < Chest.Slots; i++) {
-            if (Chest.GetSlotContent(i) == null) {
-                return i;
-            }
-        }
-        return -1;
     }
 }
