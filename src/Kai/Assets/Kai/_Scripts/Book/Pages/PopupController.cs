@@ -10,8 +10,7 @@ public class PopupController : MonoBehaviour
     {
         Back,
         Yes,
-        No,
-        None
+        No
     }
 
     public GameObject objBackground;
