@@ -153,10 +153,8 @@ public static class CharacterCreationPrefabs
 		animation.playAutomatically = false;
 		animation.AddClip(open, "Open");
 		page.AddComponent<ContentAnimation>();
-		GameObject button = Inactive(Button(page.transform, "ContentRoot/ConfirmButton", null));
-		confirm.confirmButton = button.AddComponent<BookGuiButton>();
-		confirm.confirmButton.foregroundImage = Add<UISprite>(button, "Foreground");
-		confirm.confirmButton.foregroundImage.gameObject.AddComponent<TweenAlpha>().enabled = false;
+		confirm.confirmButton = BookPagePrefabs.SlotButton(page, "ContentRoot/ConfirmButton");
+		Inactive(confirm.confirmButton.gameObject);
 		return page;
 	}
 }

@@ -267,10 +267,7 @@ public static class StoryPrefabs
 		GameObject page = Inactive(new GameObject("EndChapterPage"));
 		GameObject content = Node(page, "ContentRoot");
 		EndChapterPage end = page.AddComponent<EndChapterPage>();
-		GameObject confirm = Button(content.transform, "ContinueButton", null);
-		end.confirmButton = confirm.AddComponent<BookGuiButton>();
-		end.confirmButton.foregroundImage = Add<UISprite>(confirm, "Foreground");
-		end.confirmButton.foregroundImage.gameObject.AddComponent<TweenAlpha>().enabled = false;
+		end.confirmButton = BookPagePrefabs.SlotButton(content, "ContinueButton");
 		end.choiceButton = Add<EndChapterChoiceButton>(content, "Choice");
 		end.choiceButton.choiceIconSprite = Add<UISprite>(content, "Choice/Icon");
 		end.choiceButton.glowSprite = Add<UISprite>(content, "Choice/Glow");
