@@ -71,8 +71,7 @@ public static class MerchantPrefabs
 		tab.restButton = Button(root.transform, "RestButton", GUILocalization.Instance.Localize("TEXT_REST", "Rest"));
 		tab.restPriceLabel = Add<UniTextBox>(tab.restButton, "Price");
 		GameObject shade = Inactive(new GameObject("RestShade"));
-		Clips(shade, 1f, "FadeIn", "FadeOut");
-		shade.AddComponent<ContentAnimation>();
+		Animated<ContentAnimation>(shade, 1f, "FadeIn", "FadeOut");
 		tab.restShadePrefab = shade;
 		return root;
 	}

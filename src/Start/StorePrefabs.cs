@@ -11,9 +11,7 @@ public static class StorePrefabs
 	// A content that shows and hides itself with the given content animations.
 	public static GameObject Animated(GameObject go, params string[] names)
 	{
-		Clips(go, 0.25f, names);
-		go.AddComponent<ContentAnimation>();
-		return go;
+		return Animated<ContentAnimation>(go, 0.25f, names).gameObject;
 	}
 
 	// The act crystals of the main menu page, each showing its act as unavailable, purchasable or playable.
