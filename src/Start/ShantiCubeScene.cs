@@ -101,8 +101,7 @@ public static class ShantiCubeScene
 	// Puts the object and everything under it on the GUI layer, which only the GUI's camera shows.
 	static GameObject OnGuiLayer(GameObject root)
 	{
-		foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
-			t.gameObject.layer = LayerMask.NameToLayer("GUI");
+		root.SetLayerRecursively(LayerMask.NameToLayer("GUI"));
 		return root;
 	}
 
