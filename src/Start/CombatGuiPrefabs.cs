@@ -321,12 +321,9 @@ public static class CombatGuiPrefabs
 	// An option of the game-over menu; its click reaches the menu as "<name>_Clicked". The menu enables it once shown.
 	static OptionButton GameOverOption(CombatGameOverMenu menu, string name, string key, string text)
 	{
-		GameObject go = Button(menu.optionsRoot.transform, name, null);
-		go.GetComponent<Collider>().enabled = false;
-		Add<UniTextBox>(go, "Text").text = GUILocalization.Instance.Localize(key, text);
-		OptionButton option = go.AddComponent<OptionButton>();
-		option.groupParent = menu.optionsRoot;
-		go.AddComponent<MenuButton>().inputHandler = menu.gameObject;
+		OptionButton option = BookPagePrefabs.GroupButton(menu.optionsRoot, name, key, text);
+		option.GetComponent<Collider>().enabled = false;
+		option.gameObject.AddComponent<MenuButton>().inputHandler = menu.gameObject;
 		return option;
 	}
 
