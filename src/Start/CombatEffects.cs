@@ -113,7 +113,8 @@ public static class CombatEffects
 		return go;
 	}
 
-	static GameObject Particles(string name)
+	// A particle effect: an object of the given name with its LWGfx.
+	public static GameObject Particles(string name)
 	{
 		GameObject go = new GameObject(name);
 		go.AddComponent<LWGfx>();

@@ -111,9 +111,7 @@ public static class CombatFighterPrefabs
 	[PrefabBuilder("Combat/Prefabs/Particles/Frenzy_fx")]
 	static GameObject Particles()
 	{
-		GameObject go = new GameObject("Particles");
-		go.AddComponent<LWGfx>();
-		return go;
+		return CombatEffects.Particles("Particles");
 	}
 
 	// The glow of a buff on an enemy, shown while it stands idle.
@@ -388,8 +386,7 @@ public static class CombatFighterPrefabs
 		LWGunzarHandlers handlers = enemy.GetComponent<LWGunzarHandlers>();
 		CombatEffects.Gunzar(enemy);
 		handlers.armorRenderer = Render(Node(enemy.bodyTransform, "Armor"));
-		GameObject flow = new GameObject("SurvivalFlow");
-		flow.AddComponent<LWGfx>();
+		GameObject flow = CombatEffects.Particles("SurvivalFlow");
 		flow.AddComponent<SurvivalFlowFx>();
 		handlers.survivalFlowPrefab = flow;
 		enemy.gameObject.AddComponent<LWSpecialSession>().specialCombatSessions = new[] { Resources.Load<LWCombatSession>("Combat/CombatSessions/Gunzar_Giaks") };
