@@ -11,11 +11,6 @@ public static class QTEPrefabs
 {
 	const string FeedbackPath = "Combat/Prefabs/QTE/QTEResultFeedback";
 
-	static string Text(string key, string defaultText)
-	{
-		return GUILocalization.Instance.Localize(key, defaultText);
-	}
-
 	// "Success!" or "Failed!" over the QTE, shown for a second.
 	[PrefabBuilder(FeedbackPath)]
 	static GameObject ResultFeedback()
@@ -25,9 +20,9 @@ public static class QTEPrefabs
 		feedback.successAnimation = "QTESuccess";
 		feedback.failAnimation = "QTEFail";
 		feedback.successRoot = Add<UILabel>(go, "Success").gameObject;
-		feedback.successRoot.GetComponent<UILabel>().text = Text("COMBAT_QTE_SUCCESS", "Success!");
+		feedback.successRoot.GetComponent<UILabel>().text = GUILocalization.Instance.Localize("COMBAT_QTE_SUCCESS", "Success!");
 		feedback.failRoot = Add<UILabel>(go, "Fail").gameObject;
-		feedback.failRoot.GetComponent<UILabel>().text = Text("COMBAT_QTE_FAIL", "Failed!");
+		feedback.failRoot.GetComponent<UILabel>().text = GUILocalization.Instance.Localize("COMBAT_QTE_FAIL", "Failed!");
 		Clips(go, 1f, "QTESuccess", "QTEFail");
 		go.AddComponent<UnscaledAnimationPlayer>();
 		return go;
