@@ -54,6 +54,14 @@ public class LWModifierSet : ScriptableObject
 	/// </summary>
 	public float ApplyValueModifiersInStandardOrder(float value, LWTargetAttribute attribute)
 	{
+		return ApplyInStandardOrder(value, modifiers, attribute);
+	}
+
+	/// <summary>
+	/// Applies the given modifiers of the attribute: additions first, then multiplications.
+	/// </summary>
+	public static float ApplyInStandardOrder(float value, IEnumerable<LWValueModifier> modifiers, LWTargetAttribute attribute)
+	{
 		foreach (LWValueModifier modifier in modifiers)
 		{
 			if (modifier.targetAttribute == attribute && modifier.blendMode == LWBlendMode.ADD)

@@ -63,17 +63,7 @@ public class LWModifierManager
 	{
 		List<LWValueModifier> applied = new List<LWValueModifier>();
 		CollectModifiers(attribute, applied);
-
-		foreach (LWValueModifier modifier in applied)
-		{
-			if (modifier.blendMode == LWBlendMode.ADD)
-				value = modifier.Apply(value);
-		}
-		foreach (LWValueModifier modifier in applied)
-		{
-			if (modifier.blendMode == LWBlendMode.MULTIPLY)
-				value = modifier.Apply(value);
-		}
+		value = LWModifierSet.ApplyInStandardOrder(value, applied, attribute);
 
 		if (consumeOneShots)
 			RemoveOneShotModifiers(attribute);
