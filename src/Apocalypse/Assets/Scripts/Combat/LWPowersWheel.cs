@@ -71,11 +71,6 @@ public class LWPowersWheel : MonoBehaviour
         skillPointsFill.MarkAsChanged();
         weaponUpgradeIcon.SetActive(weaponUpgraded);
 
-        foreach (LWTechniqueButton button in usedButtons)
-        {
-            button.UpdatePersistentState();
-        }
-
         Open();
     }
 
@@ -98,22 +93,12 @@ public class LWPowersWheel : MonoBehaviour
             }
         }
 
-        foreach (LWTechniqueButton button in usedButtons)
-        {
-            button.UpdatePersistentState();
-        }
-
         Open();
     }
 
     public void OpenRangedWeapon()
     {
         skillRoot.SetActive(false);
-
-        foreach (LWTechniqueButton button in usedButtons)
-        {
-            button.UpdatePersistentState();
-        }
 
         Open();
     }
@@ -134,7 +119,6 @@ public class LWPowersWheel : MonoBehaviour
                 button.TechniqueLocked = true;
                 button.Disable();
             }
-            button.UpdatePersistentState();
         }
 
         Open();
@@ -147,6 +131,7 @@ public class LWPowersWheel : MonoBehaviour
 
         foreach (LWTechniqueButton button in usedButtons)
         {
+            button.UpdatePersistentState();
             button.Show();
         }
 
