@@ -450,17 +450,25 @@ public class LWEquipment : IDeserializationCallback
 	/// </summary>
 	public void UpdateItemCount<T>(ItemTag tag, int level, int count, bool includeBelt) where T : LWItem
 	{
-		int toRemove = GetItemCount(tag, level, includeBelt) - count;
-		foreach (LWItemContainer container in Containers(includeBelt, false))
+		RemoveFromStacks(Containers(includeBelt, false), item => item is T && item.HasTag(tag) && item.Level == level,
+			GetItemCount(tag, level, includeBelt) - count);
+	}
+
+	/// <summary>
+	/// Takes count items off the matching stacks, in the containers' order; a stack used up leaves its slot.
+	/// </summary>
+	private static void RemoveFromStacks(IEnumerable<LWItemContainer> containers, Predicate<LWItem> matches, int count)
+	{
+		foreach (LWItemContainer container in containers)
 		{
-			for (int i = 0; i < container.Slots && toRemove > 0; ++i)
+			for (int i = 0; i < container.Slots && count > 0; ++i)
 			{
-				T item = container.GetSlotContent(i) as T;
-				if (item == null || !item.HasTag(tag) || item.Level != level)
+				LWItem item = container.GetSlotContent(i);
+				if (item == null || !matches(item))
 					continue;
-				int removed = Mathf.Min(toRemove, item.StackCounter);
+				int removed = Mathf.Min(count, item.StackCounter);
 				item.StackCounter -= removed;
-				toRemove -= removed;
+				count -= removed;
 				if (item.StackCounter <= 0)
 					container.RemoveItemAt(i);
 			}
@@ -708,20 +716,7 @@ public class LWEquipment : IDeserializationCallback
 	/// </summary>
 	public void RemoveItemsOfType(LWItemPrototype proto, int count)
 	{
-		foreach (LWItemContainer container in Containers(true, false))
-		{
-			for (int i = 0; i < container.Slots && count > 0; ++i)
-			{
-				LWItem item = container.GetSlotContent(i);
-				if (item == null || item.Prototype != proto)
-					continue;
-				int removed = Mathf.Min(count, item.StackCounter);
-				item.StackCounter -= removed;
-				count -= removed;
-				if (item.StackCounter <= 0)
-					container.RemoveItemAt(i);
-			}
-		}
+		RemoveFromStacks(Containers(true, false), item => item.Prototype == proto, count);
 	}
 
 	#endregion
