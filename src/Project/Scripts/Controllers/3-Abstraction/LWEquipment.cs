@@ -218,7 +218,7 @@ public class LWEquipment : IDeserializationCallback
 				return false;
 			rings[index] = jewel;
 		}
-		LWApplication.GetInstance().CurrentPlayerState.ModifierManager.AddModifierSet(jewel.Name, jewel.ModifierSet);
+		Wear(null, jewel);
 		return true;
 	}
 
