@@ -165,8 +165,6 @@ public class LWEquipment : IDeserializationCallback
 			modifiers.AddModifierSet(worn.Name, worn.ModifierSet);
 	}
 
-	public int BagCount { get { return bags.Length; } }
-
 	public LWItemContainer GetBag(int index)
 	{
 		return bags[index];
