@@ -99,8 +99,7 @@ public static class Program
     {
         Camera camera = UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled && (c.cullingMask & (1 << go.layer)) != 0)
             .OrderBy(c => c == Camera.main).ThenBy(c => c.depth).Last();
-        Collider collider = go.GetComponent<Collider>();
-        return camera.WorldToScreenPoint(collider != null ? collider.bounds.center : go.transform.position);
+        return UICamera.TouchPoint(go, camera);
     }
 
     static string PathOf(Transform t)

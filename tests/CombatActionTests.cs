@@ -127,7 +127,7 @@ public class CombatActionTests : IDisposable
     static void SwipeQTE(GameObject qte, Vector2 delta, float seconds)
     {
         Camera camera = LWArenaManager.guiManager.GetUICamera().GetComponent<Camera>();
-        Input.Swipe(camera.WorldToScreenPoint(qte.GetComponent<Collider>().bounds.center), delta, seconds);
+        Input.Swipe(UICamera.TouchPoint(qte, camera), delta, seconds);
     }
 
     static void AlwaysDodgeOrParry()

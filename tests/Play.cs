@@ -41,7 +41,7 @@ public static class Play
     {
         GameObject target = Find(name);
         Xunit.Assert.True(target != null, "no active object named " + name);
-        Input.Swipe(Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center), new Vector2(dx, dy), seconds);
+        Input.Swipe(UICamera.TouchPoint(target, Camera.main), new Vector2(dx, dy), seconds);
     }
 
     // Clicks the active object of that name, then lets the game run.

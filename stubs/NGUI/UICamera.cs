@@ -239,8 +239,8 @@ public class UICamera : MonoBehaviour
         }
     }
 
-    /// <summary>Where a finger touching the object touches the screen: over its collider's centre (its position without one), as the camera sees it.</summary>
-    static Vector2 TouchPoint(GameObject target, Camera cam)
+    /// <summary>Stand-in only: where a finger touching the object touches the screen: over its collider's centre (its position without one), as the camera sees it.</summary>
+    public static Vector2 TouchPoint(GameObject target, Camera cam)
     {
         if (cam == null)
             return Input.mousePosition;
