@@ -77,7 +77,7 @@ public class CombatActionTests : IDisposable
     [Fact]
     public void APotionHealsAndLeavesTheBelt()
     {
-        StartStoryCombat(state => state.Equipment.Belt.AddItem((Resources.Load("Items/Potions/Laumspur") as LWItemPrototype).Instantiate()));
+        StartStoryCombat(state => state.Equipment.Belt.AddItem(Play.Item("Items/Potions/Laumspur")));
         PlayerState state = Player.playerState;
         state.Health.Value = 1000f;
 
@@ -416,12 +416,7 @@ public class CombatActionTests : IDisposable
     [InlineData(false)]
     public void TheKnivesMultiplePrecisionQTEHitsWithEachTimelyTap(bool tap)
     {
-        StartStoryCombat(state =>
-        {
-            LWItem knives = (Resources.Load("Items/Weapons/Knives") as LWItemPrototype).Instantiate();
-            knives.StackCounter = 10;
-            state.Equipment.AddItem(knives);
-        });
+        StartStoryCombat(state => state.Equipment.AddItem(Play.Item("Items/Weapons/Knives", 10)));
         LWEnemy target = (LWEnemy)Player.Target;
         target.enemyState.Health.Value = 100000f;
         float health = target.enemyState.Health.Value;
@@ -657,13 +652,6 @@ public class CombatActionTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
-    static LWItem Item(string path, int count = 1)
-    {
-        LWItem item = (Resources.Load(path) as LWItemPrototype).Instantiate();
-        item.StackCounter = count;
-        return item;
-    }
-
     // The number that the ranged weapon's counter of that kind of projectile shows.
     static string Counter(string kind)
     {
@@ -679,9 +667,9 @@ public class CombatActionTests : IDisposable
     {
         StartStoryCombat(state =>
         {
-            state.Equipment.RangedWeapon = (LWWeapon)Item("Items/Weapons/Crossbow");
-            state.Equipment.AddItem(Item("Items/Weapons/Arrows", 1));
-            state.Equipment.AddItem(Item("Items/Weapons/SteelArrows", 5));
+            state.Equipment.RangedWeapon = (LWWeapon)Play.Item("Items/Weapons/Crossbow");
+            state.Equipment.AddItem(Play.Item("Items/Weapons/Arrows", 1));
+            state.Equipment.AddItem(Play.Item("Items/Weapons/SteelArrows", 5));
         });
         LWEquipment equipment = Player.playerState.Equipment;
         LWEnemy target = (LWEnemy)Player.Target;
@@ -717,8 +705,8 @@ public class CombatActionTests : IDisposable
     {
         StartStoryCombat(state =>
         {
-            state.Equipment.RangedWeapon = (LWWeapon)Item("Items/Weapons/Crossbow");
-            state.Equipment.AddItem(Item(arrows, 2));
+            state.Equipment.RangedWeapon = (LWWeapon)Play.Item("Items/Weapons/Crossbow");
+            state.Equipment.AddItem(Play.Item(arrows, 2));
         });
         LWEnemy target = (LWEnemy)Player.Target;
 

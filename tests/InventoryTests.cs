@@ -27,8 +27,7 @@ public class InventoryTests
     // Puts items of that prototype in the bags, as a loot does.
     static LWItem Give(string prototype, int count = 1)
     {
-        LWItem given = Resources.Load<LWItemPrototype>(prototype).Instantiate();
-        given.StackCounter = count;
+        LWItem given = Play.Item(prototype, count);
         Assert.True(Equipment.AddItem(given));
         return given;
     }

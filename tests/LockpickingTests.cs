@@ -17,11 +17,7 @@ public class LockpickingTests : System.IDisposable
         Play.ClickText("A1 (Interior)", 0f);
         GameState game = LWApplication.GetInstance().CurrentGame;
         if (picklocks > 0)
-        {
-            LWItem item = Resources.Load<LWItemPrototype>("Items/Gadgets/Picklock").Instantiate();
-            item.StackCounter = picklocks;
-            game.CurrentSave.PlayerState.Equipment.Backpack.AddItem(item);
-        }
+            game.CurrentSave.PlayerState.Equipment.Backpack.AddItem(Play.Item("Items/Gadgets/Picklock", picklocks));
         for (int i = 0; i < 80 && State() != "RUNNING"; i++)
             Engine.Run(0.5f);
         Assert.Equal("RUNNING", State());

@@ -194,9 +194,7 @@ public class MerchantTests
         Assert.Equal(0, weapon.Level);
         Back("UpgradeRepairItemPopup(Clone)");
 
-        LWItem iron = Resources.Load<LWItemPrototype>("Items/Crafting/Iron").Instantiate();
-        iron.StackCounter = 3;
-        Equipment.AddItem(iron);
+        Equipment.AddItem(Play.Item("Items/Crafting/Iron", 3));
         ClickForgeElement(weapon);
         Play.Click("UpgradeRepairButton", 3f);
         Assert.Equal(1, weapon.Level);
@@ -205,9 +203,7 @@ public class MerchantTests
         Assert.Equal(12f, weapon.DamageMod);
         Assert.Null(Play.Find(weapon.Name));
 
-        iron = Resources.Load<LWItemPrototype>("Items/Crafting/Iron").Instantiate();
-        iron.StackCounter = 2;
-        Equipment.AddItem(iron, true);
+        Equipment.AddItem(Play.Item("Items/Crafting/Iron", 2), true);
         Equipment.Gold = 40;
         ClickForgeElement(Equipment.Outfit);
         Play.Click("UpgradeRepairButton", 3f);

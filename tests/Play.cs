@@ -44,6 +44,14 @@ public static class Play
         Input.Swipe(UICamera.TouchPoint(target, Camera.main), new Vector2(dx, dy), seconds);
     }
 
+    // A new item of the prototype at that resource path, stacked to the count given.
+    public static LWItem Item(string path, int count = 1)
+    {
+        LWItem item = Resources.Load<LWItemPrototype>(path).Instantiate();
+        item.StackCounter = count;
+        return item;
+    }
+
     // Clicks the active object of that name, then lets the game run.
     public static void Click(string name, float seconds = 1f)
     {
