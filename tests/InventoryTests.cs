@@ -48,14 +48,6 @@ public class InventoryTests
         Engine.Run(seconds);
     }
 
-    // Drags the item of a slot onto another, by as many pixels as the book's camera shows between them.
-    static void Drag(string from, string to)
-    {
-        Vector3 delta = Play.Find(to).transform.position - Play.Find(from).transform.position;
-        Assert.True(UICamera.Drag(Play.Find(from), delta * Screen.height / (2f * BookCameraController.Instance.Size)));
-        Engine.Run(1f);
-    }
-
     // Opens the item of that slot in the item info popup: the first click selects the slot, a click on the selected slot opens it.
     static void Inspect(string slot)
     {
@@ -101,7 +93,7 @@ public class InventoryTests
         string weapon = Equipment.MainWeapon.Prototype.id;
         float strength = Player.StrengthMod, health = Player.MaxHealthMod;
 
-        Drag("Slot00", "MainWeapon");
+        Play.Drag("Slot00", "MainWeapon");
         Assert.Equal("Items/Weapons/Axe", Equipment.MainWeapon.Prototype.id);
         Assert.Equal("Axe", Icon("MainWeapon"));
         Assert.Equal(weapon, Item("Slot00"));
@@ -114,18 +106,18 @@ public class InventoryTests
         Assert.Equal(weapon, Equipment.MainWeapon.Prototype.id);
         Assert.Equal("Items/Weapons/Axe", Item("Slot00"));
 
-        Drag("Slot01", "Necklace");
+        Play.Drag("Slot01", "Necklace");
         Assert.Equal("Items/Jewels/Amulet", Equipment.Necklace.Prototype.id);
         Assert.Equal(strength + 2f, Player.StrengthMod);
         Assert.Equal(health + 400f, Player.MaxHealthMod);
-        Drag("Necklace", "Slot12");
+        Play.Drag("Necklace", "Slot12");
         Assert.Null(Equipment.Necklace);
         Assert.Equal("Items/Jewels/Amulet", Item("Slot12"));
         Assert.Equal(strength, Player.StrengthMod);
 
         // an item goes only where it fits: the axe is no outfit, the amulet no belt's item
-        Drag("Slot00", "Armor");
-        Drag("Slot12", "Belt0");
+        Play.Drag("Slot00", "Armor");
+        Play.Drag("Slot12", "Belt0");
         Assert.Equal("Items/Weapons/Axe", Item("Slot00"));
         Assert.Equal("Items/Jewels/Amulet", Item("Slot12"));
         Assert.Null(Equipment.Belt.GetSlotContent(0));
@@ -153,7 +145,7 @@ public class InventoryTests
         Assert.Equal(100f + refill, Player.Health.Value);
         Assert.Equal("2", Play.Find("Slot00").transform.Find("StackCounter/Label").GetComponent<UILabel>().text);
 
-        Drag("Slot00", "Belt1");
+        Play.Drag("Slot00", "Belt1");
         Assert.Null(Item("Slot00"));
         Assert.Equal(2, Equipment.Belt.GetSlotContent(1).StackCounter);
         Assert.Empty(Engine.Exceptions);
@@ -219,13 +211,6 @@ public class InventoryTests
         Assert.Empty(Engine.Exceptions);
     }
 
-    // Closes the popup of that name by its back button.
-    static void Back(string popup)
-    {
-        Assert.True(UICamera.Click(Play.Find(popup).GetComponent<PopupController>().objBackButton));
-        Engine.Run(2f);
-    }
-
     static string Stat(CharacterSheetStatMonitor.StatType stat)
     {
         return Play.Find(stat.ToString()).transform.Find("Value").GetComponent<UniTextBox>().text;
@@ -242,28 +227,28 @@ public class InventoryTests
 
         Play.Click("Main1", 2f);
         Assert.Equal("Quick attack", Text("Title"));
-        Back("ItemTechniqueInfoPopup(Clone)");
+        Play.Back("ItemTechniqueInfoPopup(Clone)");
         Play.Click("MainWeaponBuff", 2f);
         Assert.Equal("Master every sword technique to unlock this bonus.", Play.Find("Heading").GetComponentInChildren<UniTextBox>().text);
-        Back("WeaponBuffInfoPopup(Clone)");
+        Play.Back("WeaponBuffInfoPopup(Clone)");
         Play.Click("MainWeapon", 2f);
         Assert.Equal("Sword", Text("ItemName"));
         Popup("BackButton");
         Play.Click("StatsInfoButton", 2f);
         Play.Click("NextButton", 1f);
         Assert.Equal("2/2", Play.Find("StatsInfoPopup(Clone)").GetComponent<StatsInfoPopupController>().objSectionsCtrlsLabel.text);
-        Back("StatsInfoPopup(Clone)");
+        Play.Back("StatsInfoPopup(Clone)");
 
         Play.Click("KaiButton", 2f);
         Play.Click("Kai1", 2f);
         Assert.Equal("Sixth Sense", Text("Title"));
-        Back("KaiTechniqueInfoPopup(Clone)");
+        Play.Back("KaiTechniqueInfoPopup(Clone)");
         Play.Click("SwordButton", 2f);
         Assert.Equal(new[] { true, false, false }, new[] { "SwordOfTheSun1", "SwordOfTheSun2", "SwordOfTheSun3" }.Select(b => Play.Find(b).GetComponent<CharacterSheetTechniqueButton>().IsUnlocked()));
 
         // the amulet worn raises the stats the sheet shows
         OpenGui(InventoryButton);
-        Drag("Slot00", "Necklace");
+        Play.Drag("Slot00", "Necklace");
         OpenGui("Panels/Top/CharacterRoot/Rotation/Button");
         Assert.Equal((int.Parse(strength) + 2).ToString(), Stat(CharacterSheetStatMonitor.StatType.Strength));
         Assert.Equal((int.Parse(health) + 400).ToString(), Stat(CharacterSheetStatMonitor.StatType.Vitality));
@@ -283,7 +268,7 @@ public class InventoryTests
         Assert.NotNull(Play.Find("KaiCloak"));
 
         Play.Click("LoneWolfModelButton", 2f);
-        Drag("Slot00", "MainWeapon");
+        Play.Drag("Slot00", "MainWeapon");
         Play.Click("LoneWolfModelButton", 2f);
         Assert.NotNull(Play.Find("Axe(Clone)"));
         Assert.Null(Play.Find("Sword(Clone)"));

@@ -44,13 +44,6 @@ public class MerchantTests
         Engine.Run(1f);
     }
 
-    // Closes the popup by its back button.
-    static void Back(string popup)
-    {
-        Assert.True(UICamera.Click(Play.Find(popup).GetComponent<PopupController>().objBackButton));
-        Engine.Run(2f);
-    }
-
     static string Message(string popup)
     {
         return Play.Find(popup).GetComponent<PopupController>().objMessageLabel.text;
@@ -92,7 +85,7 @@ public class MerchantTests
         Assert.Equal("You don't have enough money to purchase this item.", Message("BuyItemPopup(Clone)"));
         Assert.Equal(20, Equipment.Gold);
         Assert.Equal(0, Count("Items/Weapons/Axe"));
-        Back("BuyItemPopup(Clone)");
+        Play.Back("BuyItemPopup(Clone)");
         Assert.Null(Play.Find("BuyItemPopup(Clone)"));
 
         LWItemPrototype weapon = Equipment.MainWeapon.Prototype;
@@ -105,7 +98,7 @@ public class MerchantTests
         Assert.Equal(18, Equipment.Gold);
         Assert.Equal(0, Count("Items/Crafting/Iron"));
         Assert.Equal(1, ChestCount("Items/Crafting/Iron"));
-        Back("BuyItemPopup(Clone)");
+        Play.Back("BuyItemPopup(Clone)");
         Assert.Null(Play.Find("BuyItemPopup(Clone)"));
         Assert.Empty(Engine.Exceptions);
     }
@@ -147,9 +140,7 @@ public class MerchantTests
         Play.Click("DepositTab", 2f);
         GameObject slot = Play.Find("Slot00");
         Assert.Equal("Items/Potions/Laumspur", slot.GetComponent<BagContentSlot>().GetContent().Prototype.id);
-        Vector3 toChest = Play.Find("Chest").transform.position - slot.transform.position;
-        Assert.True(UICamera.Drag(slot, toChest * Screen.height / (2f * BookCameraController.Instance.Size)));
-        Engine.Run(1f);
+        Play.Drag("Slot00", "Chest");
 
         Assert.Equal(0, Count("Items/Potions/Laumspur"));
         Assert.Equal(1, ChestCount("Items/Potions/Laumspur"));
@@ -192,7 +183,7 @@ public class MerchantTests
         Play.Click("UpgradeRepairButton", 2f);
         Assert.Equal("You don't have enough crafting materials or Gold Crowns to upgrade this item.", Message("UpgradeRepairItemPopup(Clone)"));
         Assert.Equal(0, weapon.Level);
-        Back("UpgradeRepairItemPopup(Clone)");
+        Play.Back("UpgradeRepairItemPopup(Clone)");
 
         Equipment.AddItem(Play.Item("Items/Crafting/Iron", 3));
         ClickForgeElement(weapon);
@@ -226,7 +217,7 @@ public class MerchantTests
         player.KaiPower.Refresh(true);
         Play.Click("RestButton");
         Assert.Equal("You feel totally rested already.", Message("InfoPopup(Clone)"));
-        Back("InfoPopup(Clone)");
+        Play.Back("InfoPopup(Clone)");
 
         player.Health.Value = player.Health.MaxValue / 2f;
         player.Endurance.Value = 0f;
@@ -236,7 +227,7 @@ public class MerchantTests
         Assert.Equal(1f, player.Health.Amount);
         Assert.Equal(1f, player.Endurance.Amount);
         Assert.Equal("You open your eyes, feeling reinvigorated and ready to get back to your quest. Time is of the essence and you can't waste any!", Message("RestPopup(Clone)"));
-        Back("RestPopup(Clone)");
+        Play.Back("RestPopup(Clone)");
         Assert.Null(Play.Find("RestShade(Clone)"));
 
         player.Health.Value = 1f;

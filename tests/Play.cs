@@ -52,6 +52,22 @@ public static class Play
         return item;
     }
 
+    // Drags the object of that name onto another (an item of a slot of the book), by as many pixels as the book's camera
+    // shows between them, then lets the game run.
+    public static void Drag(string from, string to)
+    {
+        Vector3 delta = Find(to).transform.position - Find(from).transform.position;
+        Xunit.Assert.True(UICamera.Drag(Find(from), delta * Screen.height / (2f * BookCameraController.Instance.Size)));
+        Engine.Run(1f);
+    }
+
+    // Closes the popup of that name by its back button.
+    public static void Back(string popup)
+    {
+        Xunit.Assert.True(UICamera.Click(Find(popup).GetComponent<PopupController>().objBackButton));
+        Engine.Run(2f);
+    }
+
     // Clicks the active object of that name, then lets the game run.
     public static void Click(string name, float seconds = 1f)
     {
