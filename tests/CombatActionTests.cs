@@ -274,8 +274,7 @@ public class CombatActionTests : IDisposable
     // Opens the wheel of Lone Wolf's Kai powers and chooses the one at that place.
     static void UseKaiPower(int button)
     {
-        Play.Click("KaiButton", 0.5f);
-        Play.Click("TechniqueButton" + button, 0f);
+        Attack(button, "KaiButton");
     }
 
     // Healing, from the Kai wheel: it spends its Kai, starts its cooldown (its button no longer takes a choice meanwhile),
@@ -392,8 +391,7 @@ public class CombatActionTests : IDisposable
         LWEnemy target = (LWEnemy)Player.Target;
         target.enemyState.Health.Value = 100000f;
         float health = target.enemyState.Health.Value;
-        Play.Click("SwordOfTheSunSelector", 0.5f);
-        Play.Click("TechniqueButton1", 0f);
+        Attack(1, "SwordOfTheSunSelector");
 
         LWCurvedSwipeQTE qte = WaitForQTE<LWCurvedSwipeQTE>(3f);
         Engine.Run(0.2f);
@@ -420,8 +418,7 @@ public class CombatActionTests : IDisposable
         LWEnemy target = (LWEnemy)Player.Target;
         target.enemyState.Health.Value = 100000f;
         float health = target.enemyState.Health.Value;
-        Play.Click("RangedSelector", 0.5f);
-        Play.Click("TechniqueButton2", 0f);
+        Attack(2, "RangedSelector");
         Assert.True(RunUntil(DismissTutorial, 2f));
 
         LWMultiplePrecisionQTE qte = WaitForQTE<LWMultiplePrecisionQTE>(3f);
@@ -584,8 +581,7 @@ public class CombatActionTests : IDisposable
         StartCombatFromCheats("T1 (Arena)");
         List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
         health = enemies.Select(e => ((LWEnemy)e).enemyState.Health.Value).ToArray();
-        Play.Click("SwordOfTheSunSelector", 0.5f);
-        Play.Click("TechniqueButton" + button, 0f);
+        Attack(button, "SwordOfTheSunSelector");
         return enemies;
     }
 
@@ -677,8 +673,7 @@ public class CombatActionTests : IDisposable
         GameObject level = Play.Find("RangedWeapon").transform.Find("Crossbow/Normal").gameObject;
         Assert.Equal("arrow_icon01", level.transform.Find("Background").GetComponent<UISprite>().spriteName);
 
-        Play.Click("RangedSelector", 0.5f);
-        Play.Click("TechniqueButton1", 0f);
+        Attack(1, "RangedSelector");
         Assert.True(RunUntil(DismissTutorial, 2f));
         LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
         Engine.Run(1f);
@@ -710,8 +705,7 @@ public class CombatActionTests : IDisposable
         });
         LWEnemy target = (LWEnemy)Player.Target;
 
-        Play.Click("RangedSelector", 0.5f);
-        Play.Click("TechniqueButton" + button, 0f);
+        Attack(button, "RangedSelector");
         Assert.True(RunUntil(DismissTutorial, 2f));
         LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
         Engine.Run(1f);

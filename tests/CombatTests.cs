@@ -50,10 +50,10 @@ public class CombatTests : IDisposable
         Assert.True(RunUntil(() => Engine.LoadedLevel == Arena && PlayersTurn(), 30f), "no turn of Lone Wolf in the arena");
     }
 
-    // Opens the wheel of the main weapon and chooses its technique at that place of the wheel.
-    internal static void Attack(int button)
+    // Opens the wheel of the main weapon (or of the selector named) and chooses its technique at that place of the wheel.
+    internal static void Attack(int button, string wheel = "WeaponsSelector")
     {
-        Play.Click("WeaponsSelector", 0.5f);
+        Play.Click(wheel, 0.5f);
         Play.Click("TechniqueButton" + button, 0f);
     }
 
