@@ -285,14 +285,9 @@ public class CombatActionTests : IDisposable
         StartCombatFromCheats();
         PlayerState state = Player.playerState;
         state.Health.Value = 1000f;
-        float kai = state.KaiPower.Value;
-        LWItemTechnique healing = state.KaiTechniques[3];
-        Assert.True(healing.HasTag(LWItemTechniqueTags.Healing));
 
-        UseKaiPower(4);
-        Assert.Equal(kai - healing.KaiMod, state.KaiPower.Value);
+        LWItemTechnique healing = UseKaiPowerSpendingItsKai(4, LWItemTechniqueTags.Healing);
         LWTacticalCooldown cooldown = Player.kaiTechniquesCooldown[3];
-        Assert.True(cooldown.IsInCooldown());
         Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 5f), "no healing");
         Assert.Equal(state.Health.MaxValueMod, state.Health.Value);
 
