@@ -127,6 +127,13 @@ public class CombatTests : IDisposable
         Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Win", 10f), "the combat was not won");
     }
 
+    // Waits until the book has reopened after the combat, and its page has come in.
+    internal static void BackToTheBook()
+    {
+        Assert.True(RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
+        Engine.Run(3f);
+    }
+
     [Fact]
     public void TheDeathOfTheLastEnemyOfTheLastWaveWinsTheCombatAndGoesBackToTheBook()
     {
@@ -159,8 +166,7 @@ public class CombatTests : IDisposable
         WinTheCombat();
 
         LWApplication app = LWApplication.GetInstance();
-        Assert.True(RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
-        Engine.Run(3f);
+        BackToTheBook();
         Assert.Equal(1, app.CurrentSave.CombatsWon(LWApplication.Act.Act1, GameState.DifficultyLevel.Normal));
         Assert.True(app.CurrentGame.IsCombatWon("Act1Chapter1", "giaks"));
         Assert.Equal("giaks", StoryTests.CurrentNode);

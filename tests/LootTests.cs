@@ -137,8 +137,7 @@ public class LootTests
         Assert.True(CombatTests.RunUntil(() => Object.FindObjectOfType<HintsPopupController>() != null, 30f), "no combat");
         Play.Click("BackButton");
         CombatTests.WinTheCombat();
-        Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
-        Engine.Run(3f);
+        CombatTests.BackToTheBook();
         return App.CurrentSave.GetCurrentLootSet();
     }
 

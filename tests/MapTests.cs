@@ -167,8 +167,7 @@ public class MapTests
         Assert.Equal("LW_Rockstarn_Arena", Engine.LoadedLevel);
         Play.Click("BackButton");
         CombatTests.WinTheCombat();
-        Assert.True(CombatTests.RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
-        Engine.Run(3f);
+        CombatTests.BackToTheBook();
 
         Assert.Equal("road", Book.Instance.StoryReadingState.CurrentNodeId);
         Assert.Equal("Ruins", App.CurrentSave.CurrentLocationId);
