@@ -67,15 +67,6 @@ public class LockpickingTests : System.IDisposable
         Play.Swipe("Knife", -78f, -66f, seconds);
     }
 
-    static void ReturnToBook()
-    {
-        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
-            Engine.Run(0.5f);
-        Engine.Run(2f);
-        Assert.Equal("BookMain", Application.loadedLevelName);
-        Assert.NotNull(Play.Find("MainMenuPage"));
-    }
-
     // The player moves the picklock round the keyhole and tries the knife at each place, until the lock gives.
     static void OpenTheLock(StorySchema.MinigameSession session)
     {
@@ -94,7 +85,7 @@ public class LockpickingTests : System.IDisposable
         OpenTheLock(session);
 
         Assert.True(session.isWon);
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -116,7 +107,7 @@ public class LockpickingTests : System.IDisposable
         TurnKnife(4f);
         Engine.Run(3f);
         Assert.Equal(0, equipment.GetItemCount(ItemTag.Picklock));
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.False(session.isWon);
         Assert.Empty(Engine.Exceptions);
     }
@@ -139,7 +130,7 @@ public class LockpickingTests : System.IDisposable
 
         Play.Click("GiveUpButton");
         Play.Click("YesButton");
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.False(session.isWon);
         Assert.Empty(Engine.Exceptions);
     }

@@ -68,6 +68,16 @@ public static class Play
         Engine.Run(2f);
     }
 
+    // Lets the game run until a trial launched from the cheats page has gone back to the book, which shows its main menu.
+    public static void ReturnToBook()
+    {
+        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
+            Engine.Run(0.5f);
+        Engine.Run(2f);
+        Xunit.Assert.Equal("BookMain", Application.loadedLevelName);
+        Xunit.Assert.NotNull(Find("MainMenuPage"));
+    }
+
     // Clicks the active object of that name, then lets the game run.
     public static void Click(string name, float seconds = 1f)
     {

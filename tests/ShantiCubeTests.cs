@@ -41,14 +41,6 @@ public class ShantiCubeTests : System.IDisposable
         return Play.Find(block).GetComponent<BlockButton>().IsOn();
     }
 
-    static void ReturnToBook()
-    {
-        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
-            Engine.Run(0.5f);
-        Engine.Run(2f);
-        Assert.NotNull(Play.Find("MainMenuPage"));
-    }
-
     [Fact]
     public void TurningTheBlocksThatMatchTheWardsOpensTheCubeAndStoresAWin()
     {
@@ -63,7 +55,7 @@ public class ShantiCubeTests : System.IDisposable
         Turn("HandBlock");
 
         Assert.True(session.isWon);
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -100,7 +92,7 @@ public class ShantiCubeTests : System.IDisposable
         Play.Click("GiveUpButton");
         Play.Click("YesButton");
 
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.False(session.isWon);
         Assert.Empty(Engine.Exceptions);
     }
