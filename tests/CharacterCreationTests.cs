@@ -6,14 +6,14 @@ using Xunit;
 
 public class CharacterCreationTests
 {
-    // Starts a new game in the first slot at normal difficulty, as the player does from the main menu.
-    internal static void NewGame(string dataPath = null)
+    // Starts a new game in the first slot at normal difficulty (or at that of the button named), as the player does from the main menu.
+    internal static void NewGame(string dataPath = null, string difficultyButton = "NormalButton")
     {
         Play.Boot(dataPath);
         Play.Click("WriteYourStoryButton", 2f);
         Play.Click("Slot1", 0.1f);
         Play.Click("Slot1", 1f);
-        Play.Click("NormalButton", 0.1f);
+        Play.Click(difficultyButton, 0.1f);
         Play.Click("SaveButton", 3f);
     }
 

@@ -8,12 +8,7 @@ public class SaveSlotTests
     static string NewGame(string difficultyButton)
     {
         string data = Directory.CreateTempSubdirectory().FullName;
-        Play.Boot(data);
-        Play.Click("WriteYourStoryButton", 2f);
-        Play.Click("Slot1", 0.1f);
-        Play.Click("Slot1", 1f);
-        Play.Click(difficultyButton, 0.1f);
-        Play.Click("SaveButton", 3f);
+        CharacterCreationTests.NewGame(data, difficultyButton);
         CharacterCreationTests.ChooseEverything();
         Play.Click("YesButton", 30f);
         return data;
