@@ -28,13 +28,13 @@ public class CharacterCreationTests
         }
     }
 
-    // Selects the option of that icon on the circular menu shown, then confirms it.
-    internal static void Choose(Icon icon)
+    // Selects the option of that icon on the circular menu shown, then confirms it and lets the game run that long.
+    internal static void Choose(Icon icon, float seconds = 2f)
     {
         CircularMenuOption option = Object.FindObjectsOfType<CircularMenuOption>().First(o => o.OptionType.type == icon && o.gameObject.activeInHierarchy);
         Assert.True(UICamera.Click(option.gameObject));
         Engine.Run(0.5f);
-        Play.Click("CircularConfirmButton", 2f);
+        Play.Click("CircularConfirmButton", seconds);
     }
 
     // Opens the current creation step and makes its choices, one for each of its sessions.

@@ -166,9 +166,7 @@ public class StoryTests
         Branch(Icon.GoLeft);
         Press("Choose");
         Engine.Run(1f);
-        Assert.True(UICamera.Click(Object.FindObjectsOfType<CircularMenuOption>().First(o => o.OptionType.type == Icon.ActSkillful && o.gameObject.activeInHierarchy).gameObject));
-        Engine.Run(0.5f);
-        Play.Click("CircularConfirmButton", 0f);
+        CharacterCreationTests.Choose(Icon.ActSkillful, 0f);
         Assert.NotNull(Play.Find("QteRoot"));
         Assert.Equal("qte_climb", Play.Find("QteIcon").GetComponent<UIFreeSprite>().spriteName);
 
