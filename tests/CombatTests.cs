@@ -42,11 +42,7 @@ public class CombatTests : IDisposable
     // waits for Lone Wolf's turn.
     internal static void StartCombatFromCheats(string session = "A1 (Arena)")
     {
-        Debug.isDebugBuild = true;
-        Play.Boot();
-        Play.Click("CheatsButton", 2f);
-        GameObject launch = UnityEngine.Object.FindObjectsOfType<UniTextBox>().First(t => t.text == session).transform.parent.gameObject;
-        Assert.True(UICamera.Click(launch));
+        Play.LaunchFromCheats(session);
         Assert.True(RunUntil(() => Engine.LoadedLevel == Arena && PlayersTurn(), 30f), "no turn of Lone Wolf in the arena");
     }
 

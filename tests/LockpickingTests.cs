@@ -11,10 +11,7 @@ public class LockpickingTests : System.IDisposable
     // Opens the cheats page of a development build and launches the lockpicking trial, with the picklocks given.
     static StorySchema.MinigameSession Launch(int picklocks)
     {
-        Debug.isDebugBuild = true;
-        Play.Boot();
-        Play.Click("CheatsButton");
-        Play.ClickText("A1 (Interior)", 0f);
+        Play.LaunchFromCheats("A1 (Interior)");
         GameState game = LWApplication.GetInstance().CurrentGame;
         if (picklocks > 0)
             game.CurrentSave.PlayerState.Equipment.Backpack.AddItem(Play.Item("Items/Gadgets/Picklock", picklocks));

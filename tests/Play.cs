@@ -36,6 +36,15 @@ public static class Play
         Engine.Run(seconds);
     }
 
+    // Starts a development build afresh and launches the session of the cheats page whose button shows that text.
+    public static void LaunchFromCheats(string session)
+    {
+        Debug.isDebugBuild = true;
+        Boot();
+        Click("CheatsButton", 2f);
+        ClickText(session, 0f);
+    }
+
     // Draws a finger from the active object of that name (as the main camera shows it) by delta pixels over the time given.
     public static void Swipe(string name, float dx, float dy, float seconds)
     {

@@ -6,10 +6,7 @@ public class ShantiCubeTests : System.IDisposable
     // Opens the cheats page of a development build and launches the Shianti cube trial.
     static StorySchema.MinigameSession Launch()
     {
-        Debug.isDebugBuild = true;
-        Play.Boot();
-        Play.Click("CheatsButton");
-        Play.ClickText("A1 (Temple)", 0f);
+        Play.LaunchFromCheats("A1 (Temple)");
         StorySchema.MinigameSession session = LWApplication.GetInstance().CurrentGame.CurrentMinigameSession;
         for (int i = 0; i < 60 && (ShantiCube.Instance == null || LoadingScreen.Instance().enabled); i++)
             Engine.Run(0.5f);
