@@ -33,7 +33,7 @@ public class InventoryTests
     }
 
     // Opens the book GUI with the bookmark, then the page of its button at that path.
-    static void OpenGui(string button)
+    internal static void OpenGui(string button)
     {
         Click("BookmarkRoot/BookmarkRotation/ButtonRoot", 2f);
         CharacterCreationTests.DismissHints();

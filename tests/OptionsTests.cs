@@ -21,11 +21,7 @@ public class OptionsTests
     // Opens the options of the story being read with the bookmark and the book GUI's options button.
     static void OpenInGameOptions()
     {
-        Assert.True(UICamera.Click(GameObject.Find("BookmarkRoot/BookmarkRotation/ButtonRoot")));
-        Engine.Run(2f);
-        CharacterCreationTests.DismissHints();
-        Assert.True(UICamera.Click(GameObject.Find("BookGui").transform.Find("Panels/Top/OptionsRoot/Rotation/Button").gameObject));
-        Engine.Run(3f);
+        InventoryTests.OpenGui("Panels/Top/OptionsRoot/Rotation/Button");
     }
 
     [Fact]
