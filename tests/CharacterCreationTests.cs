@@ -6,14 +6,14 @@ using Xunit;
 
 public class CharacterCreationTests
 {
-    // Starts a new game in the first slot at normal difficulty, as the player does from the main menu.
-    internal static void NewGame(string dataPath = null)
+    // Starts a new game in the first slot at normal difficulty (or at that of the button named), as the player does from the main menu.
+    internal static void NewGame(string dataPath = null, string difficultyButton = "NormalButton")
     {
         Play.Boot(dataPath);
         Play.Click("WriteYourStoryButton", 2f);
         Play.Click("Slot1", 0.1f);
         Play.Click("Slot1", 1f);
-        Play.Click("NormalButton", 0.1f);
+        Play.Click(difficultyButton, 0.1f);
         Play.Click("SaveButton", 3f);
     }
 
@@ -28,13 +28,13 @@ public class CharacterCreationTests
         }
     }
 
-    // Selects the option of that icon on the circular menu shown, then confirms it.
-    internal static void Choose(Icon icon)
+    // Selects the option of that icon on the circular menu shown, then confirms it and lets the game run that long.
+    internal static void Choose(Icon icon, float seconds = 2f)
     {
         CircularMenuOption option = Object.FindObjectsOfType<CircularMenuOption>().First(o => o.OptionType.type == icon && o.gameObject.activeInHierarchy);
         Assert.True(UICamera.Click(option.gameObject));
         Engine.Run(0.5f);
-        Play.Click("CircularConfirmButton", 2f);
+        Play.Click("CircularConfirmButton", seconds);
     }
 
     // Opens the current creation step and makes its choices, one for each of its sessions.

@@ -77,7 +77,7 @@ public class CombatActionTests : IDisposable
     [Fact]
     public void APotionHealsAndLeavesTheBelt()
     {
-        StartStoryCombat(state => state.Equipment.Belt.AddItem((Resources.Load("Items/Potions/Laumspur") as LWItemPrototype).Instantiate()));
+        StartStoryCombat(state => state.Equipment.Belt.AddItem(Play.Item("Items/Potions/Laumspur")));
         PlayerState state = Player.playerState;
         state.Health.Value = 1000f;
 
@@ -127,7 +127,7 @@ public class CombatActionTests : IDisposable
     static void SwipeQTE(GameObject qte, Vector2 delta, float seconds)
     {
         Camera camera = LWArenaManager.guiManager.GetUICamera().GetComponent<Camera>();
-        Input.Swipe(camera.WorldToScreenPoint(qte.GetComponent<Collider>().bounds.center), delta, seconds);
+        Input.Swipe(UICamera.TouchPoint(qte, camera), delta, seconds);
     }
 
     static void AlwaysDodgeOrParry()
@@ -274,8 +274,7 @@ public class CombatActionTests : IDisposable
     // Opens the wheel of Lone Wolf's Kai powers and chooses the one at that place.
     static void UseKaiPower(int button)
     {
-        Play.Click("KaiButton", 0.5f);
-        Play.Click("TechniqueButton" + button, 0f);
+        Attack(button, "KaiButton");
     }
 
     // Healing, from the Kai wheel: it spends its Kai, starts its cooldown (its button no longer takes a choice meanwhile),
@@ -286,14 +285,9 @@ public class CombatActionTests : IDisposable
         StartCombatFromCheats();
         PlayerState state = Player.playerState;
         state.Health.Value = 1000f;
-        float kai = state.KaiPower.Value;
-        LWItemTechnique healing = state.KaiTechniques[3];
-        Assert.True(healing.HasTag(LWItemTechniqueTags.Healing));
 
-        UseKaiPower(4);
-        Assert.Equal(kai - healing.KaiMod, state.KaiPower.Value);
+        LWItemTechnique healing = UseKaiPowerSpendingItsKai(4, LWItemTechniqueTags.Healing);
         LWTacticalCooldown cooldown = Player.kaiTechniquesCooldown[3];
-        Assert.True(cooldown.IsInCooldown());
         Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Idle", 5f), "no healing");
         Assert.Equal(state.Health.MaxValueMod, state.Health.Value);
 
@@ -392,8 +386,7 @@ public class CombatActionTests : IDisposable
         LWEnemy target = (LWEnemy)Player.Target;
         target.enemyState.Health.Value = 100000f;
         float health = target.enemyState.Health.Value;
-        Play.Click("SwordOfTheSunSelector", 0.5f);
-        Play.Click("TechniqueButton1", 0f);
+        Attack(1, "SwordOfTheSunSelector");
 
         LWCurvedSwipeQTE qte = WaitForQTE<LWCurvedSwipeQTE>(3f);
         Engine.Run(0.2f);
@@ -416,17 +409,11 @@ public class CombatActionTests : IDisposable
     [InlineData(false)]
     public void TheKnivesMultiplePrecisionQTEHitsWithEachTimelyTap(bool tap)
     {
-        StartStoryCombat(state =>
-        {
-            LWItem knives = (Resources.Load("Items/Weapons/Knives") as LWItemPrototype).Instantiate();
-            knives.StackCounter = 10;
-            state.Equipment.AddItem(knives);
-        });
+        StartStoryCombat(state => state.Equipment.AddItem(Play.Item("Items/Weapons/Knives", 10)));
         LWEnemy target = (LWEnemy)Player.Target;
         target.enemyState.Health.Value = 100000f;
         float health = target.enemyState.Health.Value;
-        Play.Click("RangedSelector", 0.5f);
-        Play.Click("TechniqueButton2", 0f);
+        Attack(2, "RangedSelector");
         Assert.True(RunUntil(DismissTutorial, 2f));
 
         LWMultiplePrecisionQTE qte = WaitForQTE<LWMultiplePrecisionQTE>(3f);
@@ -589,8 +576,7 @@ public class CombatActionTests : IDisposable
         StartCombatFromCheats("T1 (Arena)");
         List<LWFighter> enemies = LWArenaManager.combatManager.GetAllEnemies();
         health = enemies.Select(e => ((LWEnemy)e).enemyState.Health.Value).ToArray();
-        Play.Click("SwordOfTheSunSelector", 0.5f);
-        Play.Click("TechniqueButton" + button, 0f);
+        Attack(button, "SwordOfTheSunSelector");
         return enemies;
     }
 
@@ -657,13 +643,6 @@ public class CombatActionTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
-    static LWItem Item(string path, int count = 1)
-    {
-        LWItem item = (Resources.Load(path) as LWItemPrototype).Instantiate();
-        item.StackCounter = count;
-        return item;
-    }
-
     // The number that the ranged weapon's counter of that kind of projectile shows.
     static string Counter(string kind)
     {
@@ -679,9 +658,9 @@ public class CombatActionTests : IDisposable
     {
         StartStoryCombat(state =>
         {
-            state.Equipment.RangedWeapon = (LWWeapon)Item("Items/Weapons/Crossbow");
-            state.Equipment.AddItem(Item("Items/Weapons/Arrows", 1));
-            state.Equipment.AddItem(Item("Items/Weapons/SteelArrows", 5));
+            state.Equipment.RangedWeapon = (LWWeapon)Play.Item("Items/Weapons/Crossbow");
+            state.Equipment.AddItem(Play.Item("Items/Weapons/Arrows", 1));
+            state.Equipment.AddItem(Play.Item("Items/Weapons/SteelArrows", 5));
         });
         LWEquipment equipment = Player.playerState.Equipment;
         LWEnemy target = (LWEnemy)Player.Target;
@@ -689,8 +668,7 @@ public class CombatActionTests : IDisposable
         GameObject level = Play.Find("RangedWeapon").transform.Find("Crossbow/Normal").gameObject;
         Assert.Equal("arrow_icon01", level.transform.Find("Background").GetComponent<UISprite>().spriteName);
 
-        Play.Click("RangedSelector", 0.5f);
-        Play.Click("TechniqueButton1", 0f);
+        Attack(1, "RangedSelector");
         Assert.True(RunUntil(DismissTutorial, 2f));
         LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
         Engine.Run(1f);
@@ -717,13 +695,12 @@ public class CombatActionTests : IDisposable
     {
         StartStoryCombat(state =>
         {
-            state.Equipment.RangedWeapon = (LWWeapon)Item("Items/Weapons/Crossbow");
-            state.Equipment.AddItem(Item(arrows, 2));
+            state.Equipment.RangedWeapon = (LWWeapon)Play.Item("Items/Weapons/Crossbow");
+            state.Equipment.AddItem(Play.Item(arrows, 2));
         });
         LWEnemy target = (LWEnemy)Player.Target;
 
-        Play.Click("RangedSelector", 0.5f);
-        Play.Click("TechniqueButton" + button, 0f);
+        Attack(button, "RangedSelector");
         Assert.True(RunUntil(DismissTutorial, 2f));
         LWPrecisionQTE qte = WaitForQTE<LWPrecisionQTE>(3f);
         Engine.Run(1f);

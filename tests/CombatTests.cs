@@ -42,18 +42,14 @@ public class CombatTests : IDisposable
     // waits for Lone Wolf's turn.
     internal static void StartCombatFromCheats(string session = "A1 (Arena)")
     {
-        Debug.isDebugBuild = true;
-        Play.Boot();
-        Play.Click("CheatsButton", 2f);
-        GameObject launch = UnityEngine.Object.FindObjectsOfType<UniTextBox>().First(t => t.text == session).transform.parent.gameObject;
-        Assert.True(UICamera.Click(launch));
+        Play.LaunchFromCheats(session);
         Assert.True(RunUntil(() => Engine.LoadedLevel == Arena && PlayersTurn(), 30f), "no turn of Lone Wolf in the arena");
     }
 
-    // Opens the wheel of the main weapon and chooses its technique at that place of the wheel.
-    internal static void Attack(int button)
+    // Opens the wheel of the main weapon (or of the selector named) and chooses its technique at that place of the wheel.
+    internal static void Attack(int button, string wheel = "WeaponsSelector")
     {
-        Play.Click("WeaponsSelector", 0.5f);
+        Play.Click(wheel, 0.5f);
         Play.Click("TechniqueButton" + button, 0f);
     }
 
@@ -127,6 +123,13 @@ public class CombatTests : IDisposable
         Assert.True(RunUntil(() => Player.GetCurrentState().GetType().Name == "Win", 10f), "the combat was not won");
     }
 
+    // Waits until the book has reopened after the combat, and its page has come in.
+    internal static void BackToTheBook()
+    {
+        Assert.True(RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
+        Engine.Run(3f);
+    }
+
     [Fact]
     public void TheDeathOfTheLastEnemyOfTheLastWaveWinsTheCombatAndGoesBackToTheBook()
     {
@@ -159,8 +162,7 @@ public class CombatTests : IDisposable
         WinTheCombat();
 
         LWApplication app = LWApplication.GetInstance();
-        Assert.True(RunUntil(() => Engine.LoadedLevel == "BookMain" && Book.Instance != null && Book.Instance.DynamicPageManager != null, 60f), "the combat did not end");
-        Engine.Run(3f);
+        BackToTheBook();
         Assert.Equal(1, app.CurrentSave.CombatsWon(LWApplication.Act.Act1, GameState.DifficultyLevel.Normal));
         Assert.True(app.CurrentGame.IsCombatWon("Act1Chapter1", "giaks"));
         Assert.Equal("giaks", StoryTests.CurrentNode);

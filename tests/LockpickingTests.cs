@@ -11,17 +11,10 @@ public class LockpickingTests : System.IDisposable
     // Opens the cheats page of a development build and launches the lockpicking trial, with the picklocks given.
     static StorySchema.MinigameSession Launch(int picklocks)
     {
-        Debug.isDebugBuild = true;
-        Play.Boot();
-        Play.Click("CheatsButton");
-        Play.ClickText("A1 (Interior)", 0f);
+        Play.LaunchFromCheats("A1 (Interior)");
         GameState game = LWApplication.GetInstance().CurrentGame;
         if (picklocks > 0)
-        {
-            LWItem item = Resources.Load<LWItemPrototype>("Items/Gadgets/Picklock").Instantiate();
-            item.StackCounter = picklocks;
-            game.CurrentSave.PlayerState.Equipment.Backpack.AddItem(item);
-        }
+            game.CurrentSave.PlayerState.Equipment.Backpack.AddItem(Play.Item("Items/Gadgets/Picklock", picklocks));
         for (int i = 0; i < 80 && State() != "RUNNING"; i++)
             Engine.Run(0.5f);
         Assert.Equal("RUNNING", State());
@@ -71,15 +64,6 @@ public class LockpickingTests : System.IDisposable
         Play.Swipe("Knife", -78f, -66f, seconds);
     }
 
-    static void ReturnToBook()
-    {
-        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
-            Engine.Run(0.5f);
-        Engine.Run(2f);
-        Assert.Equal("BookMain", Application.loadedLevelName);
-        Assert.NotNull(Play.Find("MainMenuPage"));
-    }
-
     // The player moves the picklock round the keyhole and tries the knife at each place, until the lock gives.
     static void OpenTheLock(StorySchema.MinigameSession session)
     {
@@ -98,7 +82,7 @@ public class LockpickingTests : System.IDisposable
         OpenTheLock(session);
 
         Assert.True(session.isWon);
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -120,7 +104,7 @@ public class LockpickingTests : System.IDisposable
         TurnKnife(4f);
         Engine.Run(3f);
         Assert.Equal(0, equipment.GetItemCount(ItemTag.Picklock));
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.False(session.isWon);
         Assert.Empty(Engine.Exceptions);
     }
@@ -143,7 +127,7 @@ public class LockpickingTests : System.IDisposable
 
         Play.Click("GiveUpButton");
         Play.Click("YesButton");
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.False(session.isWon);
         Assert.Empty(Engine.Exceptions);
     }

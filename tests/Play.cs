@@ -36,12 +36,55 @@ public static class Play
         Engine.Run(seconds);
     }
 
+    // Starts a development build afresh and launches the session of the cheats page whose button shows that text.
+    public static void LaunchFromCheats(string session)
+    {
+        Debug.isDebugBuild = true;
+        Boot();
+        Click("CheatsButton", 2f);
+        ClickText(session, 0f);
+    }
+
     // Draws a finger from the active object of that name (as the main camera shows it) by delta pixels over the time given.
     public static void Swipe(string name, float dx, float dy, float seconds)
     {
         GameObject target = Find(name);
         Xunit.Assert.True(target != null, "no active object named " + name);
-        Input.Swipe(Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center), new Vector2(dx, dy), seconds);
+        Input.Swipe(UICamera.TouchPoint(target, Camera.main), new Vector2(dx, dy), seconds);
+    }
+
+    // A new item of the prototype at that resource path, stacked to the count given.
+    public static LWItem Item(string path, int count = 1)
+    {
+        LWItem item = Resources.Load<LWItemPrototype>(path).Instantiate();
+        item.StackCounter = count;
+        return item;
+    }
+
+    // Drags the object of that name onto another (an item of a slot of the book), by as many pixels as the book's camera
+    // shows between them, then lets the game run.
+    public static void Drag(string from, string to)
+    {
+        Vector3 delta = Find(to).transform.position - Find(from).transform.position;
+        Xunit.Assert.True(UICamera.Drag(Find(from), delta * Screen.height / (2f * BookCameraController.Instance.Size)));
+        Engine.Run(1f);
+    }
+
+    // Closes the popup of that name by its back button.
+    public static void Back(string popup)
+    {
+        Xunit.Assert.True(UICamera.Click(Find(popup).GetComponent<PopupController>().objBackButton));
+        Engine.Run(2f);
+    }
+
+    // Lets the game run until a trial launched from the cheats page has gone back to the book, which shows its main menu.
+    public static void ReturnToBook()
+    {
+        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
+            Engine.Run(0.5f);
+        Engine.Run(2f);
+        Xunit.Assert.Equal("BookMain", Application.loadedLevelName);
+        Xunit.Assert.NotNull(Find("MainMenuPage"));
     }
 
     // Clicks the active object of that name, then lets the game run.

@@ -6,10 +6,7 @@ public class ShantiCubeTests : System.IDisposable
     // Opens the cheats page of a development build and launches the Shianti cube trial.
     static StorySchema.MinigameSession Launch()
     {
-        Debug.isDebugBuild = true;
-        Play.Boot();
-        Play.Click("CheatsButton");
-        Play.ClickText("A1 (Temple)", 0f);
+        Play.LaunchFromCheats("A1 (Temple)");
         StorySchema.MinigameSession session = LWApplication.GetInstance().CurrentGame.CurrentMinigameSession;
         for (int i = 0; i < 60 && (ShantiCube.Instance == null || LoadingScreen.Instance().enabled); i++)
             Engine.Run(0.5f);
@@ -41,14 +38,6 @@ public class ShantiCubeTests : System.IDisposable
         return Play.Find(block).GetComponent<BlockButton>().IsOn();
     }
 
-    static void ReturnToBook()
-    {
-        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
-            Engine.Run(0.5f);
-        Engine.Run(2f);
-        Assert.NotNull(Play.Find("MainMenuPage"));
-    }
-
     [Fact]
     public void TurningTheBlocksThatMatchTheWardsOpensTheCubeAndStoresAWin()
     {
@@ -63,7 +52,7 @@ public class ShantiCubeTests : System.IDisposable
         Turn("HandBlock");
 
         Assert.True(session.isWon);
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -100,7 +89,7 @@ public class ShantiCubeTests : System.IDisposable
         Play.Click("GiveUpButton");
         Play.Click("YesButton");
 
-        ReturnToBook();
+        Play.ReturnToBook();
         Assert.False(session.isWon);
         Assert.Empty(Engine.Exceptions);
     }
