@@ -131,6 +131,29 @@ public class LootTests
         AssertClaimed();
     }
 
+    // The river's two picklocks, taken one at a time from the item's popup, end on one stack, even with the bag full.
+    [Fact]
+    public void ATakenItemJoinsTheStackOfItsKindInTheBag()
+    {
+        StoryTests.StartStory();
+        StoryTests.Branch(Icon.GoRight);
+        StoryTests.Press("TakeLoot");
+        Play.Click("LootItem(Clone)", 2f);
+        Play.Click("UseButton");
+        Play.Click("LeftArrowButton", 0.5f);
+        Play.Click("ConfirmButton", 2f);
+        LWItemPrototype iron = Resources.Load<LWItemPrototype>("Items/Crafting/Iron");
+        while (Equipment.AddItem(iron.Instantiate()))
+            ;
+
+        Play.Click("LootItem(Clone)", 2f);
+        Play.Click("UseButton", 3f);
+
+        LWItem picklocks = Assert.Single(Equipment.BrowseInventoryItems(false, false), i => i.Prototype.id == "Items/Gadgets/Picklock");
+        Assert.Equal(2, picklocks.StackCounter);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // Wins the combat under way (its tutorial closed) and waits for the book; the loot that the combat left.
     static LootSet WinTheCombat()
     {

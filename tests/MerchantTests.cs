@@ -130,6 +130,56 @@ public class MerchantTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    // The crafting materials of the Giaks' loot and the belt's gadgets show their icons in the chest tab's bag and in the
+    // inventory that a buy popup opens.
+    [Fact]
+    public void TheCraftingMaterialsAndGadgetsShowTheirIconsInTheChestTabAndTheInventory()
+    {
+        OpenMerchant();
+        string[] items = { "Crafting/Leather", "Crafting/Mineral", "Crafting/Wood", "Gadgets/Dust", "Gadgets/Petard" };
+        foreach (string item in items)
+            Assert.True(Equipment.AddItem(Play.Item("Items/" + item)));
+        string[] icons = items.Select(i => i.Split('/')[1]).ToArray();
+        string[] slots = { "Slot00", "Slot01", "Slot02", "Slot03", "Slot10" };
+
+        Play.Click("DepositTab", 2f);
+        Assert.Equal(icons, slots.Select(s => Play.Find("IngameDeposit").transform.Find("InventoryRoot/BagContentRoot/" + s + "/Icon").GetComponent<UISprite>().spriteName));
+        Play.Click("BuyTab", 2f);
+        ClickElement<ShopItemBuy>("Items/Crafting/Iron");
+        Play.Click("NoButton", 3f);
+        CharacterCreationTests.DismissHints();
+        Assert.Equal(icons, slots.Select(s => Play.Find("InventoryPage").transform.Find("ContentRoot/InventoryRoot/BagContentRoot/" + s + "/Icon").GetComponent<UISprite>().spriteName));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheCrossbowsPopupShowsItsNameAndFirepowerAndClosesOnBack()
+    {
+        OpenMerchant();
+        ClickElement<ShopItemBuy>("Items/Weapons/Crossbow");
+        Assert.Equal("Crossbow", Play.Find("BuyItemPopup(Clone)").transform.Find("Contents/Title").GetComponent<UniTextBox>().text);
+        Assert.Equal("Firepower 10", Play.Find("MainStat").GetComponent<UniTextBox>().text);
+        Play.Back("BuyItemPopup(Clone)");
+        Assert.Null(Play.Find("BuyItemPopup(Clone)"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void SellingPartOfAStackLowersTheQuantityTheSellTabShows()
+    {
+        OpenMerchant();
+        ClickElement<ShopItemBuy>("Items/Potions/Laumspur");
+        Play.Click("IncreaseButton");
+        Play.Click("PurchaseButton", 2f);
+        Play.Click("SellTab", 2f);
+        ClickElement<ShopItemSell>("Items/Potions/Laumspur");
+        Play.Click("SellButton", 2f);
+
+        Assert.Equal(1, Count("Items/Potions/Laumspur"));
+        Assert.Equal("1", Element<ShopItemSell>("Items/Potions/Laumspur").transform.parent.GetComponent<ShopItemListElement>().quantityLabel.text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact]
     public void ADepositMovesAnItemFromTheBagToTheChest()
     {

@@ -7,6 +7,7 @@ public class ShopItemListElement : ItemListElement
 	public UniTextBox quantityLabel;
 
 	private ShopItem shopItem;
+	private int shownQuantity;
 
 	public ShopItem GetShopItem()
 	{
@@ -21,26 +22,38 @@ public class ShopItemListElement : ItemListElement
 		SetElementIcon(lwItem.IconAtlasBlot, lwItem.IconAtlasPressed, lwItem.IconName);
 		SetElementName(LWItemsStrings.instance.ItemDescription(lwItem.Prototype.id).shortDesc);
 
-		int price;
-		int quantity;
-		if (item is ShopItemSell) {
-			price = lwItem.ReducedPrice;
-			quantity = (item as ShopItemSell).SellQuantity;
-		} else if (item is ShopItemBuyBack) {
-			price = lwItem.ReducedPrice;
-			quantity = (item as ShopItemBuyBack).BuyBackQuantity;
-		} else {
-			price = lwItem.Price;
-			quantity = lwItem.StackCounter;
-		}
-
+		int price = item is ShopItemSell || item is ShopItemBuyBack ? lwItem.ReducedPrice : lwItem.Price;
 		priceLabel.text = price.ToString("D");
 		priceLabel.FormatText();
 
 		quantityRoot.SetActive(lwItem.MaxStack > 1);
-		quantityLabel.text = quantity.ToString("D");
-		quantityLabel.FormatText();
+		ShowQuantity();
 
 		SetDurability(lwItem.GetDurabilityStep());
+	}
+
+	private int Quantity
+	{
+		get {
+			if (shopItem is ShopItemSell)
+				return (shopItem as ShopItemSell).SellQuantity;
+			if (shopItem is ShopItemBuyBack)
+				return (shopItem as ShopItemBuyBack).BuyBackQuantity;
+			return shopItem.Item.StackCounter;
+		}
+	}
+
+	private void ShowQuantity()
+	{
+		shownQuantity = Quantity;
+		quantityLabel.text = shownQuantity.ToString("D");
+		quantityLabel.FormatText();
+	}
+
+	// The sell tab changes its shop items' quantities after a trade
+	private void Update()
+	{
+		if (shopItem != null && Quantity != shownQuantity)
+			ShowQuantity();
 	}
 }

@@ -633,10 +633,10 @@ public class LWEquipment : IDeserializationCallback
 	}
 
 	/// <summary>
-	/// Puts the item in the inventory (stacked on items alike if asked).
+	/// Puts the item in the inventory, on the stacks of items alike first unless asked not to.
 	/// </summary>
 	/// <returns><c>false</c> if it did not fit (the part stacked stays stacked).</returns>
-	public bool AddItem(LWItem item, bool stack = false)
+	public bool AddItem(LWItem item, bool stack = true)
 	{
 		if (stack && TryStackItem(item))
 			return true;
@@ -648,7 +648,7 @@ public class LWEquipment : IDeserializationCallback
 		return false;
 	}
 
-	public bool AddItems(List<LWItem> items, bool stack = false)
+	public bool AddItems(List<LWItem> items, bool stack = true)
 	{
 		bool ret = true;
 		foreach (LWItem item in items)
