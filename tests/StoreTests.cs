@@ -101,4 +101,47 @@ public class StoreTests
             GoogleIAB.SetOwnedForTest(Pass234, false);
         }
     }
+
+    static int Sommersacks()
+    {
+        LWEquipment equipment = LWApplication.GetInstance().CurrentPlayerState.Equipment;
+        return new[] { equipment.GetBag(0), equipment.GetBag(1) }.Concat(equipment.BrowseInventoryItems(true, true)).Count(i => i != null && i.HasTag(ItemTag.Sommersack));
+    }
+
+    static int SommersackPopups()
+    {
+        return Object.FindObjectsOfType<PopupController>().Count(p => p.name == "SommersackPopup(Clone)");
+    }
+
+    // The owner of the Season Pass sees the Sommersack's popup once and finds the bag in his equipment, once, in a new
+    // game and in the same game loaded again.
+    [Fact]
+    public void TheSeasonPassGivesTheSommersackOnceAndShowsItsPopupOnce()
+    {
+        string data = System.IO.Directory.CreateTempSubdirectory().FullName;
+        GoogleIAB.SetOwnedForTest(Pass234);
+        try
+        {
+            CharacterCreationTests.NewGame(data);
+            Assert.Equal(1, SommersackPopups());
+            Assert.Equal("Sommersack", PopupTitle("SommersackPopup(Clone)"));
+            Play.Back("SommersackPopup(Clone)");
+            CharacterCreationTests.ChooseEverything();
+            Play.Click("YesButton", 30f);
+            Assert.Equal(1, Sommersacks());
+            Assert.Equal("Sommersack", LWItemsStrings.instance.ItemDescription("Items/Bags/Sommersack").shortDesc);
+
+            Play.Boot(data);
+            Play.Click("WriteYourStoryButton", 2f);
+            Play.Click("Slot1", 0.1f);
+            Play.Click("Slot1", 10f);
+            Assert.Equal(1, Sommersacks());
+            Assert.Equal(0, SommersackPopups());
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally
+        {
+            GoogleIAB.SetOwnedForTest(Pass234, false);
+        }
+    }
 }

@@ -55,6 +55,15 @@ public static class PopupPrefabs
 		return Popup<PopupController>("YesNoPopup", true, true).gameObject;
 	}
 
+	[PrefabBuilder("Book/Prefabs/Popups/SommersackPopup")]
+	static GameObject Sommersack()
+	{
+		PopupController popup = Popup<PopupController>("SommersackPopup", false, false);
+		popup.objTitleLabel.text = GUILocalization.Instance.Localize("POPUP_SOMMERSACK_TITLE", "Sommersack");
+		popup.objMessageLabel.text = GUILocalization.Instance.Localize("POPUP_SOMMERSACK_MESSAGE", "The Sommersack is in your inventory.");
+		return popup.gameObject;
+	}
+
 	// A book page button: background and foreground sprites over a collider.
 	public static BookPageButton PageButton(Transform parent, string path, string text)
 	{
