@@ -63,6 +63,7 @@ public static class Program
                     Show();
                     break;
                 case "quit":
+                    Application.Quit();
                     return 0;
                 default:
                     Console.WriteLine("unknown command: " + words[0]);

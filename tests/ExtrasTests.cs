@@ -6,9 +6,9 @@ public class ExtrasTests
 {
     const string CreditsAchievement = "com.melvifen.lonewolf.achievement.011";
 
-    static void OpenExtras(string section)
+    static void OpenExtras(string section, string dataPath = null)
     {
-        Play.Boot();
+        Play.Boot(dataPath);
         Play.Click("ExtrasButton", 2f);
         Play.Click(section);
     }
@@ -63,10 +63,12 @@ public class ExtrasTests
         Assert.True(Shows("Joe Dever (1956-2016) was an English writer"));
     }
 
+    // The achievement is kept in the global settings that the game saves as it leaves (Exit), and found after a restart.
     [Fact]
-    public void TheCreditsScrollOnAfterTheReaderDragsThemAndTheirEndUnlocksTheirAchievement()
+    public void TheCreditsScrollOnAfterTheReaderDragsThemAndTheirEndUnlocksTheirAchievementKeptAfterExit()
     {
-        OpenExtras("CreditsButton");
+        string data = System.IO.Directory.CreateTempSubdirectory().FullName;
+        OpenExtras("CreditsButton", data);
         AutoScrollItemList list = Play.Find("CreditsPage").GetComponentInChildren<AutoScrollItemList>();
         UICamera.Drag(list.gameObject, new Vector2(0f, 400f));
         Engine.Run(1f);
@@ -78,13 +80,22 @@ public class ExtrasTests
 
         Assert.Equal(1f, list.GetSliderPosition());
         Assert.True(CreditsAchievementUnlocked());
+
+        Play.Click("ExitButton");
+        Assert.True(Application.isQuitting);
+        Play.Boot(data);
+        Assert.True(CreditsAchievementUnlocked());
     }
 
+    // The intro that a new game plays is the Prologue.
     [Fact]
-    public void ASeenMoviePlaysAgainAndAnUnseenOneStaysLocked()
+    public void TheIntroOfANewGameUnlocksThePrologueWhichPlaysAgainAndAnUnseenMovieStaysLocked()
     {
-        Play.Boot();
-        LWApplication.GetInstance().UserPrefs.SetBool("SeenMovie/mv_intro", true);
+        string data = System.IO.Directory.CreateTempSubdirectory().FullName;
+        CharacterCreationTests.NewGame(data);
+        CharacterCreationTests.ChooseEverything();
+        Play.Click("YesButton", 30f);
+        Play.Boot(data);
         Play.Click("ExtrasButton", 2f);
         Play.Click("MoviesButton");
 

@@ -77,4 +77,31 @@ public class SaveSlotTests
         Play.Click("BackButton", 2f);
         Assert.Equal("Corrupted", OpenSlots().nameLabel.text);
     }
+
+    // In a development build a long press on a slot offers the debug save games; Back closes the popup and the slot
+    // answers a click again.
+    [Fact]
+    public void BackClosesTheDebugSaveGamesAndTheSlotWorksAgain()
+    {
+        Debug.isDebugBuild = true;
+        try
+        {
+            Play.Boot();
+            OpenSlots();
+            Assert.True(UICamera.Press(Play.Find("Slot1"), true));
+            Engine.Run(1.5f);
+            UICamera.Press(Play.Find("Slot1"), false);
+            Engine.Run(1f);
+
+            Play.Back("DebugSavegamesPopup(Clone)");
+            Assert.Null(Play.Find("DebugSavegamesPopup(Clone)"));
+            Play.Click("Slot1");
+            Assert.NotNull(Play.Find("ChangeDifficultyPopup(Clone)"));
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally
+        {
+            Debug.isDebugBuild = false;
+        }
+    }
 }

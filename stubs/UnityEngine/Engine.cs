@@ -110,6 +110,13 @@ namespace UnityEngine
             RunLevelLoad();
         }
 
+        /// <summary>Sends OnApplicationPause(true) to the active scripts, as a device does when the game leaves the foreground.</summary>
+        internal static void Pause()
+        {
+            foreach (MonoBehaviour behaviour in ActiveBehaviours())
+                Call(behaviour, "OnApplicationPause", true, out _);
+        }
+
         /// <summary>Runs frames of the given length until the time has passed.</summary>
         public static void Run(float seconds, float deltaTime = 1f / 30f)
         {

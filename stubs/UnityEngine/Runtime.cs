@@ -256,8 +256,10 @@ namespace UnityEngine
             Debug.Log("OpenURL " + url);
         }
 
+        /// <summary>The game leaves: as on an Android device, the scene's scripts first get OnApplicationPause(true).</summary>
         public static void Quit()
         {
+            Engine.Pause();
             isQuitting = true;
         }
 

@@ -38,7 +38,7 @@ public class DebugSavegamesPopupDelegate : IPopupControllerDelegate
                 loadAction((string)extraInfo);
             }
         }
-        else if(button == PopupController.StandardButton.No)
+        else if(button == PopupController.StandardButton.No || button == PopupController.StandardButton.Back)
         {
             if (backAction != null)
             {
