@@ -44,6 +44,17 @@ public class MerchantTests
         Engine.Run(1f);
     }
 
+    // Buys two Laumspur potions, then sells one of them in the sell tab.
+    static void BuyTwoPotionsAndSellOne()
+    {
+        ClickElement<ShopItemBuy>("Items/Potions/Laumspur");
+        Play.Click("IncreaseButton");
+        Play.Click("PurchaseButton", 2f);
+        Play.Click("SellTab", 2f);
+        ClickElement<ShopItemSell>("Items/Potions/Laumspur");
+        Play.Click("SellButton", 2f);
+    }
+
     static string Message(string popup)
     {
         return Play.Find(popup).GetComponent<PopupController>().objMessageLabel.text;
@@ -168,12 +179,7 @@ public class MerchantTests
     public void SellingPartOfAStackLowersTheQuantityTheSellTabShows()
     {
         OpenMerchant();
-        ClickElement<ShopItemBuy>("Items/Potions/Laumspur");
-        Play.Click("IncreaseButton");
-        Play.Click("PurchaseButton", 2f);
-        Play.Click("SellTab", 2f);
-        ClickElement<ShopItemSell>("Items/Potions/Laumspur");
-        Play.Click("SellButton", 2f);
+        BuyTwoPotionsAndSellOne();
 
         Assert.Equal(1, Count("Items/Potions/Laumspur"));
         Assert.Equal("1", Element<ShopItemSell>("Items/Potions/Laumspur").transform.parent.GetComponent<ShopItemListElement>().quantityLabel.text);
@@ -298,12 +304,7 @@ public class MerchantTests
         Equipment.Gold = 100;
         ClickElement<ShopItemBuy>("Items/Weapons/Axe");
         Play.Click("PurchaseButton", 2f);
-        ClickElement<ShopItemBuy>("Items/Potions/Laumspur");
-        Play.Click("IncreaseButton");
-        Play.Click("PurchaseButton", 2f);
-        Play.Click("SellTab", 2f);
-        ClickElement<ShopItemSell>("Items/Potions/Laumspur");
-        Play.Click("SellButton", 2f);
+        BuyTwoPotionsAndSellOne();
 
         Page page = Object.FindObjectsOfType<Page>().First(p => p.gameObject.activeInHierarchy && p.GetComponent<Collider>() != null);
         Assert.True(UICamera.Click(page.gameObject));
