@@ -51,7 +51,7 @@ public class LWInteractiveItem : MonoBehaviour
 	
 	protected virtual void Awake() 
 	{
-		material = rendererComponent.sharedMaterial;
+		material = rendererComponent.material;
 		baseColor = new Color(1, 1, 1, 0);
 	}
 	
