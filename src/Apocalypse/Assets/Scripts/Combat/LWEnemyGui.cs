@@ -30,7 +30,8 @@ public class LWEnemyGui : MonoBehaviour
         headYOffset = 0f;
         selectorRoot = Radical.FindChildIncludingDeactivated(transform, "SelectorRoot").gameObject;
 
-        cooldownRoot = Radical.FindChildIncludingDeactivated(selectorRoot.transform, "CooldownRoot").gameObject;
+        var cooldownTransform = Radical.FindChildIncludingDeactivated(selectorRoot.transform, "CooldownRoot");
+        cooldownRoot = cooldownTransform != null ? cooldownTransform.gameObject : null;
         if(cooldownRoot != null)
         {
             cooldownRoot.SetActive(false);
@@ -39,7 +40,8 @@ public class LWEnemyGui : MonoBehaviour
         ShowCooldownAnimation();
         HideCooldownAnimation();
 
-        warningRoot = Radical.FindChildIncludingDeactivated(selectorRoot.transform, "WarningRoot").gameObject;
+        var warningTransform = Radical.FindChildIncludingDeactivated(selectorRoot.transform, "WarningRoot");
+        warningRoot = warningTransform != null ? warningTransform.gameObject : null;
         if (warningRoot != null)
         {
             warningRoot.SetActive(false);
