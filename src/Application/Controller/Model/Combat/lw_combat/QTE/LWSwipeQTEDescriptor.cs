@@ -11,7 +11,7 @@ public class LWSwipeQTEDescriptor : LWQTEDescriptor
 		
 	public Vector2 SwipeDirection {
 		get {
-			return (parent != null && !ovrSwipeDirection ? (parent as LWSwipeQTEDescriptor).swipeDirection : swipeDirection);
+			return (parent != null && !ovrSwipeDirection ? (parent as LWSwipeQTEDescriptor).SwipeDirection : swipeDirection);
 		}
 		set {
 			swipeDirection = value;
