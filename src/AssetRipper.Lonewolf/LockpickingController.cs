@@ -804,7 +804,7 @@ public class LockpickingController : MonoBehaviour, LockpickingInputInterface {
 		{
 			insideGreenZone = true;
 			
-			if (UnityEngine.Random.Range( 0f, 100f ) < greenZoneSoundHintProb)
+			if (UnityEngine.Random.Range( 0f, 1f ) < greenZoneSoundHintProb)
 			{
 				AudioManager.instance.PlaySound( "lockpick_entered_in_green_zone" );
 			}
