@@ -171,6 +171,7 @@ public class DissolveAnimator : MonoBehaviour {
 		}
 
 		//Set all originals materials again
+		if (this.originalMaterials != null)
 		foreach (Renderer renderer in this.renderers) {
 			renderer.sharedMaterial = this.originalMaterials[renderer];
 		}
