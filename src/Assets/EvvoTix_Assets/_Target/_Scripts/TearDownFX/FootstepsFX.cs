@@ -51,6 +51,20 @@ public class FootstepsFX : MonoBehaviour {
 	
 	void OnDestroy () {
 
+		if (footTransforms != null) {
+			for (int i = 0; i < footTransforms.Length; i++) {
+				if (footTransforms[i] == null || footTransforms[i].emitters == null) continue;
+				for (int j = 0; j < footTransforms[i].emitters.Length; j++) {
+					if (footTransforms[i].emitters[j] != null) {
+						Destroy(footTransforms[i].emitters[j].gameObject);
+					}
+				}
+			}
+		}
+		if (groundImpactEffect != null) {
+			Destroy(groundImpactEffect.gameObject);
+		}
+
 		characterTransform = null;
 		footTransforms = null;
 		groundImpactTransform = null;
