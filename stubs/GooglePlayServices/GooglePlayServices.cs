@@ -409,6 +409,12 @@ namespace GooglePlayServices
             return new PendingResult(new Status(GamesStatusCodes.STATUS_OK));
         }
 
+        /// <summary>Closes a snapshot that was read: its stored contents stay as they are.</summary>
+        public void discardAndClose(GoogleApiClient client, Snapshot snapshot)
+        {
+            client.CheckConnected();
+        }
+
         public PendingResult delete(GoogleApiClient client, SnapshotMetadata metadata)
         {
             client.CheckConnected();

@@ -458,6 +458,7 @@ public class GooglePlayServicesWrapper : MonoBehaviour
 			if (snapshot != null)
 			{	
 				GameSnapshot gameSnapshot = new GameSnapshot(snapshot);
+				googleGamesSnapshots.Call("discardAndClose", googleAPIClient, snapshot);
 				Log.LogDebug ("---> snapshot is: {0}", gameSnapshot.ToString());
 				onSnapshotLoadSucceeded(gameSnapshot);
 			}
