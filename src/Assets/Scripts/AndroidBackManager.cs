@@ -51,7 +51,7 @@ public class AndroidBackManager : MonoBehaviour {
 		while( n != null && n.Value.priority > priority) {
 			n = n.Next;
 		}
-		Token token = new Token(n != null ? handlers.AddBefore(n, h) : handlers.AddFirst(h));
+		Token token = new Token(n != null ? handlers.AddBefore(n, h) : handlers.AddLast(h));
 		return token;
 	}
 
