@@ -253,13 +253,15 @@ public class BookCameraController : MonoBehaviour
 			if(animatingSize)
 				Size = targetSize;
 			
-			if(OnAnimationEnded != null)
-			{
-				OnAnimationEnded();
-				OnAnimationEnded = null;
-			}
+			System.Action onEnded = OnAnimationEnded;
+			OnAnimationEnded = null;
 
 			Reset();
+
+			if(onEnded != null)
+			{
+				onEnded();
+			}
 		}
 		else
 		{
