@@ -422,7 +422,7 @@ public static class BookResourceManager
 		else
 		{
 			int min = 1;
-			int num = UnityEngine.Random.Range(min, @int);
+			int num = UnityEngine.Random.Range(min, @int + 1);
 			qteIndex = num.ToString("00");
 		}
 		string text = string.Format("{0}/{1}/{2}_{3}", new object[]
