@@ -69,8 +69,8 @@ public class MenuPageManager : PageManager {
 		}
 		
 		currentPage = previousPage.GetComponent<MenuPage>();
-
-		previousPage = (pagesStack.Count > 0) ? pagesStack.Pop().transform : null;
+		if (pagesStack.Count > 0) pagesStack.Pop();
+		previousPage = (pagesStack.Count > 0) ? pagesStack.Peek().transform : null;
 	}
 	
 	public override void ReleaseUnityResources() {
