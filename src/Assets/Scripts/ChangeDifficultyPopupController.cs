@@ -112,7 +112,7 @@ public class ChangeDifficultyPopupController : PopupController
 
     protected override void DidDisappear()
     {
-        base.DidAppear();
+        base.DidDisappear();
 
         if( saveDifficultyLevel )
         {
