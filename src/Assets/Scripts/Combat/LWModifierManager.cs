@@ -91,6 +91,8 @@ public class LWModifierManager
 		{
 			modifierSet.modifiers.RemoveAll(m => m.oneShot && m.targetAttribute == attribute);
 		}
+		if (parent != null)
+			parent.RemoveOneShotModifiers(attribute);
 	}
 
 	public override string ToString()
