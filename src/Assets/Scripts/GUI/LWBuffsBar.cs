@@ -158,6 +158,10 @@ public class LWBuffsBar : MonoBehaviour
 		LWBuffsBar.BuffLocator shownBuff = this.GetShownBuff(buffId);
 		if (shownBuff == null)
 		{
+			if (this.buffLocatorPool.Count == 0)
+			{
+				return;
+			}
 			int index = this.buffLocatorPool.Count - 1;
 			shownBuff = this.buffLocatorPool[index];
 			this.buffLocatorPool.RemoveAt(index);
