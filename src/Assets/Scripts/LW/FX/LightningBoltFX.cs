@@ -157,6 +157,7 @@ public class LightningBoltFX : MonoBehaviour {
 		}
 		
 		BoltGenerator bg = new BoltGenerator(this);
+		if (mesh != null) mesh.DestroyEditorSafe();
 		mesh = bg.GetMesh();
 	}
 	
