@@ -8,6 +8,13 @@ public class LoneWolfEnableOnIdleFx : MonoBehaviour
 	
 	void OnDestroy()
 	{
+		if(playerOwner != null)
+		{
+			playerOwner.OnIdleEnter -= Enable;
+			playerOwner.OnIdleExit -= Disable;
+			playerOwner.OnDefenseEnter -= Enable;
+			playerOwner.OnDefenseExit -= Disable;
+		}
 		playerOwner = null;	
 	}
 	
