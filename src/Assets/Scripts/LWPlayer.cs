@@ -1016,7 +1016,7 @@ public partial class LWPlayer : LWFighter
     {
         int slot = playerState.Equipment.Belt.GetSlotOf(selectedBeltItem);
         GameObject beltItem = beltItemsObjects[slot];
-        BeltItemFX fx = beltItem.GetComponent<BeltItemFX>();
+        BeltItemFX fx = beltItem != null ? beltItem.GetComponent<BeltItemFX>() : null;
         if (fx != null)
         {
             fx.OnShow(selectedBeltItem);
