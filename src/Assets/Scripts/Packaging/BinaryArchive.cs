@@ -260,6 +260,8 @@ public static class BinaryArchive
             throw new Exception(string.Format("Not a valid binary archive: invalid file name length: {0:D}", strLength));
         localFileData.fileName = new string(binaryReader.ReadChars(strLength));
         localFileData.compressedData = binaryReader.ReadBytes(compressedSize);
+        if(localFileData.compressedData.Length != compressedSize)
+            throw new Exception(string.Format("Not a valid binary archive: truncated data for file \"{0}\"", localFileData.fileName));
 
         return localFileData;
     }
