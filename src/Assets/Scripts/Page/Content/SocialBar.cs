@@ -122,12 +122,12 @@ public class SocialBar : MonoBehaviour
         {
         case State.HIDDEN:
             state = State.SHOWING;
-            StartCoroutine(OpenBar());
+            StartCoroutine("OpenBar");
             break;
             
         case State.SHOWN:
             state = State.HIDING;
-            StartCoroutine(CloseBar());
+            StartCoroutine("CloseBar");
             break;
         }
     }
