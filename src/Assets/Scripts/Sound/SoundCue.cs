@@ -156,7 +156,11 @@ public class SoundCue: MonoBehaviour
         {
             Transform listenerTransform = LWCombatListener.Instance.transform;
             if(Vector3.Dot((this.transform.position - listenerTransform.position).normalized, listenerTransform.forward) < desc.minCullFactor)
+            {
+                if(oneShot)
+                    Destroy(gameObject);
                 return;
+            }
         }
 
         if(paused)
