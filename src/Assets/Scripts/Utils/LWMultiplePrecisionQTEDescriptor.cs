@@ -68,7 +68,7 @@ public class LWMultiplePrecisionQTEDescriptor : LWQTEDescriptor
 			--numQtes;
 		}
 		
-		for (int i = 0; i < numQtes; ++i)
+		for (int i = 0; i < this.Descriptors.Count; ++i)
 		{
 			if (i == disabledIndex)
 				continue;
