@@ -19,6 +19,10 @@ public class TimeManager : MonoBehaviour
 	private float timeScaleBeforePause = 1f;
 	private int fadeId;
 
+	private bool slowMotionTimed;
+	private float slowMotionEnd;
+	private float slowMotionLeft;
+
 	private bool recordingPlayTime;
 	private float playTime;
 	private float playTimeStart;
@@ -89,12 +93,23 @@ public class TimeManager : MonoBehaviour
 		paused = pause;
 		if (pause)
 		{
-			timeScaleBeforePause = Time.timeScale;
+			KeepScaleBeforePause();
 			StartCoroutine(FadeTimeScale(++fadeId, 0f, pauseFadeTime, 0f));
 		}
 		else
 		{
-			StartCoroutine(FadeTimeScale(++fadeId, timeScaleBeforePause, pauseFadeTime, 0f));
+			StartCoroutine(FadeTimeScale(++fadeId, timeScaleBeforePause, pauseFadeTime, slowMotionTimed ? slowMotionLeft : 0f));
+		}
+	}
+
+	private void KeepScaleBeforePause()
+	{
+		timeScaleBeforePause = Time.timeScale;
+		slowMotionLeft = slowMotionEnd - Time.realtimeSinceStartup;
+		if (slowMotionTimed && slowMotionLeft <= 0f)
+		{
+			timeScaleBeforePause = 1f;
+			slowMotionTimed = false;
 		}
 	}
 
@@ -106,7 +121,7 @@ public class TimeManager : MonoBehaviour
 		if (!paused)
 		{
 			paused = true;
-			timeScaleBeforePause = Time.timeScale;
+			KeepScaleBeforePause();
 		}
 
 		fadeId++;
@@ -122,9 +137,11 @@ public class TimeManager : MonoBehaviour
 		if (paused)
 		{
 			timeScaleBeforePause = timeScale;
+			slowMotionTimed = false;
 			return;
 		}
 
+		slowMotionTimed = duration > 0f;
 		StartCoroutine(FadeTimeScale(++fadeId, timeScale, fadeTime, duration));
 	}
 
@@ -136,11 +153,16 @@ public class TimeManager : MonoBehaviour
 		fadeId++;
 		paused = false;
 		timeScaleBeforePause = 1f;
+		slowMotionTimed = false;
 	}
 
 	private IEnumerator FadeTimeScale(int id, float timeScale, float fadeTime, float duration)
 	{
 		float from = Time.timeScale;
+		if (duration > 0f)
+		{
+			slowMotionEnd = Time.realtimeSinceStartup + fadeTime + duration;
+		}
 		for (float elapsed = 0f; elapsed < fadeTime; elapsed += GetUnscaledDeltaTime())
 		{
 			if (id != fadeId)
@@ -162,7 +184,11 @@ public class TimeManager : MonoBehaviour
 			yield return WaitForRealTimeSeconds(duration);
 			if (id == fadeId)
 			{
-				StartCoroutine(FadeTimeScale(id, 1f, fadeTime, 0f));
+				yield return StartCoroutine(FadeTimeScale(id, 1f, fadeTime, 0f));
+				if (id == fadeId)
+				{
+					slowMotionTimed = false;
+				}
 			}
 		}
 	}
