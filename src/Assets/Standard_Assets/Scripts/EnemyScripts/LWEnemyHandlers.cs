@@ -481,9 +481,12 @@ public class LWEnemyHandlers : MonoBehaviour
 
     private void OnDisarmedUnset()
     {
+        PhantomWeaponFX phantom = enemy.mainWeapon.GetComponent<PhantomWeaponFX>();
+        if (phantom == null)
+            return;
         enemy.canExecuteForcedAttack = true;
         enemy.disarmed = false;
-        enemy.mainWeapon.GetComponent<PhantomWeaponFX>().RemoveEffect();
+        phantom.RemoveEffect();
         enemy.mainWeapon.GetComponent<LWEnemyWeapon>().EnableFxs();
         StopDisarmedFx();
         enemy.OnIdleEnter -= EnableDisarmedFx;
