@@ -106,7 +106,7 @@ public class LWCombatAchievementNotifier : MonoBehaviour
 		if (!HasNotificationOfType(NotificationType.NewQuestObjective))
 		{
 			string message = GUILocalization.Instance.Localize("NOTIFICATION_NEW_QUEST_OBJECTIVE", "You have a new goal to pursue");
-			AddNotification(NotificationType.NewStoryItem, "journal_achievment", message);
+			AddNotification(NotificationType.NewQuestObjective, "journal_achievment", message);
 			BookGuiManager.Instance.SetActiveWarning(BookGuiManager.BookGuiWarning.Journal);
 		}
 	}	
