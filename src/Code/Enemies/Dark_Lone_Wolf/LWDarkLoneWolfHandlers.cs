@@ -226,7 +226,8 @@ public class LWDarkLoneWolfHandlers : LWEnemyHandlers
 		if (scabbard.gameObject.activeSelf)
 			scabbard.GetComponentInChildren<Renderer>().material.SetColor("_Color", weaponsColor);
 		
-		rangedWeapon.GetComponentInChildren<Renderer>().material.SetColor("_Color", weaponsColor);
+		if (rangedWeapon != null)
+			rangedWeapon.GetComponentInChildren<Renderer>().material.SetColor("_Color", weaponsColor);
 
 		// Pass to LoneWolfFX the materials affected by the FX.
 		GetComponent<LoneWolfFX>().Init(null, swordOfTheSunMaterial);
@@ -949,6 +950,7 @@ public class LWDarkLoneWolfHandlers : LWEnemyHandlers
 			// Otherwise, dissolve when the player returns to idle.
 			else 
 			{
+				(enemy.Target as LWPlayer).OnIdleEnter -= new System.Action(Dissolve);
 				(enemy.Target as LWPlayer).OnIdleEnter += new System.Action(Dissolve);
 			}
 		}
