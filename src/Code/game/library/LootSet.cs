@@ -33,6 +33,8 @@ public class LootSet : IDeserializationCallback
     private bool containsJewel  = false;
     private bool containsBag    = false;
 
+    private const int MaxPickAttempts = 100;
+
     protected class DroppedItem
     {
         public EnemyStatePrototype enemyPrototype;
@@ -225,7 +227,8 @@ public class LootSet : IDeserializationCallback
                 if (en != null) { enemy = en; break;}
             }
 
-            while (itemNumbers.Count < lootItemUniqueCountMin)
+            int fillAttempts = 0;
+            while (itemNumbers.Count < lootItemUniqueCountMin && fillAttempts++ < MaxPickAttempts)
             {
                 DroppedItem desc = new DroppedItem();
                 desc.enemyPrototype = enemy;
@@ -299,7 +302,8 @@ public class LootSet : IDeserializationCallback
     private void PickValidItemDrop(EnemyStatePrototype ep, DroppedItem di)
     {
         ep.PickItem(ref di.itemPrototype, ref di.maxCount, ref di.probability);
-        while (!IsValidDrop(di))
+        int attempts = 0;
+        while (!IsValidDrop(di) && (di.itemPrototype == null || attempts++ < MaxPickAttempts))
         {
             if (di.itemPrototype == null)
             {
