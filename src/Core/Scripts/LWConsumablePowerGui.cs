@@ -427,7 +427,8 @@ public class LWConsumablePowerGui : MonoBehaviour
 		{
 			num = 0.001f;
 		}
-		if (this.valueLabel != null && (this.previousPowerValue != this.ConsumablePowerValue || this.previousPowerMaxValue != this.ConsumablePowerMaxValueMod))
+		bool powerValueChanged = this.previousPowerValue != this.ConsumablePowerValue || this.previousPowerMaxValue != this.ConsumablePowerMaxValueMod;
+		if (this.valueLabel != null && powerValueChanged)
 		{
 			int num2 = Mathf.RoundToInt(this.ConsumablePowerValue);
 			int num3 = Mathf.RoundToInt(this.ConsumablePowerMaxValueMod);
@@ -436,7 +437,7 @@ public class LWConsumablePowerGui : MonoBehaviour
 			this.previousPowerValue = this.ConsumablePowerValue;
 			this.previousPowerMaxValue = this.ConsumablePowerMaxValueMod;
 		}
-		if (this.valueDigitalCounter != null && (this.previousPowerValue != this.ConsumablePowerValue || this.previousPowerMaxValue != this.ConsumablePowerMaxValueMod))
+		if (this.valueDigitalCounter != null && powerValueChanged)
 		{
 			int num4 = Mathf.RoundToInt(this.ConsumablePowerValue);
 			this.valueDigitalCounter.SetValue(num4);
