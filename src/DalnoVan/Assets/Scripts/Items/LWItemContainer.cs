@@ -118,7 +118,7 @@ public class LWItemContainer : LWItem {
 		if (item == this) {
 			return false;
 		}
-		if (containerPrototype.allowedTags == null || containerPrototype.allowedTags.Count == 0) {
+		if (containerPrototype == null || containerPrototype.allowedTags == null || containerPrototype.allowedTags.Count == 0) {
 			return true;
 		}
 		foreach (ItemTag tag in item.ItemTags()) {
