@@ -465,7 +465,7 @@ public class EndChapterPage :
 			
 			System.Array.Sort(data, StatDescComparer);
 			
-			if (data[0].crystals == 3) // if 3 points for one stat, they are all that one
+			if (data[0].crystals >= 3) // if 3 or more points for one stat, they are all that one
 			{
 				ret[0].stat = data[0].stat;
 				ret[1].stat = data[0].stat;
