@@ -109,8 +109,9 @@ public class ContentAnimation : MonoBehaviour
 		
 		if (currentAnimationData != null)
 		{
-			currentAnimationData.state.enabled = false;
-			currentAnimationData = null;
+			AnimationData previousData = currentAnimationData;
+			previousData.state.enabled = false;
+			EndAnimation(previousData);
 		}
 		
 		ContentAnimationDelay animationDelay = GetComponentInParent<ContentAnimationDelay>();
