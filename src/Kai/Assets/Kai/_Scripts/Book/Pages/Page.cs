@@ -72,6 +72,11 @@ public class Page : MonoBehaviour
     private bool alreadySeen = false;
 
     /// <summary>
+    /// True while this page holds the input bypass for its intro animation.
+    /// </summary>
+    private bool introInputBypassActive = false;
+
+    /// <summary>
     /// Gets or sets the fade in time for this.
     /// </summary>
     /// <value>The fade in time.</value>
@@ -156,6 +161,7 @@ public class Page : MonoBehaviour
         onPageIntroAnimationEnded = animationEnded;
 
         PageInputBypass.Instance.Enable();
+        introInputBypassActive = true;
 
         yield return null;
 
@@ -323,6 +329,13 @@ public class Page : MonoBehaviour
         {
             Destroy(ownedMaterial);
         }
+
+        if (introInputBypassActive && PageInputBypass.Instance != null)
+        {
+            introInputBypassActive = false;
+            PageInputBypass.Instance.Disable();
+            PageInputBypass.Instance.OnClickEventHandler -= SkipIntroAnimationDelegate;
+        }
     }
 
     protected void OnPress(bool isPressed)
@@ -355,6 +368,7 @@ public class Page : MonoBehaviour
             this.ExecuteOnNextFrame(
             () =>
             {
+                introInputBypassActive = false;
                 PageInputBypass.Instance.Disable();
                 PageInputBypass.Instance.OnClickEventHandler -= SkipIntroAnimationDelegate;
 
@@ -381,6 +395,7 @@ public class Page : MonoBehaviour
     {
         if (noIntroPlayed) 
         {
+            introInputBypassActive = false;
             PageInputBypass.Instance.Disable();
             PageInputBypass.Instance.OnClickEventHandler -= SkipIntroAnimationDelegate;
 
