@@ -170,6 +170,7 @@ public class PopupController : MonoBehaviour
         {
             animPlayer = null;
 
+            DidAppear();
             popupDelegate.PopupControllerDidAppear(this);
 
             if (PageInputBypass.Instance != null)
