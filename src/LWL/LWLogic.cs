@@ -157,6 +157,15 @@ public class StoryReadingState {
     public void Jump(Bookmark bookmark)
     {
         Story story = LWApplication.GetInstance().CurrentStory;
+        if (bookmark.currentNode == null)
+        {
+            currentNode = null;
+            currentParaIndex = bookmark.currentPara;
+            currentPara = null;
+            nodeCounter = bookmark.nodeCounter;
+            state = bookmark.state;
+            return;
+        }
         currentNode = story.nodeMap[bookmark.currentNode];
         nodeCounter = bookmark.nodeCounter;
         Log.LogInfo("Current location: {0}, current node: {1}, node counter: {2:D}", currentNode.location, currentNode.id, nodeCounter);
