@@ -136,7 +136,7 @@ public class GalleryArtwork : MonoBehaviour
 	
 	private float GetStartingZoom()
 	{
-		bool heightMax = textureSize.y >= textureSize.x;
+		bool heightMax = textureSize.x * cameraSize.y <= cameraSize.x * textureSize.y;
 		float cameraDimension = heightMax ? cameraSize.y : cameraSize.x;
 		float textureDimension = heightMax ? textureSize.y : textureSize.x;
 		return cameraDimension / textureDimension;
