@@ -700,9 +700,9 @@ public class LWEquipment : IDeserializationCallback
 			if (item == mainWeapon) { mainWeapon = null; return true; }
 			if (item == secondaryWeapon) { secondaryWeapon = null; return true; }
 			if (item == rangedWeapon) { rangedWeapon = null; return true; }
-			if (item == necklace) { necklace = null; return true; }
+			if (item == necklace) { Necklace = null; return true; }
 			int index = Array.IndexOf(rings, item);
-			if (index >= 0) { rings[index] = null; return true; }
+			if (index >= 0) { SetRing(index, null); return true; }
 			index = Array.IndexOf(bags, item);
 			if (index >= 0) { bags[index] = null; return true; }
 		}
