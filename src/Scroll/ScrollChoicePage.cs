@@ -222,7 +222,7 @@ public class ScrollChoicePage : ScrollPage
 				widgetQte.OutputHandler = "OnBookQTEResult";
 				StartQTE(widgetQte, data);
 			}
-			while (qteResult < 0f) {
+			while (widget != null && qteResult < 0f) {
 				yield return null;
 			}
 			if (widget != null) {
