@@ -286,8 +286,12 @@ public class Scene3DInputManager : MonoBehaviour {
 		if(userInteraction == UserInteraction.TwistCube)
 		{
 			inputOwner.SendMessage("OnTwist", r.RotationDelta);
+			inputOwner.SendMessage("OnPress", false);
 			inputOwner = null;
 			userInteraction = UserInteraction.Idle;
+			// Back to old drag distances.
+			camera2D.touchDragThreshold = savedTouchDragThreshold;
+			camera2D.mouseDragThreshold = savedMouseDragThreshold;
 		}
 		else
 			Log.LogWarning("Discarding event: OnTwistBegin() while in state {0}", userInteraction.ToString());
