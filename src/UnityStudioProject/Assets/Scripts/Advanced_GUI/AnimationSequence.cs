@@ -136,7 +136,10 @@ public class AnimationSequence : MonoBehaviour
 	private bool PlayNextClip()
 	{
 		// Current state over. Forgeting it and switching to the next one
-		currentStates.RemoveAt(0);
+		if (currentStates.Count > 0)
+		{
+			currentStates.RemoveAt(0);
+		}
 		
 		if (currentStates.Count > 0)
 		{
@@ -182,8 +185,9 @@ public class AnimationSequence : MonoBehaviour
 
 		if (onAnimationEnded != null)
 		{
-			onAnimationEnded();
+			System.Action oldOnAnimationEnded = onAnimationEnded;
 			onAnimationEnded = null;
+			oldOnAnimationEnded();
 		}
 	}
 
