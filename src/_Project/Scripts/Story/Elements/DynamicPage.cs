@@ -772,7 +772,7 @@ public class DynamicPage : Page {
 				
 				InitFullPageImage(pageImage, imagePrefab.name);
 				
-				this.freeSpaceStart.y = bottomLeftMargin.position.y;
+				this.freeSpaceStart.y = bottomLeftMargin.localPosition.y;
 				
 				LWApplication.GetInstance().CurrentGame.SetFullPageImageViewed(imagePrefab.name);
 
