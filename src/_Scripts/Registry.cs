@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using UnityEngine;
@@ -333,21 +334,21 @@ public class Registry: IDeserializationCallback
 	String VectorToStr(Vector2 value)
 	{
 		stringBuilder.Remove(0,stringBuilder.Length);
-		stringBuilder.AppendFormat("[{0},{1}]",value[0].ToString(),value[1].ToString());
+		stringBuilder.AppendFormat("[{0},{1}]",value[0].ToString(CultureInfo.InvariantCulture),value[1].ToString(CultureInfo.InvariantCulture));
 		return stringBuilder.ToString();
 	}
 	
 	String VectorToStr(Vector3 value)
 	{
 		stringBuilder.Remove(0,stringBuilder.Length);
-		stringBuilder.AppendFormat("[{0},{1},{2}]",value[0].ToString(),value[1].ToString(),value[2].ToString());
+		stringBuilder.AppendFormat("[{0},{1},{2}]",value[0].ToString(CultureInfo.InvariantCulture),value[1].ToString(CultureInfo.InvariantCulture),value[2].ToString(CultureInfo.InvariantCulture));
 		return stringBuilder.ToString();
 	}
 	
 	String VectorToStr(Vector4 value)
 	{
 		stringBuilder.Remove(0,stringBuilder.Length);
-		stringBuilder.AppendFormat("[{0},{1},{2},{3}]",value[0].ToString(),value[1].ToString(),value[2].ToString(),value[3].ToString());
+		stringBuilder.AppendFormat("[{0},{1},{2},{3}]",value[0].ToString(CultureInfo.InvariantCulture),value[1].ToString(CultureInfo.InvariantCulture),value[2].ToString(CultureInfo.InvariantCulture),value[3].ToString(CultureInfo.InvariantCulture));
 		return stringBuilder.ToString();
 	}
 	
@@ -368,7 +369,7 @@ public class Registry: IDeserializationCallback
 				for(int i = 0; i < 2; i++)
 				{
 					ok = true;
-					if(float.TryParse(vectorCoords[i],out coord))
+					if(float.TryParse(vectorCoords[i],NumberStyles.Float,CultureInfo.InvariantCulture,out coord))
 					{
 						value[i] = coord;
 					}
@@ -400,7 +401,7 @@ public class Registry: IDeserializationCallback
 				for(int i = 0; i < 3; i++)
 				{
 					ok = true;
-					if(float.TryParse(vectorCoords[i],out coord))
+					if(float.TryParse(vectorCoords[i],NumberStyles.Float,CultureInfo.InvariantCulture,out coord))
 					{
 						value[i] = coord;
 					}
@@ -432,7 +433,7 @@ public class Registry: IDeserializationCallback
 				for(int i = 0; i < 4; i++)
 				{
 					ok = true;
-					if(float.TryParse(vectorCoords[i],out coord))
+					if(float.TryParse(vectorCoords[i],NumberStyles.Float,CultureInfo.InvariantCulture,out coord))
 					{
 						value[i] = coord;
 					}
