@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -179,7 +180,7 @@ public class RegistryDefaults : ScriptableObject
 				for(int i = 0; i < 2; i++)
 				{
 					ok = true;
-					if(float.TryParse(vectorCoords[i],out coord))
+					if(float.TryParse(vectorCoords[i],NumberStyles.Float,CultureInfo.InvariantCulture,out coord))
 					{
 						value[i] = coord;
 					}
@@ -217,7 +218,7 @@ public class RegistryDefaults : ScriptableObject
 				for(int i = 0; i < 3; i++)
 				{
 					ok = true;
-					if(float.TryParse(vectorCoords[i],out coord))
+					if(float.TryParse(vectorCoords[i],NumberStyles.Float,CultureInfo.InvariantCulture,out coord))
 					{
 						value[i] = coord;
 					}
@@ -255,7 +256,7 @@ public class RegistryDefaults : ScriptableObject
 				for(int i = 0; i < 4; i++)
 				{
 					ok = true;
-					if(float.TryParse(vectorCoords[i],out coord))
+					if(float.TryParse(vectorCoords[i],NumberStyles.Float,CultureInfo.InvariantCulture,out coord))
 					{
 						value[i] = coord;
 					}
@@ -287,21 +288,21 @@ public class RegistryDefaults : ScriptableObject
 	String VectorToStr(Vector2 value)
 	{
 		StringBuilder.Remove(0,StringBuilder.Length);
-		StringBuilder.AppendFormat("[{0},{1}]",value[0].ToString(),value[1].ToString());
+		StringBuilder.AppendFormat("[{0},{1}]",value[0].ToString(CultureInfo.InvariantCulture),value[1].ToString(CultureInfo.InvariantCulture));
 		return StringBuilder.ToString();
 	}
 	
 	String VectorToStr(Vector3 value)
 	{
 		StringBuilder.Remove(0,StringBuilder.Length);
-		StringBuilder.AppendFormat("[{0},{1},{2}]",value[0].ToString(),value[1].ToString(),value[2].ToString());
+		StringBuilder.AppendFormat("[{0},{1},{2}]",value[0].ToString(CultureInfo.InvariantCulture),value[1].ToString(CultureInfo.InvariantCulture),value[2].ToString(CultureInfo.InvariantCulture));
 		return StringBuilder.ToString();
 	}
 	
 	String VectorToStr(Vector4 value)
 	{
 		StringBuilder.Remove(0,StringBuilder.Length);
-		StringBuilder.AppendFormat("[{0},{1},{2},{3}]",value[0].ToString(),value[1].ToString(),value[2].ToString(),value[3].ToString());
+		StringBuilder.AppendFormat("[{0},{1},{2},{3}]",value[0].ToString(CultureInfo.InvariantCulture),value[1].ToString(CultureInfo.InvariantCulture),value[2].ToString(CultureInfo.InvariantCulture),value[3].ToString(CultureInfo.InvariantCulture));
 		return StringBuilder.ToString();
 	}
 	#endregion
