@@ -131,8 +131,8 @@ public class IngameDepositTab : MonoBehaviour {
                 || (dest is ShopChestSlot)) {
                 UpdateShopChest();
             }
-            bool isDepositFromDeposit = !(source is ShopChestSlot) && (dest is ShopChestSlot);
-            bool isWithdrawFromDeposit = (source is ShopChestSlot) && !(dest is ShopChestSlot);
+            bool isDepositFromDeposit = !(source is ShopChestContentSlot) && (dest is ShopChestSlot || dest is ShopChestContentSlot);
+            bool isWithdrawFromDeposit = (source is ShopChestContentSlot) && !(dest is ShopChestContentSlot);
             if (isDepositFromDeposit || isWithdrawFromDeposit) {
                 var equipment = LWApplication.GetInstance().CurrentPlayerState.Equipment;
                 equipment.FixRangedWeaponAmmoLevel(false);
