@@ -29,7 +29,7 @@ public class LWCustomActorState : LWActorState
             {
                 foreach(LWAction action in decision.actions)
                 {
-                    if (action.tag != null)
+                    if (!string.IsNullOrEmpty(action.tag))
                     {
                         UnityEngine.GameObject[] targets = UnityEngine.GameObject.FindGameObjectsWithTag(action.tag);
                         foreach(UnityEngine.GameObject target in targets)
