@@ -58,7 +58,7 @@ public class VenomSpitFx : MonoBehaviour {
 				Hit();
 			}
 		}
-		else if( timer == seconds ) // this means we're at the target
+		if( timer == seconds ) // this means we're at the target
 		{
 			Hit();
 		}
