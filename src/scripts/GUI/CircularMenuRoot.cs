@@ -225,7 +225,8 @@ public class CircularMenuRoot : MonoBehaviour
                     button.SetSprites(conf.optionSprite, conf.optionSprite);
             }
 
-            button.PreferredPosition = conf.preferredPosition;
+            if(conf != null)
+                button.PreferredPosition = conf.preferredPosition;
         }
 
         return button;
