@@ -1308,7 +1308,7 @@ public class EnemyStatePrototype : ScriptableObject
         }
         get
         {
-            if (parent != null && !ovrSpecificDebuff)
+            if (parent != null && !ovrSpecificDebuffProbability)
             {
                 return parent.SpecificDebuffProbability;
             }
