@@ -50,6 +50,11 @@ public class LWGfx : MonoBehaviour
         trailRenderers = new List<TrailRenderer>();
         animations = new List<Animation>();
 
+        particleSystems.AddRange(GetComponentsInChildren<ParticleSystem>());
+        legacyParticleSystems.AddRange(GetComponentsInChildren<LegacyParticleSystem>());
+        trailRenderers.AddRange(GetComponentsInChildren<TrailRenderer>());
+        animations.AddRange(GetComponentsInChildren<Animation>());
+
         Transform myTransform = transform;
         int qualityLevel = QualitySettings.GetQualityLevel();
         for (int i = 0; i < gfxLODs.Length; i++)
@@ -85,11 +90,6 @@ public class LWGfx : MonoBehaviour
                 animations.AddRange(newGfx.GetComponentsInChildren<Animation>());
             }
         }
-
-        particleSystems.AddRange(GetComponentsInChildren<ParticleSystem>());
-        legacyParticleSystems.AddRange(GetComponentsInChildren<LegacyParticleSystem>());
-        trailRenderers.AddRange(GetComponentsInChildren<TrailRenderer>());
-        animations.AddRange(GetComponentsInChildren<Animation>());
 
         isShurikenPlaying = new bool[particleSystems.Count];
     }
@@ -291,7 +291,7 @@ public class LWGfx : MonoBehaviour
     {
         for (int i = 0; i < particleSystems.Count; i++)
         {
-            if (isShurikenPlaying[i])
+            if (isShurikenPlaying[i] && (particleSystems[i].loop || particleSystems[i].isPlaying))
             {
                 return true;
             }
