@@ -24,6 +24,8 @@ public class AttackData
     damagePoints = 0.0f;
     timeOfDamage = 0.0f;
     timeOfParryNotification = 0.0f;
+    timeOfDodgeNotification = 0.0f;
+    endOfQte = 0.0f;
     isCritic = false;
     causeHeavyDamage = false;
     forceDamage = false;
