@@ -186,7 +186,11 @@ public class LWVordakHandlers : LWEnemyHandlers {
 
 	private void ShowBarrierHit (LWFighter fighter) {
 		if (fighter == enemy) {
-			string barrierGfx = enemy.GetBuffByType (BuffId.BARRIER).gfxDescriptors[1].gfx;
+			var barrierBuff = enemy.GetBuffByType (BuffId.BARRIER);
+			if (barrierBuff == null) {
+				return;
+			}
+			string barrierGfx = barrierBuff.gfxDescriptors[1].gfx;
 
 			enemy.DeactivateAllGfx (barrierGfx);
 			enemy.ActivateGfx (barrierGfx);
