@@ -35,7 +35,7 @@ public class LWPrecisionSwipeQTEDescriptor : LWQTEDescriptor
     [SerializeField]	protected Vector2 swipeDirection;	public bool ovrSwipeDirection;
 	public Vector2 SwipeDirection
 	{
-		get { return parent != null && !ovrSwipeDirection ? (parent as LWPrecisionSwipeQTEDescriptor).swipeDirection : swipeDirection; }
+		get { return parent != null && !ovrSwipeDirection ? (parent as LWPrecisionSwipeQTEDescriptor).SwipeDirection : swipeDirection; }
 		set { swipeDirection = value; }
 	}
 	        	
