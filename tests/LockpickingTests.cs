@@ -75,6 +75,15 @@ public class LockpickingTests : System.IDisposable
         }
     }
 
+    // Presses the story's button of the locked gate and closes the tutorial that the game's first trial opens on.
+    internal static void StartTheGatesTrial()
+    {
+        StoryTests.Press("PickLock");
+        for (int i = 0; i < 80 && State() != "PAUSE"; i++)
+            Engine.Run(0.5f);
+        Play.Click("BackButton");
+    }
+
     [Fact]
     public void TurningTheKnifeWithThePicklockInTheGreenZoneOpensTheLockAndStoresAWin()
     {
@@ -147,11 +156,7 @@ public class LockpickingTests : System.IDisposable
         Assert.Equal(2, app.CurrentPlayerState.Equipment.GetItemCount(ItemTag.Picklock));
         Assert.Equal("gate_locked", StoryTests.CurrentNode);
 
-        StoryTests.Press("PickLock");
-        // the game's first trial opens on the tutorial
-        for (int i = 0; i < 80 && State() != "PAUSE"; i++)
-            Engine.Run(0.5f);
-        Play.Click("BackButton");
+        StartTheGatesTrial();
         Assert.Equal("RUNNING", State());
         StorySchema.MinigameSession session = app.CurrentGame.CurrentMinigameSession;
         Assert.Equal("Lockpicking_A1", session.descriptor);

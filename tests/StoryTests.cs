@@ -155,15 +155,9 @@ public class StoryTests
         Assert.NotNull(Reach("TakeLoot"));
     }
 
-    // The climb's precision QTE, played by the reader: a tap while the ring is still wide fails it (a fall, the end of the
-    // story); a tap as it reaches the button's edge succeeds (over the battlements to the end of the chapter).
-    [Theory]
-    [InlineData(0.3f, "fall", false)]
-    [InlineData(1.7f, "chapter_end", true)]
-    public void AQTEChoiceLeadsToTheNodeThatThePlayedQTEDecides(float tapAfter, string node, bool success)
+    // Chooses the courtyard's climb, then taps its precision QTE that long after it starts.
+    static void Climb(float tapAfter)
     {
-        StartStory();
-        Branch(Icon.GoLeft);
         Press("Choose");
         Engine.Run(1f);
         CharacterCreationTests.Choose(Icon.ActSkillful, 0f);
@@ -174,6 +168,18 @@ public class StoryTests
         Engine.Run(tapAfter);
         Assert.True(UICamera.Click(qte.gameObject));
         Engine.Run(3f);
+    }
+
+    // The climb's precision QTE, played by the reader: a tap while the ring is still wide fails it (a fall, the end of the
+    // story); a tap as it reaches the button's edge succeeds (over the battlements to the end of the chapter).
+    [Theory]
+    [InlineData(0.3f, "fall", false)]
+    [InlineData(1.7f, "chapter_end", true)]
+    public void AQTEChoiceLeadsToTheNodeThatThePlayedQTEDecides(float tapAfter, string node, bool success)
+    {
+        StartStory();
+        Branch(Icon.GoLeft);
+        Climb(tapAfter);
 
         Assert.Equal(node, CurrentNode);
         Assert.Equal(success, App.CurrentGame.GetBranchChoiceData("Act1Chapter1", "courtyard").successStatus);
@@ -196,6 +202,30 @@ public class StoryTests
         Engine.Run(30f);
 
         Assert.Equal("Act1Chapter2", App.CurrentStory.storyId);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The river road and the climb, both for dexterity (4 points in all): the chapter's three crystals all go to it.
+    [Fact]
+    public void AChapterWhoseChoicesAllFavourOneStatGivesItAllThreeCrystals()
+    {
+        StartStory();
+        Branch(Icon.GoRight);
+        TakeLoot();
+        LockpickingTests.StartTheGatesTrial();
+        Play.Click("GiveUpButton");
+        Play.Click("YesButton");
+        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
+            Engine.Run(0.5f);
+        Engine.Run(5f);
+        Climb(1.7f);
+        Assert.Equal("chapter_end", CurrentNode);
+
+        Press("EndStory");
+        Engine.Run(20f);
+
+        Assert.Equal(3, App.CurrentGame.EndChapterDexterityCrystals);
+        Assert.Equal(0, App.CurrentGame.EndChapterIntelligenceCrystals);
         Assert.Empty(Engine.Exceptions);
     }
 
