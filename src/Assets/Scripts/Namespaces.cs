@@ -11,3 +11,10 @@ namespace Gui.Popups
 	{
 	}
 }
+
+namespace Assets.Scripts.Content
+{
+	internal static class NamespacePlaceholder
+	{
+	}
+}

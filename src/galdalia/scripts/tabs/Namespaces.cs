@@ -1,6 +1,0 @@
-namespace Assets.Scripts.Content
-{
-	internal static class NamespacePlaceholder
-	{
-	}
-}
