@@ -412,20 +412,20 @@ public static class BookResourceManager
 	{
 		Registry settings = LWApplication.GetInstance().Settings;
 		string path = "Book/Prefabs/QTE";
-		int @int = settings.GetInt(string.Format("Book/QTE/{0}/Count", qteType), 0);
-		int int2 = settings.GetInt(string.Format("Book/QTE/{0}/ForceSpecificIndex", qteType), 0);
+		int count = settings.GetInt(string.Format("Book/QTE/{0}/Count", qteType), 0);
+		int forcedIndex = settings.GetInt(string.Format("Book/QTE/{0}/ForceSpecificIndex", qteType), 0);
 		string qteIndex = string.Empty;
-		if (int2 != 0)
+		if (forcedIndex != 0)
 		{
-			qteIndex = int2.ToString("00");
+			qteIndex = forcedIndex.ToString("00");
 		}
 		else
 		{
 			int min = 1;
-			int num = UnityEngine.Random.Range(min, @int + 1);
-			qteIndex = num.ToString("00");
+			int index = UnityEngine.Random.Range(min, count + 1);
+			qteIndex = index.ToString("00");
 		}
-		string text = string.Format("{0}/{1}/{2}_{3}", new object[]
+		string configurationPath = string.Format("{0}/{1}/{2}_{3}", new object[]
 		{
 			path,
 			qteType,
@@ -434,10 +434,9 @@ public static class BookResourceManager
 		});
 		Log.LogInfo("BOOK QTE RANDOM GENERATION: the chosen QTE is \"{0}\"", new object[]
 		{
-			text
+			configurationPath
 		});
-		LWQTEConfiguration lWQTEConfiguration = BookResourceManager.LoadResource<LWQTEConfiguration>(text);
-		return lWQTEConfiguration;
+		return BookResourceManager.LoadResource<LWQTEConfiguration>(configurationPath);
 	}
 
 	public static MerchantDescriptor GetMerchantDescriptor(string name)
