@@ -63,19 +63,19 @@ public class LWConsumablePowerGui : MonoBehaviour
 			this.consumablePower = value;
 			if (this.valueLabel != null)
 			{
-				int num = Mathf.RoundToInt(this.ConsumablePowerValue);
-				int num2 = Mathf.RoundToInt(this.ConsumablePowerMaxValueMod);
-				this.valueLabel.text = string.Format("{0}/{1}", num, num2);
+				int powerValue = Mathf.RoundToInt(this.ConsumablePowerValue);
+				int maxPowerValue = Mathf.RoundToInt(this.ConsumablePowerMaxValueMod);
+				this.valueLabel.text = string.Format("{0}/{1}", powerValue, maxPowerValue);
 				this.valueLabel.FormatText(null);
 			}
 			if (this.valueDigitalCounter != null)
 			{
-				int num3 = Mathf.RoundToInt(this.ConsumablePowerValue);
-				if (num3 == 0)
+				int counterValue = Mathf.RoundToInt(this.ConsumablePowerValue);
+				if (counterValue == 0)
 				{
-					num3 = 1;
+					counterValue = 1;
 				}
-				this.valueDigitalCounter.SetValue(num3);
+				this.valueDigitalCounter.SetValue(counterValue);
 				if (this.valueCounterRoot != null && this.valueCounterLocator != null)
 				{
 					this.valueCounterRoot.position = this.valueCounterLocator.position;
@@ -236,55 +236,55 @@ public class LWConsumablePowerGui : MonoBehaviour
 		}
 		if (this.adaptSize)
 		{
-			float num = this.ConsumablePowerMaxValueMod / (this.ConsumablePowerCapValue * this.saturationScale);
+			float scale = this.ConsumablePowerMaxValueMod / (this.ConsumablePowerCapValue * this.saturationScale);
 			if (this.referenceValue > 0f)
 			{
-				float num2 = Mathf.Sqrt(Mathf.Max((this.ConsumablePowerMaxValueMod - this.referenceValue) / (this.ConsumablePowerCapValue - this.referenceValue), 0f));
-				float num3 = Mathf.Lerp(this.referenceScale, this.initialScales[0], num2);
-				num = num3 / this.initialScales[0];
+				float saturation = Mathf.Sqrt(Mathf.Max((this.ConsumablePowerMaxValueMod - this.referenceValue) / (this.ConsumablePowerCapValue - this.referenceValue), 0f));
+				float lerpedScale = Mathf.Lerp(this.referenceScale, this.initialScales[0], saturation);
+				scale = lerpedScale / this.initialScales[0];
 			}
-			float num4 = 1f;
+			float maxScale = 1f;
 			if (this.objectsToScale != null && this.objectsToScale.Count > 0)
 			{
-				float num5 = Mathf.Clamp(num, this.unaffectedScale, num4);
-				float f = num5;
-				Transform transform = this.objectsToScale[0];
-				UISprite component = transform.GetComponent<UISprite>();
-				if (component != null && component.type == UISprite.Type.Sliced)
+				float clampedScale = Mathf.Clamp(scale, this.unaffectedScale, maxScale);
+				float slicedScale = clampedScale;
+				Transform firstObject = this.objectsToScale[0];
+				UISprite firstSprite = firstObject.GetComponent<UISprite>();
+				if (firstSprite != null && firstSprite.type == UISprite.Type.Sliced)
 				{
-					float num6 = this.leftSliceMargin + this.rightSliceMargin;
-					float num7 = this.initialScales[0];
-					float num8 = num7 * f;
-					num5 = Mathf.Clamp((num8 - num6) / (num7 - num6), 0f, num4);
+					float sliceMargins = this.leftSliceMargin + this.rightSliceMargin;
+					float initialScale = this.initialScales[0];
+					float scaledWidth = initialScale * slicedScale;
+					clampedScale = Mathf.Clamp((scaledWidth - sliceMargins) / (initialScale - sliceMargins), 0f, maxScale);
 				}
 				for (int i = 0; i < this.objectsToScale.Count; i++)
 				{
-					Transform transform2 = this.objectsToScale[i];
-					Vector3 localScale = transform2.localScale;
-					UISprite component2 = transform2.GetComponent<UISprite>();
-					if (component2 != null && component2.type == UISprite.Type.Sliced)
+					Transform objectToScale = this.objectsToScale[i];
+					Vector3 localScale = objectToScale.localScale;
+					UISprite objectSprite = objectToScale.GetComponent<UISprite>();
+					if (objectSprite != null && objectSprite.type == UISprite.Type.Sliced)
 					{
-						localScale.x = this.initialScales[i] * f;
+						localScale.x = this.initialScales[i] * slicedScale;
 					}
 					else
 					{
-						localScale.x = this.initialScales[i] * num5;
+						localScale.x = this.initialScales[i] * clampedScale;
 					}
-					transform2.localScale = localScale;
+					objectToScale.localScale = localScale;
 				}
 				if (this.curseIcon != null)
 				{
 					this.curseIcon.GetComponent<UISprite>().MakePixelPerfect();
-					Vector3 localScale2 = this.curseIcon.localScale;
-					localScale2.x /= this.curseIcon.parent.parent.localScale.x;
-					this.curseIcon.localScale = localScale2;
+					Vector3 curseIconScale = this.curseIcon.localScale;
+					curseIconScale.x /= this.curseIcon.parent.parent.localScale.x;
+					this.curseIcon.localScale = curseIconScale;
 				}
 				if (this.doomflameIcon != null)
 				{
 					this.doomflameIcon.GetComponent<UISprite>().MakePixelPerfect();
-					Vector3 localScale3 = this.doomflameIcon.localScale;
-					localScale3.x /= this.doomflameIcon.parent.parent.localScale.x;
-					this.doomflameIcon.localScale = localScale3;
+					Vector3 doomflameIconScale = this.doomflameIcon.localScale;
+					doomflameIconScale.x /= this.doomflameIcon.parent.parent.localScale.x;
+					this.doomflameIcon.localScale = doomflameIconScale;
 				}
 			}
 		}
@@ -304,18 +304,18 @@ public class LWConsumablePowerGui : MonoBehaviour
 		if (this.glowSprite != null)
 		{
 			Color color = this.glowSpriteColor;
-			Color color2 = new Color(0f, 0f, 0f, 0f);
+			Color addColor = new Color(0f, 0f, 0f, 0f);
 			if (this.barShouldPulse)
 			{
-				float num = Time.realtimeSinceStartup;
-				float num2 = 10f;
-				color.a *= 0.5f * (Mathf.Sin(num2 * num) + 1f);
-				color2 = color;
+				float time = Time.realtimeSinceStartup;
+				float pulseFrequency = 10f;
+				color.a *= 0.5f * (Mathf.Sin(pulseFrequency * time) + 1f);
+				addColor = color;
 			}
 			this.glowSprite.color = color;
 			if (this.glowAddSprite != null)
 			{
-				this.glowAddSprite.color = color2;
+				this.glowAddSprite.color = addColor;
 			}
 		}
 	}
@@ -422,25 +422,25 @@ public class LWConsumablePowerGui : MonoBehaviour
 	}
 	private void Update()
 	{
-		float num = TimeManager.Instance.GetUnscaledDeltaTime();
-		if (num < 0.001f)
+		float deltaTime = TimeManager.Instance.GetUnscaledDeltaTime();
+		if (deltaTime < 0.001f)
 		{
-			num = 0.001f;
+			deltaTime = 0.001f;
 		}
 		bool powerValueChanged = this.previousPowerValue != this.ConsumablePowerValue || this.previousPowerMaxValue != this.ConsumablePowerMaxValueMod;
 		if (this.valueLabel != null && powerValueChanged)
 		{
-			int num2 = Mathf.RoundToInt(this.ConsumablePowerValue);
-			int num3 = Mathf.RoundToInt(this.ConsumablePowerMaxValueMod);
-			this.valueLabel.text = string.Format("{0}/{1}", num2, num3);
+			int powerValue = Mathf.RoundToInt(this.ConsumablePowerValue);
+			int maxPowerValue = Mathf.RoundToInt(this.ConsumablePowerMaxValueMod);
+			this.valueLabel.text = string.Format("{0}/{1}", powerValue, maxPowerValue);
 			this.valueLabel.FormatText(null);
 			this.previousPowerValue = this.ConsumablePowerValue;
 			this.previousPowerMaxValue = this.ConsumablePowerMaxValueMod;
 		}
 		if (this.valueDigitalCounter != null && powerValueChanged)
 		{
-			int num4 = Mathf.RoundToInt(this.ConsumablePowerValue);
-			this.valueDigitalCounter.SetValue(num4);
+			int counterValue = Mathf.RoundToInt(this.ConsumablePowerValue);
+			this.valueDigitalCounter.SetValue(counterValue);
 			if (this.valueCounterRoot != null && this.valueCounterLocator != null)
 			{
 				this.valueCounterRoot.position = this.valueCounterLocator.position;
@@ -471,24 +471,24 @@ public class LWConsumablePowerGui : MonoBehaviour
 			}
 		}
 		this.previousPowerAmount = this.ConsumablePowerAmount;
-		float num5 = Mathf.Abs(this.bar.fillAmount - this.ConsumablePowerAmount);
+		float fillDifference = Mathf.Abs(this.bar.fillAmount - this.ConsumablePowerAmount);
 		if (this.chargeBar != null)
 		{
-			num5 = Mathf.Max(num5, Mathf.Abs(this.chargeBar.fillAmount - this.ConsumablePowerAmount));
+			fillDifference = Mathf.Max(fillDifference, Mathf.Abs(this.chargeBar.fillAmount - this.ConsumablePowerAmount));
 		}
-		this.normalBarUpdater.Update(this.ConsumablePowerAmount, num);
+		this.normalBarUpdater.Update(this.ConsumablePowerAmount, deltaTime);
 		if (this.chargeBarUpdater != null)
 		{
-			this.chargeBarUpdater.Update(this.ConsumablePowerAmount, num);
+			this.chargeBarUpdater.Update(this.ConsumablePowerAmount, deltaTime);
 		}
-		float num6 = 0f;
+		float glowAlpha = 0f;
 		switch (this.barState)
 		{
 		case BarState.Normal:
-			num6 = this.glowSpriteColor.a;
-			num6 = Mathf.SmoothDamp(num6, 0f, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, num);
-			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, num6);
-			if (this.glowOnChange && num5 > this.glowSensitivity * num && this.barState == BarState.Normal && this.glowSprite != null && this.glowTimer <= 0f)
+			glowAlpha = this.glowSpriteColor.a;
+			glowAlpha = Mathf.SmoothDamp(glowAlpha, 0f, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, deltaTime);
+			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, glowAlpha);
+			if (this.glowOnChange && fillDifference > this.glowSensitivity * deltaTime && this.barState == BarState.Normal && this.glowSprite != null && this.glowTimer <= 0f)
 			{
 				this.glowSpriteColor = this.glowColor;
 				this.currentGlowSpeed = 0f;
@@ -497,38 +497,38 @@ public class LWConsumablePowerGui : MonoBehaviour
 			}
 			else
 			{
-				this.glowTimer -= num;
+				this.glowTimer -= deltaTime;
 			}
 			break;
 		case BarState.Glowing:
-			num6 = this.glowSpriteColor.a;
-			if (num5 > this.glowSensitivity * num || this.glowTimer > 0f)
+			glowAlpha = this.glowSpriteColor.a;
+			if (fillDifference > this.glowSensitivity * deltaTime || this.glowTimer > 0f)
 			{
-				float num7 = 1f;
-				float target = Mathf.Lerp(0f, 1f, num7);
-				num6 = Mathf.SmoothDamp(num6, target, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, num);
-				this.glowTimer -= num;
+				float glowLevel = 1f;
+				float target = Mathf.Lerp(0f, 1f, glowLevel);
+				glowAlpha = Mathf.SmoothDamp(glowAlpha, target, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, deltaTime);
+				this.glowTimer -= deltaTime;
 			}
 			else
 			{
-				num6 = Mathf.SmoothDamp(num6, 0f, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, num);
+				glowAlpha = Mathf.SmoothDamp(glowAlpha, 0f, ref this.currentGlowSpeed, this.glowSaturationTime, float.PositiveInfinity, deltaTime);
 				this.barState = BarState.Normal;
 				this.glowTimer = 1f;
 			}
-			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, num6);
+			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, glowAlpha);
 			break;
 		case BarState.FadingToBlink:
-			num6 = this.glowSpriteColor.a;
-			num6 = Mathf.MoveTowards(num6, 0f, this.fadeToBlinkSpeed * num);
-			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, num6);
-			if (num6 == 0f)
+			glowAlpha = this.glowSpriteColor.a;
+			glowAlpha = Mathf.MoveTowards(glowAlpha, 0f, this.fadeToBlinkSpeed * deltaTime);
+			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, glowAlpha);
+			if (glowAlpha == 0f)
 			{
 				this.GotoBlinking();
 			}
 			break;
 		case BarState.Blinking:
 			this.glowSpriteColor = this.ChangeAlpha(this.glowSpriteColor, this.blinkCurve.Evaluate(this.blinkingTimer / this.blinkRampDuration));
-			this.blinkingTimer += num;
+			this.blinkingTimer += deltaTime;
 			if (this.blinkingTimer >= this.blinkingDuration)
 			{
 				this.glowSpriteColor = this.glowColor;
@@ -612,8 +612,8 @@ public class LWConsumablePowerGui : MonoBehaviour
 			{
 			case BarUpdater.State.IDLE:
 			{
-				float num = target - this.sprite.fillAmount;
-				this.sprite.fillAmount += num;
+				float difference = target - this.sprite.fillAmount;
+				this.sprite.fillAmount += difference;
 				break;
 			}
 			case BarUpdater.State.TIMEOUT:
@@ -625,10 +625,10 @@ public class LWConsumablePowerGui : MonoBehaviour
 				break;
 			case BarUpdater.State.ADAPT:
 			{
-				float num2 = target - this.sprite.fillAmount;
-				float num3 = Mathf.Min(deltaTime * this.speed, 1f);
-				this.sprite.fillAmount += num3 * num2;
-				if (Mathf.Abs(num2) < 0.00001f)
+				float difference = target - this.sprite.fillAmount;
+				float step = Mathf.Min(deltaTime * this.speed, 1f);
+				this.sprite.fillAmount += step * difference;
+				if (Mathf.Abs(difference) < 0.00001f)
 				{
 					this.sprite.fillAmount = target;
 				}
