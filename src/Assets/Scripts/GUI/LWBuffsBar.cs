@@ -124,15 +124,15 @@ public class LWBuffsBar : MonoBehaviour
 			gameObject.transform.localPosition = Vector3.zero;
 			gameObject.transform.localRotation = Quaternion.identity;
 			gameObject.transform.localScale = new Vector3(this.iconScale, this.iconScale, 1f);
-			UISprite uisprite = NGUITools.AddSprite(gameObject, this.buffIconAtlas, LWBuffsBar.BuffLocator.GetBuffIconName(BuffId.STUNNED));
-			uisprite.type = UISprite.Type.Simple;
-			GameObject gameObject2 = UnityEngine.Object.Instantiate(asset) as GameObject;
-			Transform transform = gameObject2.transform;
-			transform.parent = gameObject.transform;
-			transform.localPosition = Vector3.zero;
-			transform.localRotation = Quaternion.identity;
-			transform.localScale = Vector3.one;
-			LWBuffsBar.BuffLocator item = new LWBuffsBar.BuffLocator(gameObject, uisprite);
+			UISprite icon = NGUITools.AddSprite(gameObject, this.buffIconAtlas, LWBuffsBar.BuffLocator.GetBuffIconName(BuffId.STUNNED));
+			icon.type = UISprite.Type.Simple;
+			GameObject glow = UnityEngine.Object.Instantiate(asset) as GameObject;
+			Transform glowTransform = glow.transform;
+			glowTransform.parent = gameObject.transform;
+			glowTransform.localPosition = Vector3.zero;
+			glowTransform.localRotation = Quaternion.identity;
+			glowTransform.localScale = Vector3.one;
+			LWBuffsBar.BuffLocator item = new LWBuffsBar.BuffLocator(gameObject, icon);
 			this.buffLocatorPool.Add(item);
 		}
 	}
@@ -228,29 +228,29 @@ public class LWBuffsBar : MonoBehaviour
 
 	public void ShowBuffImediate(LWFighter fighter)
 	{
-		bool flag = this.currentFighter != fighter && this.currentFighter != null;
+		bool fighterChanged = this.currentFighter != fighter && this.currentFighter != null;
 		this.currentFighter = fighter;
 		List<BuffId> currentlyShownBuffIds = this.GetCurrentlyShownBuffIds();
 		this.ClearBuffsImmediate();
 		if (fighter.isInDefensiveStance && fighter is LWEnemy)
 		{
-			this.ShowBuffIcon(BuffId.DEFENSIVE_STANCE, !flag && this.IsNewBuffId(currentlyShownBuffIds, BuffId.DEFENSIVE_STANCE));
+			this.ShowBuffIcon(BuffId.DEFENSIVE_STANCE, !fighterChanged && this.IsNewBuffId(currentlyShownBuffIds, BuffId.DEFENSIVE_STANCE));
 		}
 		if (fighter.HasSunderArmor())
 		{
-			this.ShowBuffIcon(BuffId.SUNDER_ARMOR, !flag && this.IsNewBuffId(currentlyShownBuffIds, BuffId.SUNDER_ARMOR));
+			this.ShowBuffIcon(BuffId.SUNDER_ARMOR, !fighterChanged && this.IsNewBuffId(currentlyShownBuffIds, BuffId.SUNDER_ARMOR));
 		}
 		if (fighter.Behaviour != null)
 		{
-			this.ShowBuffIcon(fighter.Behaviour.id, !flag && this.IsNewBuffId(currentlyShownBuffIds, fighter.Behaviour.id));
+			this.ShowBuffIcon(fighter.Behaviour.id, !fighterChanged && this.IsNewBuffId(currentlyShownBuffIds, fighter.Behaviour.id));
 		}
-		foreach (LWBuff current in fighter.ActiveBuffs)
+		foreach (LWBuff buff in fighter.ActiveBuffs)
 		{
-			this.ShowBuffIcon(current.id, !flag && this.IsNewBuffId(currentlyShownBuffIds, current.id));
+			this.ShowBuffIcon(buff.id, !fighterChanged && this.IsNewBuffId(currentlyShownBuffIds, buff.id));
 		}
-		foreach (LWBuff current2 in fighter.ActiveDebuffs)
+		foreach (LWBuff debuff in fighter.ActiveDebuffs)
 		{
-			this.ShowBuffIcon(current2.id, !flag && this.IsNewBuffId(currentlyShownBuffIds, current2.id));
+			this.ShowBuffIcon(debuff.id, !fighterChanged && this.IsNewBuffId(currentlyShownBuffIds, debuff.id));
 		}
 	}
 

@@ -42,12 +42,12 @@ public class CheatsPage : ScrollPage
 
 	private static int ButtonItemDescCompare(CheatsPage.ButtonItemDesc x, CheatsPage.ButtonItemDesc y)
 	{
-		int num = x.sceneName.CompareTo(y.sceneName);
-		if (num == 0)
+		int result = x.sceneName.CompareTo(y.sceneName);
+		if (result == 0)
 		{
-			num = x.sessionId.CompareTo(y.sessionId);
+			result = x.sessionId.CompareTo(y.sessionId);
 		}
-		return num;
+		return result;
 	}
 
 	protected void Awake()
@@ -73,27 +73,27 @@ public class CheatsPage : ScrollPage
 		string[] array = this.sessions;
 		for (int i = 0; i < array.Length; i++)
 		{
-			int num;
-			string text = array[i];
-			string[] array2 = text.Split(new char[0]);
-			string sessionId = array2[0];
+			int level;
+			string line = array[i];
+			string[] words = line.Split(new char[0]);
+			string sessionId = words[0];
 			string friendlyCombatSessionName = this.GetFriendlyCombatSessionName(sessionId);
-			string friendlyCombatSceneName = this.GetFriendlyCombatSceneName(array2[1]);
+			string friendlyCombatSceneName = this.GetFriendlyCombatSceneName(words[1]);
 			if (sessionId.StartsWith("Rockstarn"))
 			{
-				num = 0;
+				level = 0;
 			}
 			else if (sessionId.StartsWith("Forest"))
 			{
-				num = 1;
+				level = 1;
 			}
 			else if (sessionId.StartsWith("Temple"))
 			{
-				num = 2;
+				level = 2;
 			}
 			else
 			{
-				num = 3;
+				level = 3;
 			}
 			gameObject = (UnityEngine.Object.Instantiate(this.launchCombatButtonPrefab) as GameObject);
 			component = gameObject.GetComponent<OptionButton>();
@@ -103,14 +103,14 @@ public class CheatsPage : ScrollPage
 			componentInChildren.FormatText(null, extractSymbols: false);
 			component.OnClickDelegate = delegate(GameObject sender)
 			{
-				this.OnLaunchCombat(sessionId, num);
+				this.OnLaunchCombat(sessionId, level);
 			};
 			list.Add(new CheatsPage.ButtonItemDesc(gameObject.transform, friendlyCombatSceneName, friendlyCombatSessionName));
 		}
 		list.Sort(new Comparison<CheatsPage.ButtonItemDesc>(CheatsPage.ButtonItemDescCompare));
-		foreach (CheatsPage.ButtonItemDesc current in list)
+		foreach (CheatsPage.ButtonItemDesc desc in list)
 		{
-			this.itemListRoot.Add(current.item);
+			this.itemListRoot.Add(desc.item);
 		}
 		gameObject = (UnityEngine.Object.Instantiate(this.elementSeparatorPrefab) as GameObject);
 		this.itemListRoot.Add(gameObject.transform);
@@ -118,11 +118,11 @@ public class CheatsPage : ScrollPage
 		array = this.lockpickingSessions;
 		for (int i = 0; i < array.Length; i++)
 		{
-			string text = array[i];
-			int num2 = text.LastIndexOf(" ");
-			string sessionId = text.Substring(0, num2);
+			string line = array[i];
+			int separator = line.LastIndexOf(" ");
+			string sessionId = line.Substring(0, separator);
 			string friendlyLockpickingSessionName = this.GetFriendlyLockpickingSessionName(sessionId);
-			string friendlyLockpickingSceneName = this.GetFriendlyLockpickingSceneName(text.Substring(num2 + 1));
+			string friendlyLockpickingSceneName = this.GetFriendlyLockpickingSceneName(line.Substring(separator + 1));
 			gameObject = (UnityEngine.Object.Instantiate(this.launchCombatButtonPrefab) as GameObject);
 			component = gameObject.GetComponent<OptionButton>();
 			component.groupParent = this.itemListRoot.gameObject;
@@ -136,9 +136,9 @@ public class CheatsPage : ScrollPage
 			list.Add(new CheatsPage.ButtonItemDesc(gameObject.transform, friendlyLockpickingSceneName, sessionId));
 		}
 		list.Sort(new Comparison<CheatsPage.ButtonItemDesc>(CheatsPage.ButtonItemDescCompare));
-		foreach (CheatsPage.ButtonItemDesc current2 in list)
+		foreach (CheatsPage.ButtonItemDesc desc in list)
 		{
-			this.itemListRoot.Add(current2.item);
+			this.itemListRoot.Add(desc.item);
 		}
 		gameObject = (UnityEngine.Object.Instantiate(this.elementSeparatorPrefab) as GameObject);
 		this.itemListRoot.Add(gameObject.transform);
@@ -146,11 +146,11 @@ public class CheatsPage : ScrollPage
 		array = this.shantiCubeSessions;
 		for (int i = 0; i < array.Length; i++)
 		{
-			string text = array[i];
-			int num3 = text.LastIndexOf(" ");
-			string sessionId = text.Substring(0, num3);
+			string line = array[i];
+			int separator = line.LastIndexOf(" ");
+			string sessionId = line.Substring(0, separator);
 			string friendlyShantiCubeSessionName = this.GetFriendlyShantiCubeSessionName(sessionId);
-			string friendlyShantiCubeSceneName = this.GetFriendlyShantiCubeSceneName(text.Substring(num3 + 1));
+			string friendlyShantiCubeSceneName = this.GetFriendlyShantiCubeSceneName(line.Substring(separator + 1));
 			gameObject = (UnityEngine.Object.Instantiate(this.launchCombatButtonPrefab) as GameObject);
 			component = gameObject.GetComponent<OptionButton>();
 			component.groupParent = this.itemListRoot.gameObject;
@@ -164,9 +164,9 @@ public class CheatsPage : ScrollPage
 			list.Add(new CheatsPage.ButtonItemDesc(gameObject.transform, friendlyShantiCubeSceneName, sessionId));
 		}
 		list.Sort(new Comparison<CheatsPage.ButtonItemDesc>(CheatsPage.ButtonItemDescCompare));
-		foreach (CheatsPage.ButtonItemDesc current3 in list)
+		foreach (CheatsPage.ButtonItemDesc desc in list)
 		{
-			this.itemListRoot.Add(current3.item);
+			this.itemListRoot.Add(desc.item);
 		}
 	}
 
@@ -191,22 +191,21 @@ public class CheatsPage : ScrollPage
 
 	private string GetFriendlyCombatSceneName(string fullName)
 	{
-		string[] array = fullName.Split(new char[]
+		string[] parts = fullName.Split(new char[]
 		{
 			'_'
 		}, StringSplitOptions.RemoveEmptyEntries);
-		string text = string.Empty;
-		string[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		string name = string.Empty;
+		for (int i = 0; i < parts.Length; i++)
 		{
-			string text2 = array2[i];
-			if (text2.ToLower() != "lw" && text2.ToLower() != "rockstarn" && text2.ToLower() != "sunkenforest" && text2.ToLower() != "temple")
+			string word = parts[i];
+			if (word.ToLower() != "lw" && word.ToLower() != "rockstarn" && word.ToLower() != "sunkenforest" && word.ToLower() != "temple")
 			{
-				text = string.Format("{0}{1} ", text, string.Format("{0}{1}", text2.Substring(0, 1).ToUpper(), text2.Substring(1)));
+				name = string.Format("{0}{1} ", name, string.Format("{0}{1}", word.Substring(0, 1).ToUpper(), word.Substring(1)));
 			}
 		}
-		text = text.TrimEnd(new char[0]);
-		return text;
+		name = name.TrimEnd(new char[0]);
+		return name;
 	}
 
 	private string GetFriendlyLockpickingSessionName(string sessionId)
