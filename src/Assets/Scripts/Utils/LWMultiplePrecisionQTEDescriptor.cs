@@ -61,13 +61,6 @@ public class LWMultiplePrecisionQTEDescriptor : LWQTEDescriptor
 	{
 		float result = 0.0f;
 		
-		int numQtes = this.Descriptors.Count;
-		
-		if (disabledIndex > -1 && disabledIndex < 3)
-		{
-			--numQtes;
-		}
-		
 		for (int i = 0; i < this.Descriptors.Count; ++i)
 		{
 			if (i == disabledIndex)
