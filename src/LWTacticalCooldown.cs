@@ -93,8 +93,8 @@ public class LWTacticalCooldown : MonoBehaviour
 
 	private void UpdateCooldown()
 	{
-		float num = (!(this.technique != null)) ? this.cooldownTime : this.technique.CooldownTimeMod;
-		this._percentage = Mathf.Max(0f, this._percentage - 100f / num * Time.deltaTime);
+		float duration = (!(this.technique != null)) ? this.cooldownTime : this.technique.CooldownTimeMod;
+		this._percentage = Mathf.Max(0f, this._percentage - 100f / duration * Time.deltaTime);
 		if (this._percentage == 0f)
 		{
 			this._currentState = LWTacticalCooldownState.PAUSED;

@@ -11,9 +11,9 @@ public class BookShadow : MonoBehaviour
 		base.animation.Stop();
 		base.animation.Play();
 		long ticks = DateTime.UtcNow.Ticks;
-		long ticks2 = TimeSpan.FromSeconds((double)base.animation[base.animation.clip.name].length).Ticks;
-		long num = ticks % ticks2;
-		float time = (float)TimeSpan.FromTicks(num).TotalSeconds;
+		long clipTicks = TimeSpan.FromSeconds((double)base.animation[base.animation.clip.name].length).Ticks;
+		long elapsedTicks = ticks % clipTicks;
+		float time = (float)TimeSpan.FromTicks(elapsedTicks).TotalSeconds;
 		base.animation[base.animation.clip.name].time = time;
 		base.animation.Sample();
 	}

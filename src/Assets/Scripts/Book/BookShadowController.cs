@@ -20,16 +20,16 @@ public class BookShadowController : MonoBehaviour
 	private void UpdatePosition()
 	{
 		this.screenAspectRatio = DeviceOrientationManager.Instance.AspectRatio;
-		float num = this.LandscapeSize.y;
-		float num2 = num * this.screenAspectRatio;
-		if (num2 < this.LandscapeSize.x)
+		float height = this.LandscapeSize.y;
+		float width = height * this.screenAspectRatio;
+		if (width < this.LandscapeSize.x)
 		{
-			num = this.LandscapeSize.x / this.screenAspectRatio;
+			height = this.LandscapeSize.x / this.screenAspectRatio;
 		}
-		num *= 0.5f;
+		height *= 0.5f;
 		Vector3 localPosition = base.transform.localPosition;
-		localPosition.y = -num;
-		localPosition.x = num * this.screenAspectRatio;
+		localPosition.y = -height;
+		localPosition.x = height * this.screenAspectRatio;
 		base.transform.localPosition = localPosition;
 	}
 

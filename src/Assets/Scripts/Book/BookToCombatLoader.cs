@@ -13,16 +13,16 @@ public class BookToCombatLoader : MonoBehaviour
 		Resources.UnloadUnusedAssets();
 		GC.Collect();
 		LWCombatSession lWCombatSession = LWApplication.GetInstance().ConfigureCombatSession();
-		string text = lWCombatSession.sceneName;
+		string sceneName = lWCombatSession.sceneName;
 		if (LWApplication.GetInstance().GetQualityLevel() < 2)
 		{
-			string text2 = string.Format("{0}@half", text);
-			if (Application.CanStreamedLevelBeLoaded(text2))
+			string halfSceneName = string.Format("{0}@half", sceneName);
+			if (Application.CanStreamedLevelBeLoaded(halfSceneName))
 			{
-				text = text2;
+				sceneName = halfSceneName;
 			}
 		}
-		this.loadOperation = Application.LoadLevelAsync(text);
+		this.loadOperation = Application.LoadLevelAsync(sceneName);
 		this.loadOperation.allowSceneActivation = false;
 		LoadingScreen.Instance().WaitForLandscape(new Action(this.LoadingReady), new Action(this.ButtonPressed));
 	}

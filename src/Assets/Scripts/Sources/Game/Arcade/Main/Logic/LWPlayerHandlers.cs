@@ -383,17 +383,17 @@ public class LWPlayerHandlers : MonoBehaviour
         LWModifierSetTimer lWModifierSetTimer = sender as LWModifierSetTimer;
         lWModifierSetTimer.Restart();
         LWBuff lWBuff = lWModifierSetTimer.ModifierSet as LWBuff;
-        float num = lWBuff.GetModifier(LWTargetAttribute.HEALTH_REFILL_POINTS).value;
+        float healthChange = lWBuff.GetModifier(LWTargetAttribute.HEALTH_REFILL_POINTS).value;
         if (LWApplication.GetInstance().CurrentGame.CurrentDifficultyLevel == GameState.DifficultyLevel.Easy)
         {
-            num *= player.GetDifficultyBasedValue("DamageFactor");
+            healthChange *= player.GetDifficultyBasedValue("DamageFactor");
         }
-        player.playerState.Health.Increase(num);
+        player.playerState.Health.Increase(healthChange);
         if (player.Behaviour != null && player.Behaviour.id == BuffId.STUNNED)
         {
             player.UnsetBehaviour(player.Behaviour, true);
         }
-        player.gui.ShowPlayerDebuffDamagePoints(player.headTransform, player.headTransform.position.y, Mathf.RoundToInt(0f - num));
+        player.gui.ShowPlayerDebuffDamagePoints(player.headTransform, player.headTransform.position.y, Mathf.RoundToInt(0f - healthChange));
         if (lWBuff.gfxDescriptors.Length > 1)
         {
             player.ActivateGfx(lWBuff.gfxDescriptors[1].gfx);
@@ -841,17 +841,17 @@ public class LWPlayerHandlers : MonoBehaviour
         LWModifierSetTimer lWModifierSetTimer = sender as LWModifierSetTimer;
         lWModifierSetTimer.Restart();
         LWBuff lWBuff = lWModifierSetTimer.ModifierSet as LWBuff;
-        float num = lWBuff.GetModifier(LWTargetAttribute.HEALTH_REFILL_POINTS).value * (float)infectionDamageCounter;
+        float healthChange = lWBuff.GetModifier(LWTargetAttribute.HEALTH_REFILL_POINTS).value * (float)infectionDamageCounter;
         if (LWApplication.GetInstance().CurrentGame.CurrentDifficultyLevel == GameState.DifficultyLevel.Easy)
         {
-            num *= player.GetDifficultyBasedValue("DamageFactor");
+            healthChange *= player.GetDifficultyBasedValue("DamageFactor");
         }
-        player.playerState.Health.Increase(num);
+        player.playerState.Health.Increase(healthChange);
         if (player.Behaviour != null && player.Behaviour.id == BuffId.STUNNED)
         {
             player.UnsetBehaviour(player.Behaviour, true);
         }
-        player.gui.ShowPlayerDebuffDamagePoints(player.headTransform, player.headTransform.position.y, Mathf.RoundToInt(0f - num));
+        player.gui.ShowPlayerDebuffDamagePoints(player.headTransform, player.headTransform.position.y, Mathf.RoundToInt(0f - healthChange));
         if (infectionDamageCounter < maxInfectionDamageCounter)
         {
             infectionDamageCounter++;
