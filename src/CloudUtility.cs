@@ -103,8 +103,8 @@ public static class CloudUtility
 		}
 		else
 		{
-			string path2 = Path.Combine(Application.persistentDataPath, "Slot");
-			FileInfo fileInfo = new FileInfo(Path.Combine(path2, path));
+			string slotFolder = Path.Combine(Application.persistentDataPath, "Slot");
+			FileInfo fileInfo = new FileInfo(Path.Combine(slotFolder, path));
 			fileInfo.Delete();
 		}
 	}
@@ -139,11 +139,11 @@ public static class CloudUtility
 		}
 		else
 		{
-			string path2 = Path.Combine(Application.persistentDataPath, "Slot");
-			FileInfo fileInfo = new FileInfo(Path.Combine(path2, path));
-			string bytesBase2 = Convert.ToBase64String(bytes);
+			string slotFolder = Path.Combine(Application.persistentDataPath, "Slot");
+			FileInfo fileInfo = new FileInfo(Path.Combine(slotFolder, path));
+			string bytesBase = Convert.ToBase64String(bytes);
 			Log.LogInfo("Bytes size is " + ((float)bytes.Length / 1024f).ToString(".0") + "KB");
-			Log.LogInfo("Bytes base 64 is " + ((float)bytesBase2.Length / 1024f).ToString(".0") + "KB");
+			Log.LogInfo("Bytes base 64 is " + ((float)bytesBase.Length / 1024f).ToString(".0") + "KB");
 			using (FileStream fileStream = fileInfo.Open(FileMode.Create))
 			{
 				fileStream.Write(bytes, 0, bytes.Length);
@@ -204,8 +204,8 @@ public static class CloudUtility
 		}
 		else
 		{
-			string path2 = Path.Combine(Application.persistentDataPath, path);
-			FileInfo fileInfo = new FileInfo(path2);
+			string fullPath = Path.Combine(Application.persistentDataPath, path);
+			FileInfo fileInfo = new FileInfo(fullPath);
 			Log.LogInfo("---> Deleting file '{0}'", fileInfo.FullName);
 			fileInfo.Delete();
 			operation.result = null;
@@ -278,8 +278,8 @@ public static class CloudUtility
 		}
 		else
 		{
-			string path2 = Path.Combine(Application.persistentDataPath, path);
-			FileInfo fileInfo = new FileInfo(path2);
+			string fullPath = Path.Combine(Application.persistentDataPath, path);
+			FileInfo fileInfo = new FileInfo(fullPath);
 			operation.success = true;
 			operation.errorMsg = string.Empty;
 			operation.result = fileInfo.Exists;
@@ -364,8 +364,8 @@ public static class CloudUtility
 		}
 		else
 		{
-			string path2 = Path.Combine(Application.persistentDataPath, path);
-			FileInfo fileInfo = new FileInfo(path2);
+			string fullPath = Path.Combine(Application.persistentDataPath, path);
+			FileInfo fileInfo = new FileInfo(fullPath);
 			if (fileInfo.Exists)
 			{
 				byte[] bytes = null;
@@ -436,8 +436,8 @@ public static class CloudUtility
 		}
 		else
 		{
-			string path2 = Path.Combine(Application.persistentDataPath, path);
-			FileInfo fileInfo = new FileInfo(path2);
+			string fullPath = Path.Combine(Application.persistentDataPath, path);
+			FileInfo fileInfo = new FileInfo(fullPath);
 			Log.LogInfo("Writing backup to file '{0}'", fileInfo.FullName);
 			string bytesBase = Convert.ToBase64String(bytes);
 			Log.LogInfo("Bytes size is " + ((float)bytes.Length / 1024f).ToString(".0") + "KB");
@@ -676,8 +676,8 @@ public static class CloudUtility
 		}
 		else
 		{
-			string path2 = Path.Combine(Path.Combine(Application.persistentDataPath, "Slot"), path);
-			FileInfo fileInfo = new FileInfo(path2);
+			string fullPath = Path.Combine(Path.Combine(Application.persistentDataPath, "Slot"), path);
+			FileInfo fileInfo = new FileInfo(fullPath);
 			operation.success = true;
 			operation.errorMsg = string.Empty;
 			operation.result = fileInfo.Exists;
@@ -754,8 +754,8 @@ public static class CloudUtility
 		}
 		else
 		{
-			string path2 = Path.Combine(Path.Combine(Application.persistentDataPath, "Slot"), path);
-			FileInfo fileInfo = new FileInfo(path2);
+			string fullPath = Path.Combine(Path.Combine(Application.persistentDataPath, "Slot"), path);
+			FileInfo fileInfo = new FileInfo(fullPath);
 			Log.LogInfo("Reading backup from file '{0}'", fileInfo.FullName);
 			if (fileInfo.Exists)
 			{

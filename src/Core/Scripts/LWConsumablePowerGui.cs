@@ -377,15 +377,15 @@ public class LWConsumablePowerGui : MonoBehaviour
 		{
 			this.bar = base.GetComponentInChildren<UIFilledSprite>();
 		}
-		Transform transform = base.transform.FindChild("ScaleRoot/CursedForeground");
-		if (transform != null)
+		Transform cursedForeground = base.transform.FindChild("ScaleRoot/CursedForeground");
+		if (cursedForeground != null)
 		{
-			this.cursedBar = transform.GetComponent<UIFilledSprite>();
+			this.cursedBar = cursedForeground.GetComponent<UIFilledSprite>();
 		}
-		Transform transform2 = base.transform.FindChild("ScaleRoot/CursedForegroundHighlight");
-		if (transform2 != null)
+		Transform cursedForegroundHighlight = base.transform.FindChild("ScaleRoot/CursedForegroundHighlight");
+		if (cursedForegroundHighlight != null)
 		{
-			this.cursedBarHighlight = transform2.GetComponent<UIFilledSprite>();
+			this.cursedBarHighlight = cursedForegroundHighlight.GetComponent<UIFilledSprite>();
 		}
 		if (this.curseIcon == null)
 		{

@@ -401,8 +401,8 @@ public class InventoryPage : BaseInventoryPage {
 		}
 		ItemContainerSlot itemContainerSlot = slot as ItemContainerSlot;
 		if (itemContainerSlot != null && itemContainerSlot != backpackSlot) {
-			LWItemContainer item2 = itemContainerSlot.GetContent() as LWItemContainer;
-			if (item2 != null && item2.UsedSlots == 0) {
+			LWItemContainer bag = itemContainerSlot.GetContent() as LWItemContainer;
+			if (bag != null && bag.UsedSlots == 0) {
 				return true;
 			}
 		}
