@@ -332,10 +332,18 @@ public class Page : MonoBehaviour
 
         if (introInputBypassActive && PageInputBypass.Instance != null)
         {
-            introInputBypassActive = false;
-            PageInputBypass.Instance.Disable();
-            PageInputBypass.Instance.OnClickEventHandler -= SkipIntroAnimationDelegate;
+            ReleaseIntroInputBypass();
         }
+    }
+
+    /// <summary>
+    /// Gives back the input bypass that this page held for its intro animation.
+    /// </summary>
+    private void ReleaseIntroInputBypass()
+    {
+        introInputBypassActive = false;
+        PageInputBypass.Instance.Disable();
+        PageInputBypass.Instance.OnClickEventHandler -= SkipIntroAnimationDelegate;
     }
 
     protected void OnPress(bool isPressed)
@@ -368,9 +376,7 @@ public class Page : MonoBehaviour
             this.ExecuteOnNextFrame(
             () =>
             {
-                introInputBypassActive = false;
-                PageInputBypass.Instance.Disable();
-                PageInputBypass.Instance.OnClickEventHandler -= SkipIntroAnimationDelegate;
+                ReleaseIntroInputBypass();
 
                 this.OnPageIntroAnimationEnded();
 
@@ -395,9 +401,7 @@ public class Page : MonoBehaviour
     {
         if (noIntroPlayed) 
         {
-            introInputBypassActive = false;
-            PageInputBypass.Instance.Disable();
-            PageInputBypass.Instance.OnClickEventHandler -= SkipIntroAnimationDelegate;
+            ReleaseIntroInputBypass();
 
             this.OnPageIntroAnimationEnded();
             if (onPageIntroAnimationEnded != null)
