@@ -157,20 +157,12 @@ public class StoryReadingState {
     public void Jump(Bookmark bookmark)
     {
         Story story = LWApplication.GetInstance().CurrentStory;
-        if (bookmark.currentNode == null)
-        {
-            currentNode = null;
-            currentParaIndex = bookmark.currentPara;
-            currentPara = null;
-            nodeCounter = bookmark.nodeCounter;
-            state = bookmark.state;
-            return;
-        }
-        currentNode = story.nodeMap[bookmark.currentNode];
+        currentNode = bookmark.currentNode != null ? story.nodeMap[bookmark.currentNode] : null;
         nodeCounter = bookmark.nodeCounter;
-        Log.LogInfo("Current location: {0}, current node: {1}, node counter: {2:D}", currentNode.location, currentNode.id, nodeCounter);
+        if (currentNode != null)
+            Log.LogInfo("Current location: {0}, current node: {1}, node counter: {2:D}", currentNode.location, currentNode.id, nodeCounter);
         currentParaIndex = bookmark.currentPara;
-        currentPara = currentNode.para[currentParaIndex];
+        currentPara = currentNode != null ? currentNode.para[currentParaIndex] : null;
         state = bookmark.state;
     }
 
