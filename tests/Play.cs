@@ -77,12 +77,18 @@ public static class Play
         Engine.Run(2f);
     }
 
-    // Lets the game run until a trial launched from the cheats page has gone back to the book, which shows its main menu.
-    public static void ReturnToBook()
+    // Lets the game run until it has gone back to the book's scene.
+    public static void WaitForTheBook()
     {
         for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
             Engine.Run(0.5f);
         Engine.Run(2f);
+    }
+
+    // Lets the game run until a trial launched from the cheats page has gone back to the book, which shows its main menu.
+    public static void ReturnToBook()
+    {
+        WaitForTheBook();
         Xunit.Assert.Equal("BookMain", Application.loadedLevelName);
         Xunit.Assert.NotNull(Find("MainMenuPage"));
     }

@@ -215,9 +215,8 @@ public class StoryTests
         LockpickingTests.StartTheGatesTrial();
         Play.Click("GiveUpButton");
         Play.Click("YesButton");
-        for (int i = 0; i < 60 && Application.loadedLevelName != "BookMain"; i++)
-            Engine.Run(0.5f);
-        Engine.Run(5f);
+        Play.WaitForTheBook();
+        Engine.Run(3f);
         Climb(1.7f);
         Assert.Equal("chapter_end", CurrentNode);
 
