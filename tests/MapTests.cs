@@ -87,6 +87,30 @@ public class MapTests
         Assert.True(App.CurrentGame.IsLocationVisited(MapName, "Village"));
     }
 
+    // From the village, the ruins are two paths away (the ambush on the way skipped, as a development build may): the route
+    // goes through the watchtower, and the ruins' story is offered on arrival.
+    [Fact]
+    public void ADestinationTwoPathsAwayIsOfferedOnArrival()
+    {
+        OpenTheMap(true);
+        Choose("Village");
+        Play.Click("BackButton", 2f);
+        Debug.isDebugBuild = true;
+        App.Settings.SetBool("Book/Debug/SkipCombat", true);
+        try
+        {
+            Choose("Ruins", 15f);
+        }
+        finally
+        {
+            Debug.isDebugBuild = false;
+            App.Settings.SetBool("Book/Debug/SkipCombat", false);
+        }
+
+        Assert.Equal("Ruins", App.CurrentSave.CurrentLocationId);
+        Assert.Equal("Do you want to write your story from here?", Popup("ConfirmPopupMap").objMessageLabel.text);
+    }
+
     [Fact]
     public void ALocationTheStoryDoesNotAllowIsNotOffered()
     {

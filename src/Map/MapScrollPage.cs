@@ -1082,11 +1082,12 @@ public class MapScrollPage : ScrollPage
 		foreach (MapLocation loc in locations) {
 			bool skip;
 			bool last = (loc == locations[locations.Count - 1]);
+			if (last == true) {
+				--this.queuedMovements;
+			}
 			yield return MoveToLocation(loc, false, out skip);
 			
 			if (last == true) {
-				--this.queuedMovements;
-				
 				if (skip == false) {
                 	if ((queuedMovements == 0) && mapObject.GetComponent<Collider>().bounds.Contains(mapMargins.centerWorldSpace))
 						AudioManager.instance.PlaySound("page_location_arrived");
