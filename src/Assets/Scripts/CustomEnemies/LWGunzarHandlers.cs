@@ -567,12 +567,12 @@ public class LWGunzarHandlers : LWEnemyHandlers
 	private void StartTwinBlades()
 	{
 		enemy.GetKai().OnFinished -= OnManaFinishedInEnhancedAttack;
-		enemy.GetKai().Increase(-enemy.GetKai().Value);
 		
 		LWValueModifier modifier = new LWValueModifier();	
 		modifier.targetAttribute = LWTargetAttribute.TECHNIQUE_DAMAGE_MULTIPLIER;
 		modifier.blendMode = LWBlendMode.ADD;
 		modifier.value = enemy.GetKai().Amount;
+		enemy.GetKai().Increase(-enemy.GetKai().Value);
 		modifier.oneShot = true;
 		
 		LWItemTechnique technique = enemy.enemyState.GetSpecialTechnique(LWItemTechniqueTags.Gunzar_Twin_Blades).technique;
