@@ -75,10 +75,14 @@ public class LWLookAtInterpolateTarget : LWCameraBehavior
                 return LWArenaManager.combatManager.GetPlayer().bodyTransform;
             case CameraTargetType.TARGET_ENEMY:
                 return LWArenaManager.combatManager.GetPlayerTarget().headTransform;
+            case CameraTargetType.TARGET_ENEMY_BODY:
+                return LWArenaManager.combatManager.GetPlayerTarget().bodyTransform;
             case CameraTargetType.ATTACKING_FIGHTER:
                 return LWArenaManager.combatManager.GetAttackingFighter().headTransform;
             case CameraTargetType.ATTACKED_FIGHTER:
                 return LWArenaManager.combatManager.GetAttackingFighter().Target.headTransform;
+            case CameraTargetType.ATTACKING_FIGHTER_BODY:
+                return LWArenaManager.combatManager.GetAttackingFighter().bodyTransform;
 
         }
         return null;
