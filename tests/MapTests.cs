@@ -88,7 +88,7 @@ public class MapTests
     }
 
     // From the village, the ruins are two paths away (the ambush on the way skipped, as a development build may): the route
-    // goes through the watchtower, and the ruins' story is offered on arrival.
+    // goes through the watchtower, the ruins' story is offered on arrival, and Lone Wolf can move on from there.
     [Fact]
     public void ADestinationTwoPathsAwayIsOfferedOnArrival()
     {
@@ -109,6 +109,9 @@ public class MapTests
 
         Assert.Equal("Ruins", App.CurrentSave.CurrentLocationId);
         Assert.Equal("Do you want to write your story from here?", Popup("ConfirmPopupMap").objMessageLabel.text);
+        Play.Click("BackButton", 2f);
+        Choose("Ruins");
+        Assert.NotNull(Play.Find("ConfirmPopupMap(Clone)"));
     }
 
     [Fact]

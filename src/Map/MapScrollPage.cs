@@ -1084,6 +1084,7 @@ public class MapScrollPage : ScrollPage
 			bool last = (loc == locations[locations.Count - 1]);
 			if (last == true) {
 				--this.queuedMovements;
+				this.playerCanMove = true;
 			}
 			yield return MoveToLocation(loc, false, out skip);
 			
