@@ -572,8 +572,8 @@ public class LWGunzarHandlers : LWEnemyHandlers
 		modifier.targetAttribute = LWTargetAttribute.TECHNIQUE_DAMAGE_MULTIPLIER;
 		modifier.blendMode = LWBlendMode.ADD;
 		modifier.value = enemy.GetKai().Amount;
-		enemy.GetKai().Increase(-enemy.GetKai().Value);
 		modifier.oneShot = true;
+		enemy.GetKai().Increase(-enemy.GetKai().Value);
 		
 		LWItemTechnique technique = enemy.enemyState.GetSpecialTechnique(LWItemTechniqueTags.Gunzar_Twin_Blades).technique;
 		technique.ModifierManager.AddModifier("TwinBlades", modifier);
