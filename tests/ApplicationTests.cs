@@ -20,4 +20,18 @@ public class ApplicationTests
         Assert.Equal(0.25f, app.UserPrefs.GetFloat("Options/MusicVolume"));
         Assert.Equal(SystemLanguage.Italian, app.SystemLanguage);
     }
+
+    [Fact]
+    public void OnlyTheFirstStartOnADeviceIsItsFirstLaunch()
+    {
+        string dataPath = Directory.CreateTempSubdirectory().FullName;
+        Play.Boot(dataPath);
+        Assert.True(AndroidPlayServicesManager.IsFirstTimeLaunched());
+
+        Play.Boot(dataPath);
+        Assert.False(AndroidPlayServicesManager.IsFirstTimeLaunched());
+
+        Play.Boot();
+        Assert.True(AndroidPlayServicesManager.IsFirstTimeLaunched());
+    }
 }

@@ -12,6 +12,7 @@ public static class Play
         // the same chances in every run
         UnityEngine.Random.seed = 1;
         Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
+        PlayerPrefs.Reload();
         LWApplication.ReloadGlobalSettings();
         LWApplication.GetInstance().ClearCurrentGame();
         LWApplication.GetInstance().FromCheatsPage = false;

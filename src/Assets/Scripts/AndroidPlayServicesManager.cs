@@ -11,7 +11,8 @@ public class AndroidPlayServicesManager : MonoBehaviour {
 	void Awake() {
 		DontDestroyOnLoad(gameObject); // Dont destroy in scene transitions
 		_instance = this;
-		++AndroidPlayServicesManager.launchCount; // Increase app launch counter.
+		AndroidPlayServicesManager.launchCount = PlayerPrefs.GetInt("LaunchCount") + 1; // Increase app launch counter.
+		PlayerPrefs.SetInt("LaunchCount", AndroidPlayServicesManager.launchCount);
 
 		// Add generic "Login failed" event
 		GPGManager.authenticationFailedEvent+=OnLoginFailed;
