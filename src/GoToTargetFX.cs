@@ -32,10 +32,10 @@ public class GoToTargetFX : MonoBehaviour
         gfxTransform.parent = null;
 		this.target = target;
 		
-        transform.LookAt(target);
-
         startPosition = castLocator.position;
         transform.position = startPosition;
+
+        transform.LookAt(target);
 		
 		t = 0;
 		enabled = true;
