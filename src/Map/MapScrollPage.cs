@@ -1096,6 +1096,9 @@ public class MapScrollPage : ScrollPage
 			}
 			
 			if (skip) {
+				if (last == false) {
+					--this.queuedMovements;
+				}
 				break;
 			}
 		}
