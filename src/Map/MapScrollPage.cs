@@ -1030,6 +1030,10 @@ public class MapScrollPage : ScrollPage
 		if (this.currentLocation == mapLoc) {
 			// Tapped on highlighted pawn: Threat as "Go"
 			StartCoroutine(AnimateGoToLocation(mapLoc, true));
+		} else if (this.currentLocation == null) {
+			// Transient location: no path leads from it, go straight to the destination
+			bool interrupted;
+			this.MoveToLocation(mapLoc, true, out interrupted);
 		} else {
 			foreach (MapLocation loc in this.locations.Values) {
 				loc.DijkstraInit(loc == mapLoc);
